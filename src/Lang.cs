@@ -1,0 +1,12 @@
+using UnityEngine.Purchasing;
+using UnityEngine.Purchasing.Extension;
+
+
+/// <summary>
+/// EN is 0, so an uninitialized Lang field means EN.
+/// </summary>
+public enum Lang
+{
+    EN,
+    FR
+}
