@@ -1,0 +1,465 @@
+// Stand-in for the Unity engine's assets and its animation, particle, audio, rendering and physics components.
+// They keep state only: nothing is drawn or heard. An animation clip's events are the ones the scene registered.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public virtual int width { get; set; } = 1;
+        public virtual int height { get; set; } = 1;
+        public FilterMode filterMode { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+    }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RGB24 = 3 }
+
+    public class Texture2D : Texture
+    {
+        Color[] _pixels;
+        public Texture2D(int width, int height) { this.width = width; this.height = height; _pixels = new Color[width * height]; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+        public Color GetPixel(int x, int y) { return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
+        public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
+        public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); }
+        public void Apply() { }
+        /// <summary>The pixels as a plain byte dump (width, height, then RGBA bytes): the stand-in has no image codec.</summary>
+        public byte[] EncodeToPNG()
+        {
+            var bytes = new List<byte>();
+            bytes.AddRange(BitConverter.GetBytes(width)); bytes.AddRange(BitConverter.GetBytes(height));
+            foreach (var c in _pixels) { Color32 c32 = c; bytes.Add(c32.r); bytes.Add(c32.g); bytes.Add(c32.b); bytes.Add(c32.a); }
+            return bytes.ToArray();
+        }
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 8) return false;
+            int w = BitConverter.ToInt32(data, 0), h = BitConverter.ToInt32(data, 4);
+            if (w <= 0 || h <= 0 || data.Length != 8 + w * h * 4) { width = height = 8; _pixels = new Color[64]; return true; }
+            width = w; height = h; _pixels = new Color[w * h];
+            for (int i = 0; i < _pixels.Length; i++) _pixels[i] = new Color32(data[8 + i * 4], data[9 + i * 4], data[10 + i * 4], data[11 + i * 4]);
+            return true;
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        public static RenderTexture active { get; set; }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; internal set; } = new Texture2D(1, 1);
+        public Rect rect { get { return new Rect(0, 0, texture.width, texture.height); } }
+        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(texture.width, texture.height, 0)); } }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return new Sprite { texture = texture }; }
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string name) { return new Shader { name = name }; }
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalVector(string name, Vector4 value) { }
+        public static int PropertyToID(string name) { return name.GetHashCode(); }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        public Shader shader { get; set; }
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source?.shader; if (source != null) foreach (var kv in source._values) _values[kv.Key] = kv.Value; }
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public void SetColor(string name, Color value) { _values[name] = value; }
+        public void SetFloat(string name, float value) { _values[name] = value; }
+        public void SetInt(string name, int value) { _values[name] = (float)value; }
+        public void SetTexture(string name, Texture value) { _values[name] = value; }
+        public void SetVector(string name, Vector4 value) { _values[name] = value; }
+        public Color GetColor(string name) { return _values.TryGetValue(name, out var v) && v is Color c ? c : Color.white; }
+        public float GetFloat(string name) { return _values.TryGetValue(name, out var v) && v is float f ? f : 0f; }
+        public Texture GetTexture(string name) { return _values.TryGetValue(name, out var v) ? v as Texture : null; }
+        public bool HasProperty(string name) { return true; }
+        public void EnableKeyword(string k) { }
+        public void DisableKeyword(string k) { }
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
+        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length { get; set; } = 1f;
+    }
+
+    public class Renderer : Component
+    {
+        Material _material;
+        public bool enabled { get; set; } = true;
+        public Material material { get { return _material ?? (_material = new Material((Shader)null)); } set { _material = value; } }
+        public Material sharedMaterial { get { return material; } set { material = value; } }
+        public Material[] materials { get { return new[] { material }; } set { if (value != null && value.Length > 0) material = value[0]; } }
+        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; }
+        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+    }
+    public class MeshRenderer : Renderer { }
+    public class SkinnedMeshRenderer : Renderer { }
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+    }
+    public class LineRenderer : Renderer
+    {
+        public int positionCount { get; set; }
+        public void SetPosition(int index, Vector3 position) { }
+    }
+    public class MeshFilter : Component { public Mesh mesh { get; set; } = new Mesh(); public Mesh sharedMesh { get { return mesh; } set { mesh = value; } } }
+
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+    public class Camera : Behaviour
+    {
+        public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>(); } }
+        public float orthographicSize { get; set; } = 5f;
+        public bool orthographic { get; set; }
+        public float fieldOfView { get; set; } = 60f;
+        public float aspect { get { return (float)Screen.width / Screen.height; } }
+        public Color backgroundColor { get; set; }
+        public CameraClearFlags clearFlags { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public RenderTexture targetTexture { get; set; }
+        public float depth { get; set; }
+        public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x * 100f + Screen.width / 2f, p.y * 100f + Screen.height / 2f, p.z); }
+        public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3((p.x - Screen.width / 2f) / 100f, (p.y - Screen.height / 2f) / 100f, p.z); }
+        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
+        public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(p), Vector3.forward); }
+        public void Render() { }
+    }
+
+    public class Light : Behaviour { public float intensity { get; set; } = 1f; public Color color { get; set; } = Color.white; }
+
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public float mass { get; set; } = 1f;
+        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
+        public void AddForce(Vector3 force, ForceMode mode) { velocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force / mass : force * Time.fixedDeltaTime / mass; }
+        public void AddTorque(Vector3 torque) { angularVelocity += torque * Time.fixedDeltaTime / mass; }
+        public void MovePosition(Vector3 position) { transform.position = position; }
+    }
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
+    }
+    public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; }
+    public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; }
+    public class Collision
+    {
+        public GameObject gameObject { get; set; }
+        public Collider collider { get; set; }
+        public Transform transform { get { return gameObject?.transform; } }
+    }
+    public struct RaycastHit
+    {
+        public Collider collider { get; set; }
+        public Vector3 point { get; set; }
+        public float distance { get; set; }
+        public Transform transform { get { return collider?.transform; } }
+    }
+    public static class Physics
+    {
+        /// <summary>Hits the nearest enabled collider whose bounds the ray passes through.</summary>
+        public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, float.PositiveInfinity, -1); }
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { return Raycast(ray, out hit, maxDistance, -1); }
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
+        {
+            hit = default(RaycastHit);
+            float best = maxDistance;
+            bool found = false;
+            foreach (var c in Object.FindObjectsOfType<Collider>())
+            {
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (Hit(c.bounds, ray, out float d) && d <= best) { best = d; found = true; hit = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) }; }
+            }
+            return found;
+        }
+        static bool Hit(Bounds b, Ray ray, out float distance)
+        {
+            float near = 0f, far = float.PositiveInfinity;
+            Vector3 o = ray.origin, d = ray.direction, min = b.min, max = b.max;
+            float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, mins = { min.x, min.y, min.z }, maxs = { max.x, max.y, max.z };
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(ds[i]) < 1e-6f) { if (os[i] < mins[i] || os[i] > maxs[i]) { distance = 0; return false; } continue; }
+                float t1 = (mins[i] - os[i]) / ds[i], t2 = (maxs[i] - os[i]) / ds[i];
+                near = Math.Max(near, Math.Min(t1, t2)); far = Math.Min(far, Math.Max(t1, t2));
+            }
+            distance = near;
+            return near <= far;
+        }
+        public static void IgnoreCollision(Collider a, Collider b) { }
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore) { }
+    }
+
+    // ---- audio ----
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; }
+        public bool isPlaying { get; private set; }
+        public float time { get; set; }
+        public void Play() { isPlaying = clip != null; }
+        public void Play(ulong delay) { Play(); }
+        public void PlayOneShot(AudioClip c) { }
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
+        public void Stop() { isPlaying = false; }
+        public void Pause() { isPlaying = false; }
+        public void UnPause() { isPlaying = clip != null; }
+    }
+    public class AudioListener : Behaviour { public static float volume = 1f; public static bool pause; }
+
+    // ---- animation ----
+    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
+
+    public class AnimationClip : Object
+    {
+        public float length { get; set; } = 0.5f;
+        public WrapMode wrapMode { get; set; }
+    }
+
+    public class AnimationState
+    {
+        public string name { get; internal set; }
+        public float time { get; set; }
+        public float speed { get; set; } = 1f;
+        public float length { get; set; } = 0.5f;
+        public float normalizedTime { get { return length > 0 ? time / length : 1f; } set { time = value * length; } }
+        public bool enabled { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public AnimationClip clip { get; internal set; }
+    }
+
+    /// <summary>The clip events a scene set: a method called by name on the clip's object after the given seconds.</summary>
+    public static class AnimationEvents
+    {
+        static readonly Dictionary<string, List<(float time, string method, object arg)>> _events = new Dictionary<string, List<(float, string, object)>>();
+        public static void Register(string clip, float time, string method, object arg = null)
+        {
+            if (!_events.TryGetValue(clip, out var list)) _events[clip] = list = new List<(float, string, object)>();
+            list.Add((time, method, arg));
+        }
+        public static void Clear() { _events.Clear(); }
+        internal static void Fire(Component owner, string clip)
+        {
+            if (clip == null || !_events.TryGetValue(clip, out var list)) return;
+            foreach (var e in list)
+            {
+                var target = owner.gameObject;
+                Engine.Delay(e.time, () => { if (target) target.SendMessage(e.method, e.arg, SendMessageOptions.DontRequireReceiver); });
+            }
+        }
+    }
+
+    public class Animation : Behaviour, IEnumerable
+    {
+        readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public WrapMode wrapMode { get; set; }
+        public bool isPlaying { get { return _playing != null && Time.time < _until; } }
+        string _playing; float _until;
+
+        public AnimationState this[string name]
+        {
+            get
+            {
+                if (!_states.TryGetValue(name, out var s)) _states[name] = s = new AnimationState { name = name, clip = new AnimationClip { name = name } };
+                return s;
+            }
+        }
+        public IEnumerator GetEnumerator() { return _states.Values.ToList().GetEnumerator(); }
+        public AnimationClip GetClip(string name) { return this[name].clip; }
+        public void AddClip(AnimationClip c, string name) { this[name].clip = c; }
+        public int GetClipCount() { return _states.Count; }
+        public bool Play() { return Play(clip != null ? clip.name : null); }
+        public bool Play(PlayMode mode) { return Play(); }
+        public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
+        public bool Play(string animation, PlayMode mode)
+        {
+            if (animation == null) return false;
+            var s = this[animation];
+            s.time = 0f; s.enabled = true;
+            _playing = animation;
+            _until = Time.time + s.length / Mathf.Max(0.01f, Mathf.Abs(s.speed));
+            AnimationEvents.Fire(this, animation);
+            return true;
+        }
+        public AnimationState PlayQueued(string animation) { Play(animation); return this[animation]; }
+        public AnimationState PlayQueued(string animation, QueueMode queue) { Play(animation); return this[animation]; }
+        public void CrossFade(string animation) { Play(animation); }
+        public void CrossFade(string animation, float fadeLength) { Play(animation); }
+        public bool IsPlaying(string name) { return _playing == name && isPlaying; }
+        public void Stop() { _playing = null; }
+        public void Stop(string name) { if (_playing == name) _playing = null; }
+        public void Rewind() { foreach (var s in _states.Values) s.time = 0; }
+        public void Rewind(string name) { this[name].time = 0; }
+        public void Sample() { }
+    }
+
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+        public AnimatorControllerParameterType type { get; set; }
+    }
+    public class RuntimeAnimatorController : Object { }
+
+    public struct AnimatorStateInfo
+    {
+        internal string _name;
+        public float normalizedTime { get; internal set; }
+        public float length { get; internal set; }
+        public bool IsName(string name) { return _name == name; }
+        public int shortNameHash { get { return _name?.GetHashCode() ?? 0; } }
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, object> _params = new Dictionary<string, object>();
+        string _state;
+        public float speed { get; set; } = 1f;
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public AnimatorControllerParameter[] parameters
+        {
+            get
+            {
+                return _params.Select(kv => new AnimatorControllerParameter
+                {
+                    name = kv.Key,
+                    type = kv.Value is bool ? AnimatorControllerParameterType.Bool : kv.Value is int ? AnimatorControllerParameterType.Int : kv.Value is float ? AnimatorControllerParameterType.Float : AnimatorControllerParameterType.Trigger
+                }).ToArray();
+            }
+        }
+        public void SetTrigger(string name) { _params[name] = "trigger"; AnimationEvents.Fire(this, name); }
+        public void ResetTrigger(string name) { _params.Remove(name); }
+        public void SetBool(string name, bool value) { _params[name] = value; }
+        public void SetInteger(string name, int value) { _params[name] = value; }
+        public void SetFloat(string name, float value) { _params[name] = value; }
+        public bool GetBool(string name) { return _params.TryGetValue(name, out var v) && v is bool b && b; }
+        public int GetInteger(string name) { return _params.TryGetValue(name, out var v) && v is int i ? i : 0; }
+        public float GetFloat(string name) { return _params.TryGetValue(name, out var v) && v is float f ? f : 0f; }
+        public void Play(string stateName) { _state = stateName; AnimationEvents.Fire(this, stateName); }
+        public void Play(string stateName, int layer) { Play(stateName); }
+        public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
+        public void Rebind() { _params.Clear(); }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { _name = _state, normalizedTime = 1f, length = 0.5f }; }
+    }
+
+    public abstract class StateMachineBehaviour : Object
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+
+    // ---- particles ----
+    public class ParticleSystem : Component
+    {
+        public struct MainModule
+        {
+            internal ParticleSystem _ps;
+            public MinMaxGradient startColor { get { return _ps._startColor; } set { _ps._startColor = value; } }
+            public float duration { get { return _ps._duration; } set { _ps._duration = value; } }
+            public bool loop { get { return _ps._loop; } set { _ps._loop = value; } }
+            public float simulationSpeed { get; set; }
+            public MinMaxCurve startSize { get; set; }
+            public MinMaxCurve startLifetime { get; set; }
+            public MinMaxCurve startSpeed { get; set; }
+        }
+        public struct EmissionModule
+        {
+            internal ParticleSystem _ps;
+            public bool enabled { get { return _ps._emission; } set { _ps._emission = value; } }
+            public MinMaxCurve rateOverTime { get; set; }
+        }
+        public struct MinMaxGradient
+        {
+            public Color color { get; set; }
+            public MinMaxGradient(Color c) { color = c; }
+            public static implicit operator MinMaxGradient(Color c) { return new MinMaxGradient(c); }
+        }
+        public struct MinMaxCurve
+        {
+            public float constant { get; set; }
+            public MinMaxCurve(float c) { constant = c; }
+            public static implicit operator MinMaxCurve(float c) { return new MinMaxCurve(c); }
+        }
+        public struct Particle { public Vector3 position { get; set; } public Color32 startColor { get; set; } }
+
+        internal MinMaxGradient _startColor = new MinMaxGradient(Color.white);
+        internal float _duration = 1f;
+        internal bool _loop, _emission = true;
+        float _playedAt = -1f;
+        public MainModule main { get { return new MainModule { _ps = this }; } }
+        public EmissionModule emission { get { return new EmissionModule { _ps = this }; } }
+        public Color startColor { get { return _startColor.color; } set { _startColor = value; } }
+        public float startSize { get; set; } = 1f;
+        public float startLifetime { get; set; } = 1f;
+        public bool isPlaying { get { return _playedAt >= 0f && (_loop || Time.time < _playedAt + _duration); } }
+        public bool isStopped { get { return !isPlaying; } }
+        public bool isEmitting { get { return isPlaying; } }
+        public float time { get { return _playedAt < 0 ? 0 : Time.time - _playedAt; } }
+        public int particleCount { get { return isPlaying ? 1 : 0; } }
+        public Texture particleTexture { get; set; }
+        public void Play() { Play(true); }
+        public void Play(bool withChildren)
+        {
+            _playedAt = Time.time;
+            if (withChildren) foreach (var child in GetComponentsInChildren<ParticleSystem>()) if (child != this) child._playedAt = Time.time;
+        }
+        public void Stop() { Stop(true); }
+        public void Stop(bool withChildren)
+        {
+            _playedAt = -1f;
+            if (withChildren) foreach (var child in GetComponentsInChildren<ParticleSystem>()) child._playedAt = -1f;
+        }
+        public void Pause() { }
+        public void Clear() { }
+        public void Clear(bool withChildren) { }
+        public void Emit(int count) { if (_playedAt < 0) _playedAt = Time.time; }
+        public void Simulate(float t) { }
+        public bool IsAlive() { return isPlaying; }
+        public bool IsAlive(bool withChildren) { return isPlaying; }
+    }
+    public class ParticleSystemRenderer : Renderer { }
+
+    public class GUISkin : Object { }
+
+    public class Gizmos { public static Color color { get; set; } public static void DrawLine(Vector3 a, Vector3 b) { } public static void DrawSphere(Vector3 c, float r) { } }
+}

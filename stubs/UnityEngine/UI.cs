@@ -1,0 +1,412 @@
+// Stand-in for Unity's UI (UnityEngine.UI, UnityEngine.EventSystems, UnityEngine.Events) and TextMesh Pro's text:
+// the components keep their state, and the text screen (TextScreen) prints them and lets typed commands press them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
+    public class UnityEvent
+    {
+        readonly List<UnityAction> _listeners = new List<UnityAction>();
+        public void AddListener(UnityAction call) { _listeners.Add(call); }
+        public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
+        public void RemoveAllListeners() { _listeners.Clear(); }
+        public int GetPersistentEventCount() { return 0; }
+        public void Invoke() { foreach (var l in _listeners.ToArray()) l(); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
+        public void RemoveAllListeners() { _listeners.Clear(); }
+        public void Invoke(T0 arg) { foreach (var l in _listeners.ToArray()) l(arg); }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class UIBehaviour : MonoBehaviour { }
+
+    public class BaseEventData { }
+
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) { }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public int clickCount { get; set; } = 1;
+        public GameObject pointerPress { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public InputButton button { get; set; }
+        public enum InputButton { Left, Right, Middle }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+
+    public class EventSystem : UIBehaviour
+    {
+        static EventSystem _current;
+        public static EventSystem current { get { return _current ? _current : (_current = FindObjectOfType<EventSystem>()); } set { _current = value; } }
+        public GameObject currentSelectedGameObject { get; private set; }
+        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+        public bool IsPointerOverGameObject() { return false; }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    using UnityEngine.Events;
+
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+    public class Font : Object { }
+
+    public abstract class Graphic : UIBehaviour
+    {
+        [SerializeField] Color m_Color = Color.white;
+        Material _material;
+        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+        public virtual Material material { get { return _material ?? (_material = new Material((Shader)null)); } set { _material = value; } }
+        public virtual Material materialForRendering { get { return material; } }
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform { get { return (RectTransform)transform; } }
+        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
+        public virtual void SetVerticesDirty() { }
+        public virtual void SetAllDirty() { }
+        public virtual void SetMaterialDirty() { }
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
+        public void CrossFadeColor(Color target, float duration, bool ignoreTimeScale, bool useAlpha) { color = target; }
+    }
+
+    public abstract class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] string m_Text = "";
+        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+        public int fontSize { get; set; } = 14;
+        public Font font { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+        public bool resizeTextForBestFit { get; set; }
+        public bool supportRichText { get; set; } = true;
+        public float preferredWidth { get { return text.Length * fontSize * 0.5f; } }
+        public float preferredHeight { get { return fontSize * 1.2f; } }
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        [SerializeField] Sprite m_Sprite;
+        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
+        public Sprite overrideSprite { get { return m_Sprite; } set { m_Sprite = value; } }
+        public Type type { get; set; }
+        public FillMethod fillMethod { get; set; }
+        public float fillAmount { get { return _fill; } set { _fill = Mathf.Clamp01(value); } }
+        float _fill = 1f;
+        public bool fillClockwise { get; set; } = true;
+        public int fillOrigin { get; set; }
+        public bool preserveAspect { get; set; }
+        public void SetNativeSize() { }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
+    }
+
+    public struct ColorBlock
+    {
+        public Color normalColor { get; set; }
+        public Color highlightedColor { get; set; }
+        public Color pressedColor { get; set; }
+        public Color disabledColor { get; set; }
+        public float colorMultiplier { get; set; }
+    }
+
+    public struct SpriteState
+    {
+        public Sprite highlightedSprite { get; set; }
+        public Sprite pressedSprite { get; set; }
+        public Sprite disabledSprite { get; set; }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public static List<Selectable> allSelectables { get { return FindObjectsOfType<Selectable>().ToList(); } }
+        public bool interactable { get; set; } = true;
+        public Graphic targetGraphic { get; set; }
+        public ColorBlock colors { get; set; }
+        public SpriteState spriteState { get; set; }
+        public Image image { get { return targetGraphic as Image ?? GetComponent<Image>(); } set { targetGraphic = value; } }
+        public virtual void Select() { EventSystem.current?.SetSelectedGameObject(gameObject); }
+        public virtual Selectable FindSelectableOnUp() { return Neighbour(1); }
+        public virtual Selectable FindSelectableOnDown() { return Neighbour(-1); }
+        Selectable Neighbour(int dir)
+        {
+            var mine = transform.position.y;
+            return allSelectables.Where(s => s != this && s.interactable && Math.Sign(s.transform.position.y - mine) == dir)
+                .OrderBy(s => Math.Abs(s.transform.position.y - mine)).FirstOrDefault();
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public void OnPointerClick(PointerEventData eventData) { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        bool _isOn;
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+        public ToggleGroup group { get; set; }
+        public bool isOn { get { return _isOn; } set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
+        public void OnPointerClick(PointerEventData eventData) { if (isActiveAndEnabled && interactable) isOn = !isOn; }
+    }
+    public class ToggleGroup : UIBehaviour { }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        float _value;
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+        public bool wholeNumbers { get; set; }
+        public float value
+        {
+            get { return _value; }
+            set
+            {
+                var v = Mathf.Clamp(value, minValue, maxValue);
+                if (wholeNumbers) v = (float)Math.Round(v);
+                if (_value == v) return;
+                _value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        
+    }
+
+    public class InputField : Selectable, IPointerClickHandler
+    {
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        string _text = "";
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public int characterLimit { get; set; }
+        public ContentType contentType { get; set; }
+        public Text textComponent { get; set; }
+        public Graphic placeholder { get; set; }
+        public bool isFocused { get; private set; }
+        public bool readOnly { get; set; }
+        public string text
+        {
+            get { return _text; }
+            set
+            {
+                var v = value ?? "";
+                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
+                if (_text == v) return;
+                _text = v;
+                if (textComponent != null) textComponent.text = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        public void ActivateInputField() { isFocused = true; }
+        public void DeactivateInputField() { isFocused = false; }
+        public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
+        /// <summary>What typing into the field does: the text is set, then editing ends.</summary>
+        internal void Type(string value) { ActivateInputField(); text = value; DeactivateInputField(); onEndEdit.Invoke(text); }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content { get; set; }
+        public RectTransform viewport { get; set; }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
+        public Vector2 velocity { get; set; }
+        public float verticalNormalizedPosition { get; set; }
+        public float horizontalNormalizedPosition { get; set; }
+        public Vector2 normalizedPosition { get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); } set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; } }
+        public void StopMovement() { velocity = Vector2.zero; }
+    }
+
+    public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
+    public class RectMask2D : UIBehaviour { }
+
+    public class RectOffset
+    {
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+        public RectOffset() { }
+        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+    }
+
+    public abstract class LayoutGroup : UIBehaviour
+    {
+        public RectOffset padding { get; set; } = new RectOffset();
+        public TextAnchor childAlignment { get; set; }
+    }
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing { get; set; } }
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public Vector2 cellSize { get; set; } = new Vector2(100, 100);
+        public Vector2 spacing { get; set; }
+        public Constraint constraint { get; set; }
+        public int constraintCount { get; set; } = 2;
+    }
+    public class LayoutElement : UIBehaviour
+    {
+        public bool ignoreLayout { get; set; }
+        public float minHeight { get; set; }
+        public float preferredHeight { get; set; }
+        public float preferredWidth { get; set; }
+        public float flexibleHeight { get; set; }
+    }
+    public class ContentSizeFitter : UIBehaviour { }
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        public static void MarkLayoutForRebuild(RectTransform rect) { }
+    }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public ScaleMode uiScaleMode { get; set; }
+        public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
+        public float matchWidthOrHeight { get; set; }
+    }
+    public class GraphicRaycaster : UIBehaviour { }
+
+    public struct UIVertex
+    {
+        public Vector3 position;
+        public Color32 color;
+        public Vector2 uv0;
+        public static UIVertex simpleVert = new UIVertex { color = new Color32(255, 255, 255, 255) };
+    }
+
+    public class VertexHelper : IDisposable
+    {
+        readonly List<UIVertex> _verts = new List<UIVertex>();
+        readonly List<int> _indices = new List<int>();
+        public int currentVertCount { get { return _verts.Count; } }
+        public int currentIndexCount { get { return _indices.Count; } }
+        public void Clear() { _verts.Clear(); _indices.Clear(); }
+        public void AddVert(UIVertex v) { _verts.Add(v); }
+        public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { _verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 }); }
+        public void AddTriangle(int a, int b, int c) { _indices.Add(a); _indices.Add(b); _indices.Add(c); }
+        public void AddUIVertexQuad(UIVertex[] verts) { int i = _verts.Count; _verts.AddRange(verts); AddTriangle(i, i + 1, i + 2); AddTriangle(i + 2, i + 3, i); }
+        public void PopulateUIVertex(ref UIVertex v, int i) { v = _verts[i]; }
+        public void SetUIVertex(UIVertex v, int i) { _verts[i] = v; }
+        public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(_indices.Select(i => _verts[i])); }
+        public void Dispose() { }
+    }
+
+    public interface IMeshModifier
+    {
+        void ModifyMesh(Mesh mesh);
+        void ModifyMesh(VertexHelper verts);
+    }
+    public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
+    {
+        public virtual void ModifyMesh(Mesh mesh) { }
+        public abstract void ModifyMesh(VertexHelper vh);
+    }
+    public class Shadow : BaseMeshEffect { public Color effectColor { get; set; } public override void ModifyMesh(VertexHelper vh) { } }
+    public class Outline : Shadow { }
+}
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
+        public bool overrideSorting { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}
+
+namespace TMPro
+{
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    public enum TextAlignmentOptions { Center = 514, Left = 513, Right = 516 }
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
+    public class TMP_FontAsset : Object { }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] string m_text = "";
+        public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
+        public float fontSize { get; set; } = 36f;
+        public TMP_FontAsset font { get; set; }
+        public FontStyles fontStyle { get; set; }
+        public TextAlignmentOptions alignment { get; set; }
+        public Color32 outlineColor { get; set; }
+        public float outlineWidth { get; set; }
+        public Color32 faceColor { get; set; }
+        public bool enableAutoSizing { get; set; }
+        public int maxVisibleCharacters { get; set; } = 99999;
+        public void SetText(string value) { text = value; }
+        public void ForceMeshUpdate() { }
+    }
+    public class TextMeshProUGUI : TMP_Text { }
+    public class TextMeshPro : TMP_Text { }
+
+    public class TMP_InputField : Selectable
+    {
+        [Serializable] public class SubmitEvent : UnityEngine.Events.UnityEvent<string> { }
+        string _text = "";
+        public string text { get { return _text; } set { _text = value ?? ""; } }
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+    }
+}
