@@ -1,0 +1,18 @@
+// Stand-in for the engine's Vector2Int: a pair of ints.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Vector2Int
+    {
+        public int x;
+        public int y;
+
+        public Vector2Int(int x, int y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+    }
+}
