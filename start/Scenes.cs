@@ -1,0 +1,11 @@
+// Builds each scene's objects in code, as the scene files would set them, and registers it by name.
+using UnityEngine;
+
+public static partial class Scenes
+{
+    public static void RegisterAll()
+    {
+        Engine.RegisterScene("Preloader", () => { });
+        Engine.RegisterScene("EmptyScene", () => { });
+    }
+}

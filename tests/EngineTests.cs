@@ -1,0 +1,14 @@
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void TheStartRunsThePlayerLoopUntilQuit()
+    {
+        using (var play = new Play("EmptyScene"))
+        {
+            Assert.Equal("--", play.Show().Trim());
+            Assert.False(UnityEngine.TextScreen.Execute("quit", new System.IO.StringWriter()));
+        }
+    }
+}
