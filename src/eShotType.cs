@@ -1,0 +1,7 @@
+/// <summary>
+/// Shot style of a team in a game.
+/// </summary>
+public enum eShotType
+{
+    SHOT1
+}
