@@ -6,7 +6,7 @@ using System.Text;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using UnityEngine;
-using Challenges.Query;
+using static Challenges.Query;
 using GameSparks.Core;
 using ProCore;
 using MiniJSON;

@@ -1,6 +1,6 @@
 using Challenges.Helpers;
 using Challenges.Models;
-using ChallengesScreen;
+using static ChallengesScreen;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

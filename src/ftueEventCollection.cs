@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using FTUE;
+using static FTUE;
 
 /// <summary>
 /// Serializable wrapper holding the tutorial event descriptors as one serializable object.
