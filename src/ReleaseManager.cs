@@ -8,9 +8,8 @@ using Amazon.Runtime;
 using Amazon.S3.Model;
 using System.Linq;
 
-public class ReleaseManager : MonoBehaviour
+public partial class ReleaseManager : AWSController
 {
-  private const string ServerCfgFolder = "config";
   private const int itemHeight = 20;
   private const int itemWidth = 200;
   private bool _mgmtLocalSetup = false;
@@ -32,6 +31,16 @@ public class ReleaseManager : MonoBehaviour
   private string _cfgVersionStringToUpload = string.Empty;
   private string _cpkgUploadStatus = string.Empty;
   private string _code = string.Empty;
+
+}
+
+/// <summary>
+/// The S3 client part: the game downloads config packages with it, and ReleaseManager adds the
+/// release tool's GUI on top.
+/// </summary>
+public class AWSController : MonoBehaviour
+{
+  protected const string ServerCfgFolder = "config";
 
   // Client Impl Starts Here
   const string awsAccessKeyId = "";
@@ -267,6 +276,10 @@ public class ReleaseManager : MonoBehaviour
     }
   }
 
+}
+
+public partial class ReleaseManager
+{
   void Start()
   {
     // The SDK's asynchronous callbacks are dispatched through this game object, so it must be
