@@ -371,7 +371,7 @@ public class Hockey : Metagame
     /// tutorial games start in zone -1. On init, user cards get lineup players scaled by the
     /// goalie's per-gem multipliers.
     /// </summary>
-    public void SetupFaceoff(bool isInit, bool isLeavingMinigame = false)
+    public void SetupFaceoff(bool isInit = false, bool isLeavingMinigame = false)
     {
         ShowMetagameActors(true);
         _currentBattleZoneIdx = 0;
@@ -707,7 +707,7 @@ public class Hockey : Metagame
         Match3Board.board.AddRandomGems(Match3Gem.GetRandomGemTypeFromRange(1, 5), eGemBonusType.Chameleon);
         Game.analyticsManager.AM_trackBoardAttackEvent(AnalyticsManager.BoardAttackAnalyticEvent.CHAMELEON_ADDED, 1);
     }
-    public void ShowCpuPlayerCards(bool show)
+    public void ShowCpuPlayerCards(bool show = true)
     {
         foreach (PlayerCard playerCard in _cpuPlayerCards)
         {
@@ -1597,7 +1597,7 @@ public class Hockey : Metagame
             if (_puckCooldownCard.powerupCoolDown <= 0 && FtueEventTriggerListeners != null && !_isTutorialGame)
             {
                 // The puck meter prompt differs depending on whether the puck is past centre.
-                FTUE.FtueEvent e = currentBattleZoneIdx > 0 ? FTUE.FtueEvent.PuckMeterRecharge : FTUE.FtueEvent.PuckMeterFull;
+                FTUE.FtueEvent e = currentBattleZoneIdx > 0 ? FTUE.FtueEvent.ActionMeterFullOffense : FTUE.FtueEvent.ActionMeterFullDefense;
                 FTUE.FtueEventDescriptor ftueEvent = new FTUE.FtueEventDescriptor
                 {
                     HockeyEvent = e,

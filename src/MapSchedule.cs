@@ -127,7 +127,7 @@ public class MapSchedule : MonoBehaviour
 
             // The first pending game in list order becomes the next game, so _games must be in
             // schedule order.
-            if(_nextGame == null && game._gameInfo.result == eResult.pending)
+            if(_nextGame == null && game._gameInfo.result == GameInfo.eResult.PENDING)
                 _nextGame = game;
             
             game.UpdateIcon(false);
@@ -442,7 +442,7 @@ public class MapSchedule : MonoBehaviour
         {
             foreach (MapGame game in _games)
             {
-                if (Game.userInfo.GetGameResult(_id, game._gameInfo._id) == eResult.pending)
+                if (Game.userInfo.GetGameResult(_id, game._gameInfo._id) == GameInfo.eResult.PENDING)
                 {
                     return false;
                 }

@@ -399,6 +399,7 @@ public class PlayerCard : MonoBehaviour
         }
     }
 
+    public void Revive() { Revive(_modelObj != null ? _modelObj.transform.localPosition : Vector3.zero); }
     public void Revive(Vector3 pos, float healthPct = 1)
     {
         gameObject.SetActive(true);
@@ -658,7 +659,7 @@ public class PlayerCard : MonoBehaviour
     }
 
 
-    public void UpdateAttackStrengthText(float target)
+    public void UpdateAttackStrengthText(float target = 0)
     {
         if (_updateAttackStrengthTextCoroutine != null)
         {

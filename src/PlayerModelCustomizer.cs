@@ -44,7 +44,7 @@ public class PlayerModelCustomizer : MonoBehaviour
 	/// Every head, hair and beard is switched off first, so a model reused for another player keeps
 	/// no part from the last one.
 	/// </summary>
-	public void SetupPlayerModel( PlayerInfo playerInfo, bool doHandedness )
+	public void SetupPlayerModel( PlayerInfo playerInfo, bool doHandedness = true )
 	{
 		//DEACTIVATE ALL HEADS
 		foreach (GameObject thisHead in _heads) {
