@@ -583,7 +583,7 @@ public class AnalyticsManager : MonoBehaviour {
 		}
 	}
 
-	public void AM_RegularGameEnded(int leagueId, int gameId, AM_LineUp lineUp, int playerScore, int opponentScore, RM_Reward reward, bool hasAborted) {
+	public void AM_RegularGameEnded(int leagueId, int gameId, AM_LineUp lineUp, int playerScore, int opponentScore, RM_Reward reward = null, bool hasAborted = false) {
 		try {
 			// One GUID per ended game is passed to both the game-ended and the player-data events
 			// on every service, so those rows can be joined for a single match.
@@ -671,7 +671,7 @@ public class AnalyticsManager : MonoBehaviour {
 		}
 	}
 
-	public void AM_PlayoffGameEnded(int leagueId, int gameId, AM_LineUp lineUp, int playerScore, int opponentScore, RM_Reward reward, bool hasAborted) {
+	public void AM_PlayoffGameEnded(int leagueId, int gameId, AM_LineUp lineUp, int playerScore, int opponentScore, RM_Reward reward = null, bool hasAborted = false) {
 		try {
 			string guid = Guid.NewGuid().ToString() ;
 			int teamStrength = lineUp.teamStrength ; // this must be independent thread value

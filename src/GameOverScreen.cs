@@ -155,7 +155,7 @@ public class GameOverScreen : MonoBehaviour {
 				_subTitle.gameObject.SetActive(true);
 				_lockerImage.gameObject.SetActive(true);
 				RM_Reward reward = Game.rewardManager.GetRewardOfRegularGame(Game.userInfo.hiUnlockedMapIdx, Game.currentGameInfo._id,
-					Game.userInfo.GetPlayersOwned(), Game.userInfo.numberOfLockersWon);				
+					Game.userInfo.GetPlayersOwned(), Game.userInfo.numberOfLockersWon, 0);				
 				int coinsEarned = 0;
 				int gemsEarned = 0; 
 				if (reward != null && reward.instanceReward != null)

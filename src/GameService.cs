@@ -179,7 +179,7 @@ public static class GameService {
     /// When amount is zero or negative nothing is sent and the callback is never called. Callers
     /// waiting on the callback must check amount themselves.
     /// </summary>
-    public static void SubmitDiamondsEarnedEvent (int amount, string info, Action<bool> callback) {
+    public static void SubmitDiamondsEarnedEvent (int amount, string info, Action<bool> callback = null) {
         if (amount > 0) {
             Debug.Log ("GameService - SubmitDiamondsEarnedEvent: with amount: " + amount + " and info: " + info);
             new LogEventRequest ()
@@ -201,7 +201,7 @@ public static class GameService {
     /// Zero or negative amounts send nothing and never call the callback, the same rule as
     /// SubmitDiamondsEarnedEvent.
     /// </summary>
-    public static void SubmitDiamondsSpentEvent (int amount, string info, Action<bool> callback) {
+    public static void SubmitDiamondsSpentEvent (int amount, string info, Action<bool> callback = null) {
         if (amount > 0) {
             Debug.Log ("GameService - SubmitDiamondsSpentEvent: with amount: " + amount + " and info: " + info);
             new LogEventRequest ()

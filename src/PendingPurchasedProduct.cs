@@ -116,7 +116,7 @@ public class PendingPurchasedProduct : MonoBehaviour
 					currentProduct.quantity = 0;
 					return true;
 				}
-				else if (currentProduct.purchaseType == ProductInfo.PurchaseType.GEM)
+				else if (currentProduct.purchaseType == ProductInfo.PurchaseType.DIAMOND)
 				{
 					PrepareCashValues(currentProduct.quantity, CashType.Gems, s => s.name.Equals("gems_" + currentProduct.id.ToLower()));
 					currentProduct.quantity = 0;

@@ -197,7 +197,7 @@ public class PurchaseService : MonoBehaviour, IStoreListener
             // If the look up found a product for this device's store and that product is ready to be sold ... 
             if (product != null && product.availableToPurchase)
             {
-                if (productInfo.purchaseType == ProductInfo.PurchaseType.GEMS)
+                if (productInfo.purchaseType == ProductInfo.PurchaseType.DIAMOND)
                 {
                     Game.analyticsManager.AM_StoreGemsPkgsBeganCheckout(
                         Game.userInfo.hiUnlockedMapIdx,

@@ -126,7 +126,7 @@ public class StoreItem : MonoBehaviour
             GemIcon.SetActive(true);
         }
 
-        if (product.purchaseType == ProductInfo.PurchaseType.GEM) {
+        if (product.purchaseType == ProductInfo.PurchaseType.DIAMOND) {
             // Lowercased before matching, unlike the gold name, so gem sprite names must be all
             // lowercase.
             string productId = ("gems_" + product.id).ToLower();

@@ -232,7 +232,7 @@ public class UIOpenWithGems : MonoBehaviour {
                 LocalizationUtil.GetString("NOT_ENOUGH_GEM_MSG"), 
                 true, true, false, 
                 () => {
-                    Game.mainScreen._bottomMenu.MoveToScreen(BottomMenu.Shop);
+                    Game.mainScreen._bottomMenu.MoveToScreen(Game.mainScreen._bottomMenu._storeScreenIdx);
                     StartCoroutine(SelectGemPackageWhenStoreLoaded(cost));
                 }, 
                 () => { Hide (); }, 
@@ -279,7 +279,7 @@ public class UIOpenWithGems : MonoBehaviour {
 
     protected void UpdateRemainingTime()
     {
-        _remainingTimeInSec = Game.chestManager.getRemainingTime(_lockerSlot.pendingChest);
+        _remainingTimeInSec = Game.chestManager.getRemainingTime(_lockerSlot.pendingChest, null);
     }
 
     /// return cost to unlock locker, output param timeLeft

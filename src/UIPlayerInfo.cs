@@ -319,7 +319,7 @@ public class UIPlayerInfo : MonoBehaviour
             _sourceCard.Init(_sourceCard._playerInfo, cacheLevelCap: false);
             Game.userInfo.SaveRoster();
 
-            Game.userInfo.SubmitTeamStrengthtoLeaderboard();
+            Game.userInfo.SubmitTeamStrengthtoLeaderboard(null);
             Game.userInfo.SubmitStrengthMetricToLeaderboard(false);
 
             _cardAnimation.SetTrigger("appear");
