@@ -28,7 +28,7 @@ public class AudioManager : MonoBehaviour
 
     public void SettingsDidChange(SettingsMenu.SettingsChangeEvent changeEvent)
     {
-        if (changeEvent.SettingsChangeType == SettingsMenu.SettingsChangeType.Music)
+        if (changeEvent.SettingsChangeType == SettingsMenu.SettingsChangeEvent.SettingsChange.Music)
         {
             IsPlayMusic = Game.instance.IsMusicEnabled;
             if (IsPlayMusic)

@@ -81,7 +81,7 @@ public class CardBackController : MonoBehaviour
     public void Init(PlayerInfo playerInfo, bool isUpgradeable = false)
     {
         _upgradeWrapper.SetActive(false);
-        _cardBG.color = Game.GetColorForGem((int)playerInfo._gemType); //gettin card bg color
+        _cardBG.color = Game.GetColorForGem(playerInfo._gemType); //gettin card bg color
 
         // _level is zero-based in PlayerInfo, so a stored level of 0 shows as "1" on the back.
         _level.text = (playerInfo._level + 1).ToString();
@@ -147,8 +147,8 @@ public class CardBackController : MonoBehaviour
 
         _position.text = playerInfo._posType.ToString();
 
-        _topBG.color = Game.GetColorForGem((int)playerInfo._gemType); //gettin card top bg
-        _bottomBG.color = Game.GetColorForGem((int)playerInfo._gemType); //gettin card bottom bg
+        _topBG.color = Game.GetColorForGem(playerInfo._gemType); //gettin card top bg
+        _bottomBG.color = Game.GetColorForGem(playerInfo._gemType); //gettin card bottom bg
 
         if (isUpgradeable)
         {
@@ -188,7 +188,7 @@ public class CardBackController : MonoBehaviour
         }
         else
         {
-            if (playerInfo._powerupType == PlayerInfo.ePowerupType.None)
+            if (playerInfo._powerupType == PlayerInfo.ePowerupType.AddColor)
             {
                 _boostValue.gameObject.SetActive(false);
                 // With no powerup, _minPowerupValue is read as a gem type and combined into a

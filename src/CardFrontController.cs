@@ -30,13 +30,13 @@ public class CardFrontController : MonoBehaviour
     /// </summary>
     public void Init(PlayerInfo playerInfo)
     {
-        _cardBorder.GetComponent<Image>().color = Game.GetColorForGem((int)playerInfo._gemType);
-        _colorHightlights.GetComponent<Image>().color = Game.GetColorForGem((int)playerInfo._gemType);
+        _cardBorder.GetComponent<Image>().color = Game.GetColorForGem(playerInfo._gemType);
+        _colorHightlights.GetComponent<Image>().color = Game.GetColorForGem(playerInfo._gemType);
         _rarityFrame.GetComponent<Image>().sprite = _rarityFrames[playerInfo._cardRarity];
 
         if(_gemIcon != null)
         {
-            _gemIcon.GetComponent<Image>().sprite = SpriteUtils.GetGem(Match3Gem.GetSpriteName((int)playerInfo._gemType, eGemBonusType.None));
+            _gemIcon.GetComponent<Image>().sprite = SpriteUtils.GetGem(Match3Gem.GetSpriteName(playerInfo._gemType, eGemBonusType.None));
         }
 
         if(_arenaBackground != null)
@@ -46,7 +46,7 @@ public class CardFrontController : MonoBehaviour
 
         _firstName.GetComponent<Text>().text = playerInfo._firstName;
         _lastName.GetComponent<Text>().text = playerInfo._lastName;
-        _lastName.GetComponent<Text>().color = Game.GetColorForGem((int)playerInfo._gemType);
+        _lastName.GetComponent<Text>().color = Game.GetColorForGem(playerInfo._gemType);
 
         // Unlike the back face, this shows the raw zero-based _level.
         _levelNumber.GetComponent<Text>().text = playerInfo._level.ToString();

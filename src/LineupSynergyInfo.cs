@@ -26,7 +26,7 @@ public class LineupSynergyInfo {
                 string player = pair.Key._lastName;
                 PlayerInfo.ePowerupType powerupType = pair.Key._powerupType;
                 string powerupValueString = string.Empty;
-                if(pair.Key._powerupType == PlayerInfo.ePowerupType.GEM) {
+                if(pair.Key._powerupType == PlayerInfo.ePowerupType.AddColor) {
                     powerupValueString = "["; 
                     // A negative gem powerup value prints as empty brackets.
                     if(pair.Key.powerupValue >= 0)

@@ -413,7 +413,7 @@ public class StoreInventoryManager : MonoBehaviour
 
     RM_DailyDeals[] CreateFreeAgentDeals()
     {
-        List<CardInfo> currentPlayersOwned = Game.userInfo.GetPlayersOwned();
+        bool[] currentPlayersOwned = Game.userInfo.GetPlayersOwned();
         RM_DailyDeals[] newClassicAlgorithm1 = Game.rewardManager.GetDailyDeals(Game.userInfo.hiUnlockedMapIdx, NumOfFreeAgentWithClassicAlgorithm, currentPlayersOwned).ToArray();
         // The custom pick receives the classic picks, so it can be made against what the classic
         // pick already chose.

@@ -511,7 +511,7 @@ public class StoreManager : MonoBehaviour
           playerInfo = Game.playerDB.GetPlayerByIdx(playerId);
         }
 
-        cardWrapper.Init(playerInfo, enableStareDown: true);
+        cardWrapper.Init(playerInfo);
 
         Game.mainScreen._playerInfoPopup.Show(cardWrapper, true, hasEnoughGold, gemsRequiredToPurchase, product.Price, () =>
         {
@@ -583,14 +583,14 @@ public class StoreManager : MonoBehaviour
 
         // send popup
         Game.mainScreen.PopupWindow.Show("Purchase Item", purchaseConfirmation_en, true, true, false,
-        op1Action: () =>
+        confirmCallback: () =>
         {
           PurchaseItem(product);
         },
-        op2Action: null,
-        op3Action: null,
-        op1: yes,
-        op2: no);
+        cancelCallback: null,
+        displayObject: null,
+        confirmLabel: yes,
+        cancelLabel: no);
       }
       else
       {
@@ -606,14 +606,14 @@ public class StoreManager : MonoBehaviour
 
             // send popup
             Game.mainScreen.PopupWindow.Show("Purchase Item", purchaseConfirmation_en, true, true, false,
-            op1Action: () =>
+            confirmCallback: () =>
             {
               PurchaseItem(product);
             },
-            op2Action: null,
-            op3Action: null,
-            op1: yes,
-            op2: no);
+            cancelCallback: null,
+            displayObject: null,
+            confirmLabel: yes,
+            cancelLabel: no);
           }
         }
         else
@@ -642,14 +642,14 @@ public class StoreManager : MonoBehaviour
 
         // send popup
         Game.mainScreen.PopupWindow.Show(title, body, true, true, false,
-        op1Action: () =>
+        confirmCallback: () =>
         {
           PurchaseItem(product);
         },
-        op2Action: null,
-        op3Action: null,
-        op1: "Confirm",
-        op2: "Cancel");
+        cancelCallback: null,
+        displayObject: null,
+        confirmLabel: "Confirm",
+        cancelLabel: "Cancel");
       }
       else
       {
@@ -666,28 +666,28 @@ public class StoreManager : MonoBehaviour
       string body  = LocalizationUtil.GetStringWithParams("BUY_MIXED_GEMS_BODY", new object[] { gemsRequired });
 
       Game.mainScreen.PopupWindow.Show(title, body, true, true, false,
-        op1Action: () =>
+        confirmCallback: () =>
         {
           SelectGemPackage(gemsRequired);
         },
-        op2Action: null,
-        op3Action: null,
-        op1: LocalizationUtil.GetString("BUY_GEMS_BUTTON_LABEL"),
-        op2: "Cancel");
+        cancelCallback: null,
+        displayObject: null,
+        confirmLabel: LocalizationUtil.GetString("BUY_GEMS_BUTTON_LABEL"),
+        cancelLabel: "Cancel");
     }
     else
     {
       // if this product is able to purchase with gems
 
       Game.mainScreen.PopupWindow.Show(LocalizationUtil.GetString("BUY_GEMS_TITLE"), LocalizationUtil.GetString("BUY_GEMS_BODY"), true, true, false,
-        op1Action: () =>
+        confirmCallback: () =>
         {
           SelectGemPackage(gemsRequired);
         },
-        op2Action: null,
-        op3Action: null,
-        op1: LocalizationUtil.GetString("BUY_GEMS_BUTTON_LABEL"),
-        op2: "Cancel");
+        cancelCallback: null,
+        displayObject: null,
+        confirmLabel: LocalizationUtil.GetString("BUY_GEMS_BUTTON_LABEL"),
+        cancelLabel: "Cancel");
     }
   }
 

@@ -211,8 +211,8 @@ public class TutEvents : MonoBehaviour
 
     void HandleSetCardPosition()
     {
-        CardsScreen cardscreen = Game.mainScreen._cardsScreen;
-        List<FePlayerCard> lineupCards = cardscreen.GetLineupCards();
+        UICardsScreen cardscreen = Game.mainScreen._cardsScreen;
+        IEnumerable<FePlayerCard> lineupCards = cardscreen.GetLineupCards();
         
         foreach(FePlayerCard card in lineupCards)
         {

@@ -187,7 +187,7 @@ public class UIPlayerInfo : MonoBehaviour
     {
         if (Game.userInfo.hiUnlockedMapIdx > 0)
         {
-            if (_sourceCard._playerInfo._powerupType == PlayerInfo.PowerUpType.Gem)
+            if (_sourceCard._playerInfo._powerupType == PlayerInfo.ePowerupType.AddColor)
             {
                 // For gem power-ups the minimum value field holds the gem type, which selects a
                 // per-gem help string.
@@ -316,7 +316,7 @@ public class UIPlayerInfo : MonoBehaviour
                 upgradeInfo.coins, 0, upgradeInfo.xp);
 
             // Re-init without the cached cap so the card shows its new level.
-            _sourceCard.Init(_sourceCard._playerInfo, cacheLevelCap: false);
+            _sourceCard.Init(_sourceCard._playerInfo, isLevelCapped: false);
             Game.userInfo.SaveRoster();
 
             Game.userInfo.SubmitTeamStrengthtoLeaderboard(null);
