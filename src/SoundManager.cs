@@ -2,6 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
+// The SFX values the code uses are in SFX.cs; this older list stays out of the build.
+#if false
 public enum SFX
 {
     MULLIGAN = 0,
@@ -35,6 +37,7 @@ public enum SFX
 	WELCOME_CHEST,
     WELCOME_CHEST_MAX_OPEN
 };
+#endif
 
 [System.Serializable]
 public class SoundPool
