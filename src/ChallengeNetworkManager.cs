@@ -136,7 +136,7 @@ public class ChallengeNetworkManager : MonoBehaviour
     public void Join<T>(Challenge challenge, ChallengeParticipant participant, JoinChallengeResponseCallback<T> cb)
         where T : class
     {
-        if (challenge.GameMode.Type == GameMode.GameModeType.CLASSIC)
+        if (challenge.GameMode.Type == Challenges.ModeType.Classic)
         {
             FindPlayersForClassicGame(challenge, participant, (success, message, participants) =>
             {
@@ -327,7 +327,7 @@ public class ChallengeNetworkManager : MonoBehaviour
     void MatchMake(Challenge challenge)
     {
         // Any mode other than CLASSIC is sent under the UNKNOWN_MATCH short code.
-        var matchShortCode = (challenge.GameMode.Type == GameMode.GameModeType.CLASSIC) ? "CLASSIC_MATCH" : "UNKNOWN_MATCH";
+        var matchShortCode = (challenge.GameMode.Type == Challenges.ModeType.Classic) ? "CLASSIC_MATCH" : "UNKNOWN_MATCH";
 
         var matchData = new GSData(new Dictionary<string, object>()
         {

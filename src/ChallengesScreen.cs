@@ -498,7 +498,7 @@ public class ChallengesScreen : MonoBehaviour, ChallengesTable.IChallengesTable,
   {
     switch (challenge.GameMode.Type)
     {
-      case Challenge.GameModeType.Special:
+      case Challenges.ModeType.Classic:
         var gameCount = matchUp.Games.Count(x => string.Equals(x.WinnerParticipantId, AuthService.UserId));
         // A full sweep needs NumberOfGames times NumberOfRounds wins, e.g. 3 games over 2 rounds
         // needs 6.

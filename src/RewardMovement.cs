@@ -88,7 +88,8 @@ public class RewardMovement : MonoBehaviour
     void Launch(Transform mover, bool destroyAtEnd, Vector3 start, Func<Vector3> end, float duration, Action onArrive)
     {
         Vector3 to = end();
-        Vector3 side = Vector3.Cross(to - start, Vector3.forward) * curviness;
+        // The path bends to the right of its direction, in the screen plane.
+        Vector3 side = new Vector3(to.y - start.y, start.x - to.x, 0f) * curviness;
         var flight = new Flight
         {
             mover = mover, destroyAtEnd = destroyAtEnd, start = start, middle = (start + to) * 0.5f + side,
