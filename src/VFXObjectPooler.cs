@@ -22,6 +22,9 @@ public class VFXObjectPooler : MonoBehaviour
 
     protected Dictionary<BoardVFX, List<ParticleColorChanger>> _pools = new Dictionary<BoardVFX, List<ParticleColorChanger>>();
 
+    // Counts each hand-out, so an old timer does not switch off an effect that was handed out again.
+    protected Dictionary<ParticleColorChanger, int> _handOuts = new Dictionary<ParticleColorChanger, int>();
+
     protected static VFXObjectPooler _instance;
 
     public static VFXObjectPooler Instance
@@ -64,7 +67,9 @@ public class VFXObjectPooler : MonoBehaviour
             particle = CreateParticle(key);
             pool.Add(particle);
         }
-        StartCoroutine(ReturnLater(particle));
+        _handOuts.TryGetValue(particle, out int handOut);
+        _handOuts[particle] = ++handOut;
+        StartCoroutine(ReturnLater(particle, handOut));
         return particle;
     }
 
@@ -96,10 +101,10 @@ public class VFXObjectPooler : MonoBehaviour
         return particle;
     }
 
-    protected IEnumerator ReturnLater(ParticleColorChanger particle)
+    protected IEnumerator ReturnLater(ParticleColorChanger particle, int handOut)
     {
         yield return new WaitForSeconds(_lifetime);
-        if (particle != null)
+        if (particle != null && _handOuts[particle] == handOut)
         {
             particle.gameObject.SetActive(false);
             particle.transform.SetParent(transform);
