@@ -6,8 +6,7 @@ using UnityEngine;
 /// pool by itself, and the next request reuses it; the pool grows from the prefab when every gem
 /// is in use. All bonus types share the one prefab: Match3Gem.UpdateAppearance draws the bonus.
 /// </summary>
-public class Match3GemPooler : MonoBehaviour
-{
+public class Match3GemPooler : MonoBehaviour {
     public GameObject _gemPrefab;
 
     [Tooltip("Where new gems are parented; the board's own transform if empty.")]
@@ -19,31 +18,24 @@ public class Match3GemPooler : MonoBehaviour
 
     protected static Match3GemPooler _instance;
 
-    public static Match3GemPooler Instance
-    {
-        get
-        {
-            if (_instance == null)
-            {
+    public static Match3GemPooler Instance {
+        get {
+            if (_instance == null) {
                 _instance = FindObjectOfType<Match3GemPooler>();
             }
             return _instance;
         }
     }
 
-    protected void Awake()
-    {
+    protected void Awake() {
         _instance = this;
-        for (int i = 0; i < _numToCache; i++)
-        {
+        for (int i = 0; i < _numToCache; i++) {
             CreateGem().gameObject.SetActive(false);
         }
     }
 
-    protected void OnDestroy()
-    {
-        if (_instance == this)
-        {
+    protected void OnDestroy() {
+        if (_instance == this) {
             _instance = null;
         }
     }
@@ -52,21 +44,17 @@ public class Match3GemPooler : MonoBehaviour
     /// The gem comes back as it was left: the caller activates it and sets its type, bonus and
     /// board slot (Match3Gem.SetUpNewGem).
     /// </summary>
-    public Match3Gem GetGemFromPool(eGemBonusType bonusType)
-    {
+    public Match3Gem GetGemFromPool(eGemBonusType bonusType) {
         _gems.RemoveAll(g => g == null);
-        foreach (Match3Gem gem in _gems)
-        {
-            if (!gem.gameObject.activeSelf)
-            {
+        foreach (Match3Gem gem in _gems) {
+            if (!gem.gameObject.activeSelf) {
                 return gem;
             }
         }
         return CreateGem();
     }
 
-    protected Match3Gem CreateGem()
-    {
+    protected Match3Gem CreateGem() {
         GameObject obj = Instantiate(_gemPrefab, _gemParent != null ? _gemParent : transform);
         obj.transform.localScale = Vector3.one;
         Match3Gem gem = obj.GetComponent<Match3Gem>();

@@ -7,8 +7,7 @@ using UnityEngine;
 /// and every gem the pass removed (matched gems plus those caught by stripes, bombs and blockers
 /// next to a match). One move makes one result per cascade step.
 /// </summary>
-public class Match3Results
-{
+public class Match3Results {
     public List<MatchSet> _horizontals = new List<MatchSet>();
     public List<MatchSet> _verticals = new List<MatchSet>();
     public List<Match3Gem> _affectedGems = new List<Match3Gem>();
@@ -26,13 +25,11 @@ public class Match3Results
 /// <summary>
 /// One run of matching gems, in board order (left to right, or bottom to top).
 /// </summary>
-public class MatchSet
-{
+public class MatchSet {
     public List<Match3Gem> _gems = new List<Match3Gem>();
     public bool _isHorizontal;
 
-    public MatchSet(bool isHorizontal)
-    {
+    public MatchSet(bool isHorizontal) {
         _isHorizontal = isHorizontal;
     }
 
@@ -41,13 +38,10 @@ public class MatchSet
     /// <summary>
     /// The middle of the run in world space, where the match effects are placed.
     /// </summary>
-    public Vector3 center
-    {
-        get
-        {
+    public Vector3 center {
+        get {
             Vector3 sum = Vector3.zero;
-            foreach (Match3Gem gem in _gems)
-            {
+            foreach (Match3Gem gem in _gems) {
                 sum += gem.rectTransform.position;
             }
             return _gems.Count > 0 ? sum / _gems.Count : sum;

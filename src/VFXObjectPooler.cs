@@ -7,11 +7,9 @@ using UnityEngine;
 /// Hands out the board's particle effects by BoardVFX key. The caller activates, places and tints
 /// the effect; the pool switches it off again after _lifetime seconds and then reuses it.
 /// </summary>
-public class VFXObjectPooler : MonoBehaviour
-{
+public class VFXObjectPooler : MonoBehaviour {
     [Serializable]
-    public class VFXPrefab
-    {
+    public class VFXPrefab {
         public BoardVFX key;
         public GameObject prefab;
     }
@@ -27,43 +25,34 @@ public class VFXObjectPooler : MonoBehaviour
 
     protected static VFXObjectPooler _instance;
 
-    public static VFXObjectPooler Instance
-    {
-        get
-        {
-            if (_instance == null)
-            {
+    public static VFXObjectPooler Instance {
+        get {
+            if (_instance == null) {
                 _instance = FindObjectOfType<VFXObjectPooler>();
             }
             return _instance;
         }
     }
 
-    protected void Awake()
-    {
+    protected void Awake() {
         _instance = this;
     }
 
-    protected void OnDestroy()
-    {
-        if (_instance == this)
-        {
+    protected void OnDestroy() {
+        if (_instance == this) {
             _instance = null;
         }
     }
 
-    public ParticleColorChanger GetParticleFromPool(BoardVFX key)
-    {
-        if (!_pools.TryGetValue(key, out List<ParticleColorChanger> pool))
-        {
+    public ParticleColorChanger GetParticleFromPool(BoardVFX key) {
+        if (!_pools.TryGetValue(key, out List<ParticleColorChanger> pool)) {
             pool = new List<ParticleColorChanger>();
             _pools.Add(key, pool);
         }
         pool.RemoveAll(p => p == null);
 
         ParticleColorChanger particle = pool.Find(p => !p.gameObject.activeSelf);
-        if (particle == null)
-        {
+        if (particle == null) {
             particle = CreateParticle(key);
             pool.Add(particle);
         }
@@ -77,16 +66,12 @@ public class VFXObjectPooler : MonoBehaviour
     /// A key with no prefab still gets an (empty) effect, with the Canvas the callers sort it by,
     /// so a missing effect never stops the game.
     /// </summary>
-    protected ParticleColorChanger CreateParticle(BoardVFX key)
-    {
+    protected ParticleColorChanger CreateParticle(BoardVFX key) {
         VFXPrefab entry = _prefabs.Find(p => p.key == key && p.prefab != null);
         GameObject obj;
-        if (entry != null)
-        {
+        if (entry != null) {
             obj = Instantiate(entry.prefab, transform);
-        }
-        else
-        {
+        } else {
             Debug.LogWarning("VFXObjectPooler: no prefab for " + key);
             obj = new GameObject("VFX_" + key);
             obj.transform.SetParent(transform);
@@ -94,18 +79,15 @@ public class VFXObjectPooler : MonoBehaviour
         }
         obj.SetActive(false);
         ParticleColorChanger particle = obj.GetComponent<ParticleColorChanger>();
-        if (particle == null)
-        {
+        if (particle == null) {
             particle = obj.AddComponent<ParticleColorChanger>();
         }
         return particle;
     }
 
-    protected IEnumerator ReturnLater(ParticleColorChanger particle, int handOut)
-    {
+    protected IEnumerator ReturnLater(ParticleColorChanger particle, int handOut) {
         yield return new WaitForSeconds(_lifetime);
-        if (particle != null && _handOuts[particle] == handOut)
-        {
+        if (particle != null && _handOuts[particle] == handOut) {
             particle.gameObject.SetActive(false);
             particle.transform.SetParent(transform);
         }
