@@ -1,5 +1,4 @@
 using Challenges.Helpers;
-using Challenges.Models;
 using static ChallengesScreen;
 using TMPro;
 using UnityEngine;

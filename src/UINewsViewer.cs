@@ -6,7 +6,6 @@ using GameSparks;
 using GameSparks.Api.Messages;
 using GameSparks.Core;
 using TMPro;
-using Tutorial;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

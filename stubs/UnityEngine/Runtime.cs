@@ -267,3 +267,33 @@ namespace UnityEngine.SceneManagement
         }
     }
 }
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler
+    {
+        internal byte[] _data = new byte[0];
+        public string text { get { return System.Text.Encoding.UTF8.GetString(_data); } }
+    }
+
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
+
+    /// <summary>Reads a local path or file:// URL when sent, and is done at once.</summary>
+    public class UnityWebRequest : IDisposable
+    {
+        public string url { get; }
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
+        public string error { get; private set; }
+        UnityWebRequest(string url) { this.url = url; }
+        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri); }
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            try { downloadHandler._data = File.ReadAllBytes(WWW.LocalPath(url)); }
+            catch (Exception e) { error = e.Message; }
+            var op = new UnityWebRequestAsyncOperation();
+            op.Finish();
+            return op;
+        }
+        public void Dispose() { }
+    }
+}

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using GameSparks.Core;
-using GameSparks.Generated;
 using UnityEngine;
 
 namespace Challenges.Helpers

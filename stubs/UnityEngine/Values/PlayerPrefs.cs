@@ -75,7 +75,7 @@ namespace UnityEngine
         }
 
         // Forgets what was read, so the next call reads the file again (from the folder the variable names then).
-        internal static void Reload()
+        public static void Reload()
         {
             lock (s_Lock)
             {
