@@ -1,5 +1,4 @@
 using System.Linq;
-using Core.Prefabs;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

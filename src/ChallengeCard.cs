@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Challenges.Helpers;
-using Core.Prefabs;
-using DataAccess;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,7 +8,6 @@ using GameSparks.Api.Responses;
 using UnityEngine;
 using Challenges.Query;
 using GameSparks.Core;
-using ProCore;
 using MiniJSON;
 
 public class ChallengeNetworkManager : MonoBehaviour

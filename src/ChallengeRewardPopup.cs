@@ -1,4 +1,3 @@
-using ChallengeBonusSystem;
 using System;
 using TMPro;
 using UnityEngine;

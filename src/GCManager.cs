@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using UnityEngine.SocialPlatforms.GameCenter;
-using Stores;
 
 /// <summary>
 /// Game Center login and account linking. Requires a GCIdentityDelegate on the same GameObject, or

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Challenges;
 using Challenges.Helpers;
-using Prismic;
-using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

@@ -6,9 +6,6 @@ using GameSparks.Api;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using GameSparks.Api.Messages;
-using ObtaZo;
-using UnityEngine.Assertions;
-using UnityEngine.Events;
 
 /// <summary>
 /// Static wrappers that send player events to the GameSparks backend and read leaderboard pages

@@ -1,5 +1,3 @@
-using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Extension;
 
 
 /// <summary>

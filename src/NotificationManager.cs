@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Firebase.Messaging;
-using GameSparks.Platforms.Description;
 
 
 public class NotificationManager : MonoBehaviour 

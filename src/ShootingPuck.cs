@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using LannevikFoundation.Data;
-using LannevikFoundation;
 
 /// <summary>
 /// Shot puck shared by the shooting, goalie and passing games. It applies queued moves and

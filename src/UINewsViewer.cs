@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using FullSerializer;
 using GameSparks;
 using GameSparks.Api.Messages;
 using GameSparks.Core;
