@@ -4,6 +4,9 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+// The asset's static classes have lower-case names, as the scripts call them.
+#pragma warning disable CS8981
+
 namespace HardCodeLab.TutorialMaster
 {
     static class State
