@@ -1,6 +1,5 @@
 // Stand-in for the engine's Color32: RGBA bytes, converting to and from Color.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -32,10 +31,5 @@ namespace UnityEngine
         }
 
         static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0}, {1}, {2}, {3})", r, g, b, a);
-        }
     }
 }

@@ -10,15 +10,6 @@ namespace UnityEngine
 
         public int value { get { return m_Mask; } set { m_Mask = value; } }
 
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-
-        public static implicit operator LayerMask(int intVal)
-        {
-            LayerMask mask;
-            mask.m_Mask = intVal;
-            return mask;
-        }
-
         // The project defines no layers of its own here, so only the built-in names are known; others give -1.
         public static int NameToLayer(string layerName)
         {

@@ -14,9 +14,6 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
-        public Vector3 normal { get { return m_Normal; } }
-        public float distance { get { return m_Distance; } }
-
         // True when the ray meets the plane in front of its origin; enter is the distance along the ray
         // (negative when the plane is behind, 0 when the ray runs parallel to it).
         public bool Raycast(Ray ray, out float enter)

@@ -1,6 +1,5 @@
 // Stand-in for the engine's Quaternion: rotations in the engine's conventions (degrees, Euler order Z, X, Y).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -108,11 +107,6 @@ namespace UnityEngine
             Vector3 u = new Vector3(q.x, q.y, q.z);
             Vector3 t = Vector3.Cross(u, v) * 2f;
             return v + t * q.w + Vector3.Cross(u, t);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
         }
 
         const float Deg2Rad = (float)(Math.PI / 180.0);

@@ -32,6 +32,12 @@ namespace UnityEngine
             }
         }
 
+        // Makes this vector length 1, or zero when it is too short to have a direction.
+        public void Normalize()
+        {
+            this = normalized;
+        }
+
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
         {
             t = Mathf.Clamp01(t);
