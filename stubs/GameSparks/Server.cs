@@ -626,7 +626,13 @@ namespace GameSparks
         static JsonObject Script(string extCode, JsonObject data) =>
             new JsonObject { ["@class"] = "ScriptMessage", ["extCode"] = extCode, ["data"] = data };
 
-        static void Queue(JsonObject s, string userId, JsonObject message) => Arr(Obj(s, "messages"), userId).Add(message);
+        /// <summary>Keeps a player's latest 100 waiting messages.</summary>
+        static void Queue(JsonObject s, string userId, JsonObject message)
+        {
+            var waiting = Arr(Obj(s, "messages"), userId);
+            waiting.Add(message);
+            while (waiting.Count > 100) waiting.RemoveAt(0);
+        }
 
         /// <summary>Hands the signed-in player's waiting messages to be raised after the callback.</summary>
         static void Deliver(JsonObject s, List<Action> raise)
