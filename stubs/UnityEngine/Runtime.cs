@@ -89,7 +89,7 @@ namespace UnityEngine
         public static int sleepTimeout;
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, LeftShift = 304, A = 97, D = 100, M = 109, R = 114, S = 115, Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Mouse0 = 323 }
+    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, LeftShift = 304, RightShift = 303, X = 120, Z = 122, A = 97, D = 100, M = 109, R = 114, S = 115, Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Mouse0 = 323 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
@@ -205,6 +205,7 @@ namespace UnityEngine
             if (url.Contains("://")) throw new IOException("no network: " + url);
             return url;
         }
+        public void LoadImageIntoTexture(Texture2D texture) { texture.LoadImage(bytes); }
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
         public void Dispose() { }
     }

@@ -16,7 +16,7 @@ namespace UnityEngine
     }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RGB24 = 3 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RGB24 = 3, DXT1 = 10 }
 
     public class Texture2D : Texture
     {
@@ -26,6 +26,10 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) { return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
         public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
+        public Color32[] GetPixels32() { return _pixels.Select(c => (Color32)c).ToArray(); }
+        public void SetPixels32(Color32[] colors) { _pixels = colors.Select(c => (Color)c).ToArray(); }
+        /// <summary>Nothing is rendered, so the pixels read from the active render texture are blank.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { }
         public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); }
         public void Apply() { }
         /// <summary>The pixels as a plain byte dump (width, height, then RGBA bytes): the stand-in has no image codec.</summary>
@@ -47,10 +51,15 @@ namespace UnityEngine
         }
     }
 
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
         public static RenderTexture active { get; set; }
+        public int antiAliasing { get; set; } = 1;
+        public void Release() { }
     }
 
     public class Sprite : Object
@@ -87,6 +96,9 @@ namespace UnityEngine
         public float GetFloat(string name) { return _values.TryGetValue(name, out var v) && v is float f ? f : 0f; }
         public Texture GetTexture(string name) { return _values.TryGetValue(name, out var v) ? v as Texture : null; }
         public bool HasProperty(string name) { return true; }
+        public int renderQueue { get; set; } = 2000;
+        public void SetTextureScale(string name, Vector2 value) { _values[name + "_ST_scale"] = value; }
+        public void SetTextureOffset(string name, Vector2 value) { _values[name + "_ST_offset"] = value; }
         public void EnableKeyword(string k) { }
         public void DisableKeyword(string k) { }
     }
@@ -148,6 +160,7 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3((p.x - Screen.width / 2f) / 100f, (p.y - Screen.height / 2f) / 100f, p.z); }
         public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
         public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(p), Vector3.forward); }
+        public Ray ViewportPointToRay(Vector3 p) { return ScreenPointToRay(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
         public void Render() { }
     }
 
@@ -218,6 +231,7 @@ namespace UnityEngine
             distance = near;
             return near <= far;
         }
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask) { return Raycast(ray, out RaycastHit hit, maxDistance, layerMask); }
         public static void IgnoreCollision(Collider a, Collider b) { }
         public static void IgnoreCollision(Collider a, Collider b, bool ignore) { }
     }
@@ -251,6 +265,7 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; } = 0.5f;
+        public void SampleAnimation(GameObject go, float time) { }
         public WrapMode wrapMode { get; set; }
     }
 
@@ -379,6 +394,8 @@ namespace UnityEngine
         public void Play(string stateName, int layer) { Play(stateName); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
         public void Rebind() { _params.Clear(); }
+        public void SetLookAtWeight(float weight) { }
+        public void SetLookAtPosition(Vector3 lookAtPosition) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { _name = _state, normalizedTime = 1f, length = 0.5f }; }
     }
 
@@ -407,7 +424,16 @@ namespace UnityEngine
             internal ParticleSystem _ps;
             public bool enabled { get { return _ps._emission; } set { _ps._emission = value; } }
             public MinMaxCurve rateOverTime { get; set; }
+            public Burst GetBurst(int index) { return _ps._bursts.Count > index ? _ps._bursts[index] : new Burst(); }
+            public void SetBurst(int index, Burst burst) { while (_ps._bursts.Count <= index) _ps._bursts.Add(new Burst()); _ps._bursts[index] = burst; }
         }
+        public struct Burst
+        {
+            public float time { get; set; }
+            public short minCount { get; set; }
+            public short maxCount { get; set; }
+        }
+        internal readonly List<Burst> _bursts = new List<Burst>();
         public struct MinMaxGradient
         {
             public Color color { get; set; }
@@ -459,7 +485,16 @@ namespace UnityEngine
     }
     public class ParticleSystemRenderer : Renderer { }
 
-    public class GUISkin : Object { }
+    public class GUISkin : Object
+    {
+        public GUIStyle button { get; } = new GUIStyle();
+        public GUIStyle textField { get; } = new GUIStyle();
+        public GUIStyle label { get; } = new GUIStyle();
+        public GUIStyle window { get; } = new GUIStyle();
+        public GUIStyle scrollView { get; } = new GUIStyle();
+    }
+
+    public static class QualitySettings { public static int vSyncCount { get; set; } }
 
     public class Gizmos { public static Color color { get; set; } public static void DrawLine(Vector3 a, Vector3 b) { } public static void DrawSphere(Vector3 c, float r) { } }
 }

@@ -11,7 +11,12 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public class GUIStyle { }
+    public class GUIStyle
+    {
+        public float fixedHeight { get; set; }
+        public int fontSize { get; set; }
+        public RectOffset margin { get; } = new RectOffset();
+    }
     public sealed class GUILayoutOption { }
 
     public static class GUI

@@ -49,7 +49,16 @@ namespace UnityEngine.EventSystems
         public GameObject pointerDrag { get; set; }
         public GameObject pointerEnter { get; set; }
         public InputButton button { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
+        public Camera pressEventCamera { get; set; }
         public enum InputButton { Left, Right, Middle }
+    }
+
+    /// <summary>What the pointer is over: the host's drag sets it to the object under the pointer's end.</summary>
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+        public bool isValid { get { return gameObject != null; } }
     }
 
     public interface IEventSystemHandler { }
@@ -198,6 +207,7 @@ namespace UnityEngine.UI
         public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
         public bool wholeNumbers { get; set; }
+        public RectTransform fillRect { get; set; }
         public float value
         {
             get { return _value; }
@@ -263,16 +273,6 @@ namespace UnityEngine.UI
     public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
     public class RectMask2D : UIBehaviour { }
 
-    public class RectOffset
-    {
-        public int left { get; set; }
-        public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-    }
-
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
@@ -334,6 +334,7 @@ namespace UnityEngine.UI
         public void AddUIVertexQuad(UIVertex[] verts) { int i = _verts.Count; _verts.AddRange(verts); AddTriangle(i, i + 1, i + 2); AddTriangle(i + 2, i + 3, i); }
         public void PopulateUIVertex(ref UIVertex v, int i) { v = _verts[i]; }
         public void SetUIVertex(UIVertex v, int i) { _verts[i] = v; }
+        public void AddUIVertexTriangleStream(List<UIVertex> verts) { foreach (var v in verts) { _indices.Add(_verts.Count); _verts.Add(v); } }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(_indices.Select(i => _verts[i])); }
         public void Dispose() { }
     }
@@ -354,6 +355,16 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
+    public class RectOffset
+    {
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+        public RectOffset() { }
+        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+    }
+
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public sealed class Canvas : Behaviour
@@ -381,7 +392,7 @@ namespace TMPro
 
     public enum TextAlignmentOptions { Center = 514, Left = 513, Right = 516 }
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
-    public class TMP_FontAsset : Object { }
+    public class TMP_FontAsset : Object { public Material material { get; set; } = new Material((Shader)null); }
 
     public abstract class TMP_Text : MaskableGraphic
     {

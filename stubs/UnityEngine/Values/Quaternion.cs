@@ -127,6 +127,11 @@ namespace UnityEngine
             return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
 
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
+            return AngleAxisRadians(angle * Deg2Rad, axis.normalized);
+        }
+
         static Quaternion AngleAxisRadians(float radians, Vector3 unitAxis)
         {
             float s = (float)Math.Sin(radians * 0.5f);
