@@ -5,7 +5,7 @@ public static partial class Scenes
 {
     public static void RegisterAll()
     {
-        Engine.RegisterScene("Preloader", () => { });
+        Engine.RegisterScene("Preloader", BuildPreloader);
         Engine.RegisterScene("EmptyScene", () => { });
     }
 }
