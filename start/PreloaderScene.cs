@@ -16,6 +16,8 @@ public static partial class Scenes
         var game = Build.Add<Game>("Game");
         Build.Set(game, "_gameCenterManager", Build.Obj("GameCenterManager", game.transform));
         Build.Managers(game);
+        game._gcManager.gameObject.AddComponent<GCIdentityDelegate>();
+        game._feAudioManager.gameObject.AddComponent<AudioSource>();
         game._loader._loadBar = Build.Add<Slider>("LoadBar", game._loader.transform);
         game._loader.gameObject.SetActive(false);
 
@@ -26,5 +28,6 @@ public static partial class Scenes
         Build.Label("Title", splash.transform, "Loading");
         preloader.SplashScreenBackgrounds = new[] { new Preloader.SplashScreen { Screen = splash, WaitTimeSeconds = 1f } };
         Build.Add<ServerStarter>("Server");
+        Build.Wire(game.gameObject);
     }
 }

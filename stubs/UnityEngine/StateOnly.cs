@@ -83,6 +83,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         public Shader shader { get; set; }
+        internal Material() { }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source?.shader; if (source != null) foreach (var kv in source._values) _values[kv.Key] = kv.Value; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
