@@ -53,7 +53,7 @@ public class PortraitCustomizer : MonoBehaviour {
         {
             // Skin tone indices run 1 to Count, not 0 to Count-1 as the other colours do, and wrap
             // at both ends.
-            if (value >= portraitBuilder._playerModelCustomizer.colorSettings._skinTones.Count)
+            if (value > portraitBuilder._playerModelCustomizer.colorSettings._skinTones.Count)
             {
                 currentSkinToneIdx = 1;
             }

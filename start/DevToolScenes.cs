@@ -73,6 +73,8 @@ public static partial class Scenes
         foreach (var (list, name, count) in new[] { (model._heads, "Head", 3), (model._hairs, "Hair", 4), (model._beards, "Beard", 3) })
             for (int i = 1; i <= count; i++) list.Add(Build.Add<SkinnedMeshRenderer>(name + i, model.transform).gameObject);
         var cam = Build.Add<Camera>("PortraitCamera");
+        // The project's folder the portraits are written to.
+        Directory.CreateDirectory(Path.Combine(Application.dataPath, PortraitBuilder.RESOURCES_FOLDER, PortraitBuilder.PORTRAITS_FOLDER));
 
         var canvas = Build.Add<Canvas>("Canvas");
         var builder = Build.Add<PortraitBuilder>("PortraitBuilder");
