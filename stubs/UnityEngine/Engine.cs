@@ -38,7 +38,6 @@ namespace UnityEngine
 
         /// <summary>The host registers the code that builds a scene's objects under the scene's name.</summary>
         public static void RegisterScene(string name, Action build) { _scenes[name] = build; }
-        public static bool HasScene(string name) { return _scenes.ContainsKey(name); }
         internal static void RequestScene(string name) { _sceneToLoad = name; }
 
         /// <summary>Objects made inside this scope are prefabs: assets that scripts Instantiate, outside the scene's life.</summary>

@@ -16,8 +16,6 @@ namespace UnityEngine
         string _name;
 
         public virtual string name { get { return _name ?? GetType().Name; } set { _name = value; } }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return _id; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o._destroyed; }
@@ -122,7 +120,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public bool isStatic { get; set; }
         public GameObject scene { get { return null; } }
 
         public void SetActive(bool value)
@@ -213,7 +210,6 @@ namespace UnityEngine
             return Engine.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
         public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             return Engine.LiveObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
@@ -311,7 +307,6 @@ namespace UnityEngine
     {
         internal bool _awoken, _started, _startQueued;
         internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -348,7 +343,6 @@ namespace UnityEngine
         public void StopAllCoroutines() { foreach (var co in _coroutines.ToArray()) StopCoroutine(co); }
 
         public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { Engine.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
         public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }

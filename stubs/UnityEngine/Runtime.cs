@@ -16,11 +16,8 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get { return _time; } }
-        public static float unscaledTime { get { return _unscaled; } }
-        public static float timeSinceLevelLoad { get { return _time; } }
         public static float realtimeSinceStartup { get { return _unscaled; } }
         public static float fixedDeltaTime = 0.02f;
-        public static int frameCount { get { return Engine.FrameCount; } }
         internal static void Advance(float dt)
         {
             unscaledDeltaTime = dt;
@@ -73,7 +70,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { Write("error: ", message); }
         public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogWarningFormat(string format, params object[] args) { Write("warning: ", string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("error: ", string.Format(format, args)); }
         public static void LogException(Exception e) { Write("exception: ", e); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
@@ -84,9 +80,6 @@ namespace UnityEngine
     {
         public static int width = 1080;
         public static int height = 1920;
-        public static float dpi = 440f;
-        public static bool fullScreen = true;
-        public static int sleepTimeout;
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, LeftShift = 304, RightShift = 303, X = 120, Z = 122, A = 97, D = 100, M = 109, R = 114, S = 115, Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Mouse0 = 323 }
@@ -94,7 +87,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
@@ -178,7 +170,6 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Finish() { isDone = true; completed?.Invoke(this); }
@@ -244,7 +235,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get { return 0; } }
         public bool isLoaded { get { return true; } }
     }
 
@@ -254,7 +244,6 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         internal static void SetActive(string name) { _active = new Scene { name = name }; }
         internal static void RaiseLoaded(string name) { sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Single); }
-        public static Scene GetActiveScene() { return _active; }
         public static void LoadScene(string sceneName) { Engine.RequestScene(sceneName); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.RequestScene(sceneName); }
         public static void LoadScene(int index) { }

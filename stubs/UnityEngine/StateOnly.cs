@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public virtual int width { get; set; } = 1;
         public virtual int height { get; set; } = 1;
-        public FilterMode filterMode { get; set; }
         public TextureWrapMode wrapMode { get; set; }
     }
     public enum FilterMode { Point, Bilinear, Trilinear }
@@ -23,14 +22,10 @@ namespace UnityEngine
         Color[] _pixels;
         public Texture2D(int width, int height) { this.width = width; this.height = height; _pixels = new Color[width * height]; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public Color GetPixel(int x, int y) { return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = c; }
-        public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
         public Color32[] GetPixels32() { return _pixels.Select(c => (Color32)c).ToArray(); }
         public void SetPixels32(Color32[] colors) { _pixels = colors.Select(c => (Color)c).ToArray(); }
         /// <summary>Nothing is rendered, so the pixels read from the active render texture are blank.</summary>
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); }
         public void Apply() { }
         /// <summary>The pixels as a plain byte dump (width, height, then RGBA bytes): the stand-in has no image codec.</summary>
         public byte[] EncodeToPNG()
@@ -76,7 +71,6 @@ namespace UnityEngine
         public static Shader Find(string name) { return new Shader { name = name }; }
         public static void SetGlobalFloat(string name, float value) { }
         public static void SetGlobalVector(string name, Vector4 value) { }
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
     }
 
     public class Material : Object
@@ -87,7 +81,6 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source?.shader; if (source != null) foreach (var kv in source._values) _values[kv.Key] = kv.Value; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public void SetColor(string name, Color value) { _values[name] = value; }
         public void SetFloat(string name, float value) { _values[name] = value; }
         public void SetInt(string name, int value) { _values[name] = (float)value; }
@@ -100,8 +93,6 @@ namespace UnityEngine
         public int renderQueue { get; set; } = 2000;
         public void SetTextureScale(string name, Vector2 value) { _values[name + "_ST_scale"] = value; }
         public void SetTextureOffset(string name, Vector2 value) { _values[name + "_ST_offset"] = value; }
-        public void EnableKeyword(string k) { }
-        public void DisableKeyword(string k) { }
     }
 
     public class Mesh : Object
@@ -123,10 +114,7 @@ namespace UnityEngine
         public Material material { get { return _material ?? (_material = new Material((Shader)null)); } set { _material = value; } }
         public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get { return new[] { material }; } set { if (value != null && value.Length > 0) material = value[0]; } }
-        public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
@@ -134,12 +122,9 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
     }
     public class LineRenderer : Renderer
     {
-        public int positionCount { get; set; }
-        public void SetPosition(int index, Vector3 position) { }
     }
     public class MeshFilter : Component { public Mesh mesh { get; set; } = new Mesh(); public Mesh sharedMesh { get { return mesh; } set { mesh = value; } } }
 
@@ -148,13 +133,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>(); } }
-        public float orthographicSize { get; set; } = 5f;
-        public bool orthographic { get; set; }
-        public float fieldOfView { get; set; } = 60f;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
         public float depth { get; set; }
         public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x * 100f + Screen.width / 2f, p.y * 100f + Screen.height / 2f, p.z); }
@@ -177,13 +156,11 @@ namespace UnityEngine
         public float mass { get; set; } = 1f;
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(Vector3 force, ForceMode mode) { velocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force / mass : force * Time.fixedDeltaTime / mass; }
-        public void AddTorque(Vector3 torque) { angularVelocity += torque * Time.fixedDeltaTime / mass; }
         public void MovePosition(Vector3 position) { transform.position = position; }
     }
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
     public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; }
@@ -242,10 +219,8 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; }
         public bool isPlaying { get; private set; }
         public float time { get; set; }
         public void Play() { isPlaying = clip != null; }
@@ -254,7 +229,6 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = clip != null; }
     }
     public class AudioListener : Behaviour { public static float volume = 1f; public static bool pause; }
 
@@ -307,7 +281,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
         public bool isPlaying { get { return _playing != null && Time.time < _until; } }
         string _playing; float _until;
@@ -321,9 +294,6 @@ namespace UnityEngine
             }
         }
         public IEnumerator GetEnumerator() { return _states.Values.ToList().GetEnumerator(); }
-        public AnimationClip GetClip(string name) { return this[name].clip; }
-        public void AddClip(AnimationClip c, string name) { this[name].clip = c; }
-        public int GetClipCount() { return _states.Count; }
         public bool Play() { return Play(clip != null ? clip.name : null); }
         public bool Play(PlayMode mode) { return Play(); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
@@ -346,7 +316,6 @@ namespace UnityEngine
         public void Stop(string name) { if (_playing == name) _playing = null; }
         public void Rewind() { foreach (var s in _states.Values) s.time = 0; }
         public void Rewind(string name) { this[name].time = 0; }
-        public void Sample() { }
     }
 
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
@@ -362,8 +331,6 @@ namespace UnityEngine
         internal string _name;
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
-        public bool IsName(string name) { return _name == name; }
-        public int shortNameHash { get { return _name?.GetHashCode() ?? 0; } }
     }
 
     public class Animator : Behaviour
@@ -371,7 +338,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> _params = new Dictionary<string, object>();
         string _state;
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimatorControllerParameter[] parameters
         {
             get
@@ -394,7 +360,6 @@ namespace UnityEngine
         public void Play(string stateName) { _state = stateName; AnimationEvents.Fire(this, stateName); }
         public void Play(string stateName, int layer) { Play(stateName); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
-        public void Rebind() { _params.Clear(); }
         public void SetLookAtWeight(float weight) { }
         public void SetLookAtPosition(Vector3 lookAtPosition) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { _name = _state, normalizedTime = 1f, length = 0.5f }; }
@@ -403,7 +368,6 @@ namespace UnityEngine
     public abstract class StateMachineBehaviour : Object
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
     // ---- particles ----
@@ -415,10 +379,8 @@ namespace UnityEngine
             public MinMaxGradient startColor { get { return _ps._startColor; } set { _ps._startColor = value; } }
             public float duration { get { return _ps._duration; } set { _ps._duration = value; } }
             public bool loop { get { return _ps._loop; } set { _ps._loop = value; } }
-            public float simulationSpeed { get; set; }
             public MinMaxCurve startSize { get; set; }
             public MinMaxCurve startLifetime { get; set; }
-            public MinMaxCurve startSpeed { get; set; }
         }
         public struct EmissionModule
         {
@@ -459,10 +421,7 @@ namespace UnityEngine
         public float startSize { get; set; } = 1f;
         public float startLifetime { get; set; } = 1f;
         public bool isPlaying { get { return _playedAt >= 0f && (_loop || Time.time < _playedAt + _duration); } }
-        public bool isStopped { get { return !isPlaying; } }
-        public bool isEmitting { get { return isPlaying; } }
         public float time { get { return _playedAt < 0 ? 0 : Time.time - _playedAt; } }
-        public int particleCount { get { return isPlaying ? 1 : 0; } }
         public Texture particleTexture { get; set; }
         public void Play() { Play(true); }
         public void Play(bool withChildren)
@@ -479,8 +438,6 @@ namespace UnityEngine
         public void Pause() { }
         public void Clear() { }
         public void Clear(bool withChildren) { }
-        public void Emit(int count) { if (_playedAt < 0) _playedAt = Time.time; }
-        public void Simulate(float t) { }
         public bool IsAlive() { return isPlaying; }
         public bool IsAlive(bool withChildren) { return isPlaying; }
     }

@@ -17,7 +17,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) { _listeners.Add(call); }
         public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
         public void Invoke() { foreach (var l in _listeners.ToArray()) l(); }
     }
 
@@ -44,7 +43,6 @@ namespace UnityEngine.EventSystems
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; } = 1;
         public GameObject pointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
         public GameObject pointerEnter { get; set; }
@@ -77,7 +75,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get { return _current ? _current : (_current = FindObjectOfType<EventSystem>()); } set { _current = value; } }
         public GameObject currentSelectedGameObject { get; private set; }
         public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
-        public bool IsPointerOverGameObject() { return false; }
     }
 }
 
@@ -101,10 +98,6 @@ namespace UnityEngine.UI
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
         public virtual void SetVerticesDirty() { }
-        public virtual void SetAllDirty() { }
-        public virtual void SetMaterialDirty() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
-        public void CrossFadeColor(Color target, float duration, bool ignoreTimeScale, bool useAlpha) { color = target; }
     }
 
     public abstract class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
@@ -117,8 +110,6 @@ namespace UnityEngine.UI
         public Font font { get; set; }
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool resizeTextForBestFit { get; set; }
-        public bool supportRichText { get; set; } = true;
         public float preferredWidth { get { return text.Length * fontSize * 0.5f; } }
         public float preferredHeight { get { return fontSize * 1.2f; } }
     }
@@ -131,34 +122,22 @@ namespace UnityEngine.UI
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public Sprite overrideSprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; }
-        public float fillAmount { get { return _fill; } set { _fill = Mathf.Clamp01(value); } }
         float _fill = 1f;
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
-        public bool preserveAspect { get; set; }
-        public void SetNativeSize() { }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
     }
 
     public struct ColorBlock
     {
         public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
-        public Color pressedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
     }
 
     public struct SpriteState
     {
         public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
         public Sprite disabledSprite { get; set; }
     }
 
@@ -232,11 +211,9 @@ namespace UnityEngine.UI
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public int characterLimit { get; set; }
-        public ContentType contentType { get; set; }
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public bool isFocused { get; private set; }
-        public bool readOnly { get; set; }
         public string text
         {
             get { return _text; }
@@ -266,8 +243,6 @@ namespace UnityEngine.UI
         public Vector2 velocity { get; set; }
         public float verticalNormalizedPosition { get; set; }
         public float horizontalNormalizedPosition { get; set; }
-        public Vector2 normalizedPosition { get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); } set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; } }
-        public void StopMovement() { velocity = Vector2.zero; }
     }
 
     public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
@@ -276,7 +251,6 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
     }
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing { get; set; } }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -284,32 +258,21 @@ namespace UnityEngine.UI
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-        public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get; set; } = 2;
     }
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout { get; set; }
-        public float minHeight { get; set; }
         public float preferredHeight { get; set; }
         public float preferredWidth { get; set; }
-        public float flexibleHeight { get; set; }
     }
     public class ContentSizeFitter : UIBehaviour { }
     public static class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-        public float matchWidthOrHeight { get; set; }
     }
     public class GraphicRaycaster : UIBehaviour { }
 
@@ -318,22 +281,16 @@ namespace UnityEngine.UI
         public Vector3 position;
         public Color32 color;
         public Vector2 uv0;
-        public static UIVertex simpleVert = new UIVertex { color = new Color32(255, 255, 255, 255) };
     }
 
     public class VertexHelper : IDisposable
     {
         readonly List<UIVertex> _verts = new List<UIVertex>();
         readonly List<int> _indices = new List<int>();
-        public int currentVertCount { get { return _verts.Count; } }
-        public int currentIndexCount { get { return _indices.Count; } }
         public void Clear() { _verts.Clear(); _indices.Clear(); }
         public void AddVert(UIVertex v) { _verts.Add(v); }
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { _verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 }); }
         public void AddTriangle(int a, int b, int c) { _indices.Add(a); _indices.Add(b); _indices.Add(c); }
-        public void AddUIVertexQuad(UIVertex[] verts) { int i = _verts.Count; _verts.AddRange(verts); AddTriangle(i, i + 1, i + 2); AddTriangle(i + 2, i + 3, i); }
-        public void PopulateUIVertex(ref UIVertex v, int i) { v = _verts[i]; }
-        public void SetUIVertex(UIVertex v, int i) { _verts[i] = v; }
         public void AddUIVertexTriangleStream(List<UIVertex> verts) { foreach (var v in verts) { _indices.Add(_verts.Count); _verts.Add(v); } }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(_indices.Select(i => _verts[i])); }
         public void Dispose() { }
@@ -369,19 +326,14 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
@@ -403,12 +355,6 @@ namespace TMPro
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; }
         public Color32 outlineColor { get; set; }
-        public float outlineWidth { get; set; }
-        public Color32 faceColor { get; set; }
-        public bool enableAutoSizing { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public void SetText(string value) { text = value; }
-        public void ForceMeshUpdate() { }
     }
     public class TextMeshProUGUI : TMP_Text { }
     public class TextMeshPro : TMP_Text { }
