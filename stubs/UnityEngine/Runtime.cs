@@ -39,7 +39,18 @@ namespace UnityEngine
             return Path.GetFullPath(string.IsNullOrEmpty(path) ? fallback : path);
         }
         public static string persistentDataPath { get { var p = Folder("UNITY_PERSISTENT_DATA_PATH", "persistent"); Directory.CreateDirectory(p); return p; } }
-        public static string streamingAssetsPath { get { return Folder("UNITY_STREAMING_ASSETS_PATH", Path.Combine("Assets", "StreamingAssets")); } }
+        public static string streamingAssetsPath { get { return Folder("UNITY_STREAMING_ASSETS_PATH", ShippedAssets()); } }
+        /// <summary>The project's Assets/StreamingAssets: found up from the working folder, else up from the program.</summary>
+        static string ShippedAssets()
+        {
+            foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+                for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+                {
+                    var candidate = Path.Combine(d.FullName, "Assets", "StreamingAssets");
+                    if (Directory.Exists(candidate)) return candidate;
+                }
+            return Path.Combine("Assets", "StreamingAssets");
+        }
         public static string dataPath { get { return Path.GetDirectoryName(streamingAssetsPath); } }
         public static string version = "1.0.0";
         public static string identifier = "com.game.hockey";
