@@ -405,8 +405,13 @@ namespace UnityEngine
 
         static Object CloneAsset(Object original)
         {
-            var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+            Object copy;
+            if (original is Material material) copy = new Material(material);
+            else
+            {
+                copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+            }
             copy.name = original.name + "(Clone)";
             return copy;
         }
