@@ -15,11 +15,14 @@ public static partial class Scenes
         Build.Set(main, "_container", container);
         main._tutManager = Game.tutManager;
         MainPrefabs(main);
+        var storeItem = StoreItemPrefab();
 
         // The five screens, side by side under one parent: store, cards, home, social, challenges.
         var screens = Build.Obj("Screens", canvas.transform);
         var store = BuildUi.Add<StoreManager>("Store", screens.transform, false);
+        store._storeListItemPrefab = store._specialOfferStoreListItemPrefab = storeItem;
         var cards = BuildUi.Add<UICardsScreen>("Cards", screens.transform, false);
+        using (Engine.Prefabs()) Build.Set(cards, "_playerCardPrefab", BuildUi.Add<FePlayerCard>("PlayerCard", null).gameObject);
         var home = Build.Obj("Home", screens.transform);
         var social = Build.Obj("Social", screens.transform, false);
         var challenges = Build.Obj("Challenges", screens.transform, false);
@@ -103,6 +106,20 @@ public static partial class Scenes
             popup.gameObject.AddComponent<Animation>();
             foreach (var name in new[] { "Cancel", "Confirm", "Close" }) popup._buttons.Add(Build.Button(name, popup.transform, name).gameObject);
             main.popupWindowPrefab = popup.gameObject;
+        }
+    }
+
+    /// <summary>A store shelf's item: its name, prices and icons, the locker and free agent parts, tapped to buy.</summary>
+    static GameObject StoreItemPrefab()
+    {
+        using (Engine.Prefabs())
+        {
+            var item = BuildUi.Add<StoreItem>("StoreItem", null);
+            item.PlayerCard = BuildUi.Add<FreeAgent>("PlayerCard", item.transform);
+            item.gameObject.AddComponent<Animation>();
+            // A method of the item itself, so that each copy's button calls its own item.
+            Build.Button("Buy", item.transform).onClick.AddListener(item.DidSelectStoreItem);
+            return item.gameObject;
         }
     }
 
