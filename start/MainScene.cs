@@ -22,7 +22,12 @@ public static partial class Scenes
         var store = BuildUi.Add<StoreManager>("Store", screens.transform, false);
         store._storeListItemPrefab = store._specialOfferStoreListItemPrefab = storeItem;
         var cards = BuildUi.Add<UICardsScreen>("Cards", screens.transform, false);
-        using (Engine.Prefabs()) Build.Set(cards, "_playerCardPrefab", BuildUi.Add<FePlayerCard>("PlayerCard", null).gameObject);
+        using (Engine.Prefabs())
+        {
+            var card = BuildUi.Add<FePlayerCard>("PlayerCard", null);
+            card._glowEffectObj.AddComponent<Image>();
+            Build.Set(cards, "_playerCardPrefab", card.gameObject);
+        }
         var home = Build.Obj("Home", screens.transform);
         var social = Build.Obj("Social", screens.transform, false);
         var challenges = Build.Obj("Challenges", screens.transform, false);
