@@ -15,6 +15,7 @@ public static partial class Scenes
     {
         var game = Build.Add<Game>("Game");
         Build.Set(game, "_gameCenterManager", Build.Obj("GameCenterManager", game.transform));
+        Build.Obj("LocalizationUtil", game.transform).AddComponent<LocalizationUtil>();
         Build.Managers(game);
         game._gcManager.gameObject.AddComponent<GCIdentityDelegate>();
         game._feAudioManager.gameObject.AddComponent<AudioSource>();
