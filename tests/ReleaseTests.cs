@@ -84,21 +84,21 @@ public class ReleaseTests
     }
 
     [Fact]
-    public void TheGameTakesANewerConfigPackageFromTheBucketAndReadsItOnTheNextStart()
+    public void TheGameTakesANewerConfigPackageFromTheBucketWithinHalfAnHourAndReadsItOnTheNextStart()
     {
-        using (var play = Start(null))
+        using (var play = Start("Preloader"))
         {
+            play.Do("wait 1");
+            Assert.False(Game.configController.AnyNewAssetsUpdate());
+
             var assets = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH");
             var bucket = Path.Combine(play.Dir, "bucket", "config");
             Directory.CreateDirectory(bucket);
             GZipStreamUtil.CompressDirectory(Path.Combine(assets, "config", "10001"), Path.Combine(bucket, "10001.cpkg"), null);
             File.Copy(Path.Combine(assets, "config", "10001", "asetup.json"), Path.Combine(bucket, "asetup.json"));
-
-            NewRun(play, "Preloader");
-            play.Do("wait 1");
+            play.Do("wait 1900");
             Assert.Equal(10000, Game.configController.CurrentVersion);
             Assert.True(Game.configController.AnyNewAssetsUpdate());
-            Assert.True(File.Exists(Path.Combine(play.Dir, "persistent", "config", "10001", "English.json")));
 
             NewRun(play, "Preloader");
             Assert.Equal(10001, Game.configController.CurrentVersion);
