@@ -53,7 +53,7 @@ public class VFXObjectPooler : MonoBehaviour {
 
         ParticleColorChanger particle = pool.Find(p => !p.gameObject.activeSelf);
         if (particle == null) {
-            particle = CreateParticle(key);
+            particle = CreateParticle(key, pool);
             pool.Add(particle);
         }
         _handOuts.TryGetValue(particle, out int handOut);
@@ -66,13 +66,15 @@ public class VFXObjectPooler : MonoBehaviour {
     /// A key with no prefab still gets an (empty) effect, with the Canvas the callers sort it by,
     /// so a missing effect never stops the game.
     /// </summary>
-    protected ParticleColorChanger CreateParticle(BoardVFX key) {
+    protected ParticleColorChanger CreateParticle(BoardVFX key, List<ParticleColorChanger> pool) {
         VFXPrefab entry = _prefabs.Find(p => p.key == key && p.prefab != null);
         GameObject obj;
         if (entry != null) {
             obj = Instantiate(entry.prefab, transform);
         } else {
-            Debug.LogWarning("VFXObjectPooler: no prefab for " + key);
+            if (pool.Count == 0) {
+                Debug.LogWarning("VFXObjectPooler: no prefab for " + key);
+            }
             obj = new GameObject("VFX_" + key);
             obj.transform.SetParent(transform);
             obj.AddComponent<Canvas>();
