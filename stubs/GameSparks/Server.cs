@@ -35,6 +35,8 @@ namespace GameSparks
         static readonly JsonSerializerOptions Pretty = new JsonSerializerOptions(GSJson.Options) { WriteIndented = true };
 
         internal static bool Available;
+        /// <summary>For a test's own call only: device sign-in answers this error while it is set.</summary>
+        public static string RefuseDeviceSignIn;
         internal static string UserId;
         static string _session;
 
@@ -42,6 +44,7 @@ namespace GameSparks
         public static void ResetState()
         {
             Available = false;
+            RefuseDeviceSignIn = null;
             SignOut();
             GS.ClearListeners();
             ScriptMessage.ClearListeners();
@@ -129,6 +132,7 @@ namespace GameSparks
         {
             var deviceId = Str(r, "deviceId");
             if (string.IsNullOrEmpty(deviceId)) return Error("deviceId", "REQUIRED");
+            if (RefuseDeviceSignIn != null) return Error("DETAILS", RefuseDeviceSignIn);
             var players = Obj(s, "players");
             var id = players.FirstOrDefault(p => Str(p.Value, "deviceId") == deviceId).Key;
             var isNew = id == null;

@@ -107,7 +107,7 @@ namespace UnityEngine
         internal static void ActiveChanged(GameObject go, bool active)
         {
             if (_defer > 0 && active) { foreach (var g in GameObject.Descendants(go, false)) if (!_pendingActivation.Contains(g)) _pendingActivation.Add(g); return; }
-            foreach (var g in GameObject.Descendants(go, false).ToList())
+            foreach (var g in Reached(go).ToList())
             {
                 foreach (var c in g._components.ToArray())
                 {
@@ -120,6 +120,14 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        /// <summary>The object and the descendants whose own flags are on: those whose state follows it.</summary>
+        static IEnumerable<GameObject> Reached(GameObject go)
+        {
+            yield return go;
+            foreach (var child in go.transform._children.ToArray())
+                if (child.gameObject._activeSelf) foreach (var g in Reached(child.gameObject)) yield return g;
         }
 
         internal static void QueueDestroy(Object obj) { if (!_destroyQueue.Contains(obj)) _destroyQueue.Add(obj); }
@@ -314,7 +322,7 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene and pending call: a fresh engine, as a new process has.</summary>
         public static void Reset()
         {
-            foreach (var go in _objects.ToList()) go._destroyed = true;
+            foreach (var go in _objects.ToList()) { go._destroyed = true; foreach (var c in go._components) c._destroyed = true; }
             _objects.Clear(); _startQueue.Clear(); _destroyQueue.Clear(); _delayed.Clear(); _invokes.Clear();
             _endOfFrame.Clear(); _pendingActivation.Clear(); _scenes.Clear(); Exceptions.Clear();
             _defer = 0; _sceneToLoad = null; CurrentSceneName = ""; PrefabScope = false;

@@ -8,7 +8,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public sealed class Play : IDisposable
+public sealed class GameRun : IDisposable
 {
     public static readonly string Root = FindRoot();
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
@@ -20,7 +20,7 @@ public sealed class Play : IDisposable
         return d?.FullName ?? Directory.GetCurrentDirectory();
     }
 
-    public Play(string scene = null, string persistent = "persistent")
+    public GameRun(string scene = null, string persistent = "persistent")
     {
         Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", Path.Combine(Root, "Assets", "StreamingAssets"));
         Environment.SetEnvironmentVariable("GAMESPARKS_SERVER_PATH", Path.Combine(Dir, "server"));
@@ -33,6 +33,9 @@ public sealed class Play : IDisposable
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Dir, persistent));
         Engine.Reset();
+        GameSparks.GSServer.Folder = Path.Combine(Dir, "server");
+        GameSparks.GSServer.ResetState();
+        PlayerPrefs.Reload();
         Debug.Output = TextWriter.Null;
         TextScreen.QuitRequested = false;
         Scenes.RegisterAll();
