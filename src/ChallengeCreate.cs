@@ -262,6 +262,11 @@ public class ChallengeCreate : MonoBehaviour
                 ChallengeDifficulty = difficulty,
                 RewardParameters = rewardParameters,
             };
+            // The bonus rewards are kept: they are edited from the detail, not in this form.
+            if (_challenge.GameMode != null)
+            {
+                gameMode.Rewards = _challenge.GameMode.Rewards;
+            }
             _challenge.GameMode = gameMode;
             
             if (_delegate != null)
@@ -276,6 +281,7 @@ public class ChallengeCreate : MonoBehaviour
         IdText.text = _challenge.Id;
         RegionInputField.text = _challenge.Region;
         DisplayNameInputField.text = _challenge.DisplayName;
+        DescriptionLocInputField.text = _challenge.Description;
         
         // A timestamp of zero or less counts as unset, and the date fields keep whatever text they
         // already had.
@@ -285,8 +291,8 @@ public class ChallengeCreate : MonoBehaviour
             StartYearInputField.text = startDate.Year.ToString();
             StartMonthInputField.text = startDate.Month.ToString();
             StartDayInputField.text = startDate.Day.ToString();
-            // Minutes are not filled back in, so they must be re-entered before submitting.
             StartHourInputField.text = startDate.Hour.ToString();
+            StartMinInputField.text = startDate.Minute.ToString();
         }
 
         if (_challenge.EndDate > 0)
@@ -296,6 +302,7 @@ public class ChallengeCreate : MonoBehaviour
             EndMonthInputField.text = endDate.Month.ToString();
             EndDayInputField.text = endDate.Day.ToString();
             EndHourInputField.text = endDate.Hour.ToString();
+            EndMinInputField.text = endDate.Minute.ToString();
         }
         
         // A challenge without a game mode leaves the rule fields unchanged.
