@@ -8,5 +8,6 @@ public static partial class Scenes
         Engine.RegisterScene("Preloader", BuildPreloader);
         Engine.RegisterScene("EmptyScene", () => { });
         Engine.RegisterScene("Main", BuildMain);
+        Engine.RegisterScene("ChallengeAdmin", BuildChallengeAdmin);
     }
 }

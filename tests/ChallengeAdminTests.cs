@@ -17,18 +17,16 @@ public class ChallengeAdminTests
     static readonly long Now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
     /// <summary>The admin tool started on a fresh server.</summary>
-    static Play Admin()
+    static GameRun Admin()
     {
-        var play = new Play();
+        var play = new GameRun();
         Rerun(play);
         return play;
     }
 
     /// <summary>A new run of the tool on the same server: the process has no sign-in yet.</summary>
-    static void Rerun(Play play)
+    static void Rerun(GameRun play)
     {
-        GSServer.Folder = Path.Combine(play.Dir, "server");
-        GSServer.ResetState();
         play.Restart("ChallengeAdmin");
     }
 
