@@ -14,11 +14,11 @@ public class ReleaseTests
 
     /// <summary>A scene on its own copy of the streaming assets (the tools write beside them), with a config
     /// folder 10001: the shipped one with its own setup file and one localisation string changed.</summary>
-    static Play Start(string scene)
+    static GameRun Start(string scene)
     {
-        var play = new Play();
+        var play = new GameRun();
         var assets = Path.Combine(play.Dir, "Assets", "StreamingAssets");
-        Copy(Path.Combine(Play.Root, "Assets", "StreamingAssets", "config"), Path.Combine(assets, "config"));
+        Copy(Path.Combine(GameRun.Root, "Assets", "StreamingAssets", "config"), Path.Combine(assets, "config"));
         var shipped = ConfigController.ReadSetupInfo(Path.Combine(assets, "config", "asetup.json"));
         var next = Path.Combine(assets, "config", "10001");
         Copy(Path.Combine(assets, "config", shipped.cfg.ToString()), next);
@@ -29,19 +29,8 @@ public class ReleaseTests
         english["items"].AsArray().First(i => (string)i["key"] == "ABILITY_ATTACK")["value"] = NewString;
         File.WriteAllText(Path.Combine(next, "English.json"), english.ToJsonString());
         Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", assets);
-        NewRun(play, scene);
-        return play;
-    }
-
-    /// <summary>A new run of the program. The last run's scripts are destroyed through the engine first, so the
-    /// scripts' static instances (Game, LocalizationUtil) do not outlive it: Engine.Reset marks only the objects,
-    /// not their components, destroyed.</summary>
-    static void NewRun(Play play, string scene)
-    {
-        foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null)) UnityEngine.Object.DestroyImmediate(t.gameObject);
-        UnityEngine.Object.DestroyImmediate(Game.instance);
-        UnityEngine.Object.DestroyImmediate(LocalizationUtil.instance);
         play.Restart(scene);
+        return play;
     }
 
     static void Copy(string from, string to)
@@ -55,7 +44,7 @@ public class ReleaseTests
     }
 
     /// <summary>The IMGUI entry of that kind after the line holding the text, as `show` lists them.</summary>
-    static string Gui(Play play, string after, string kind)
+    static string Gui(GameRun play, string after, string kind)
     {
         var lines = play.Show().Split('\n').SkipWhile(l => !l.Contains(after)).Skip(1);
         return lines.First(l => l.Contains(kind)).Split(' ')[0];
@@ -100,7 +89,7 @@ public class ReleaseTests
             Assert.Equal(10000, Game.configController.CurrentVersion);
             Assert.True(Game.configController.AnyNewAssetsUpdate());
 
-            NewRun(play, "Preloader");
+            play.Restart("Preloader");
             Assert.Equal(10001, Game.configController.CurrentVersion);
             Assert.Equal(NewString, LocalizationUtil.GetString("ABILITY_ATTACK"));
         }
@@ -109,9 +98,9 @@ public class ReleaseTests
     [Fact]
     public void APackageUnpacksToTheSameFiles()
     {
-        using (var play = new Play())
+        using (var play = new GameRun())
         {
-            var source = Path.Combine(Play.Root, "Assets", "StreamingAssets", "config");
+            var source = Path.Combine(GameRun.Root, "Assets", "StreamingAssets", "config");
             var package = Path.Combine(play.Dir, "config.cpkg");
             Directory.CreateDirectory(play.Dir);
             GZipStreamUtil.CompressDirectory(source, package, null);
@@ -141,7 +130,7 @@ public class ReleaseTests
                 setup.msw = minimum;
                 setup.csw = minimum;
                 ConfigController.WriteSetupInfo(setup, setupFile);
-                NewRun(play, "Preloader");
+                play.Restart("Preloader");
                 Assert.Equal(expired, Game.configController.CurAppHasExpired());
                 Assert.Equal(expired, Game.configController.AnyNewAppUpdate());
             }
@@ -159,7 +148,7 @@ public class ReleaseTests
             var first = Schedule(exported);
             Assert.Equal(7, Directory.GetFiles(Path.Combine(play.Dir, "persistent", "MapScheduleTables")).Length);
 
-            NewRun(play, "MapGenerator");
+            play.Restart("MapGenerator");
             play.Do("tap ImportTables", "tap ExportMap");
             Assert.Equal(first, Schedule(exported));
             Assert.Contains("\"_games\"", first);
