@@ -9,5 +9,9 @@ public static partial class Scenes
         Engine.RegisterScene("EmptyScene", () => { });
         Engine.RegisterScene("Main", BuildMain);
         Engine.RegisterScene("ChallengeAdmin", BuildChallengeAdmin);
+        Engine.RegisterScene("ReleaseManager", BuildReleaseManager);
+        Engine.RegisterScene("MapGenerator", BuildMapGenerator);
+        Engine.RegisterScene("PortraitBuilder", BuildPortraitBuilder);
+        Engine.RegisterScene("EffectPreview", BuildEffectPreview);
     }
 }
