@@ -1,9 +1,8 @@
 // The match-3 board played through its own code: a game hub from the Preloader, then the board part of the Board
-// scene with no metagame, gem layouts set with ReplaceGem, and swaps made through Match3Gem's drag handlers.
+// scene with no metagame, gem layouts set with ReplaceGem, and swaps made by the player's typed drag.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class BoardTests
@@ -21,7 +20,7 @@ public class BoardTests
             Layout(board, (x, y) => x == 1 && y == 0 || x == 2 && y == 0 ? 6 : Plain(x, y));
             var seen = Watch(board, out var added);
             var dropped = board.boardData[3][2];
-            Drag(board, 3, 1, 0, -1);
+            Drag(play, board, 3, 1, 0, -1);
             for (int frame = 0; frame < 100 && added.Count == 0; frame++) Engine.Run(0.02f);
 
             // The first drop and refill, before any cascade the new gems may make.
@@ -41,7 +40,7 @@ public class BoardTests
             Layout(board, Plain);
             var seen = Watch(board, out var added);
             Match3Gem a = board.boardData[3][3], b = board.boardData[4][3];
-            Drag(board, 3, 3, 1, 0);
+            Drag(play, board, 3, 3, 1, 0);
             play.Do("wait 5");
 
             Assert.Same(a, board.boardData[3][3]);
@@ -61,7 +60,7 @@ public class BoardTests
             Layout(board, (x, y) => x == 1 && y == 0 || x == 2 && y == 0 ? 6 : Plain(x, y));
             board.ReplaceGem(1, 0, Heart, eGemBonusType.Stripe_V);
             var seen = Watch(board, out _);
-            Drag(board, 3, 1, 0, -1);
+            Drag(play, board, 3, 1, 0, -1);
             play.Do("wait 5");
 
             var column = Enumerable.Range(0, board._height).Select(y => "1," + y);
@@ -122,14 +121,13 @@ public class BoardTests
         return seen;
     }
 
-    /// <summary>The player's drag of the gem at (x, y) onto its neighbour, through Match3Gem's drag handlers.</summary>
-    static void Drag(Match3Board board, int x, int y, int dx, int dy)
+    /// <summary>The player's typed drag of the gem at (x, y) onto its neighbour.</summary>
+    static void Drag(GameRun play, Match3Board board, int x, int y, int dx, int dy)
     {
-        Match3Gem gem = board.boardData[x][y], over = board.boardData[x + dx][y + dy];
-        var data = new PointerEventData(EventSystem.current) { pointerCurrentRaycast = new RaycastResult { gameObject = over.gameObject } };
-        gem.OnBeginDrag(data);
-        gem.OnDrag(data);
-        gem.OnEndDrag(data);
+        var gem = board.boardData[x][y];
+        var step = board.GetPositionFromBoardPos(new Vector2(x + dx, y + dy)) - board.GetPositionFromBoardPos(new Vector2(x, y));
+        var scale = gem.transform.lossyScale;
+        play.Do("drag " + TextScreen.PathOf(gem.gameObject) + " " + step.x * scale.x + " " + step.y * scale.y);
     }
 
     static void AssertSettled(Match3Board board)

@@ -206,6 +206,7 @@ namespace UnityEngine
                 if (go == null) continue;
                 data.delta = new Vector2(dx / steps, dy / steps);
                 data.position = pos;
+                data.pointerCurrentRaycast = new RaycastResult { gameObject = Under(pos, go) };
                 foreach (var h in go.GetComponents<IDragHandler>()) h.OnDrag(data);
             }
             Input.QueueMouse(0, false, start + new Vector3(dx, dy));
@@ -214,6 +215,19 @@ namespace UnityEngine
                 foreach (var h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
                 foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
             }
+        }
+
+        /// <summary>The other active object that takes pointer events and whose rectangle holds the point.</summary>
+        static GameObject Under(Vector3 point, GameObject dragged)
+        {
+            foreach (var h in Object.FindObjectsOfType<MonoBehaviour>())
+            {
+                if (!(h is IEventSystemHandler) || h.gameObject == dragged || !(h.transform is RectTransform rt)) continue;
+                var local = rt.InverseTransformPoint(point);
+                var r = rt.rect;
+                if (local.x >= r.xMin && local.x <= r.xMax && local.y >= r.yMin && local.y <= r.yMax) return h.gameObject;
+            }
+            return null;
         }
 
         /// <summary>Runs one typed command; returns false on `quit`.</summary>
