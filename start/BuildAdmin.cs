@@ -12,12 +12,10 @@ public static class BuildAdmin
         return f;
     }
 
-    /// <summary>A button whose click calls the method, as the inspector's On Click list would; the call follows an Instantiate.</summary>
+    /// <summary>A button labelled with its name unless told otherwise.</summary>
     public static Button Button(string name, Transform parent, UnityAction onClick, string label = null)
     {
-        var b = Build.Button(name, parent, label ?? name);
-        b.onClick.AddListener(onClick);
-        return b;
+        return Build.Button(name, parent, label ?? name, onClick);
     }
 
     /// <summary>A panel under the canvas holding one script, hidden until the script shows it.</summary>

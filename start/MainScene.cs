@@ -123,7 +123,7 @@ public static partial class Scenes
             item.PlayerCard = BuildUi.Add<FreeAgent>("PlayerCard", item.transform);
             item.gameObject.AddComponent<Animation>();
             // A method of the item itself, so that each copy's button calls its own item.
-            Build.Button("Buy", item.transform).onClick.AddListener(item.DidSelectStoreItem);
+            Build.Button("Buy", item.transform, null, item.DidSelectStoreItem);
             return item.gameObject;
         }
     }
