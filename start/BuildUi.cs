@@ -46,13 +46,7 @@ public static class BuildUi
     /// <summary>A blank asset of the given kind, standing in for art that is not shipped.</summary>
     public static UnityEngine.Object Asset(Type type, string name)
     {
-        UnityEngine.Object asset;
-        if (type == typeof(Material)) asset = new Material((Shader)null);
-        else if (type == typeof(Texture) || type == typeof(Texture2D)) asset = new Texture2D(1, 1);
-        else if (type.GetConstructor(Type.EmptyTypes) != null) asset = (UnityEngine.Object)Activator.CreateInstance(type);
-        else return null;
-        asset.name = name;
-        return asset;
+        return Resources.Load(name, type);
     }
 
     /// <summary>"_userName" and "userName" both become "UserName", the object's name in the hierarchy.</summary>
