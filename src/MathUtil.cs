@@ -36,20 +36,11 @@ public static class MathUtil
     /// </summary>
     public static Vector3 RotatedVector(Vector3 v, float degrees, Vector3 axis)
     {
-        // Rodrigues' rotation: v cos + (k x v) sin + k (k . v)(1 - cos), k the unit axis.
-        float length = (float)Math.Sqrt(axis.x * axis.x + axis.y * axis.y + axis.z * axis.z);
-        if (length == 0f)
+        if (axis.sqrMagnitude == 0f)
         {
             return v;
         }
-        float kx = axis.x / length, ky = axis.y / length, kz = axis.z / length;
-        double radians = degrees * Math.PI / 180.0;
-        float cos = (float)Math.Cos(radians), sin = (float)Math.Sin(radians);
-        float dot = (kx * v.x + ky * v.y + kz * v.z) * (1f - cos);
-        return new Vector3(
-            v.x * cos + (ky * v.z - kz * v.y) * sin + kx * dot,
-            v.y * cos + (kz * v.x - kx * v.z) * sin + ky * dot,
-            v.z * cos + (kx * v.y - ky * v.x) * sin + kz * dot);
+        return Quaternion.AngleAxis(degrees, axis) * v;
     }
 
     public static float MagnitudeSq_XZ(Vector3 v)
