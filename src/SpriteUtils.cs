@@ -463,7 +463,7 @@ public class SpriteUtils
 			case eGemType.PuckHandling:
 
 				// This flag switches PuckHandling and Passing between two sprite sets.
-				if (Hockey.game._useNewCpuBlockerGems)
+				if (Hockey.game == null || Hockey.game._useNewCpuBlockerGems)
                 {
 					returnData = GetGem(Match3Gem.GetSpriteName(eGemType.PuckHandling, eGemBonusType.CPU_RandomBomb));
 				}
@@ -478,7 +478,7 @@ public class SpriteUtils
 				break;
 			case eGemType.Passing:
 
-				if (Hockey.game._useNewCpuBlockerGems)
+				if (Hockey.game == null || Hockey.game._useNewCpuBlockerGems)
                 {
 					returnData = GetGem(Match3Gem.GetSpriteName(eGemType.CPU_Double, eGemBonusType.None));
 				}

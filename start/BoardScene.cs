@@ -47,6 +47,7 @@ public static partial class Scenes
             soundPool._sounds.Add((AudioClip)BuildUi.Asset(typeof(AudioClip), sfx.ToString()));
             sound.sfxList.Add(soundPool);
         }
+        sound._ditties.Add((AudioClip)BuildUi.Asset(typeof(AudioClip), "Ditty"));
         Build.Wire(board.gameObject);
         return board;
     }

@@ -85,6 +85,7 @@ public static partial class Scenes
         // The popups, hidden until called.
         main._feLineup = BuildUi.Add<FeLineup>("Lineup", canvas.transform, false);
         Build.Set(main._feLineup, "_eventsController", BuildUi.Add<EventInfoController>("EventInfo", main._feLineup.transform));
+        LineupParts(main._feLineup);
         main._chestOpenScreen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas.transform, false);
         Build.Set(main._chestOpenScreen, "_gacha", BuildUi.Add<GachaLocker>("Gacha", main._chestOpenScreen.transform));
         main._openWithGemsPopup = BuildUi.Add<UIOpenWithGems>("OpenWithGems", canvas.transform, false);

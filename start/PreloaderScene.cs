@@ -19,6 +19,7 @@ public static partial class Scenes
         Build.Managers(game);
         game._gcManager.gameObject.AddComponent<GCIdentityDelegate>();
         game._feAudioManager.gameObject.AddComponent<AudioSource>();
+        Palette(game._colorSettings);
         game._loader._loadBar = Build.Add<Slider>("LoadBar", game._loader.transform);
         game._loader.gameObject.SetActive(false);
 

@@ -8,6 +8,7 @@ public static partial class Scenes
         Engine.RegisterScene("Preloader", BuildPreloader);
         Engine.RegisterScene("EmptyScene", () => { });
         Engine.RegisterScene("Main", BuildMain);
+        Engine.RegisterScene("Board", BuildBoard);
         Engine.RegisterScene("ChallengeAdmin", BuildChallengeAdmin);
         Engine.RegisterScene("ReleaseManager", BuildReleaseManager);
         Engine.RegisterScene("MapGenerator", BuildMapGenerator);

@@ -1,0 +1,165 @@
+// The Board scene: the match. Hockey with its rink (battle zones, the puck, the CPU players' models), the user's
+// and the CPU's cards, the health and puck meters, the scoreboard, rink meter, goal lights, effect pop-ups, the three
+// minigames and the game over screen, on top of the board part (Scenes.BuildBoardPart), whose metagame is Hockey.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    // The CPU's skaters by zone (two zones: the neutral zone and the attacking zone, mirrored for the user's end).
+    static readonly PlayerInfo.ePosType[] Forwards = { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW };
+    static readonly PlayerInfo.ePosType[] Defense = { PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD };
+
+    static void BuildBoard()
+    {
+        var canvas = Build.Add<Canvas>("Board").transform;
+        var hockey = BuildUi.Add<Hockey>("Hockey", canvas, false, "_scoreboard", "_rinkMeter", "_gameOverScreen");
+        hockey._objectivesController = Build.Add<ObjectivesController>("Objectives", canvas);
+        hockey._uiMessage = BuildUi.Add<UIMessage>("Message", canvas);
+        hockey._effectPopup = BuildUi.Add<EffectPopUp>("EffectPopup", canvas);
+        hockey._effectPopupFullScreen = BuildUi.Add<EffectPopUp>("EffectPopupFullScreen", canvas);
+        hockey._goalLights = BuildUi.Add<GoalLights>("GoalLights", canvas);
+        hockey._stadiumColorSetter = BuildUi.Add<StadiumColorsSetter>("Stadium", canvas);
+        hockey._battleZones.Add(Zone(Hockey.CENTER, Forwards));
+        hockey._battleZones.Add(Zone(Hockey.BLUE_LINE, Defense));
+
+        // The cards: the CPU's five skaters (tapped to target), the user's five (tapped for their power-up),
+        // the team's health and the puck meter.
+        var cpuCards = (RectTransform)hockey._cpuCardParent;
+        foreach (var pos in new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW, PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD })
+        {
+            var card = Card("Cpu" + pos, cpuCards, pos, false, hockey._cpuModelsParent);
+            var tap = card.gameObject.AddComponent<Button>();
+            tap.targetGraphic = card.gameObject.AddComponent<Image>();
+            tap.onClick.AddListener(card.OnTapped);
+            hockey._cpuPlayerCards.Add(card);
+        }
+        var userCards = Build.Obj("UserCards", canvas).transform;
+        foreach (var pos in new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW, PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD })
+            hockey._userPlayerCards.Add(PowerupCard("User" + pos, userCards, pos));
+        hockey._userHealthCard = Card("Health", canvas, PlayerInfo.ePosType.G, true, null);
+        hockey._puckCooldownCard = PowerupCard("PuckMeter", canvas, PlayerInfo.ePosType.C);
+        hockey._puckCooldownCard._playerInfo._gemType = eGemType.Puck;
+
+        hockey._scoreboard = BuildUi.Add<Scoreboard>("Scoreboard", canvas);
+        Build.Set(hockey._scoreboard, "_objectivesController", hockey._objectivesController);
+        for (int i = 0; i < 5; i++)
+        {
+            hockey._scoreboard.playerScoresText[i] = Build.Label("Home" + i, hockey._scoreboard.transform);
+            hockey._scoreboard.opponentScorestext[i] = Build.Label("Away" + i, hockey._scoreboard.transform);
+        }
+        var objectives = new List<ObjectiveFeedback>();
+        for (int i = 0; i < 3; i++) objectives.Add(BuildUi.Add<ObjectiveFeedback>("Objective", hockey._objectivesController.transform));
+        Build.Set(hockey._objectivesController, "Objectives", objectives);
+        hockey._rinkMeter = BuildUi.Add<RinkMeter>("RinkMeter", canvas);
+        hockey._gameOverScreen = GameOver(canvas);
+        hockey._goalieModelCustomizers_Cpu = new List<PlayerModelCustomizer> { Model("CpuGoalie", hockey._metaGameActors.transform).GetComponent<PlayerModelCustomizer>() };
+        hockey._goalieModelCustomizer_User = Model("UserGoalie", hockey._metaGameActors.transform).GetComponent<PlayerModelCustomizer>();
+        hockey._crowdAmbienceAudio.Add((AudioClip)BuildUi.Asset(typeof(AudioClip), "CrowdAmbience"));
+        hockey._rinkViewCam.targetTexture = new RenderTexture(512, 512, 16, RenderTextureFormat.ARGB32);
+        BoardMinigames(hockey, canvas);
+        BoardTutorial(hockey, canvas);
+
+        var board = BuildBoardPart(canvas);
+        board._metagame = hockey;
+        Build.Wire(hockey.gameObject);
+        hockey.gameObject.SetActive(true);
+    }
+
+    /// <summary>Where the tutorial's manager (TutorialManager, with its Tutorial Master data) goes in the Board
+    /// scene; the tutorial's own builder fills it. Left empty here.</summary>
+    static void BoardTutorial(Hockey hockey, Transform canvas)
+    {
+    }
+
+    static BattleZone Zone(float z, PlayerInfo.ePosType[] players)
+    {
+        var zone = new BattleZone { zPos = z };
+        for (int i = 0; i < players.Length; i++)
+            zone._players.Add(new BattlePlayerInfo { _pos = players[i], _localPos = new Vector3(2f * i - players.Length + 1, 0f, 0f) });
+        return zone;
+    }
+
+    /// <summary>A card in the match: its texts, bars, icons and blocked marks; a CPU card has a player model.</summary>
+    static PlayerCard Card(string name, Transform parent, PlayerInfo.ePosType pos, bool human, Transform models)
+    {
+        var card = Build.Add<PlayerCard>(name, parent, false);
+        card._isHuman = human;
+        card._playerInfo = new PlayerInfo { _posType = pos, currentPosType = pos };
+        card._damageSfx = new List<AudioClip>();
+        if (models != null) card._modelObj = Model(name + "Model", models);
+        BuildUi.Fill(card, "_animator", "_damageFx");
+        foreach (var slider in new[] { card._healthSlider, card._healthAnimatedSlider, card._powerupCoolDownSlider })
+            slider.fillRect = Build.Add<Image>("Fill", slider.transform).rectTransform;
+        card.gameObject.SetActive(true);
+        return card;
+    }
+
+    static PlayerCard PowerupCard(string name, Transform parent, PlayerInfo.ePosType pos)
+    {
+        var card = Card(name, parent, pos, true, null);
+        Build.Button("Powerup", card.transform, null, card.OnPowerupTapped);
+        return card;
+    }
+
+    /// <summary>A player's 3D model: the heads, hair and beards the customiser picks from, and its animator.</summary>
+    static GameObject Model(string name, Transform parent)
+    {
+        var model = Build.Add<PlayerModelCustomizer>(name, parent);
+        foreach (var (list, part, count) in new[] { (model._heads, "Head", 3), (model._hairs, "Hair", 4), (model._beards, "Beard", 3) })
+            for (int i = 1; i <= count; i++) list.Add(Build.Add<SkinnedMeshRenderer>(part + i, model.transform).gameObject);
+        model.gameObject.AddComponent<Animator>();
+        return model.gameObject;
+    }
+
+    static GameOverScreen GameOver(Transform canvas)
+    {
+        var screen = BuildUi.Add<GameOverScreen>("GameOver", canvas, false, "_chestOpenScreen");
+        return screen;
+    }
+
+    static void BoardMinigames(Hockey hockey, Transform canvas)
+    {
+        hockey._shootingGame = BuildUi.Add<ShootingGame>("ShootingGame", canvas, false);
+        hockey._goalieGame = BuildUi.Add<GoalieGame>("GoalieGame", canvas, false);
+        hockey._passingGame = BuildUi.Add<PassingGame>("PassingGame", canvas, false);
+        foreach (Minigame game in new Minigame[] { hockey._shootingGame, hockey._goalieGame, hockey._passingGame })
+        {
+            game._puck = BuildUi.Add<ShootingPuck>("Puck", game.transform);
+        }
+    }
+}
+
+public static partial class Scenes
+{
+    /// <summary>The pre-game lineup's parts in the Main scene: the two lineups with their card prefab, the next
+    /// game's info, and the Play button that starts the match.</summary>
+    public static void LineupParts(FeLineup lineup)
+    {
+        using (Engine.Prefabs())
+        {
+            var card = BuildUi.Add<FePlayerCard>("MatchUpCard", null);
+            card._glowEffectObj.AddComponent<Image>();
+            card._specPower.AddComponent<Image>();
+            Build.Set(lineup, "_matchUpCardPrefab", card.gameObject);
+        }
+        lineup._uiGameInfo = BuildUi.Add<UIGameInfo>("GameInfo", lineup.transform, true, "_logo", "_oppLogo", "_userPanel", "_oppPanel", "_userLine", "_oppLine");
+        Build.Button("Play", lineup.transform, "PLAY", lineup.OnPlayPressed);
+    }
+}
+
+public static partial class Scenes
+{
+    /// <summary>The colour settings' palette, set in the Game hub's inspector and not shipped: a few skin, hair, eye
+    /// and jersey colours and the user's team colours (indices into the jersey colours), the plainest that works.</summary>
+    public static void Palette(PlayerModelColorSettings colors)
+    {
+        colors._skinTones = new List<Color> { new Color(1f, 0.87f, 0.77f), new Color(0.87f, 0.69f, 0.55f), new Color(0.55f, 0.38f, 0.26f) };
+        colors._hairColors = new List<Color> { Color.black, new Color(0.4f, 0.26f, 0.13f), new Color(0.9f, 0.8f, 0.5f), new Color(0.6f, 0.2f, 0.1f) };
+        colors._eyeColors = new List<Color> { new Color(0.3f, 0.2f, 0.1f), Color.blue, new Color(0f, 1f, 0f) };
+        colors._jerseyColors = new List<Color> { Color.white, Color.red, Color.blue, new Color(0f, 1f, 0f), Color.black };
+        for (int i = 0; i < colors._jerseyColors.Count; i++)
+            colors._userColorInfo.Add(new TeamColorInfo { _idTeam = i, _jerseyPrimary = i, _logoPrimary = i, _logo3 = i });
+    }
+}
