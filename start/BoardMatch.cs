@@ -17,8 +17,8 @@ public static partial class Scenes
         var hockey = BuildUi.Add<Hockey>("Hockey", canvas, false, "_scoreboard", "_rinkMeter", "_gameOverScreen");
         hockey._objectivesController = Build.Add<ObjectivesController>("Objectives", canvas);
         hockey._uiMessage = BuildUi.Add<UIMessage>("Message", canvas);
-        hockey._effectPopup = BuildUi.Add<EffectPopUp>("EffectPopup", canvas);
-        hockey._effectPopupFullScreen = BuildUi.Add<EffectPopUp>("EffectPopupFullScreen", canvas);
+        hockey._effectPopup = Popup("EffectPopup", canvas);
+        hockey._effectPopupFullScreen = Popup("EffectPopupFullScreen", canvas);
         hockey._goalLights = BuildUi.Add<GoalLights>("GoalLights", canvas);
         hockey._stadiumColorSetter = BuildUi.Add<StadiumColorsSetter>("Stadium", canvas);
         hockey._battleZones.Add(Zone(Hockey.CENTER, Forwards));
@@ -73,6 +73,14 @@ public static partial class Scenes
     {
     }
 
+    /// <summary>An effect pop-up: its text, in a (blank) font whose material takes the glow colour, and its animator.</summary>
+    static EffectPopUp Popup(string name, Transform canvas)
+    {
+        var popup = BuildUi.Add<EffectPopUp>(name, canvas);
+        popup.GetComponentInChildren<TMPro.TextMeshProUGUI>().font = (TMPro.TMP_FontAsset)BuildUi.Asset(typeof(TMPro.TMP_FontAsset), "PopupFont");
+        return popup;
+    }
+
     static BattleZone Zone(float z, PlayerInfo.ePosType[] players)
     {
         var zone = new BattleZone { zPos = z };
@@ -119,16 +127,6 @@ public static partial class Scenes
         return screen;
     }
 
-    static void BoardMinigames(Hockey hockey, Transform canvas)
-    {
-        hockey._shootingGame = BuildUi.Add<ShootingGame>("ShootingGame", canvas, false);
-        hockey._goalieGame = BuildUi.Add<GoalieGame>("GoalieGame", canvas, false);
-        hockey._passingGame = BuildUi.Add<PassingGame>("PassingGame", canvas, false);
-        foreach (Minigame game in new Minigame[] { hockey._shootingGame, hockey._goalieGame, hockey._passingGame })
-        {
-            game._puck = BuildUi.Add<ShootingPuck>("Puck", game.transform);
-        }
-    }
 }
 
 public static partial class Scenes

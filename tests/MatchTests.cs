@@ -22,6 +22,26 @@ public class MatchTests
         }
     }
 
+    [Fact]
+    public void Scratch()
+    {
+        using (var play = StartMatch())
+        {
+            var shoot = Hockey.game._shootingGame;
+            foreach (var dx in new[] { 0, 0, 60, 60, 120, 120, 200, 200, 300, -120, -60 })
+            {
+                Hockey.game.PlayShootingGame(Hockey.game._userPlayerCards[0]);
+                play.Do("wait 0.5");
+                var cam = shoot._camParent.position; var puck = shoot._puck.transform.position;
+                play.Do("drag Board/ShootingGame " + dx + " 400", "wait 1");
+                var p2 = shoot._puck.transform.position;
+                play.Do("wait 6");
+                System.Console.WriteLine($"dx {dx}: {shoot.lastResult} cam {cam} puck {puck} -> {p2} score {Hockey.game.scoreInfo.homeScore}");
+            }
+            foreach (var e in Engine.Exceptions) System.Console.WriteLine(e);
+        }
+    }
+
     // ---- helpers ---------------------------------------------------------------------------------------------
 
     /// <summary>The player's typed drag of a gem that makes a run (the first such swap on the board).</summary>

@@ -55,6 +55,8 @@ namespace UnityEngine
                 try { build(); } catch (Exception e) { Report(e); }
             }
             SceneManagement.SceneManager.RaiseLoaded(name);
+            foreach (var go in LiveObjects().Where(g => g.activeInHierarchy && !g._isPrefab).ToList())
+                go.SendMessage("OnLevelWasLoaded", _scenes.Keys.ToList().IndexOf(name), SendMessageOptions.DontRequireReceiver);
         }
 
         // ---- life cycle -----------------------------------------------------------------------------
@@ -283,6 +285,8 @@ namespace UnityEngine
                 try { m.Invoke(inv.target, null); } catch (TargetInvocationException e) { Report(e.InnerException); }
             }
             var behaviours = Behaviours();
+            foreach (var mb in behaviours) if (mb._started && mb.isActiveAndEnabled && !mb._destroyed) Call(mb, "FixedUpdate");
+            Physics.Simulate(dt);
             foreach (var mb in behaviours) if (mb._started && mb.isActiveAndEnabled && !mb._destroyed) Call(mb, "Update");
             foreach (var mb in behaviours)
                 foreach (var co in mb._coroutines.ToList())

@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine's assets and its animation, particle, audio, rendering and physics components.
-// They keep state only: nothing is drawn or heard. An animation clip's events are the ones the scene registered.
+// They keep state only: nothing is drawn or heard. An animation clip's events are the ones the scene registered. Physics is a
+// plain step: moving bodies fall and travel by their velocity and are told of the colliders they enter; a camera casts
+// perspective rays.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -140,7 +142,14 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3((p.x - Screen.width / 2f) / 100f, (p.y - Screen.height / 2f) / 100f, p.z); }
         public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
         public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(p), Vector3.forward); }
-        public Ray ViewportPointToRay(Vector3 p) { return ScreenPointToRay(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z)); }
+        public float fieldOfView { get; set; } = 60f;
+        /// <summary>A perspective ray from the camera through the viewport point, as the camera's transform faces.</summary>
+        public Ray ViewportPointToRay(Vector3 p)
+        {
+            float h = (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0);
+            var dir = new Vector3((p.x * 2f - 1f) * h * aspect, (p.y * 2f - 1f) * h, 1f);
+            return new Ray(transform.position, transform.rotation * dir.normalized);
+        }
         public void Render() { }
     }
 
@@ -157,10 +166,12 @@ namespace UnityEngine
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(Vector3 force, ForceMode mode) { velocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force / mass : force * Time.fixedDeltaTime / mass; }
         public void MovePosition(Vector3 position) { transform.position = position; }
+        internal readonly HashSet<Collider> _touching = new HashSet<Collider>();
     }
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
     public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; }
@@ -210,6 +221,40 @@ namespace UnityEngine
             return near <= far;
         }
         public static bool Raycast(Ray ray, float maxDistance, int layerMask) { return Raycast(ray, out RaycastHit hit, maxDistance, layerMask); }
+        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+
+        /// <summary>One physics step: each moving body falls and travels by its velocity; the colliders its path
+        /// enters tell it by OnTriggerEnter (a trigger) or OnCollisionEnter (a solid one, which stops it).</summary>
+        internal static void Simulate(float dt)
+        {
+            var colliders = Object.FindObjectsOfType<Collider>();
+            foreach (var rb in Object.FindObjectsOfType<Rigidbody>())
+            {
+                if (rb.isKinematic) { rb._touching.Clear(); continue; }
+                if (rb.useGravity) rb.velocity += gravity * dt;
+                Vector3 from = rb.transform.position, step = rb.velocity * dt;
+                rb.transform.position = from + step;
+                foreach (var c in colliders)
+                {
+                    if (!c.enabled || c.GetComponentInParent<Rigidbody>() == rb) continue;
+                    bool crossed = Hit(c.bounds, new Ray(from, step.sqrMagnitude > 0f ? step.normalized : Vector3.forward), out float d)
+                        && d <= step.magnitude;
+                    if (!crossed) { rb._touching.Remove(c); continue; }
+                    if (!rb._touching.Add(c)) continue;
+                    var own = rb.GetComponentInChildren<Collider>();
+                    if (c.isTrigger || own != null && own.isTrigger)
+                    {
+                        rb.SendMessage("OnTriggerEnter", c, SendMessageOptions.DontRequireReceiver);
+                        if (own != null) c.SendMessage("OnTriggerEnter", own, SendMessageOptions.DontRequireReceiver);
+                        continue;
+                    }
+                    rb.transform.position = from;
+                    rb.velocity = Vector3.zero;
+                    rb.SendMessage("OnCollisionEnter", new Collision { gameObject = c.gameObject, collider = c }, SendMessageOptions.DontRequireReceiver);
+                    break;
+                }
+            }
+        }
         public static void IgnoreCollision(Collider a, Collider b) { }
         public static void IgnoreCollision(Collider a, Collider b, bool ignore) { }
     }

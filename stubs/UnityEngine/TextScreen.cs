@@ -194,6 +194,7 @@ namespace UnityEngine
             {
                 data.pressPosition = start;
                 data.pointerDrag = go;
+                data.pointerEnter = go;
                 foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
                 foreach (var h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
             }
