@@ -26,20 +26,34 @@ public static partial class Scenes
 
         // The cards: the CPU's five skaters (tapped to target), the user's five (tapped for their power-up),
         // the team's health and the puck meter.
+        // Laid out around the board (centred on the canvas), so no card lies over a gem: the rink view above it, where
+        // the CPU's cards follow their players, and the user's cards below it.
+        var rinkView = (RectTransform)hockey._rinkViewTransform;
+        rinkView.localPosition = new Vector3(0f, 650f, 0f);
+        rinkView.sizeDelta = new Vector2(700f, 300f);
         var cpuCards = (RectTransform)hockey._cpuCardParent;
+        cpuCards.localPosition = rinkView.localPosition;
         foreach (var pos in new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW, PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD })
         {
             var card = Card("Cpu" + pos, cpuCards, pos, false, hockey._cpuModelsParent);
             var tap = card.gameObject.AddComponent<Button>();
             tap.targetGraphic = card.gameObject.AddComponent<Image>();
             tap.onClick.AddListener(card.OnTapped);
+            card.transform.localPosition = new Vector3(120f * hockey._cpuPlayerCards.Count - 240f, 0f, 0f);
             hockey._cpuPlayerCards.Add(card);
         }
         var userCards = Build.Obj("UserCards", canvas).transform;
+        userCards.localPosition = new Vector3(0f, -600f, 0f);
         foreach (var pos in new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW, PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD })
-            hockey._userPlayerCards.Add(PowerupCard("User" + pos, userCards, pos));
+        {
+            var card = PowerupCard("User" + pos, userCards, pos);
+            card.transform.localPosition = new Vector3(120f * hockey._userPlayerCards.Count - 240f, 0f, 0f);
+            hockey._userPlayerCards.Add(card);
+        }
         hockey._userHealthCard = Card("Health", canvas, PlayerInfo.ePosType.G, true, null);
+        hockey._userHealthCard.transform.localPosition = new Vector3(-300f, -750f, 0f);
         hockey._puckCooldownCard = PowerupCard("PuckMeter", canvas, PlayerInfo.ePosType.C);
+        hockey._puckCooldownCard.transform.localPosition = new Vector3(300f, -750f, 0f);
         hockey._puckCooldownCard._playerInfo._gemType = eGemType.Puck;
 
         hockey._scoreboard = BuildUi.Add<Scoreboard>("Scoreboard", canvas);

@@ -1,6 +1,8 @@
 // The board part of the Board scene: the match-3 board with its gem pool, effect pool, flying icons and blocker
-// pop-up, the sound manager, and the gem and flying-icon prefabs they instantiate. The metagame (Hockey) is not built here; the board
-// plays without one.
+// pop-up, the sound manager, and the gem and flying-icon prefabs they instantiate. The metagame (Hockey) is built by
+// the Board scene (BoardMatch.cs); the board part alone plays without one.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -34,8 +36,14 @@ public static partial class Scenes
         flyaways._flyToPosPrefab = flyPrefab;
         board._flyaways = flyaways;
 
-        // The pop-up's parts are children named after its fields; its lists of art and keys stay empty.
+        // The pop-up's parts are children named after its fields; its big art (blank) and the name keys of the CPU's
+        // attacks in its BlockerAttackType order: sniper, injury, double, ice and the five colours of bomb.
         board._blockerPopUp = BuildUi.Add<BlockerPopUp>("BlockerPopUp", canvas);
+        var keys = new List<string> { "CPU_SNIPER_ATTACK", "CPU_INJURY_ATTACK", "CPU_DOUBLE_ATTACK_ADDED", "CPU_FREEZE_ATTACK" };
+        while (keys.Count < 9) keys.Add("CPU_BOMB_ATTACK");
+        Build.Set(board._blockerPopUp, "localizationKeys", keys);
+        Build.Set(board._blockerPopUp, "blockerBigSprites", keys.Select(k => (Sprite)BuildUi.Asset(typeof(Sprite), k)).ToList());
+        board._blockerPopUp.blockerName.font = (TMPro.TMP_FontAsset)BuildUi.Asset(typeof(TMPro.TMP_FontAsset), "BlockerFont");
         board._boardDimmer = Build.Obj("BoardDimmer", canvas, false);
         board._gemSprites = new Sprite[System.Enum.GetValues(typeof(eGemType)).Length];
 

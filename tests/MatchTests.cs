@@ -27,22 +27,34 @@ public class MatchTests
     {
         using (var play = StartMatch())
         {
-            var shoot = Hockey.game._shootingGame;
-            foreach (var dx in new[] { 0, 0, 60, 60, 120, 120, 200, 200, 300, -120, -60 })
+            var hockey = Hockey.game;
+            int i = 0;
+            for (; i < 600 && !hockey._gameOverScreen.gameObject.activeSelf; i++)
             {
-                Hockey.game.PlayShootingGame(Hockey.game._userPlayerCards[0]);
-                play.Do("wait 0.5");
-                var cam = shoot._camParent.position; var puck = shoot._puck.transform.position;
-                play.Do("drag Board/ShootingGame " + dx + " 400", "wait 1");
-                var p2 = shoot._puck.transform.position;
-                play.Do("wait 6");
-                System.Console.WriteLine($"dx {dx}: {shoot.lastResult} cam {cam} puck {puck} -> {p2} score {Hockey.game.scoreInfo.homeScore}");
+                Step(play);
+                if (i % 10 == 0) System.Console.WriteLine($"{i}: P{hockey.scoreInfo.period} {hockey.scoreInfo.remainingTime} {hockey.scoreInfo.homeScore}-{hockey.scoreInfo.awayScore} zone {hockey.currentBattleZoneIdx} cpu {hockey.activeCpuCards.Count} hp {hockey._userHealthCard.currentHealth} busy {Match3Board.board.isBusy}/{hockey.IsBusy()} input {Match3Board.board.allowInput} popup {Match3Board.board._blockerPopUp.isAnimating} games {hockey._shootingGame.isActiveAndEnabled}{hockey._shootingGame.lastResult}/{hockey._goalieGame.isActiveAndEnabled}{hockey._goalieGame.lastResult}/{hockey._passingGame.isActiveAndEnabled}{hockey._passingGame.lastResult}");
             }
+            foreach (var h in Object.FindObjectsOfType<MonoBehaviour>())
+                if (h is UnityEngine.EventSystems.IEventSystemHandler && !(h is Match3Gem) && h.transform is RectTransform rt) { var l = rt.InverseTransformPoint(Match3Board.board.transform.position); var r = rt.rect; if (l.x >= r.xMin && l.x <= r.xMax && l.y >= r.yMin && l.y <= r.yMax) System.Console.WriteLine("UNDER " + TextScreen.PathOf(h.gameObject) + " " + h.GetType().Name + " " + h.transform.position + " " + h.transform.localPosition + " " + l); }
+            System.Console.WriteLine($"end {i}: P{hockey.scoreInfo.period} {hockey.scoreInfo.homeScore}-{hockey.scoreInfo.awayScore} result {Game.currentGameInfo.result}");
+            play.Do("wait 5");
+            System.Console.WriteLine(play.Show());
             foreach (var e in Engine.Exceptions) System.Console.WriteLine(e);
         }
     }
 
     // ---- helpers ---------------------------------------------------------------------------------------------
+
+    /// <summary>One typed step of play: a swipe in the minigame that is on, else a move on the board.</summary>
+    static void Step(GameRun play)
+    {
+        var hockey = Hockey.game;
+        if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
+        else if (hockey._goalieGame.isActiveAndEnabled) play.Do("drag Board/GoalieGame 0 100");
+        else if (hockey._passingGame.isActiveAndEnabled) play.Do("wait 2", "drag Board/PassingGame 0 400");
+        else if (!Match3Board.board.isBusy) Move(play);
+        play.Do("wait 2");
+    }
 
     /// <summary>The player's typed drag of a gem that makes a run (the first such swap on the board).</summary>
     static void Move(GameRun play)
@@ -51,6 +63,7 @@ public class MatchTests
         var keys = board.SnapshotKeys(out var movable);
         var (a, b) = Match3Board.FindMove(keys, movable).Value;
         var gem = board.boardData[a.x][a.y];
+        System.Console.WriteLine($"move {a} {b} {gem._gemType}/{gem._bonusType} -> {board.boardData[b.x][b.y]._gemType}/{board.boardData[b.x][b.y]._bonusType} cur {board.currentMove._gem?.name} path {TextScreen.PathOf(gem.gameObject)} pos {gem.boardPos} active {gem.gameObject.activeInHierarchy}");
         var step = board.GetPositionFromBoardPos(new Vector2(b.x, b.y)) - board.GetPositionFromBoardPos(new Vector2(a.x, a.y));
         var scale = gem.transform.lossyScale;
         play.Do("drag " + TextScreen.PathOf(gem.gameObject) + " " + step.x * scale.x + " " + step.y * scale.y);
