@@ -135,9 +135,62 @@ public static partial class Scenes
         return model.gameObject;
     }
 
+    /// <summary>The game over screen: the result and box score, the rewards flying to a top strip of its own, the
+    /// objectives' results, the locker promise's reveal, and the button back to the home screen.</summary>
+    /// <summary>The locker (or bag) the reveal opens: its three stage images and door, and per tier (bronze, silver,
+    /// gold, platinum) its blank art.</summary>
+    public static GachaLocker Gacha(Transform parent)
+    {
+        var gacha = BuildUi.Add<GachaLocker>("Gacha", parent);
+        var stages = new Image[3];
+        for (int i = 0; i < stages.Length; i++) stages[i] = Build.Add<Image>("Stage" + i, gacha.transform);
+        Build.Set(gacha, "lockerStageImages", stages);
+        var lockers = new List<LockerTierValues>();
+        var bags = new List<BagTierValues>();
+        for (int tier = 0; tier < 4; tier++)
+        {
+            var art = new Sprite[3];
+            for (int i = 0; i < art.Length; i++) art[i] = (Sprite)BuildUi.Asset(typeof(Sprite), "LockerStage" + tier + "_" + i);
+            lockers.Add(new LockerTierValues { stageSprites = art, doorSprite = (Sprite)BuildUi.Asset(typeof(Sprite), "LockerDoor" + tier), color = Color.white });
+            bags.Add(new BagTierValues { baseColor = Color.white, secondaryColor = Color.white });
+        }
+        Build.Set(gacha, "lockerValues", lockers);
+        Build.Set(gacha, "bagValues", bags);
+        return gacha;
+    }
+
     static GameOverScreen GameOver(Transform canvas)
     {
-        var screen = BuildUi.Add<GameOverScreen>("GameOver", canvas, false, "_chestOpenScreen");
+        var screen = BuildUi.Add<GameOverScreen>("GameOver", canvas, false);
+        foreach (var reward in new[] { screen.instanceCoinsReward, screen.instanceGemsReward, screen.instanceXpReward, screen.lockerReward })
+            reward.AddComponent<Animation>();
+        screen._resultsScreen = BuildUi.Add<ResultScreen>("Results", screen.transform);
+        var rewards = BuildUi.Add<IncentivesRewardVisualizer>("Objectives", screen.transform, false);
+        Build.Set(rewards, "incentiveSlot", BuildUi.Add<UIIncentiveRewardSlots>("IncentiveSlot", rewards.transform).gameObject);
+        using (Engine.Prefabs()) Build.Set(rewards, "incentivePrefab", BuildUi.Add<UIIncentiveResult>("IncentiveResult", null).gameObject);
+        rewards.gameObject.SetActive(true);
+        screen.incentivesRewardVisualizer = rewards;
+        screen.rewardMovement = BuildUi.Add<RewardMovement>("RewardMovement", screen.transform);
+        var chest = screen._chestOpenScreen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas, false);
+        Build.Set(chest, "_gacha", Gacha(chest.transform));
+        var card = BuildUi.Add<UIRewardCard>("RewardCard", chest.transform);
+        card.playerCard = BuildUi.Add<FePlayerCard>("PlayerCard", card.transform);
+        card.playerCard._glowEffectObj.AddComponent<Image>();
+        card.playerCard._specPower.AddComponent<Image>();
+        card.cashParticle = Build.Add<ParticleColorChanger>("CashParticle", card.transform);
+        card.explosionParticle = Build.Add<ParticleColorChanger>("ExplosionParticle", card.transform);
+        card.rewardUIElements = new List<RewardUIElement>();
+        Build.Set(chest, "_rewardCard", card);
+        Build.Set(chest, "_objectTweenMovement", BuildUi.Add<RewardMovement>("RewardMovement", chest.transform));
+        chest.pendingProduct = BuildUi.Add<PendingPurchasedProduct>("PendingProduct", chest.transform);
+        var strip = BuildUi.Add<UITopStrip>("TopStrip", canvas);
+        Build.Set(strip, "coinCashObject", Cash<UpdatableCash>("Coins", strip.transform, CashType.Coins));
+        Build.Set(strip, "gemCashObject", Cash<UpdatableCash>("Gems", strip.transform, CashType.Gems));
+        Build.Set(strip, "xpCashObject", Cash<UpdatableCashSlider>("Xp", strip.transform, CashType.XP));
+        Build.Set(strip, "addIconObjects", new List<GameObject>());
+        Build.Set(strip, "sreensWithTopStripRevealed", new List<GameObject>());
+        Build.Set(screen, "topStrip", strip);
+        Build.Button("Continue", screen.transform, "CONTINUE", screen.OnDismiss);
         return screen;
     }
 

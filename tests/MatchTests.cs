@@ -28,17 +28,20 @@ public class MatchTests
         using (var play = StartMatch())
         {
             var hockey = Hockey.game;
+            Debug.Output = System.Console.Out;
             int i = 0;
             for (; i < 600 && !hockey._gameOverScreen.gameObject.activeSelf; i++)
             {
                 Step(play);
                 if (i % 10 == 0) System.Console.WriteLine($"{i}: P{hockey.scoreInfo.period} {hockey.scoreInfo.remainingTime} {hockey.scoreInfo.homeScore}-{hockey.scoreInfo.awayScore} zone {hockey.currentBattleZoneIdx} cpu {hockey.activeCpuCards.Count} hp {hockey._userHealthCard.currentHealth} busy {Match3Board.board.isBusy}/{hockey.IsBusy()} input {Match3Board.board.allowInput} popup {Match3Board.board._blockerPopUp.isAnimating} games {hockey._shootingGame.isActiveAndEnabled}{hockey._shootingGame.lastResult}/{hockey._goalieGame.isActiveAndEnabled}{hockey._goalieGame.lastResult}/{hockey._passingGame.isActiveAndEnabled}{hockey._passingGame.lastResult}");
             }
-            foreach (var h in Object.FindObjectsOfType<MonoBehaviour>())
-                if (h is UnityEngine.EventSystems.IEventSystemHandler && !(h is Match3Gem) && h.transform is RectTransform rt) { var l = rt.InverseTransformPoint(Match3Board.board.transform.position); var r = rt.rect; if (l.x >= r.xMin && l.x <= r.xMax && l.y >= r.yMin && l.y <= r.yMax) System.Console.WriteLine("UNDER " + TextScreen.PathOf(h.gameObject) + " " + h.GetType().Name + " " + h.transform.position + " " + h.transform.localPosition + " " + l); }
             System.Console.WriteLine($"end {i}: P{hockey.scoreInfo.period} {hockey.scoreInfo.homeScore}-{hockey.scoreInfo.awayScore} result {Game.currentGameInfo.result}");
             play.Do("wait 5");
-            System.Console.WriteLine(play.Show());
+            System.Console.WriteLine(string.Join("\n", play.Show().Split('\n').Where(l => !l.Contains("Match3Board/Gem") && !l.Contains("Slider") && !l.Contains("Blocked"))));
+            System.Console.WriteLine($"coins {Game.userInfo.coins} gems {Game.userInfo.gems} chests {string.Join(",", Game.chestManager.pendingChests.Select(c => c == null ? "-" : "C"))} wins {Game.userInfo.wins} lifetime {Game.userInfo.lifetimeWins}");
+            play.Do("tap Board/GameOver/Continue", "wait 5");
+            System.Console.WriteLine(string.Join("\n", play.Show().Split('\n').Where(l => l.Contains("Home") || l.Contains("Coins"))));
+            System.Console.WriteLine($"coins {Game.userInfo.coins} chests {string.Join(",", Game.chestManager.pendingChests.Select(c => c == null ? "-" : "C"))} wins {Game.userInfo.wins} map1 {Game.userInfo.GetTotalRegularSeasonWinsForMap(1)} next {Game.mainScreen?.currentMap?.nextGame?._gameInfo._id}");
             foreach (var e in Engine.Exceptions) System.Console.WriteLine(e);
         }
     }

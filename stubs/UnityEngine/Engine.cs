@@ -141,7 +141,12 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 var all = GameObject.Descendants(go, true).ToList();
-                foreach (var g in all) foreach (var c in g._components.ToArray()) DestroyComponent(c, g.activeInHierarchy);
+                // As the engine does: the whole hierarchy is disabled first, then destroyed, so each OnDisable still
+                // finds the objects and parts around it.
+                foreach (var g in all.Where(g => g.activeInHierarchy).ToList())
+                    foreach (var mb in g._components.OfType<MonoBehaviour>().ToArray())
+                        if (mb._awoken && !mb._destroyed && mb.enabled) { mb._disabledForDestroy = true; Call(mb, "OnDisable"); }
+                foreach (var g in all) foreach (var c in g._components.OrderBy(c => c is MonoBehaviour ? 0 : 1).ToArray()) DestroyComponent(c, g.activeInHierarchy);
                 foreach (var g in all) { g._destroyed = true; _objects.Remove(g); _pendingActivation.Remove(g); }
                 go.transform._parent?._children.Remove(go.transform);
                 go.transform._parent = null;
@@ -159,7 +164,7 @@ namespace UnityEngine
         {
             if (c is MonoBehaviour mb && mb._awoken && !mb._destroyed)
             {
-                if (active && mb.enabled) Call(mb, "OnDisable");
+                if (active && mb.enabled && !mb._disabledForDestroy) Call(mb, "OnDisable");
                 mb.StopAllCoroutines();
                 Call(mb, "OnDestroy");
                 CancelInvoke(mb, null);

@@ -305,7 +305,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal bool _awoken, _started, _startQueued;
+        internal bool _awoken, _started, _startQueued, _disabledForDestroy;
         internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine)

@@ -234,7 +234,7 @@ namespace UnityEngine
             }
             return asset;
         }
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+        public static T[] LoadAll<T>(string path) where T : Object { return new[] { Load<T>(path) }; }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
     }
 }
