@@ -21,13 +21,7 @@ public static partial class Scenes
         var screens = Build.Obj("Screens", canvas.transform);
         var store = BuildUi.Add<StoreManager>("Store", screens.transform, false);
         store._storeListItemPrefab = store._specialOfferStoreListItemPrefab = storeItem;
-        var cards = BuildUi.Add<UICardsScreen>("Cards", screens.transform, false);
-        using (Engine.Prefabs())
-        {
-            var card = BuildUi.Add<FePlayerCard>("PlayerCard", null);
-            card._glowEffectObj.AddComponent<Image>();
-            Build.Set(cards, "_playerCardPrefab", card.gameObject);
-        }
+        var cards = BuildCards(main, screens.transform);
         var home = Build.Obj("Home", screens.transform);
         var social = Build.Obj("Social", screens.transform, false);
         var challenges = Build.Obj("Challenges", screens.transform, false);
@@ -88,7 +82,7 @@ public static partial class Scenes
         main._chestOpenScreen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas.transform, false);
         Build.Set(main._chestOpenScreen, "_gacha", BuildUi.Add<GachaLocker>("Gacha", main._chestOpenScreen.transform));
         main._openWithGemsPopup = BuildUi.Add<UIOpenWithGems>("OpenWithGems", canvas.transform, false);
-        main._playerInfoPopup = BuildUi.Add<UIPlayerInfo>("PlayerInfo", canvas.transform, false);
+        main._playerInfoPopup = BuildPlayerInfo(canvas.transform);
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;
