@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class CardsTests
+{
+    /// <summary>A first run to the home screen; the cards named are then owned, one copy each, through the
+    /// roster's own method.</summary>
+    static GameRun Home(params int[] owned)
+    {
+        var run = new GameRun("Preloader");
+        run.Do("wait 10");
+        foreach (var idx in owned) Game.userInfo.AddPlayerToRoster(Game.playerDB.GetPlayerByIdx(idx));
+        Game.userInfo.SaveRoster();
+        return run;
+    }
+
+    /// <summary>The bench cards shown, in their order on the screen.</summary>
+    static string[] Bench(string screen)
+    {
+        return screen.Split('\n').Where(l => l.Contains("Cards/Bench/Player ID") && l.EndsWith(": [button]"))
+            .Select(l => l.Split('/')[4].Split(':')[0].Substring("Player ID ".Length)).ToArray();
+    }
+
+    static int InLineup(PlayerInfo.ePosType pos) { return Game.userInfo.lineup.Single(p => p._posType == pos)._idx; }
+
+    [Fact]
+    public void TheCardsScreenShowsTheLineupTheBenchAndTheTeamStats()
+    {
+        using (var play = Home(7, 9, 15))
+        {
+            play.Do("tap CARDS", "wait 2");
+            var screen = play.Show();
+            Assert.Contains("Cards/FrontLineGrid/PlayerCard(Clone)#1/LastName: \"M. Belanger\"", screen);
+            Assert.Contains("Cards/BackLineGrid/PlayerCard(Clone)#3/PosText: \"G\"", screen);
+            Assert.Contains("Cards/CollectionCountText: \"9\"", screen);
+            Assert.Contains("Cards/TeamStats/AttackValue: \"122\"", screen);
+            Assert.Equal("15", Bench(screen)[0]);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Theory]
+    [InlineData("Next", 1, "Forwards", "7 15")]
+    [InlineData("Next", 2, "Defence", "9")]
+    [InlineData("Next", 3, "Goalies", "10")]
+    [InlineData("Next", 15, "All", "7 9 10 15")]
+    [InlineData("Previous", 1, "Toughness", "9 15")]
+    public void EachFilterTapMovesToTheNextStateAndShowsOnlyItsCards(string button, int taps, string label, string shown)
+    {
+        using (var play = Home(7, 9, 10, 15))
+        {
+            play.Do("tap CARDS", "wait 2");
+            for (int i = 0; i < taps; i++) play.Do("tap Filter/" + button);
+            var screen = play.Show();
+            Assert.Contains("Cards/Filter/Label: \"" + label + "\"", screen);
+            Assert.Equal(shown, string.Join(" ", Bench(screen).OrderBy(int.Parse)));
+        }
+    }
+
+    [Fact]
+    public void TheSortOrdersByRarityOrByLevelAndBothChoicesAreRemembered()
+    {
+        using (var play = Home(7, 9, 15))
+        {
+            Game.userInfo.IncrementRosterPlayerLevel(9);
+            play.Do("tap CARDS", "wait 2");
+            Assert.Equal("15", Bench(play.Show())[0]);
+            play.Do("tap Sort/Next");
+            Assert.Equal("9", Bench(play.Show())[0]);
+            play.Do("tap Filter/Next");
+            play.Restart("Preloader");
+            play.Do("wait 10", "tap CARDS", "wait 3");
+            var screen = play.Show();
+            Assert.Contains("Cards/Sort/Label: \"By level\"", screen);
+            Assert.Contains("Cards/Filter/Label: \"Forwards\"", screen);
+            Assert.Equal(new[] { "7", "15" }, Bench(screen).OrderBy(int.Parse));
+        }
+    }
+
+    [Fact]
+    public void UseOnABenchCardThenATapOnALineupCardSwapsThemAndSubmitsTheLineup()
+    {
+        using (var play = Home(7, 9))
+        {
+            play.Do("tap CARDS", "wait 2", "tap Bench/Player ID 7", "tap Bench/Player ID 7/Menu/Use");
+            var swapping = play.Show();
+            Assert.Contains("Cards/SwapPanel/SwapCard/LastName: \"T. McKenna\"", swapping);
+            Assert.Contains("Cards/BackLineGrid/PlayerCard(Clone)#1: [button off]", swapping);
+            play.Do("tap FrontLineGrid/PlayerCard(Clone)#2", "wait 1");
+            var screen = play.Show();
+            Assert.Contains("Cards/FrontLineGrid/PlayerCard(Clone)#2/LastName: \"T. McKenna\"", screen);
+            Assert.Contains("1", Bench(screen));
+            Assert.Contains("\\\"lw_id\\\":7", File.ReadAllText(GameSparks.GSServer.StorePath));
+            play.Restart("Preloader");
+            play.Do("wait 10");
+            Assert.Equal(7, InLineup(PlayerInfo.ePosType.LW));
+        }
+    }
+
+    [Fact]
+    public void CancelBacksOutOfASwap()
+    {
+        using (var play = Home(7))
+        {
+            play.Do("tap CARDS", "wait 2", "tap Bench/Player ID 7", "tap Bench/Player ID 7/Menu/Use", "tap SwapPanel/Cancel", "wait 1");
+            var screen = play.Show();
+            Assert.DoesNotContain("SwapPanel", screen);
+            Assert.Contains("Cards/BackLineGrid/PlayerCard(Clone)#1: [button]", screen);
+            Assert.Equal(1, InLineup(PlayerInfo.ePosType.LW));
+        }
+    }
+
+    [Fact]
+    public void AutoSelectOffersTheSuggestedSwapAndATapOnTheMarkedCardMakesIt()
+    {
+        using (var play = Home(10))
+        {
+            play.Do("tap CARDS", "wait 2", "tap AutoSelect");
+            Assert.Contains("PopupWindow(Clone)/Confirm", play.Show());
+            play.Do("tap PopupWindow(Clone)/Confirm");
+            var offer = play.Show();
+            Assert.Contains("Cards/SwapPanel/SwapCard/LastName: \"M. Rautio\"", offer);
+            Assert.Contains("Cards/FrontLineGrid/PlayerCard(Clone)#1: [button off]", offer);
+            play.Do("tap BackLineGrid/PlayerCard(Clone)#3", "wait 1");
+            Assert.Equal(10, InLineup(PlayerInfo.ePosType.G));
+        }
+    }
+
+    [Theory]
+    [InlineData(new int[0], null, null)]
+    [InlineData(new[] { 7 }, 1, 7)]
+    [InlineData(new[] { 10 }, 5, 10)]
+    // The weakest slot that any bench card improves is filled first, even with a legendary forward on the bench.
+    [InlineData(new[] { 7, 9, 15 }, 3, 9)]
+    public void TheSuggestionReplacesTheWeakestImprovableSlotWithACardOfItsKind(int[] owned, int? swapOut, int? swapIn)
+    {
+        using (Home(owned))
+        {
+            var suggestion = Game.lineupManager.GetLineupSwapSuggestion();
+            Assert.Equal(swapOut, suggestion?.swapOut._idx);
+            Assert.Equal(swapIn, suggestion?.swapIn._idx);
+        }
+    }
+}
