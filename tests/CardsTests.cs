@@ -144,4 +144,58 @@ public class CardsTests
             Assert.Equal(swapIn, suggestion?.swapIn._idx);
         }
     }
+
+    /// <summary>Opens the info popup of the first lineup card, Belanger (common, a starter).</summary>
+    static string OpenInfo(GameRun play)
+    {
+        return play.Do("tap CARDS", "wait 2", "tap FrontLineGrid/PlayerCard(Clone)#1", "tap FrontLineGrid/PlayerCard(Clone)#1/Menu/Info", "show");
+    }
+
+    [Fact]
+    public void InfoShowsFrontAndBackAndUpgradeSpendsWhatTheTableAsksForOneLevelAndXp()
+    {
+        using (var play = Home())
+        {
+            // The upgrade table of common cards, as the database's inspector would hold it: a cost per level.
+            var commons = new UpgradeData();
+            commons._info.Add(new UpgradeInfo { coins = 5, cards = 1, xp = 2 });
+            commons._info.Add(new UpgradeInfo { coins = 20, cards = 2, xp = 4 });
+            Game.playerDB._upgradeInfoByCardType = new List<UpgradeData> { commons };
+            Game.userInfo.coins = 30;
+            var info = OpenInfo(play);
+            Assert.Contains("Main/PlayerInfo/Front/LastName: \"Belanger\"", info);
+            Assert.Contains("Main/PlayerInfo/Back/OffenceValue: \"20\"", info);
+            Assert.Contains("Main/PlayerInfo/Upgrade/Label: \"Upgrade\"", info);
+            Assert.Contains("Main/PlayerInfo/Upgrade/Cost: \"5\"", info);
+            play.Do("tap PlayerInfo/Upgrade", "tap PlayerInfo/Upgrade", "wait 3");
+            Assert.Contains("Main/PlayerInfo/Back/Level: \"2\"", play.Show());
+            Assert.Equal(1, Game.userInfo.GetRosterPlayerByIdx(0)._level);
+            Assert.Equal(0, Game.userInfo.GetRosterCardCount(0));
+            Assert.Equal(25, Game.userInfo.coins);
+            Assert.Equal(2, Game.userInfo.xp);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Theory]
+    [InlineData(1, 0, 0, 1, "Not enough gold", "Not enough gold", 0)]
+    [InlineData(1, 5, 10, 1, "Max level", "Max level", 5)]
+    [InlineData(2, 5, 10, 1, "Upgrade", null, 6)]
+    [InlineData(1, 0, 10, 0, null, null, 0)]
+    public void UpgradeIsRefusedWithoutGoldOrCardsOrAtTheLeaguesLevelCap(int league, int level, int coins, int cards, string label, string popup, int levelAfter)
+    {
+        using (var play = Home())
+        {
+            Game.userInfo.hiUnlockedMapIdx = league;
+            for (int i = 0; i < level; i++) Game.userInfo.IncrementRosterPlayerLevel(0);
+            Game.userInfo.coins = coins;
+            Game.userInfo.SetRosterCardCount(0, cards);
+            var info = OpenInfo(play);
+            if (label == null) { Assert.DoesNotContain("Main/PlayerInfo/Upgrade", info); return; }
+            Assert.Contains("Main/PlayerInfo/Upgrade/Label: \"" + label + "\"", info);
+            var after = play.Do("tap PlayerInfo/Upgrade", "wait 1", "show");
+            if (popup != null) Assert.Contains("PopupWindow(Clone)/Title: \"" + popup + "\"", after);
+            Assert.Equal(levelAfter, Game.userInfo.GetRosterPlayerByIdx(0)._level);
+        }
+    }
 }
