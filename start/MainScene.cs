@@ -47,6 +47,7 @@ public static partial class Scenes
             main._lockers.Add(slot);
         }
         Build.Button("Play", home.transform, "PLAY", main.OnPlayPressed);
+        BuildUi.Add<UINewsViewer>("News", home.transform);
 
         // The top strip: coins, gems and the xp bar of the league.
         var strip = BuildUi.Add<UITopStrip>("TopStrip", canvas.transform);
