@@ -15,12 +15,10 @@ public static partial class Scenes
         Build.Set(main, "_container", container);
         main._tutManager = Game.tutManager;
         MainPrefabs(main);
-        var storeItem = StoreItemPrefab();
 
         // The five screens, side by side under one parent: store, cards, home, social, challenges.
         var screens = Build.Obj("Screens", canvas.transform);
-        var store = BuildUi.Add<StoreManager>("Store", screens.transform, false);
-        store._storeListItemPrefab = store._specialOfferStoreListItemPrefab = storeItem;
+        var store = StoreScreen(screens.transform);
         var cards = BuildUi.Add<UICardsScreen>("Cards", screens.transform, false);
         using (Engine.Prefabs())
         {
@@ -39,13 +37,7 @@ public static partial class Scenes
         Game.mapScheduleManager._mapContainer = Build.Obj("MapContainer", home.transform).transform;
         // The team logos and panel colours come from the colour settings' palette, which is not shipped; they are left out.
         Build.Set(main, "_gameInfo", BuildUi.Add<UIGameInfo>("NextGame", home.transform, true, "_logo", "_oppLogo", "_userPanel", "_oppPanel", "_userLine", "_oppLine"));
-        for (int i = 0; i < ChestManager._maxPendingChests; i++)
-        {
-            var slot = BuildUi.Add<UILockerSlot>("Locker", home.transform);
-            slot._slotId = i;
-            Build.Button("Open", slot.transform, null, slot.OnPressed);
-            main._lockers.Add(slot);
-        }
+        HomeLockers(main, home.transform);
         Build.Button("Play", home.transform, "PLAY", main.OnPlayPressed);
         BuildUi.Add<UINewsViewer>("News", home.transform);
 
@@ -86,9 +78,7 @@ public static partial class Scenes
         // The popups, hidden until called.
         main._feLineup = BuildUi.Add<FeLineup>("Lineup", canvas.transform, false);
         Build.Set(main._feLineup, "_eventsController", BuildUi.Add<EventInfoController>("EventInfo", main._feLineup.transform));
-        main._chestOpenScreen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas.transform, false);
-        Build.Set(main._chestOpenScreen, "_gacha", BuildUi.Add<GachaLocker>("Gacha", main._chestOpenScreen.transform));
-        main._openWithGemsPopup = BuildUi.Add<UIOpenWithGems>("OpenWithGems", canvas.transform, false);
+        RewardScreens(main, canvas.transform, store);
         main._playerInfoPopup = BuildUi.Add<UIPlayerInfo>("PlayerInfo", canvas.transform, false);
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
@@ -112,20 +102,6 @@ public static partial class Scenes
             popup.gameObject.AddComponent<Animation>();
             foreach (var name in new[] { "Cancel", "Confirm", "Close" }) popup._buttons.Add(Build.Button(name, popup.transform, name).gameObject);
             main.popupWindowPrefab = popup.gameObject;
-        }
-    }
-
-    /// <summary>A store shelf's item: its name, prices and icons, the locker and free agent parts, tapped to buy.</summary>
-    static GameObject StoreItemPrefab()
-    {
-        using (Engine.Prefabs())
-        {
-            var item = BuildUi.Add<StoreItem>("StoreItem", null);
-            item.PlayerCard = BuildUi.Add<FreeAgent>("PlayerCard", item.transform);
-            item.gameObject.AddComponent<Animation>();
-            // A method of the item itself, so that each copy's button calls its own item.
-            Build.Button("Buy", item.transform, null, item.DidSelectStoreItem);
-            return item.gameObject;
         }
     }
 

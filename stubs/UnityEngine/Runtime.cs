@@ -234,7 +234,12 @@ namespace UnityEngine
             }
             return asset;
         }
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+        // A folder holds the blank placeholders that Load has handed out under it so far.
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            var prefix = typeof(T).Name + ":" + path.TrimEnd('/') + "/";
+            return _loaded.Where(kv => kv.Key.StartsWith(prefix, StringComparison.Ordinal) && kv.Value).Select(kv => (T)kv.Value).ToArray();
+        }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
     }
 }

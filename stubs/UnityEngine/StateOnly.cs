@@ -351,7 +351,8 @@ namespace UnityEngine
         }
         public void SetTrigger(string name) { _params[name] = "trigger"; AnimationEvents.Fire(this, name); }
         public void ResetTrigger(string name) { _params.Remove(name); }
-        public void SetBool(string name, bool value) { _params[name] = value; }
+        // A bool turned on plays the clip registered under its name, as a transition on it would.
+        public void SetBool(string name, bool value) { bool was = GetBool(name); _params[name] = value; if (value && !was) AnimationEvents.Fire(this, name); }
         public void SetInteger(string name, int value) { _params[name] = value; }
         public void SetFloat(string name, float value) { _params[name] = value; }
         public bool GetBool(string name) { return _params.TryGetValue(name, out var v) && v is bool b && b; }
