@@ -53,15 +53,18 @@ public class StoreTests
         play.Do("wait 10");
     }
 
-    /// <summary>Taps the reveal until it closes; returns what each tap showed.</summary>
+    /// <summary>Cards held: one per roster player plus its duplicates.</summary>
+    static int Cards() { return Game.playerDB._database.players.Sum(p => Game.userInfo.GetRosterCardCount(p._idx)); }
+
+    /// <summary>The items the reveal shows, one a tap, until it closes (each shown once its flight has landed).</summary>
     static string[] Reveal(GameRun play)
     {
         var shown = new System.Collections.Generic.List<string>();
         for (int i = 0; i < 40 && Game.mainScreen._chestOpenScreen.gameObject.activeSelf; i++)
         {
-            play.Do("tap ChestOpen/Tap", "wait 2");
-            var card = play.Show().Split('\n').Where(l => l.Contains("RewardCard/TitleText") || l.Contains("RewardCard/AmountText"));
+            var card = play.Do("wait 2", "show").Split('\n').Where(l => l.Contains("RewardCard/TitleText") || l.Contains("RewardCard/AmountText"));
             shown.Add(string.Join(" ", card.Select(l => l.Substring(l.IndexOf('"')))));
+            play.Do("tap ChestOpen/Tap");
         }
         Assert.False(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
         return shown.ToArray();
@@ -94,6 +97,29 @@ public class StoreTests
             Assert.True(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
             Assert.Null(Game.chestManager.pendingChests[0]);
             Reveal(play);
+        }
+    }
+
+    [Fact]
+    public void TheRevealShowsOneItemATapCreditsCurrencyAndPutsCardsInTheRoster()
+    {
+        using (var play = Home())
+        {
+            var chest = Locker(play, 3);
+            var won = chest.RmReward.lockerReward;
+            int wonCoins = won.coins, wonGems = won.gems, wonCards = won.cards.Sum(c => c.quantity), kinds = won.cards.Count;
+            int coins = Game.userInfo.coins, gems = Game.userInfo.gems, roster = Cards();
+            play.Do("tap Locker#1/Open", "tap PopupWindow(Clone)/Confirm");
+            TimeLeft(Game.chestManager.pendingChests[0], 0);
+            play.Do("wait 2", "tap Locker#1/Open", "wait 1");
+
+            var shown = Reveal(play);
+            Assert.Equal(coins + wonCoins, Game.userInfo.coins);
+            Assert.Equal(gems + wonGems, Game.userInfo.gems);
+            Assert.Equal(roster + wonCards, Cards());
+            Assert.Contains("\"+" + wonCoins + "\"", shown[0]);
+            Assert.Equal(kinds + (wonGems > 0 ? 2 : 1), shown.Length);
+            Assert.Empty(Engine.Exceptions);
         }
     }
 }
