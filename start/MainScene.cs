@@ -19,13 +19,7 @@ public static partial class Scenes
         // The five screens, side by side under one parent: store, cards, home, social, challenges.
         var screens = Build.Obj("Screens", canvas.transform);
         var store = StoreScreen(screens.transform);
-        var cards = BuildUi.Add<UICardsScreen>("Cards", screens.transform, false);
-        using (Engine.Prefabs())
-        {
-            var card = BuildUi.Add<FePlayerCard>("PlayerCard", null);
-            card._glowEffectObj.AddComponent<Image>();
-            Build.Set(cards, "_playerCardPrefab", card.gameObject);
-        }
+        var cards = BuildCards(main, screens.transform);
         var home = Build.Obj("Home", screens.transform);
         var social = Build.Obj("Social", screens.transform, false);
         var challenges = Build.Obj("Challenges", screens.transform, false);
@@ -80,7 +74,7 @@ public static partial class Scenes
         Build.Set(main._feLineup, "_eventsController", BuildUi.Add<EventInfoController>("EventInfo", main._feLineup.transform));
         LineupParts(main._feLineup);
         RewardScreens(main, canvas.transform, store);
-        main._playerInfoPopup = BuildUi.Add<UIPlayerInfo>("PlayerInfo", canvas.transform, false);
+        main._playerInfoPopup = BuildPlayerInfo(canvas.transform);
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;
