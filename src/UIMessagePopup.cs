@@ -38,7 +38,7 @@ public class UIMessagePopup : MonoBehaviour
         if (link != null && message.url != string.Empty)
         {
             _ctaUrl = message.url;
-            Text linkText = link.GetComponentInChildren<Text>();
+            Text linkText = link.GetComponentInChildren<Text>(true);
             linkText.text = message.label;
             link.SetActive(true);
         }

@@ -29,7 +29,7 @@ public static partial class Scenes
             Build.Set(cards, "_playerCardPrefab", card.gameObject);
         }
         var home = Build.Obj("Home", screens.transform);
-        var social = Build.Obj("Social", screens.transform, false);
+        var social = BuildSocial(screens.transform);
         var challenges = Build.Obj("Challenges", screens.transform, false);
         main._cardsScreen = cards;
         main._tabOfSocialScreen = social;
@@ -92,6 +92,7 @@ public static partial class Scenes
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;
+        BuildMainSocial(main, canvas.transform);
     }
 
     /// <summary>The prefabs: a league map with its game markers and lines, the tutorial's story panel, the popup.</summary>

@@ -17,6 +17,7 @@ public static partial class Scenes
         Build.Set(game, "_gameCenterManager", Build.Obj("GameCenterManager", game.transform));
         Build.Obj("LocalizationUtil", game.transform).AddComponent<LocalizationUtil>();
         Build.Managers(game);
+        SocialServices(game);
         game._gcManager.gameObject.AddComponent<GCIdentityDelegate>();
         game._feAudioManager.gameObject.AddComponent<AudioSource>();
         game._loader._loadBar = Build.Add<Slider>("LoadBar", game._loader.transform);
