@@ -21,7 +21,7 @@ public static partial class Scenes
         var store = StoreScreen(screens.transform);
         var cards = BuildCards(main, screens.transform);
         var home = Build.Obj("Home", screens.transform);
-        var social = Build.Obj("Social", screens.transform, false);
+        var social = BuildSocial(screens.transform);
         var challenges = Build.Obj("Challenges", screens.transform, false);
         main._cardsScreen = cards;
         main._tabOfSocialScreen = social;
@@ -78,6 +78,7 @@ public static partial class Scenes
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;
+        BuildMainSocial(main, canvas.transform);
     }
 
     /// <summary>The prefabs: a league map with its game markers and lines, the tutorial's story panel, the popup.</summary>

@@ -18,6 +18,7 @@ public static partial class Scenes
         Build.Obj("LocalizationUtil", game.transform).AddComponent<LocalizationUtil>();
         Build.Managers(game);
         LockerKinds(game._chestManager);
+        SocialServices(game);
         game._gcManager.gameObject.AddComponent<GCIdentityDelegate>();
         game._feAudioManager.gameObject.AddComponent<AudioSource>();
         Palette(game._colorSettings);
