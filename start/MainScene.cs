@@ -30,7 +30,7 @@ public static partial class Scenes
         }
         var home = Build.Obj("Home", screens.transform);
         var social = Build.Obj("Social", screens.transform, false);
-        var challenges = Build.Obj("Challenges", screens.transform, false);
+        var challenges = BuildChallenges(screens.transform);
         main._cardsScreen = cards;
         main._tabOfSocialScreen = social;
 
