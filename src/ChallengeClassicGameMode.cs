@@ -233,7 +233,7 @@ public class ChallengeClassicGameMode : MonoBehaviour, ChallengeGameSlot.IChalle
         var gemsMin = lockerReward.lockerPromise.minGemQty;
         var gemsMax = lockerReward.lockerPromise.maxGemQty;
         var cardMin = lockerReward.lockerPromise.minCardQty;
-        var cardMax = lockerReward.lockerPromise.maxCoinQty;
+        var cardMax = lockerReward.lockerPromise.maxCardQty;
 
         var currentUserId = AuthService.UserId;
         var wins = _matchUp.Games.Where(x => !string.IsNullOrEmpty(x.WinnerParticipantId) && x.WinnerParticipantId == currentUserId);

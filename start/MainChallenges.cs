@@ -12,6 +12,7 @@ public static partial class Scenes
     static GameObject BuildChallenges(Transform parent)
     {
         ChallengeEvents();
+        OpponentPalette();
         var screen = BuildUi.Add<ChallengesScreen>("Challenges", parent, false);
         foreach (var panel in new[] { screen.OfflinePanel, screen.NoChallengesPanel, screen.ComingSoonPanel })
         {
@@ -44,12 +45,10 @@ public static partial class Scenes
 
         screen.ChallengeSelectLineup = SelectLineup(screen.transform);
 
-        var matchMaking = BuildUi.Add<ChallengesMatchMaking>("MatchMaking", screen.transform, false);
+        var matchMaking = Build.Add<ChallengesMatchMaking>("MatchMaking", screen.transform, false);
         Build.Set(matchMaking, "_challengeNetworkManager", network);
-        foreach (var f in new[] { "_ClassicGameMode", "_SearchingObject" })
-            Build.Obj(f.Substring(1), matchMaking.transform).AddComponent<Animation>();
-        Build.Set(matchMaking, "_ClassicGameMode", matchMaking.transform.Find("ClassicGameMode").gameObject);
-        Build.Set(matchMaking, "_SearchingObject", matchMaking.transform.Find("SearchingObject").gameObject);
+        Build.Set(matchMaking, "_SearchingObject", Build.Add<Animation>("SearchingObject", matchMaking.transform).gameObject);
+        BuildUi.Fill(matchMaking);
         screen.ChallengesMatchMaking = matchMaking;
 
         var game = Build.Add<ChallengeGame>("Game", screen.transform, false);
@@ -93,6 +92,17 @@ public static partial class Scenes
         AnimationEvents.Register("Win", 0.5f, "StartAnim");
         AnimationEvents.Register("Lose", 0.5f, "StartAnim");
         AnimationEvents.Register("Win", 1f, "AddPoint");
+    }
+
+    /// <summary>The colour settings' palette is not shipped; opponents' logos and colours are picked from it, so it
+    /// holds one blank logo, one colour set and one colour.</summary>
+    static void OpponentPalette()
+    {
+        var colors = Game.colorSettings;
+        if (colors._userLogos.Count > 0) return;
+        colors._userLogos.Add((Texture)BuildUi.Asset(typeof(Texture), "UserLogo"));
+        colors._userColorInfo.Add(new TeamColorInfo());
+        colors._jerseyColors.Add(Color.white);
     }
 
     /// <summary>Moves each row's value text (the field named row + suffix) under its row object and hides the row, as the prefab holds them.</summary>
