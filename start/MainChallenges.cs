@@ -94,15 +94,14 @@ public static partial class Scenes
         AnimationEvents.Register("Win", 1f, "AddPoint");
     }
 
-    /// <summary>The colour settings' palette is not shipped; opponents' logos and colours are picked from it, so it
-    /// holds one blank logo, one colour set and one colour.</summary>
+    /// <summary>Opponents' logos and colours are picked from the colour settings' palette, which is not shipped: a
+    /// list still empty gets one blank logo, one colour set or one colour.</summary>
     static void OpponentPalette()
     {
         var colors = Game.colorSettings;
-        if (colors._userLogos.Count > 0) return;
-        colors._userLogos.Add((Texture)BuildUi.Asset(typeof(Texture), "UserLogo"));
-        colors._userColorInfo.Add(new TeamColorInfo());
-        colors._jerseyColors.Add(Color.white);
+        if (colors._userLogos.Count == 0) colors._userLogos.Add((Texture)BuildUi.Asset(typeof(Texture), "UserLogo"));
+        if (colors._userColorInfo.Count == 0) colors._userColorInfo.Add(new TeamColorInfo());
+        if (colors._jerseyColors.Count == 0) colors._jerseyColors.Add(Color.white);
     }
 
     /// <summary>Moves each row's value text (the field named row + suffix) under its row object and hides the row, as the prefab holds them.</summary>
