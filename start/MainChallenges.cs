@@ -148,7 +148,9 @@ public static partial class Scenes
         Build.Set(select, "_swapCardsParent", roster.transform);
         var swapParent = Build.Obj("SwapCardParent", select.transform, false);
         Build.Set(select, "_swapCardParent", swapParent);
-        Build.Set(select, "_swapCard", BuildUi.Add<FePlayerCard>("SwapCard", swapParent.transform));
+        var swapCard = BuildUi.Add<FePlayerCard>("SwapCard", swapParent.transform);
+        swapCard._glowEffectObj.AddComponent<Image>();
+        Build.Set(select, "_swapCard", swapCard);
         var slots = new List<Transform>();
         foreach (PlayerInfo.ePosType pos in System.Enum.GetValues(typeof(PlayerInfo.ePosType)))
         {

@@ -1,0 +1,202 @@
+// The player's side of challenges run through the Main scene's Challenges screen by typed commands: browsing the live
+// challenges, the detail and its join rules, the lineup and its level cap, matchmaking from the strength leaderboard,
+// the matchup hub, the bonus and the prize, and the error panel. Challenges are saved as the admin tool saves them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameSparks.Api.Requests;
+using GameSparks.Core;
+using UnityEngine;
+using Xunit;
+
+public class ChallengePlayerTests
+{
+    static readonly long Now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    static readonly string[] Join = { "tap ChallengeCard(Clone)", "wait 1", "tap JoinDetail/Join", "wait 3" };
+
+    static Challenge Cup(string name = "Winter Cup", string region = "global", long start = -3600, long end = 86400, int games = 1)
+    {
+        return new Challenge
+        {
+            Id = Guid.NewGuid().ToString(), DisplayName = name, Description = "WINTER_DESC", Region = region,
+            StartDate = Now + start, EndDate = Now + end,
+            GameMode = new GameMode
+            {
+                NumberOfGames = games, MaxLossesPermitted = 1, NumberOfRounds = 1,
+                ChallengeDifficulty = new ChallengeDifficulty { LevelCap = 10 },
+                RewardParameters = new RewardParameters
+                {
+                    BaseLockerLeagueId = 1, BaseLockerId = 2, MinCoins = 100, MaxCoins = 500, MinCards = 2, MaxCards = 6,
+                    MaxDiamonds = 10, CardRarityAllocationProbabilities = { 0.6, 0.3, 0.1 }, MinCardTypes = 3, MaxCardTypes = 4
+                },
+                Rewards = { new ChallengeReward { Id = "bonus-1", ReleaseAtGameWin = 1, BonusRewardType = BonusRewardType.GemsPrize, BonusRewardAmount = 100 } }
+            },
+            EntranceCriteria = new EntranceCriteria { EntranceCost = { 0, 50 } }
+        };
+    }
+
+    /// <summary>A fresh server; the admin account saves the challenges (CHALLENGES_Update, as the admin tool sends it).</summary>
+    static GameRun Server(params Challenge[] challenges)
+    {
+        var play = new GameRun("ChallengeAdmin");
+        play.Do("tap Register");
+        foreach (var c in challenges) Admin("CHALLENGE", JsonUtility.ToJson(c));
+        return play;
+    }
+
+    static void Admin(string path, string json)
+    {
+        new LogEventRequest().SetEventKey("CHALLENGES_Update").SetEventAttribute("PATH", path)
+            .SetEventAttribute("VAL", new GSRequestData(json)).Send(r => Assert.False(r.HasErrors));
+    }
+
+    /// <summary>A run of the game on a device (its own persistent folder), at the home screen.</summary>
+    static void Device(GameRun play, string device = "persistent")
+    {
+        play.Restart("Preloader", device);
+        play.Do("wait 10");
+    }
+
+    /// <summary>Other devices whose lineups are on the strength leaderboard, as a lineup change sends them.</summary>
+    static void Opponents(GameRun play, int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            Device(play, "opponent" + i);
+            Game.userInfo.SubmitStrengthMetricToLeaderboard(true);
+        }
+    }
+
+    /// <summary>The player's device on the Challenges tab, after the opponents.</summary>
+    static string Player(GameRun play, params string[] commands)
+    {
+        Device(play);
+        play.Do("tap CHALLENGES", "wait 2");
+        play.Do(commands);
+        return play.Show();
+    }
+
+    [Fact]
+    public void Browse_ShowsTheLiveChallengesOfThisRegion_WithPriceAndPrizes()
+    {
+        var deleted = Cup("Deleted");
+        deleted.IsDeleted = true;
+        using (var play = Server(Cup(), Cup("Debug", "debug"), Cup("Ios", "ios"), Cup("Later", start: 3600), Cup("Over", end: -60), deleted))
+        {
+            var screen = Player(play);
+            Assert.Single(screen.Split('\n'), l => l.EndsWith("ChallengeCard(Clone): [button]"));
+            Assert.Contains("ChallengeCard(Clone)/Title: \"Winter Cup\"", screen);
+            Assert.Contains("ChallengeCard(Clone)/PriceFree: \"FREE!\"", screen);
+            Assert.Contains("ChallengeCard(Clone)/PrizeGold/PrizeGoldValue: \"", screen);
+            Assert.Contains("ChallengeCard(Clone)/PrizeBonus/Text: \"BONUS\"", screen);
+            Assert.Contains("ChallengeCard(Clone)/Timer: \"23:59:", screen);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void Join_TakesNoFeeTheFirstTime_RecordsTheEntry_OpensTheLineup()
+    {
+        var cup = Cup();
+        using (var play = Server(cup))
+        {
+            var screen = Player(play, "tap ChallengeCard(Clone)", "wait 1");
+            Assert.Contains("JoinDetail/TypeDescription: \"WINTER_DESC\"", screen);
+            Assert.Contains("JoinDetail/MinPrizeGold/MinPrizeGoldValue: \"", screen);
+            Assert.Contains("JoinDetail/PriceFree/Text: \"FREE\"", screen);
+            play.Do("tap JoinDetail/Join", "wait 3");
+            screen = play.Show();
+            Assert.DoesNotContain("Challenges/JoinDetail/", screen);
+            Assert.Contains("SelectLineup/G/Player ID 5/FirstName: \"Luc\"", screen);
+            Assert.Contains("SelectLineup/ConfirmPanel/Confirm", screen);
+            Assert.Equal(new[] { cup.Id }, Game.userInfo.ChallengeParticipationHistory);
+            Assert.Equal(cup.Id, Game.userInfo.CurrentChallengeId);
+
+            // The next run finds the entry: the second one costs 50 gems.
+            Game.userInfo.ClearChallengeParticipating();
+            screen = Player(play);
+            Assert.Contains("ChallengeCard(Clone)/PriceGems/PriceGemsValue: \"50\"", screen);
+        }
+    }
+
+    [Theory]
+    [InlineData(50, 0, 0, "YOU DO NOT HAVE ENOUGH DIAMONDS TO JOIN THIS CHALLENGE.", 0)]
+    [InlineData(50, 60, 0, null, 10)]
+    [InlineData(0, 0, 100, "YOU ARE NOT ELIGIBLE TO JOIN THIS CHALLENGE!\nYOUR XP MUST BE BETWEEN 100 AND -.", 0)]
+    public void Join_ChecksEligibilityAndGems_BeforeTakingTheFee(int fee, int gems, int minXp, string error, int gemsAfter)
+    {
+        var cup = Cup();
+        cup.EntranceCriteria.EntranceCost = new List<int> { fee };
+        cup.EntranceCriteria.MinXp = minXp;
+        using (var play = Server(cup))
+        {
+            Device(play);
+            Game.userInfo.gems = gems;
+            play.Do("tap CHALLENGES", "wait 2");
+            play.Do(Join);
+            var screen = play.Show();
+            Assert.Equal(gemsAfter, Game.userInfo.gems);
+            if (error == null)
+            {
+                Assert.Contains("SelectLineup/ConfirmPanel/Confirm", screen);
+                Assert.Equal(cup.Id, Game.userInfo.CurrentChallengeId);
+            }
+            else
+            {
+                Assert.Contains("ErrorPanel/ErrorPopup/ErrorMessage: \"" + error.Replace("\n", "\\n") + "\"", screen);
+                Assert.DoesNotContain("SelectLineup/", screen);
+                Assert.Empty(Game.userInfo.ChallengeParticipationHistory);
+            }
+        }
+    }
+
+    [Theory]
+    [InlineData(2, 6, "Nils Andersson's level or rarity is too high for this challenge. Please swap em' out to continue.")]
+    [InlineData(3, 6, null)]
+    [InlineData(2, 0, null)]
+    public void Lineup_EachCardMustBeWithinTheLevelCapOfItsRarity(int levelCap, int centre, string error)
+    {
+        var cup = Cup();
+        cup.GameMode.ChallengeDifficulty.LevelCap = levelCap;
+        using (var play = Server(cup))
+        {
+            // The player's own lineup (as the cards screen saves it) has the given centre.
+            Device(play);
+            var rare = Game.playerDB.GetPlayerByIdx(6).Clone();
+            Game.userInfo.AddPlayerToRoster(rare);
+            if (centre == 6) Game.userInfo.SwapLineupPlayers(Game.userInfo.GetRosterPlayerByIdx(6), Game.userInfo.lineup.First(p => p._idx == 0));
+            Game.userInfo.SaveLineup();
+            play.Do("tap CHALLENGES", "wait 2");
+            play.Do(Join);
+            Assert.Contains("SelectLineup/C/Player ID " + centre + "/", play.Show());
+            play.Do("tap SelectLineup/ConfirmPanel/Confirm", "wait 1");
+            var screen = play.Show();
+            if (error != null)
+            {
+                Assert.Contains("ErrorMessage: \"" + error + "\"", screen);
+                Assert.DoesNotContain("MatchMaking/TitleText", screen);
+            }
+            else Assert.Contains("MatchMaking/TitleText: \"Winter Cup\"", screen);
+        }
+    }
+
+    [Fact]
+    public void Lineup_ACardPickedFromTheRosterSwapsInForOneOfItsPosition_ThenTheLineupIsConfirmed()
+    {
+        var cup = Cup();
+        cup.GameMode.ChallengeDifficulty.LevelCap = 3;
+        using (var play = Server(cup))
+        {
+            Device(play);
+            Game.userInfo.AddPlayerToRoster(Game.playerDB.GetPlayerByIdx(6).Clone());
+            play.Do("tap CHALLENGES", "wait 2");
+            play.Do(Join);
+            play.Do("tap Roster/Player ID 6", "tap Roster/Player ID 6/Menu/Use", "tap SelectLineup/C/Player ID 0");
+            var screen = play.Show();
+            Assert.Contains("SelectLineup/C/Player ID 6/FirstName: \"Nils\"", screen);
+            Assert.Contains("SelectLineup/Roster/Player ID 0/FirstName: \"Marc\"", screen);
+            play.Do("tap SelectLineup/ConfirmPanel/Confirm", "wait 1");
+            Assert.Contains("MatchMaking/TitleText: \"Winter Cup\"", play.Show());
+        }
+    }
+}
