@@ -22,7 +22,7 @@ public static partial class Scenes
         var cards = BuildCards(main, screens.transform);
         var home = Build.Obj("Home", screens.transform);
         var social = BuildSocial(screens.transform);
-        var challenges = Build.Obj("Challenges", screens.transform, false);
+        var challenges = BuildChallenges(screens.transform);
         main._cardsScreen = cards;
         main._tabOfSocialScreen = social;
 
