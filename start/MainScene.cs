@@ -92,9 +92,10 @@ public static partial class Scenes
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;
+        MainTutorial(main);
     }
 
-    /// <summary>The prefabs: a league map with its game markers and lines, the tutorial's story panel, the popup.</summary>
+    /// <summary>The prefabs: a league map with its game markers and lines, the popup.</summary>
     static void MainPrefabs(MainScreen main)
     {
         using (Engine.Prefabs())
@@ -103,9 +104,6 @@ public static partial class Scenes
             maps._mapPrefab = BuildUi.Add<MapSchedule>("Map", null).gameObject;
             maps._mapGamePrefab = BuildUi.Add<MapGame>("MapGame", null, true, "_teamLogo").gameObject;
             maps._pendingLinePrefab = Build.Add<UIMeshLine>("PendingLine").gameObject;
-
-            var tut = BuildUi.Add<TutController>("TutController", null);
-            Game.Tutorial.tutControllerPrefab = tut.gameObject;
 
             var popup = BuildUi.Add<Modal>("PopupWindow", null);
             popup.gameObject.AddComponent<Animation>();
