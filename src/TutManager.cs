@@ -229,7 +229,7 @@ public class TutManager : MonoBehaviour {
     // A zero server time means there is no server response yet. The null that results suppresses
     // every alert, because GetAlertFrames requires a server time.
     var serverDateTime = TimeManager.Instance.lastServerTimeResponse > 0
-                       ? (System.DateTime?) new System.DateTime(TimeManager.Instance.lastServerTimeResponse)
+                       ? (System.DateTime?) new System.DateTime(1970, 1, 1).AddSeconds(TimeManager.Instance.lastServerTimeResponse)
                        : null;
 
     for (var i = 0; i < _alertKeys.Length; i++) {
