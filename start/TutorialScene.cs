@@ -41,4 +41,70 @@ public static partial class Scenes
             Game.Tutorial.tutControllerPrefab = root;
         }
     }
+
+    // The Tutorial Master frames of the two tutorial matches, as the scene's TutorialMasterScript holds them: name,
+    // text key, and whether the coach's dialogue box shows it (the others are highlights, forced moves and minigames).
+    static readonly string[][] OffenceFrames =
+    {
+        new[] { "Intro 1", "M" }, new[] { "Intro 5", "M" }, new[] { "Intro 6", "M" }, new[] { "Intro 7", "M" }, new[] { "Intro 8", "M" },
+        new[] { "Match3Intro", "M" }, new[] { "Match3_Sniper", "" }, new[] { "CardsChargedUp", "M" }, new[] { "PlayersAttacked", "M" },
+        new[] { "DestroyedEnemy", "M" }, new[] { "DestroyedEnemy2", "M" }, new[] { "ShootingGame", "" }, new[] { "TryShotAgain", "M" },
+        new[] { "NiceGoal", "M" }, new[] { "PuckMeter1", "M" }, new[] { "EnergyIntro", "M" }, new[] { "AlreadyMatched", "M" },
+        new[] { "TutorialCompleted", "M" },
+    };
+    static readonly string[][] DefenceFrames =
+    {
+        new[] { "DefenceIntro", "M" }, new[] { "CPU Attack", "" }, new[] { "Attack Damage", "M" }, new[] { "Attack Damage 3", "M" },
+        new[] { "GoalieGame", "" }, new[] { "TryGoalieAgain", "M" }, new[] { "GoalieGameLetsMoveOn", "M" }, new[] { "NiceSave", "M" },
+        new[] { "PassingIntro", "M" }, new[] { "Match3ForPassing", "" }, new[] { "PassingIntro2", "M" }, new[] { "PassingGame", "" },
+        new[] { "TryPassAgain", "M" }, new[] { "NicePass", "M" }, new[] { "OffensiveZone", "M" }, new[] { "BreakAwayIntro", "M" },
+        new[] { "BreakAway", "" }, new[] { "BreakAwayGame", "" }, new[] { "TryBreakAwayAgain", "M" }, new[] { "NiceBreakAwayGoal", "M" },
+        new[] { "PowerUpFinished", "M" }, new[] { "TutorialCompleted", "M" },
+    };
+
+    /// <summary>Board: the tutorial match's manager with the coach's dialogue box, the highlighter and the Tutorial
+    /// Master frames; the first-time hints with their panel; the four highlight marks; and a story panel for the
+    /// match's coaching stories, handed to Game.Tutorial as MainScreen does in Main.</summary>
+    public static void BoardTutorialParts(Hockey hockey, Transform canvas)
+    {
+        foreach (var name in new[] { "Match3BoardHighlight", "HockeyGameHighlight", "YourTeamHighlight", "CPUTeamHighlight" })
+            Build.Add<UIHighlight>(name, canvas);
+
+        var highlighter = BuildUi.Add<UIHighlighter>("Highlighter", canvas, false, "NextButton", "ViewPort");
+        highlighter.ViewPort = (RectTransform)Build.Button("ViewPort", highlighter.transform, null, highlighter.DidTapViewPort).transform;
+        highlighter.NextButton = Build.Button("NextButton", highlighter.transform, "Next", highlighter.DidTapOnNextButton);
+
+        var manager = Build.Add<TutorialManager>("TutorialManager", canvas);
+        manager.UiHighlighter = highlighter;
+        manager.TutorialMasterScript = manager.gameObject.AddComponent<TutorialMasterScript>();
+        foreach (var (frames, game) in new[] { (OffenceFrames, 0), (DefenceFrames, 1) })
+        {
+            var tutorial = new TutorialMasterScript.tutorialClass();
+            foreach (var f in frames)
+                tutorial.myFrames.Add(new TutorialMasterScript.frameClass
+                {
+                    frameName = f[0], isMackenzie = f[1] == "M", descriptionText = "TUT_" + game + "_" + f[0].ToUpperInvariant().Replace(' ', '_'),
+                });
+            manager.TutorialMasterScript.myTutorials.Add(tutorial);
+        }
+        manager.DialogueBox = Build.Add<DialogueController>("DialogueBox", canvas);
+        manager.DialogueBox.Dialogue = Build.Obj("Dialogue", manager.DialogueBox.transform, false);
+        manager.DialogueBox.TitleText = Build.Label("Title", manager.DialogueBox.Dialogue.transform);
+        manager.DialogueBox.BodyText = Build.Label("Body", manager.DialogueBox.Dialogue.transform);
+        manager.DialogueBox.ButtonLabel = Build.Label("Label", Build.Button("Next", manager.DialogueBox.Dialogue.transform, null, manager.OnDialogueClick).transform, "Next");
+
+        var ftue = Build.Add<FTUE>("FTUE", canvas);
+        ftue.UiHighlighter = highlighter;
+        ftue.FtuePanel = BuildUi.Add<FTUEPanel>("FtuePanel", canvas, false);
+        ftue.FtuePanel.ButtonText = Build.Label("Text", Build.Button("Ok", ftue.FtuePanel.transform, null, ftue.DidTapOnOkftuePanel).transform, "OK");
+        ftue.EGemTypesToShow = new[] { eGemType.Puck, eGemType.Heart, eGemType.Ref, eGemType.GoalieMask };
+        ftue.EGemBonusTypeToShow = (eGemBonusType[])System.Enum.GetValues(typeof(eGemBonusType));
+        foreach (FTUE.FtueEvent e in System.Enum.GetValues(typeof(FTUE.FtueEvent)))
+            if (e != FTUE.FtueEvent.None)
+                ftue.EventPriorities.Add(new FTUE.FtueEventPriority { IsHockeyEvent = true, HockeyEvent = e, MaxNumberOfTimesToShowPerGame = 1, MaxNumberOfTimesToShowLifeTime = 3 });
+
+        var story = Object.Instantiate(Game.Tutorial.tutControllerPrefab, canvas);
+        story.SetActive(false);
+        Game.Tutorial.tutController = story.GetComponent<TutController>();
+    }
 }
