@@ -56,4 +56,25 @@ public class TutorialTests
             Assert.DoesNotContain(Story, play.Show());
         }
     }
+
+    [Theory]
+    [InlineData(true, true, true, "You finished the final league!")]
+    [InlineData(false, true, true, "Champions!|Welcome to the East Senior League!|The teams here are tougher.")]
+    [InlineData(false, false, true, "You advance to the next league!|Welcome to the East Senior League!|The teams here are tougher.")]
+    [InlineData(false, false, false, "Not enough XP to advance.|The teams here are tougher.")]
+    public void ALeagueEndPlaysTheStoriesOfItsOutcome(bool final, bool win, bool levelUp, string panels)
+    {
+        using (var play = PastTheTutorial())
+        {
+            play.Do("tap NextFrameButton");
+            Game.userInfo.hiUnlockedMapIdx = 2;
+            Game.Tutorial.HandleLeagueStart(2, final, win, levelUp);
+            foreach (var panel in panels.Split('|'))
+            {
+                Assert.Contains(Story + ": \"" + panel, play.Show());
+                play.Do("tap NextFrameButton");
+            }
+            Assert.DoesNotContain(Story, play.Show());
+        }
+    }
 }
