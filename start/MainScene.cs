@@ -21,8 +21,8 @@ public static partial class Scenes
         var store = StoreScreen(screens.transform);
         var cards = BuildCards(main, screens.transform);
         var home = Build.Obj("Home", screens.transform);
-        var social = Build.Obj("Social", screens.transform, false);
-        var challenges = Build.Obj("Challenges", screens.transform, false);
+        var social = BuildSocial(screens.transform);
+        var challenges = BuildChallenges(screens.transform);
         main._cardsScreen = cards;
         main._tabOfSocialScreen = social;
 
@@ -78,9 +78,11 @@ public static partial class Scenes
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;
+        BuildMainSocial(main, canvas.transform);
+        MainTutorial(main);
     }
 
-    /// <summary>The prefabs: a league map with its game markers and lines, the tutorial's story panel, the popup.</summary>
+    /// <summary>The prefabs: a league map with its game markers and lines, the popup.</summary>
     static void MainPrefabs(MainScreen main)
     {
         using (Engine.Prefabs())
@@ -89,9 +91,6 @@ public static partial class Scenes
             maps._mapPrefab = BuildUi.Add<MapSchedule>("Map", null).gameObject;
             maps._mapGamePrefab = BuildUi.Add<MapGame>("MapGame", null, true, "_teamLogo").gameObject;
             maps._pendingLinePrefab = Build.Add<UIMeshLine>("PendingLine").gameObject;
-
-            var tut = BuildUi.Add<TutController>("TutController", null);
-            Game.Tutorial.tutControllerPrefab = tut.gameObject;
 
             var popup = BuildUi.Add<Modal>("PopupWindow", null);
             popup.gameObject.AddComponent<Animation>();
