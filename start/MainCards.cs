@@ -41,7 +41,7 @@ public static partial class Scenes
         BuildUi.Fill(cards);
 
         main.teamEditPrefab = TeamEditPrefab();
-        UserTeamPalette(Game.colorSettings);
+        UserTeamLogos(Game.colorSettings);
         return cards;
     }
 
@@ -168,16 +168,10 @@ public static partial class Scenes
 
     const int PaletteSize = 3;
 
-    /// <summary>The user team's palette in the colour settings: a blank logo and a colour set (logo colours as
-    /// indices into the jersey colours) per choice. The Game hub outlives the Main scene, so it is filled once.</summary>
-    static void UserTeamPalette(PlayerModelColorSettings colors)
+    /// <summary>The user team's logos in the colour settings, blank as the art is missing (its colours come with
+    /// the palette). The Game hub outlives the Main scene, so they are added once.</summary>
+    static void UserTeamLogos(PlayerModelColorSettings colors)
     {
-        if (colors._userColorInfo.Count > 0) return;
-        if (colors._jerseyColors.Count == 0) colors._jerseyColors.AddRange(new[] { Color.white, Color.black, Color.red, Color.blue, new Color(0f, 1f, 0f), Color.yellow });
-        for (int i = 0; i < PaletteSize; i++)
-        {
-            colors._userLogos.Add(Resources.Load<Texture>("UserLogo" + i));
-            colors._userColorInfo.Add(new TeamColorInfo { _logoPrimary = 2 + i, _logoSecondary = 0, _logo3 = 1, _logo4 = (3 + i) % 6 });
-        }
+        for (int i = colors._userLogos.Count; i < PaletteSize; i++) colors._userLogos.Add(Resources.Load<Texture>("UserLogo" + i));
     }
 }

@@ -198,4 +198,40 @@ public class CardsTests
             Assert.Equal(levelAfter, Game.userInfo.GetRosterPlayerByIdx(0)._level);
         }
     }
+
+    [Fact]
+    public void TheFirstStoryCreatesTheTeamAndANameWithABadWordIsRefused()
+    {
+        using (var play = new GameRun("Preloader"))
+        {
+            play.Do("wait 10", "tap NextFrameButton", "wait 1");
+            Assert.Contains("TeamEdit(Clone)/Title: \"Create your team\"", play.Show());
+            play.Do("type NameInput Puck Fuckers", "tap TeamEdit(Clone)/Confirm");
+            Assert.Contains("PopupWindow(Clone)/Message: \"Please choose another team name.\"", play.Show());
+            Assert.Equal(0, Game.userInfo.teamNameChangeCount);
+            play.Do("tap PopupWindow(Clone)/Confirm", "type NameInput Ice Kings", "tap Logos/Logo2", "tap Colors/Color1", "tap TeamEdit(Clone)/Confirm", "wait 1");
+            Assert.DoesNotContain("TeamEdit(Clone)/Title", play.Show());
+            Assert.Contains("Home/NextGame/UserName: \"Ice Kings\"", play.Show());
+            Assert.Equal(("Ice Kings", 2, 1, 1), (Game.userInfo.userName, Game.userInfo.userLogoName, Game.userInfo.userColorName, Game.userInfo.teamNameChangeCount));
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void TheSettingsEditTheNameUntilTheChangeLimitThenTheNameIsLocked()
+    {
+        using (var play = new GameRun("Preloader"))
+        {
+            play.Do("wait 10", "tap NextFrameButton", "wait 1", "type NameInput Ice Kings", "tap TeamEdit(Clone)/Confirm", "wait 1", "tap NextFrameButton");
+            play.Do("tap NextGame/Settings", "wait 1", "tap Settings(Clone)/TeamName", "wait 1");
+            var edit = play.Show();
+            Assert.Contains("TeamEdit(Clone)/Title: \"Edit your team\"", edit);
+            Assert.Contains("TeamEdit(Clone)/Warning: \"You can change your team name only once.\"", edit);
+            play.Do("tap TeamEdit(Clone)/Confirm", "tap Settings(Clone)/TeamName", "type NameInput Ice Queens", "tap TeamEdit(Clone)/Confirm");
+            Assert.Equal(("Ice Queens", 2), (Game.userInfo.userName, Game.userInfo.teamNameChangeCount));
+            play.Do("tap Settings(Clone)/TeamName", "wait 1");
+            Assert.Contains("TeamEdit(Clone)/Warning: \"You can no longer change your team name.\"", play.Show());
+            Assert.False(Object.FindObjectOfType<UITeamEdit>()._teamNameInput.interactable);
+        }
+    }
 }
