@@ -99,7 +99,7 @@ public class CardBackController : MonoBehaviour
         // info panel.
         if(_healthBoostIndicator != null)
         {
-            _healthBoostIndicator.GetComponentInChildren<Text>().text = _healthBoostText;
+            _healthBoostIndicator.GetComponentInChildren<Text>(true).text = _healthBoostText;
             _healthBoostIndicator.SetActive(playerInfo.healthBoost > 0);
             // When several boosts are positive, the last one checked wins: attack overrides
             // defence, which overrides health, in what OpenBoostInfoPanel shows.
@@ -111,7 +111,7 @@ public class CardBackController : MonoBehaviour
         }
         if (_defenseBoostIndicator != null)
         {
-            _defenseBoostIndicator.GetComponentInChildren<Text>().text = _defenseBoostText;
+            _defenseBoostIndicator.GetComponentInChildren<Text>(true).text = _defenseBoostText;
             _defenseBoostIndicator.SetActive(playerInfo.defenseBoost > 0);
             if (playerInfo.defenseBoost > 0)
             {
@@ -121,7 +121,7 @@ public class CardBackController : MonoBehaviour
         }
         if (_attackBoostIndicator != null)
         {
-            _attackBoostIndicator.GetComponentInChildren<Text>().text = _attackBoostText;
+            _attackBoostIndicator.GetComponentInChildren<Text>(true).text = _attackBoostText;
             _attackBoostIndicator.SetActive(playerInfo.attackBoost > 0);
             if (playerInfo.attackBoost > 0)
             {

@@ -96,7 +96,7 @@ public class UIPlayerInfo : MonoBehaviour
         // Use listeners are not cleared in this branch, so each non-store Show adds another
         // OnUsePressed.
         buttonUse.onClick.AddListener(OnUsePressed);
-        _useButtonObj.GetComponentInChildren<Text>().text = LocalizationUtil.GetString("USE");
+        _useButtonObj.GetComponentInChildren<Text>(true).text = LocalizationUtil.GetString("USE");
         _useButtonObj.GetComponent<Image>().color = new Color32(146, 229, 35, 255);
 
         // Branch order matters: the capped check must come after the plain upgrade case, and

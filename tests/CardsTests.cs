@@ -177,6 +177,21 @@ public class CardsTests
         }
     }
 
+    [Fact]
+    public void InfoOnABenchCardAfterALineupCardOffersUseWhichStartsTheSwap()
+    {
+        using (var play = Home(7))
+        {
+            var lineupInfo = OpenInfo(play);
+            Assert.DoesNotContain("Main/PlayerInfo/Use", lineupInfo);
+            play.Do("tap PlayerInfo/Close", "tap Bench/Player ID 7", "tap Bench/Player ID 7/Menu/Info");
+            Assert.Contains("Main/PlayerInfo/Use/Text: \"Use\"", play.Show());
+            play.Do("tap PlayerInfo/Use");
+            Assert.Contains("Cards/SwapPanel/SwapCard/LastName: \"T. McKenna\"", play.Show());
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
     [Theory]
     [InlineData(1, 0, 0, 1, "Not enough gold", "Not enough gold", 0)]
     [InlineData(1, 5, 10, 1, "Max level", "Max level", 5)]
