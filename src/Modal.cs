@@ -130,13 +130,13 @@ public class Modal : MonoBehaviour
         ColorUtility.TryParseHtmlString(confirmLabelTextString, out color2);
         ColorUtility.TryParseHtmlString(cancelLabelTextString, out color3);
 
-        _buttons[0].GetComponentInChildren<Text>().text = cancelLabel;
-        _buttons[0].GetComponentInChildren<Text>().color = color3;
+        _buttons[0].GetComponentInChildren<Text>(true).text = cancelLabel;
+        _buttons[0].GetComponentInChildren<Text>(true).color = color3;
         _buttons[0].GetComponent<Image>().color = color1;
         _buttons[0].SetActive(cancel);
 
-        _buttons[1].GetComponentInChildren<Text>().text = confirmLabel;
-        _buttons[1].GetComponentInChildren<Text>().color = color2;
+        _buttons[1].GetComponentInChildren<Text>(true).text = confirmLabel;
+        _buttons[1].GetComponentInChildren<Text>(true).color = color2;
         _buttons[1].GetComponent<Image>().color = color0;
         _buttons[1].SetActive(confirm);
 

@@ -36,6 +36,7 @@ public sealed class GameRun : IDisposable
         GameSparks.GSServer.Folder = Path.Combine(Dir, "server");
         GameSparks.GSServer.ResetState();
         PlayerPrefs.Reload();
+        foreach (var f in typeof(OnlineSystemPersistentStore).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)) f.SetValue(null, f.FieldType == typeof(int) ? (object)-1 : null);
         Debug.Output = TextWriter.Null;
         TextScreen.QuitRequested = false;
         Scenes.RegisterAll();
