@@ -22,8 +22,8 @@ public static partial class Scenes
     {
         var panel = Build.Obj(target.name + "Switch", closeParent).AddComponent<Panel>();
         panel.target = target;
-        if (open != null) Build.Button(open, openParent, open, panel.Open);
-        if (close != null) Build.Button(close, closeParent, close, panel.Close);
+        if (open != null) Build.Button(open, openParent, open.ToUpper(), panel.Open);
+        if (close != null) Build.Button(close, closeParent, close.ToUpper(), panel.Close);
         return panel;
     }
 

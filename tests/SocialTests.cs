@@ -175,13 +175,14 @@ public class SocialTests
         {
             run.Do("tap HOME", "tap NextGame/Settings", "wait 1", "tap Settings(Clone)/Debug");
             var map = Game.userInfo.hiUnlockedMapIdx;
-            run.Do("tap gui#3", "tap gui#6", "tap gui#10", "tap gui#11", "tap gui#7", "tap gui#21", "type gui#18 dev-", "tap gui#19");
+            run.Do("tap gui#3", "tap gui#6", "tap gui#10", "tap gui#11", "tap gui#7", "tap gui#21", "type gui#18 dev-", "tap gui#19", "tap gui#13");
             Assert.Equal(map + 1, Game.userInfo.hiUnlockedMapIdx);
             Assert.Equal(1, Game.userInfo.lifetimeWins);
             Assert.Contains("Main/TopStrip/Coins/AmountLabel: \"50\"", run.Show());
             Assert.Equal(10000, Game.userInfo.gems);
             Assert.True(Game.instance.disableScoreboard);
             Assert.Equal("dev-", Game.configController.DevEnvPrefix);
+            Assert.True(Game.userInfo.roster.Count > 6);
             for (int i = 0; i <= map + 1; i++) run.Do("tap gui#4");
             Assert.Equal(0, Game.userInfo.hiUnlockedMapIdx);
             run.Do("tap gui#25");
