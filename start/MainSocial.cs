@@ -1,6 +1,6 @@
 // The Main scene's social parts: the Social screen (the leaderboard tabs, the team viewer, invite and find friends),
 // the inbox button of the top strip, the news and messages panel, the settings menu with the debug menu; and, for
-// the Preloader, the settings of the services Game holds (the inbox's repository, the user team palette) and the
+// the Preloader, the settings of the services Game holds (the inbox's repository) and the
 // typed commands that stand for the outside world (a link opened, a push message, the app paused and resumed).
 using System.Collections.Generic;
 using Firebase.DynamicLinks;
@@ -147,8 +147,8 @@ public static partial class Scenes
     }
 
     /// <summary>For the Preloader: where the inbox's repository answers from (one file on this machine that holds
-    /// both the refs and the messages: the part after '?' is the query, which a file does not read), the user team
-    /// palette (one blank logo and colour scheme), and the typed commands that stand for the outside world.</summary>
+    /// both the refs and the messages: the part after '?' is the query, which a file does not read), and the typed
+    /// commands that stand for the outside world.</summary>
     static void SocialServices(Game game)
     {
         var prismic = game._prismicManager;
@@ -159,11 +159,6 @@ public static partial class Scenes
         // Unity's serializer gives a scene script's [Serializable] class fields an empty object.
         Build.Set(prismic, "_root", new ApiRoot());
         Build.Set(prismic, "_inboxUnprocessed", new InboxMessages());
-
-        var palette = game._colorSettings;
-        palette._jerseyColors.Add(Color.white);
-        palette._userColorInfo.Add(new TeamColorInfo());
-        palette._userLogos.Add((Texture)Resources.Load("UserLogo"));
 
         TextScreen.Commands["link"] = DynamicLinks.Receive;
         TextScreen.Commands["push"] = body => FirebaseMessaging.Receive("server", "typed", body);
