@@ -31,6 +31,7 @@ public sealed class GameRun : IDisposable
     /// <summary>A new run of the program (or another device, with another persistent folder) on the same server.</summary>
     public void Restart(string scene = null, string persistent = "persistent")
     {
+        foreach (var root in Engine.Roots().ToList()) UnityEngine.Object.DestroyImmediate(root); // the last run's scripts end as at quit, off the static events
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Dir, persistent));
         Engine.Reset();
         GameSparks.GSServer.Folder = Path.Combine(Dir, "server");
@@ -55,6 +56,7 @@ public sealed class GameRun : IDisposable
 
     public void Dispose()
     {
+        foreach (var root in Engine.Roots().ToList()) UnityEngine.Object.DestroyImmediate(root);
         Engine.Reset();
         try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
