@@ -15,22 +15,14 @@ public static partial class Scenes
         Build.Set(main, "_container", container);
         main._tutManager = Game.tutManager;
         MainPrefabs(main);
-        var storeItem = StoreItemPrefab();
 
         // The five screens, side by side under one parent: store, cards, home, social, challenges.
         var screens = Build.Obj("Screens", canvas.transform);
-        var store = BuildUi.Add<StoreManager>("Store", screens.transform, false);
-        store._storeListItemPrefab = store._specialOfferStoreListItemPrefab = storeItem;
-        var cards = BuildUi.Add<UICardsScreen>("Cards", screens.transform, false);
-        using (Engine.Prefabs())
-        {
-            var card = BuildUi.Add<FePlayerCard>("PlayerCard", null);
-            card._glowEffectObj.AddComponent<Image>();
-            Build.Set(cards, "_playerCardPrefab", card.gameObject);
-        }
+        var store = StoreScreen(screens.transform);
+        var cards = BuildCards(main, screens.transform);
         var home = Build.Obj("Home", screens.transform);
-        var social = Build.Obj("Social", screens.transform, false);
-        var challenges = Build.Obj("Challenges", screens.transform, false);
+        var social = BuildSocial(screens.transform);
+        var challenges = BuildChallenges(screens.transform);
         main._cardsScreen = cards;
         main._tabOfSocialScreen = social;
 
@@ -39,14 +31,9 @@ public static partial class Scenes
         Game.mapScheduleManager._mapContainer = Build.Obj("MapContainer", home.transform).transform;
         // The team logos and panel colours come from the colour settings' palette, which is not shipped; they are left out.
         Build.Set(main, "_gameInfo", BuildUi.Add<UIGameInfo>("NextGame", home.transform, true, "_logo", "_oppLogo", "_userPanel", "_oppPanel", "_userLine", "_oppLine"));
-        for (int i = 0; i < ChestManager._maxPendingChests; i++)
-        {
-            var slot = BuildUi.Add<UILockerSlot>("Locker", home.transform);
-            slot._slotId = i;
-            Build.Button("Open", slot.transform, null, slot.OnPressed);
-            main._lockers.Add(slot);
-        }
+        HomeLockers(main, home.transform);
         Build.Button("Play", home.transform, "PLAY", main.OnPlayPressed);
+        BuildUi.Add<UINewsViewer>("News", home.transform);
 
         // The top strip: coins, gems and the xp bar of the league.
         var strip = BuildUi.Add<UITopStrip>("TopStrip", canvas.transform);
@@ -86,16 +73,16 @@ public static partial class Scenes
         main._feLineup = BuildUi.Add<FeLineup>("Lineup", canvas.transform, false);
         Build.Set(main._feLineup, "_eventsController", BuildUi.Add<EventInfoController>("EventInfo", main._feLineup.transform));
         LineupParts(main._feLineup);
-        main._chestOpenScreen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas.transform, false);
-        Build.Set(main._chestOpenScreen, "_gacha", BuildUi.Add<GachaLocker>("Gacha", main._chestOpenScreen.transform));
-        main._openWithGemsPopup = BuildUi.Add<UIOpenWithGems>("OpenWithGems", canvas.transform, false);
-        main._playerInfoPopup = BuildUi.Add<UIPlayerInfo>("PlayerInfo", canvas.transform, false);
+        RewardScreens(main, canvas.transform, store);
+        main._playerInfoPopup = BuildPlayerInfo(canvas.transform);
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;
+        BuildMainSocial(main, canvas.transform);
+        MainTutorial(main);
     }
 
-    /// <summary>The prefabs: a league map with its game markers and lines, the tutorial's story panel, the popup.</summary>
+    /// <summary>The prefabs: a league map with its game markers and lines, the popup.</summary>
     static void MainPrefabs(MainScreen main)
     {
         using (Engine.Prefabs())
@@ -105,27 +92,11 @@ public static partial class Scenes
             maps._mapGamePrefab = BuildUi.Add<MapGame>("MapGame", null, true, "_teamLogo").gameObject;
             maps._pendingLinePrefab = Build.Add<UIMeshLine>("PendingLine").gameObject;
 
-            var tut = BuildUi.Add<TutController>("TutController", null);
-            Game.Tutorial.tutControllerPrefab = tut.gameObject;
-
             var popup = BuildUi.Add<Modal>("PopupWindow", null);
             popup.gameObject.AddComponent<Animation>();
-            foreach (var name in new[] { "Cancel", "Confirm", "Close" }) popup._buttons.Add(Build.Button(name, popup.transform, name).gameObject);
+            UnityEngine.Events.UnityAction[] presses = { popup.Cancel, popup.Confirm, popup.Hide };
+            foreach (var (name, i) in new[] { ("Cancel", 0), ("Confirm", 1), ("Close", 2) }) popup._buttons.Add(Build.Button(name, popup.transform, name, presses[i]).gameObject);
             main.popupWindowPrefab = popup.gameObject;
-        }
-    }
-
-    /// <summary>A store shelf's item: its name, prices and icons, the locker and free agent parts, tapped to buy.</summary>
-    static GameObject StoreItemPrefab()
-    {
-        using (Engine.Prefabs())
-        {
-            var item = BuildUi.Add<StoreItem>("StoreItem", null);
-            item.PlayerCard = BuildUi.Add<FreeAgent>("PlayerCard", item.transform);
-            item.gameObject.AddComponent<Animation>();
-            // A method of the item itself, so that each copy's button calls its own item.
-            Build.Button("Buy", item.transform, null, item.DidSelectStoreItem);
-            return item.gameObject;
         }
     }
 
