@@ -64,7 +64,14 @@ public static partial class Scenes
             hockey._scoreboard.opponentScorestext[i] = Build.Label("Away" + i, hockey._scoreboard.transform);
         }
         var objectives = new List<ObjectiveFeedback>();
-        for (int i = 0; i < 3; i++) objectives.Add(BuildUi.Add<ObjectiveFeedback>("Objective", hockey._objectivesController.transform));
+        for (int i = 0; i < 3; i++)
+        {
+            // A slot's count shows when its ObjectiveAdd clip ends (BoardMinigames registers the clip's event).
+            var slot = BuildUi.Add<ObjectiveFeedback>("Objective", hockey._objectivesController.transform);
+            slot.gameObject.AddComponent<Animation>();
+            Build.Set(slot, "_objectivesController", hockey._objectivesController);
+            objectives.Add(slot);
+        }
         Build.Set(hockey._objectivesController, "Objectives", objectives);
         hockey._rinkMeter = BuildUi.Add<RinkMeter>("RinkMeter", canvas);
         hockey._gameOverScreen = GameOver(canvas);
@@ -145,7 +152,12 @@ public static partial class Scenes
         screen._resultsScreen = BuildUi.Add<ResultScreen>("Results", screen.transform);
         var rewards = BuildUi.Add<IncentivesRewardVisualizer>("Objectives", screen.transform, false);
         Build.Set(rewards, "incentiveSlot", BuildUi.Add<UIIncentiveRewardSlots>("IncentiveSlot", rewards.transform).gameObject);
-        using (Engine.Prefabs()) Build.Set(rewards, "incentivePrefab", BuildUi.Add<UIIncentiveResult>("IncentiveResult", null).gameObject);
+        using (Engine.Prefabs())
+        {
+            var result = BuildUi.Add<UIIncentiveResult>("IncentiveResult", null);
+            result.gameObject.AddComponent<Animator>();
+            Build.Set(rewards, "incentivePrefab", result.gameObject);
+        }
         rewards.gameObject.SetActive(true);
         screen.incentivesRewardVisualizer = rewards;
         screen.rewardMovement = BuildUi.Add<RewardMovement>("RewardMovement", screen.transform);
@@ -169,9 +181,23 @@ public static partial class Scenes
 
 public static partial class Scenes
 {
-    /// <summary>The pre-game lineup's parts in the Main scene: the two lineups with their card prefab, the next
-    /// game's info, and the Play button that starts the match.</summary>
-    public static void LineupParts(FeLineup lineup)
+    /// <summary>The Main scene's parts of playing a league game: the pre-game lineup, the league map's playoff parts
+    /// and the story dialogue the playoffs speak through.</summary>
+    public static void MatchParts(MainScreen main, Transform canvas)
+    {
+        LineupParts(main._feLineup);
+        using (Engine.Prefabs()) MapPlayoffParts(Game.mapScheduleManager._mapPrefab.GetComponent<MapSchedule>());
+        var story = Build.Add<DialogueController>("StoryDialogue", canvas);
+        story.SearchForStoryManager = true;
+        story.Dialogue = Build.Obj("Dialogue", story.transform, false);
+        story.TitleText = Build.Label("Title", story.Dialogue.transform);
+        story.BodyText = Build.Label("Body", story.Dialogue.transform);
+        story.ButtonLabel = Build.Label("Label", Build.Button("Next", story.Dialogue.transform, null, story.DidClickButtonAction).transform);
+    }
+
+    /// <summary>The pre-game lineup's parts: the two lineups with their card prefab, the next game's info, and the
+    /// Play button that starts the match.</summary>
+    static void LineupParts(FeLineup lineup)
     {
         using (Engine.Prefabs())
         {
@@ -187,6 +213,16 @@ public static partial class Scenes
 
 public static partial class Scenes
 {
+    /// <summary>The league map's playoff parts (inside the Map prefab): a playoff game marker like a season game's, a
+    /// loss mark and a slot on the playoff track.</summary>
+    public static void MapPlayoffParts(MapSchedule map)
+    {
+        map._playoffPrefab = BuildUi.Add<MapGame>("PlayoffGame", null, true, "_teamLogo").gameObject;
+        map._playoffLossPrefab = Build.Add<Image>("PlayoffLoss").gameObject;
+        Build.Add<Image>("LoseIcon", map._playoffLossPrefab.transform);
+        map._playoffGameSlotPrefab = Build.Add<Image>("PlayoffGameSlot").gameObject;
+    }
+
     /// <summary>The colour settings' palette, set in the Game hub's inspector and not shipped: a few skin, hair, eye
     /// and jersey colours and the user's team colours (indices into the jersey colours), the plainest that works.</summary>
     public static void Palette(PlayerModelColorSettings colors)

@@ -19,8 +19,10 @@ public static partial class Scenes
     {
         if (!minigameEventsRegistered)
         {
-            // The shooter's shot clip lets go of the puck part way through.
+            // The animation events of the match: the shooter's shot clip lets go of the puck part way through.
             AnimationEvents.Register(GoalieGamePlayer.SHOOT_TRIGGER, 0.3f, "LaunchPuck");
+            // An objective's count is written when its ObjectiveAdd clip has played.
+            AnimationEvents.Register("ObjectiveAdd", 0.3f, "SetValue");
             minigameEventsRegistered = true;
         }
         hockey._shootingGame = ShootingGameParts(canvas);

@@ -72,7 +72,7 @@ public static partial class Scenes
         // The popups, hidden until called.
         main._feLineup = BuildUi.Add<FeLineup>("Lineup", canvas.transform, false);
         Build.Set(main._feLineup, "_eventsController", BuildUi.Add<EventInfoController>("EventInfo", main._feLineup.transform));
-        LineupParts(main._feLineup);
+        MatchParts(main, canvas.transform);
         RewardScreens(main, canvas.transform, store);
         main._playerInfoPopup = BuildPlayerInfo(canvas.transform);
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);

@@ -1,52 +1,227 @@
-// A league game played through the program's own scenes: the home screen's Play, the lineup's Play, the Board scene
-// with Hockey on the match-3 board, the minigames, the game over screen and back to the map.
+// A league game played through the program's own scenes past the tutorial: the home screen's Play, the lineup's
+// Play, the Board scene with Hockey on the match-3 board, the minigames, the game over screen and back to the map,
+// driven by typed commands.
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class MatchTests
 {
+    static readonly Minigame.eMinigameResult[] Shots = { Minigame.eMinigameResult.Goal, Minigame.eMinigameResult.Save, Minigame.eMinigameResult.Miss };
+
     [Fact]
-    public void TheLineupsPlayStartsTheMatchAndADragIsATurnOfHockey()
+    public void ADragIsATurnOfHockeyAndTheTappedCpuCardTakesTheAttack()
     {
         using (var play = StartMatch())
         {
-            var seen = 0;
-            Match3Board.board.DidMatch3Listeners += r => seen++;
-            Move(play);
-            play.Do("wait 6");
-            Assert.True(seen > 0);
-            Assert.Contains("Board/Scoreboard/TimeText: \"18:30\"", play.Show());
-            Assert.False(Match3Board.board.isBusy);
+            var hockey = Hockey.game;
+            PlayerCard target = hockey._cpuPlayerCards.First(c => c._playerInfo.currentPosType == PlayerInfo.ePosType.RW);
+            play.Do("tap Board/Hockey/CpuCardParent/CpuRW");
+            Assert.Same(target, hockey.userTargetCard);
+
+            int turns = 0;
+            while (target.currentHealth == target.maxHealth && turns < 8) { Move(play); play.Do("wait 4"); turns++; }
+            Assert.True(target.currentHealth < target.maxHealth);
+            Assert.All(hockey.activeCpuCards.Where(c => c != target), c => Assert.Equal(c.maxHealth, c.currentHealth));
+            var clock = System.TimeSpan.FromMinutes(20) - System.TimeSpan.FromSeconds(90 * turns);
+            Assert.Contains("Board/Scoreboard/TimeText: \"" + clock.Minutes + ":" + clock.Seconds.ToString("00") + "\"", play.Show());
             Assert.Empty(Engine.Exceptions);
         }
     }
 
     [Fact]
-    public void Scratch()
+    public void EachMinigameEndsInAResultThatReachesTheScore()
     {
         using (var play = StartMatch())
         {
             var hockey = Hockey.game;
-            Debug.Output = System.Console.Out;
-            int i = 0;
-            for (; i < 600 && !hockey._gameOverScreen.gameObject.activeSelf; i++)
-            {
-                Step(play);
-                if (i % 10 == 0) System.Console.WriteLine($"{i}: P{hockey.scoreInfo.period} {hockey.scoreInfo.remainingTime} {hockey.scoreInfo.homeScore}-{hockey.scoreInfo.awayScore} zone {hockey.currentBattleZoneIdx} cpu {hockey.activeCpuCards.Count} hp {hockey._userHealthCard.currentHealth} busy {Match3Board.board.isBusy}/{hockey.IsBusy()} input {Match3Board.board.allowInput} popup {Match3Board.board._blockerPopUp.isAnimating} games {hockey._shootingGame.isActiveAndEnabled}{hockey._shootingGame.lastResult}/{hockey._goalieGame.isActiveAndEnabled}{hockey._goalieGame.lastResult}/{hockey._passingGame.isActiveAndEnabled}{hockey._passingGame.lastResult}");
-            }
-            System.Console.WriteLine($"end {i}: P{hockey.scoreInfo.period} {hockey.scoreInfo.homeScore}-{hockey.scoreInfo.awayScore} result {Game.currentGameInfo.result}");
-            play.Do("wait 5");
-            System.Console.WriteLine(string.Join("\n", play.Show().Split('\n').Where(l => !l.Contains("Match3Board/Gem") && !l.Contains("Slider") && !l.Contains("Blocked"))));
-            System.Console.WriteLine($"coins {Game.userInfo.coins} gems {Game.userInfo.gems} chests {string.Join(",", Game.chestManager.pendingChests.Select(c => c == null ? "-" : "C"))} wins {Game.userInfo.wins} lifetime {Game.userInfo.lifetimeWins}");
-            play.Do("tap Board/GameOver/Continue", "wait 5");
-            System.Console.WriteLine(string.Join("\n", play.Show().Split('\n').Where(l => l.Contains("Home") || l.Contains("Coins"))));
-            System.Console.WriteLine($"coins {Game.userInfo.coins} chests {string.Join(",", Game.chestManager.pendingChests.Select(c => c == null ? "-" : "C"))} wins {Game.userInfo.wins} map1 {Game.userInfo.GetTotalRegularSeasonWinsForMap(1)} next {Game.mainScreen?.currentMap?.nextGame?._gameInfo._id}");
-            foreach (var e in Engine.Exceptions) System.Console.WriteLine(e);
+            // The puck meter, charged, starts the passing game in the neutral zone.
+            hockey._puckCooldownCard.powerupCoolDown = 0;
+            play.Do("tap Board/PuckMeter/Powerup", "wait 2", "drag Board/PassingGame 0 400", "wait 6");
+            var pass = hockey._passingGame.lastResult;
+            Assert.Contains(pass, new[] { Minigame.eMinigameResult.PassSuccess, Minigame.eMinigameResult.PassFail, Minigame.eMinigameResult.Miss });
+            play.Do("wait 8");
+
+            // In the attacking zone it starts the shooting game.
+            hockey.currentBattleZoneIdx = 1;
+            hockey._puckCooldownCard.powerupCoolDown = 0;
+            play.Do("tap Board/PuckMeter/Powerup", "wait 0.5", "drag Board/ShootingGame 60 400", "wait 6");
+            var shot = hockey._shootingGame.lastResult;
+            Assert.Contains(shot, Shots);
+            Assert.Equal(shot == Minigame.eMinigameResult.Goal ? 1 : 0, hockey.scoreInfo.homeScore);
+
+            // A CPU sniper gem whose countdown runs out shoots on the user's goalie.
+            Match3Board.board.ReplaceGem(0, 8, eGemType.CPU_Sniper, eGemBonusType.None, 1);
+            Move(play);
+            play.Do("wait 3");
+            Assert.True(hockey._goalieGame.isActiveAndEnabled);
+            play.Do("drag Board/GoalieGame 0 100", "wait 10");
+            var save = hockey._goalieGame.lastResult;
+            Assert.Contains(save, Shots);
+            Assert.Equal(save == Minigame.eMinigameResult.Goal ? 1 : 0, hockey.scoreInfo.awayScore);
+            Assert.Contains("Board/Scoreboard/AwayScoreText: \"" + hockey.scoreInfo.awayScore + "\"", play.Show());
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void ALeagueGameIsPlayedToItsGameOverAndTheMapMovesOn()
+    {
+        using (var play = StartMatch())
+        {
+            PlayToGameOver(play);
+            var result = Game.currentGameInfo.result;
+            Assert.NotEqual(GameInfo.eResult.PENDING, result);
+            var over = play.Show();
+            Assert.Contains("Board/GameOver/Title: \"" + (result == GameInfo.eResult.WIN ? "You win!" : LocalizationUtil.GetString("GAMEOVER_LOSS")) + "\"", over);
+            bool won = result == GameInfo.eResult.WIN;
+            Assert.Equal(won, Game.userInfo.coins > 0);
+            Assert.Equal(won, Game.chestManager.pendingChests.Count(c => c != null) == 1);
+
+            play.Do("tap Board/GameOver/Continue", "wait 3");
+            var home = play.Show();
+            Assert.Contains("Main/Screens/Home/NextGame/UserWins: \"" + (won ? 1 : 0) + "\"", home);
+            Assert.Contains("Main/Screens/Home/NextGame/UserLosses: \"" + (won ? 0 : 1) + "\"", home);
+            Assert.Contains("Main/Screens/Home/NextGame/OppTeamName: \"Calgary Stampede\"", home);
+            Assert.Equal(result, Game.userInfo.GetGameResult(1, 0));
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void TheSeasonsLastGameLeadsIntoThePlayoffs()
+    {
+        using (var play = PastTutorial(3))
+        {
+            play.Do("tap Main/Screens/Home/Play", "wait 1", "tap Main/Lineup/Play", "wait 2");
+            Assert.Equal(3, Game.currentGameInfo._id);
+            PlayToGameOver(play);
+            play.Do("tap Board/GameOver/Continue", "wait 3");
+
+            Assert.True(Game.instance._isPlayoffMode);
+            var playoff = Game.mainScreen.currentMap.nextGame;
+            Assert.Contains(playoff._gameInfo, Game.mainScreen.currentMap._playoffGameInfos);
+            play.Do("tap Main/Screens/Home/Play", "wait 1", "tap Main/Lineup/Play", "wait 2");
+            PlayToGameOver(play);
+            var result = Game.currentGameInfo.result;
+            play.Do("tap Board/GameOver/Continue", "wait 3");
+            Assert.Equal(result == GameInfo.eResult.WIN ? 1 : 0, Game.userInfo.GetTotalPlayoffWinsForMap(1));
+            Assert.Equal(result == GameInfo.eResult.WIN ? 0 : 1, Game.userInfo.GetTotalPlayoffLossesForMap(1));
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    // ---- rules -----------------------------------------------------------------------------------------------
+
+    [Fact]
+    public void ALethalAttackRemovesTheCardFromPlay()
+    {
+        using (var play = StartMatch())
+        {
+            var hockey = Hockey.game;
+            var target = hockey.activeCpuCards[0];
+            target.SetHealthAmt(1f);
+            hockey.SetTargetCardForUser(target);
+            int turns = 0;
+            while (target.isAlive && turns++ < 8) { Move(play); play.Do("wait 4"); }
+            Assert.False(target.isAlive);
+            Assert.DoesNotContain(target, hockey.activeCpuCards);
+            Assert.NotSame(target, hockey.userTargetCard);
+        }
+    }
+
+    [Fact]
+    public void AGoalCountsAndPlayRestartsWithAFaceoff()
+    {
+        using (var play = StartMatch())
+        {
+            var hockey = Hockey.game;
+            hockey.PlayShootingGame(hockey._userPlayerCards[0]);
+            play.Do("wait 0.5");
+            hockey._shootingGame.OnShotComplete(Minigame.eMinigameResult.Goal);
+            play.Do("wait 4");
+            Assert.Equal(1, hockey.scoreInfo.homeScore);
+            Assert.Contains("Board/Scoreboard/HomeScoreText: \"1\"", play.Show());
+            Assert.Equal(0, hockey.currentBattleZoneIdx);
+            Assert.Equal(0f, hockey.puckZ);
+            Assert.Equal(new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW },
+                hockey.activeCpuCards.Select(c => c._playerInfo.currentPosType).OrderBy(p => p));
+            Assert.False(hockey._shootingGame.isActiveAndEnabled);
+        }
+    }
+
+    [Fact]
+    public void ATieAfterTheThirdPeriodIsDecidedByAShootout()
+    {
+        using (var play = StartMatch())
+        {
+            var hockey = Hockey.game;
+            hockey.scoreInfo.period = 3;
+            hockey.scoreInfo.remainingTime = System.TimeSpan.FromSeconds(10);
+            PlayToGameOver(play);
+            Assert.NotEqual(hockey.scoreInfo.homeScore, hockey.scoreInfo.awayScore);
+            Assert.Equal(1, hockey.scoreInfo.homeScore + hockey.scoreInfo.awayScore);
+            Assert.True(hockey.scoreInfo.numUserShootoutGoals + hockey.scoreInfo.numCpuShootoutGoals > 0);
+            Assert.Equal(hockey.scoreInfo.homeScore == 1 ? GameInfo.eResult.WIN : GameInfo.eResult.LOSS, Game.currentGameInfo.result);
+            Assert.Contains("Board/Scoreboard/PeriodText: \"SO\"", play.Show());
+        }
+    }
+
+    [Fact]
+    public void AGameLeftUnfinishedCountsAsALossAtTheNextStart()
+    {
+        using (var play = StartMatch())
+        {
+            Move(play);
+            play.Do("wait 4");
+            play.Restart("Preloader");
+            play.Do("wait 10");
+            Assert.Equal(GameInfo.eResult.LOSS, Game.userInfo.GetGameResult(1, 0));
+            Assert.Contains("Main/Screens/Home/NextGame/UserLosses: \"1\"", play.Show());
+            Assert.False(Game.userInfo.anyRecordOfLastGame());
         }
     }
 
     // ---- helpers ---------------------------------------------------------------------------------------------
+
+    /// <summary>Past the tutorial, the home screen's Play, then the lineup's Play: the Board scene with the match set up.</summary>
+    static GameRun StartMatch()
+    {
+        var play = PastTutorial(0);
+        play.Do("tap Main/Screens/Home/Play", "wait 1");
+        Assert.Contains("Main/Lineup/Play", play.Show());
+        play.Do("tap Main/Lineup/Play", "wait 2");
+        Assert.NotNull(Hockey.game);
+        Assert.Same(Hockey.game, Match3Board.metagame);
+        return play;
+    }
+
+    /// <summary>A first run, then the state the tutorial league leaves behind (its two games won, the next league
+    /// unlocked, its stories seen) with the given number of the league's games won, and a second run to the home
+    /// screen.</summary>
+    static GameRun PastTutorial(int won)
+    {
+        var play = new GameRun("Preloader");
+        play.Do("wait 10");
+        Game.userInfo.SetGameResult(0, 0, GameInfo.eResult.WIN);
+        Game.userInfo.SetGameResult(0, 1, GameInfo.eResult.WIN);
+        for (int i = 0; i < won; i++) Game.userInfo.SetGameResult(1, i, GameInfo.eResult.WIN);
+        Game.userInfo.hiUnlockedMapIdx = 1;
+        Game.userInfo.SaveUserInfo();
+        foreach (var story in new[] { "FTMS", "FTMS_2", "FTCS" }) PlayerPrefs.SetInt(story, 1);
+        play.Restart("Preloader");
+        play.Do("wait 10");
+        return play;
+    }
+
+    /// <summary>Plays on with typed commands until the game over screen shows.</summary>
+    static void PlayToGameOver(GameRun play)
+    {
+        var screen = Hockey.game._gameOverScreen;
+        for (int i = 0; i < 400 && !screen.gameObject.activeSelf; i++) Step(play);
+        Assert.True(screen.gameObject.activeSelf);
+        play.Do("wait 3");
+    }
 
     /// <summary>One typed step of play: a swipe in the minigame that is on, else a move on the board.</summary>
     static void Step(GameRun play)
@@ -66,37 +241,8 @@ public class MatchTests
         var keys = board.SnapshotKeys(out var movable);
         var (a, b) = Match3Board.FindMove(keys, movable).Value;
         var gem = board.boardData[a.x][a.y];
-        System.Console.WriteLine($"move {a} {b} {gem._gemType}/{gem._bonusType} -> {board.boardData[b.x][b.y]._gemType}/{board.boardData[b.x][b.y]._bonusType} cur {board.currentMove._gem?.name} path {TextScreen.PathOf(gem.gameObject)} pos {gem.boardPos} active {gem.gameObject.activeInHierarchy}");
         var step = board.GetPositionFromBoardPos(new Vector2(b.x, b.y)) - board.GetPositionFromBoardPos(new Vector2(a.x, a.y));
         var scale = gem.transform.lossyScale;
         play.Do("drag " + TextScreen.PathOf(gem.gameObject) + " " + step.x * scale.x + " " + step.y * scale.y);
-    }
-
-    /// <summary>Past the tutorial, the home screen's Play, then the lineup's Play: the Board scene with the match set up.</summary>
-    static GameRun StartMatch()
-    {
-        var play = PastTutorial();
-        play.Do("tap Main/Screens/Home/Play", "wait 1");
-        Assert.Contains("Main/Lineup/Play", play.Show());
-        play.Do("tap Main/Lineup/Play", "wait 2");
-        Assert.NotNull(Hockey.game);
-        Assert.Same(Hockey.game, Match3Board.metagame);
-        return play;
-    }
-
-    /// <summary>A first run, then the state the tutorial league leaves behind (its two games won, the next league
-    /// unlocked, its stories seen), and a second run to the home screen.</summary>
-    static GameRun PastTutorial()
-    {
-        var play = new GameRun("Preloader");
-        play.Do("wait 10");
-        Game.userInfo.SetGameResult(0, 0, GameInfo.eResult.WIN);
-        Game.userInfo.SetGameResult(0, 1, GameInfo.eResult.WIN);
-        Game.userInfo.hiUnlockedMapIdx = 1;
-        Game.userInfo.SaveUserInfo();
-        foreach (var story in new[] { "FTMS", "FTMS_2", "FTCS" }) PlayerPrefs.SetInt(story, 1);
-        play.Restart("Preloader");
-        play.Do("wait 10");
-        return play;
     }
 }
