@@ -89,7 +89,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void TheSeasonsLastGameLeadsIntoThePlayoffs()
+    public void TheSeasonsLastGameLeadsIntoThePlayoffsAndTheirEndToTheReward()
     {
         using (var play = PastTutorial(3))
         {
@@ -105,8 +105,26 @@ public class MatchTests
             PlayToGameOver(play);
             var result = Game.currentGameInfo.result;
             play.Do("tap Board/GameOver/Continue", "wait 3");
-            Assert.Equal(result == GameInfo.eResult.WIN ? 1 : 0, Game.userInfo.GetTotalPlayoffWinsForMap(1));
-            Assert.Equal(result == GameInfo.eResult.WIN ? 0 : 1, Game.userInfo.GetTotalPlayoffLossesForMap(1));
+            bool won = result == GameInfo.eResult.WIN;
+            Assert.Equal(won ? 1 : 0, Game.userInfo.GetTotalPlayoffWinsForMap(1));
+            Assert.Equal(won ? 0 : 1, Game.userInfo.GetTotalPlayoffLossesForMap(1));
+            Assert.Empty(Engine.Exceptions);
+
+            // The other playoff game ends the same way (a saved result), and the next start finishes the playoffs:
+            // the trophy or the consolation, the playoff reward revealed, then the next league or the season again.
+            var other = Game.mainScreen.currentMap._playoffGameInfos.First(g => g._id != Game.currentGameInfo._id);
+            Game.userInfo.AddPlayoffGameResult(1, other._id, result);
+            Game.userInfo.SaveUserInfo();
+            play.Restart("Preloader");
+            play.Do("wait 10");
+            Assert.Contains("Main/PlayoffWin", play.Show());
+            int coins = Game.userInfo.coins;
+            play.Do(won ? "tap Main/PlayoffWin" : "tap NextFrameButton", "wait 1");
+            for (int i = 0; i < 30 && Game.mainScreen._chestOpenScreen.gameObject.activeSelf; i++) play.Do("tap Main/ChestOpen/Tap", "wait 2");
+            Assert.True(Game.userInfo.coins > coins);
+            Assert.Equal(won ? 2 : 1, Game.userInfo.hiUnlockedMapIdx);
+            Assert.Contains("Main/Screens/Home/LeagueName: \"" + (won ? "EAST SENIOR LEAGUE" : "WEST JUNIOR LEAGUE") + "\"", play.Show());
+            Assert.False(Game.instance._isPlayoffMode);
             Assert.Empty(Engine.Exceptions);
         }
     }
