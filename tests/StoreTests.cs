@@ -19,9 +19,10 @@ public class StoreTests
     static void AddGems(GameRun play)
     {
         var menu = new GameObject("Debug").AddComponent<DebugMenu>();
+        Build.Set(menu, "skin", Resources.Load<GUISkin>("skin"));
         menu.Show();
-        var button = play.Show().Split('\n').First(l => l.Contains("Add 10000 Gems"));
-        play.Do("tap " + button.Substring(0, button.IndexOf(':')));
+        var button = play.Do("wait 0.1", "show").Split('\n').First(l => l.Contains("Add 10000 Gems"));
+        play.Do("tap " + button.Split(' ')[0]);
         Object.Destroy(menu.gameObject);
     }
 
@@ -120,6 +121,44 @@ public class StoreTests
             Assert.Contains("\"+" + wonCoins + "\"", shown[0]);
             Assert.Equal(kinds + (wonGems > 0 ? 2 : 1), shown.Length);
             Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Theory]
+    [InlineData(900, 3)]
+    [InlineData(450, 2)]
+    [InlineData(60, 1)]
+    public void OpenNowCostsTheLockersGemsProratedByTheTimeLeft(long left, int cost)
+    {
+        using (var play = Home())
+        {
+            Locker(play, 0);
+            play.Do("tap Locker#1/Open", "tap PopupWindow(Clone)/Confirm");
+            TimeLeft(Game.chestManager.pendingChests[0], left);
+            play.Do("tap Locker#1/Open");
+            Assert.Contains("OpenWithGems/Accept/Cost: \"" + cost + "\"", play.Show());
+        }
+    }
+
+    [Fact]
+    public void OpenNowWithTooFewGemsGoesToTheGemPacksAndWithEnoughOpensTheLocker()
+    {
+        using (var play = Home())
+        {
+            Locker(play, 0);
+            play.Do("tap Locker#1/Open", "tap PopupWindow(Clone)/Confirm", "tap Locker#1/Open", "tap OpenWithGems/Accept");
+            Assert.Contains("PopupWindow(Clone)/Title: \"" + LocalizationUtil.GetString("NOT_ENOUGH_GEM_TITLE"), play.Show());
+            play.Do("tap PopupWindow(Clone)/Confirm", "wait 8");
+            Assert.True(Game.mainScreen._bottomMenu._shopScreen.activeSelf);
+            Assert.False(Game.mainScreen._openWithGemsPopup.gameObject.activeSelf);
+            Assert.NotNull(Game.chestManager.pendingChests[0]);
+
+            AddGems(play);
+            int gems = Game.userInfo.gems + Game.chestManager.pendingChests[0].RmReward.lockerReward.gems;
+            play.Do("tap HOME", "wait 1", "tap Locker#1/Open", "tap OpenWithGems/Accept", "wait 1");
+            Assert.Equal(gems - 3, Game.userInfo.gems);
+            Assert.Null(Game.chestManager.pendingChests[0]);
+            Assert.True(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
         }
     }
 }
