@@ -98,12 +98,18 @@ public static partial class Scenes
     static void RewardScreens(MainScreen main, Transform canvas, StoreManager store)
     {
         StoreClips();
-        var screen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas, false);
+        var screen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas, false, "_chestOpenScreenAudioSource");
         Build.Set(screen, "_gacha", Gacha(screen.transform));
         Build.Set(screen, "_rewardCard", RewardCard(screen.transform));
         Build.Set(screen, "_objectTweenMovement", Build.Add<RewardMovement>("Movement", screen.transform));
         screen.pendingProduct = BuildUi.Add<PendingPurchasedProduct>("PendingProduct", screen.transform);
         Build.Button("Tap", screen.transform, null, screen.OnClick);
+        // One sound on the screen for it, the locker and the bought product: the screen fades out while it plays.
+        var sound = screen.gameObject.AddComponent<AudioSource>();
+        Build.Set(screen, "_chestOpenScreenAudioSource", sound);
+        sound.clip = Resources.Load<AudioClip>("ChestOpen");
+        Build.Set(screen.pendingProduct, "productAudio", sound);
+        Build.Set(Serialized(screen, "_gacha"), "lockerAudioSource", sound);
         main._chestOpenScreen = screen;
 
         var popup = BuildUi.Add<UIOpenWithGems>("OpenWithGems", canvas, false, "_costText", "_buttonText", "_minRare", "_minEpic", "_minLegendary", "closeButton", "_acceptButton", "_okButton");

@@ -161,4 +161,38 @@ public class StoreTests
             Assert.True(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
         }
     }
+
+    [Fact]
+    public void TheStoreSellsGoldAndLockersForGemsAndTheDailyFreeAgentsForGold()
+    {
+        using (var play = Home())
+        {
+            Assert.Contains("BottomMenu/ShopNewItemCount: \"1\"", play.Show());
+            AddGems(play);
+            play.Do("tap STORE", "wait 6");
+            int gems = Game.userInfo.gems, coins = Game.userInfo.coins;
+            play.Do("tap GoldLayout/StoreItem(Clone)#1/Buy", "tap PopupWindow(Clone)/Confirm");
+            Assert.Equal(gems - 10, Game.userInfo.gems);
+            Assert.Equal(coins + 500, Game.userInfo.coins);
+            play.Do("tap ChestOpen/Tap", "wait 1");
+            Assert.Contains("RewardCard/AmountText: \"+500\"", play.Show());
+            play.Do("wait 2");
+            Assert.False(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
+
+            gems = Game.userInfo.gems;
+            play.Do("tap BagsLayout/StoreItem(Clone)#1/Buy", "tap OpenWithGems/Accept");
+            var won = Game.mainScreen._chestOpenScreen;
+            Assert.True(won.gameObject.activeSelf);
+            Reveal(play);
+            Assert.InRange(Game.userInfo.gems, gems - 30, gems - 30 + 2);
+
+            var deal = Game.mainScreen._bottomMenu._storeManager._freeAgentProductInfos[0];
+            int player = int.Parse(deal.id), cards = Game.userInfo.GetRosterCardCount(player);
+            coins = Game.userInfo.coins;
+            System.IO.File.WriteAllText("/tmp/dbg.txt", play.Do("tap FreeAgentsLayout/StoreItem(Clone)#1/Buy", "wait 1", "show") + string.Join("\n", Engine.Exceptions));
+            Assert.Equal(coins - deal.price, Game.userInfo.coins);
+            Assert.Equal(cards + deal.quantity, Game.userInfo.GetRosterCardCount(player));
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
 }
