@@ -19,16 +19,10 @@ public static partial class Scenes
         // The five screens, side by side under one parent: store, cards, home, social, challenges.
         var screens = Build.Obj("Screens", canvas.transform);
         var store = StoreScreen(screens.transform);
-        var cards = BuildUi.Add<UICardsScreen>("Cards", screens.transform, false);
-        using (Engine.Prefabs())
-        {
-            var card = BuildUi.Add<FePlayerCard>("PlayerCard", null);
-            card._glowEffectObj.AddComponent<Image>();
-            Build.Set(cards, "_playerCardPrefab", card.gameObject);
-        }
+        var cards = BuildCards(main, screens.transform);
         var home = Build.Obj("Home", screens.transform);
-        var social = Build.Obj("Social", screens.transform, false);
-        var challenges = Build.Obj("Challenges", screens.transform, false);
+        var social = BuildSocial(screens.transform);
+        var challenges = BuildChallenges(screens.transform);
         main._cardsScreen = cards;
         main._tabOfSocialScreen = social;
 
@@ -78,14 +72,17 @@ public static partial class Scenes
         // The popups, hidden until called.
         main._feLineup = BuildUi.Add<FeLineup>("Lineup", canvas.transform, false);
         Build.Set(main._feLineup, "_eventsController", BuildUi.Add<EventInfoController>("EventInfo", main._feLineup.transform));
+        LineupParts(main._feLineup);
         RewardScreens(main, canvas.transform, store);
-        main._playerInfoPopup = BuildUi.Add<UIPlayerInfo>("PlayerInfo", canvas.transform, false);
+        main._playerInfoPopup = BuildPlayerInfo(canvas.transform);
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;
+        BuildMainSocial(main, canvas.transform);
+        MainTutorial(main);
     }
 
-    /// <summary>The prefabs: a league map with its game markers and lines, the tutorial's story panel, the popup.</summary>
+    /// <summary>The prefabs: a league map with its game markers and lines, the popup.</summary>
     static void MainPrefabs(MainScreen main)
     {
         using (Engine.Prefabs())
@@ -94,9 +91,6 @@ public static partial class Scenes
             maps._mapPrefab = BuildUi.Add<MapSchedule>("Map", null).gameObject;
             maps._mapGamePrefab = BuildUi.Add<MapGame>("MapGame", null, true, "_teamLogo").gameObject;
             maps._pendingLinePrefab = Build.Add<UIMeshLine>("PendingLine").gameObject;
-
-            var tut = BuildUi.Add<TutController>("TutController", null);
-            Game.Tutorial.tutControllerPrefab = tut.gameObject;
 
             var popup = BuildUi.Add<Modal>("PopupWindow", null);
             popup.gameObject.AddComponent<Animation>();

@@ -18,8 +18,10 @@ public static partial class Scenes
         Build.Obj("LocalizationUtil", game.transform).AddComponent<LocalizationUtil>();
         Build.Managers(game);
         LockerKinds(game._chestManager);
+        SocialServices(game);
         game._gcManager.gameObject.AddComponent<GCIdentityDelegate>();
         game._feAudioManager.gameObject.AddComponent<AudioSource>();
+        Palette(game._colorSettings);
         game._loader._loadBar = Build.Add<Slider>("LoadBar", game._loader.transform);
         game._loader.gameObject.SetActive(false);
 
