@@ -61,11 +61,12 @@ public class StoreTests
     static string[] Reveal(GameRun play)
     {
         var shown = new System.Collections.Generic.List<string>();
+        play.Do("wait 2");
         for (int i = 0; i < 40 && Game.mainScreen._chestOpenScreen.gameObject.activeSelf; i++)
         {
-            var card = play.Do("wait 2", "show").Split('\n').Where(l => l.Contains("RewardCard/TitleText") || l.Contains("RewardCard/AmountText"));
+            var card = play.Show().Split('\n').Where(l => l.Contains("RewardCard/TitleText") || l.Contains("RewardCard/AmountText"));
             shown.Add(string.Join(" ", card.Select(l => l.Substring(l.IndexOf('"')))));
-            play.Do("tap ChestOpen/Tap");
+            play.Do("tap ChestOpen/Tap", "wait 2");
         }
         Assert.False(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
         return shown.ToArray();
@@ -188,11 +189,51 @@ public class StoreTests
 
             var deal = Game.mainScreen._bottomMenu._storeManager._freeAgentProductInfos[0];
             int player = int.Parse(deal.id), cards = Game.userInfo.GetRosterCardCount(player);
+            // Gold short of the price is topped up with gems, 15 gold a gem, and all the gold is spent.
             coins = Game.userInfo.coins;
-            System.IO.File.WriteAllText("/tmp/dbg.txt", play.Do("tap FreeAgentsLayout/StoreItem(Clone)#1/Buy", "wait 1", "show") + string.Join("\n", Engine.Exceptions));
-            Assert.Equal(coins - deal.price, Game.userInfo.coins);
+            gems = Game.userInfo.gems - (coins >= deal.price ? 0 : (deal.price - coins + 14) / 15);
+            play.Do("tap FreeAgentsLayout/StoreItem(Clone)#1/Buy", "tap PlayerInfo/Upgrade", "tap PopupWindow(Clone)/Confirm");
+            Assert.Equal(System.Math.Max(0, coins - deal.price), Game.userInfo.coins);
+            Assert.Equal(gems, Game.userInfo.gems);
+            Assert.False(Game.mainScreen._bottomMenu._storeManager._freeAgentProductInfos[0].IsAvailableToPurchase);
             Assert.Equal(cards + deal.quantity, Game.userInfo.GetRosterCardCount(player));
             Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AGemPackBoughtWithMoneyIsCreditedOnlyWhenTheBillingPaysIt(bool paid)
+    {
+        using (var play = Home())
+        {
+            play.Do("tap STORE", "wait 6");
+            if (paid) StandInBilling.MarkNextPurchasePaid("pack1");
+            int gems = Game.userInfo.gems;
+            play.Do("tap GridLayout/StoreItem(Clone)#1/Buy", "tap PopupWindow(Clone)/Confirm", "wait 1");
+            Assert.Equal(gems + (paid ? 80 : 0), Game.userInfo.gems);
+            Assert.Equal(paid, Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
+            if (!paid) Assert.Contains("PopupWindow(Clone)/Title: \"Sorry!\"", play.Show());
+        }
+    }
+
+    [Fact]
+    public void ASpecialOfferBoughtWithMoneyGivesItsGoldGemsAndLockerOnce()
+    {
+        using (var play = Home())
+        {
+            play.Do("tap STORE", "wait 6");
+            var offer = Game.purchaseService.specialOfferCollection.specialOffers[0];
+            StandInBilling.MarkNextPurchasePaid(offer.id);
+            int gems = Game.userInfo.gems, coins = Game.userInfo.coins;
+            play.Do("tap SpecialOfferLayout/StoreItem(Clone)/Buy", "tap PopupWindow(Clone)/Confirm", "wait 1");
+            Assert.True(Game.storeInventoryManager.hasPurchasedThisSpecialOffer(offer.sku));
+            Reveal(play);
+            Assert.InRange(Game.userInfo.gems, gems + offer.gemsSubItemQuantity, gems + offer.gemsSubItemQuantity + 10);
+            Assert.True(Game.userInfo.coins >= coins + offer.goldSubItemQuantity);
+            play.Do("wait 2");
+            Assert.DoesNotContain("SpecialOfferLayout/StoreItem", play.Show());
         }
     }
 }
