@@ -84,7 +84,7 @@ public class StoreTests
 
             play.Do("tap Locker#1/Open", "tap PopupWindow(Clone)/Confirm", "wait 2");
             Assert.True(first.hasStartedUnlocking);
-            Assert.Contains("Locker#1/StatusText: \"00:1", play.Show());
+            Assert.Matches("Locker#1/StatusText: \"00:1[45]:", play.Show());
 
             // Another locker cannot start while one unlocks: the open-now dialog says so instead.
             play.Do("tap Locker#2/Open");
@@ -234,6 +234,48 @@ public class StoreTests
             Assert.True(Game.userInfo.coins >= coins + offer.goldSubItemQuantity);
             play.Do("wait 2");
             Assert.DoesNotContain("SpecialOfferLayout/StoreItem", play.Show());
+        }
+    }
+
+    [Fact]
+    public void ARewardedAdShowsAfterItsCooldownAndItsRewardIsRevealed()
+    {
+        using (var play = Home())
+        {
+            play.Do("tap WatchAd/WatchAdButtom");
+            Assert.DoesNotContain("PopupWindow(Clone)/Title", play.Show());
+
+            Expire(play, "NEXT_VIDEO_AD");
+            int coins = Game.userInfo.coins, gems = Game.userInfo.gems;
+            var pays = Game.rewardManager.GetAdWatchRewardConfig(Game.userInfo.hiUnlockedMapIdx);
+            play.Do("tap WatchAd/WatchAdButtom", "tap PopupWindow(Clone)/Confirm");
+            Assert.Contains("PopupWindow(Clone)/Title: \"" + LocalizationUtil.GetString("WATCHED_AD_CLAIM_REWARD_POPUP_TITLE"), play.Show());
+            play.Do("tap PopupWindow(Clone)/Confirm");
+            Assert.Equal(new[] { "\"Gold\" \"+" + pays._vCoinQty + "\"", "\"Diamonds\" \"+" + pays._vGemQty + "\"" }, Reveal(play));
+            Assert.Equal(coins + pays._vCoinQty, Game.userInfo.coins);
+            Assert.Equal(gems + pays._vGemQty, Game.userInfo.gems);
+            Assert.Matches("WatchAd/RemainingTime: \"00:(29:5|30:00)", play.Show());
+        }
+    }
+
+    [Fact]
+    public void AFreeLockerComesEveryFourHours()
+    {
+        using (var play = Home())
+        {
+            Assert.Contains("FreeLocker/TimerText: \"0", play.Show());
+            play.Do("tap FreeLocker/Frame");
+            Assert.False(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
+
+            Expire(play, "FREE_CHEST");
+            play.Do("wait 2");
+            Assert.Contains("FreeLocker/TimerText: \"" + LocalizationUtil.GetString("FREE_LOCKER_REWARD"), play.Show());
+            int coins = Game.userInfo.coins;
+            play.Do("tap FreeLocker/Frame");
+            Assert.True(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
+            Reveal(play);
+            Assert.InRange(Game.userInfo.coins - coins, 300, 450);
+            Assert.Matches("FreeLocker/TimerText: \"(03:59:5|04:00:00)", play.Show());
         }
     }
 }
