@@ -1,7 +1,9 @@
 // Lockers, the reward reveal, the store, purchases, ads and free rewards, played from the Preloader through the
 // Main scene's own parts with typed taps. The clocks these jobs wait on are the wall clock (TimeManager) and the
 // server's, so a wait that has run out is set as the saved deadline reached now.
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -56,6 +58,15 @@ public class StoreTests
 
     /// <summary>Cards held: one per roster player plus its duplicates.</summary>
     static int Cards() { return Game.playerDB._database.players.Sum(p => Game.userInfo.GetRosterCardCount(p._idx)); }
+
+    /// <summary>The server holds these rewards granted to the signed-in player (none when empty).</summary>
+    static void Granted(params JsonObject[] rewards)
+    {
+        var store = JsonNode.Parse(File.ReadAllText(GameSparks.GSServer.StorePath)).AsObject();
+        if (store["rewards"] == null) store["rewards"] = new JsonObject();
+        store["rewards"][PlayerPrefs.GetString(OnlineSystemPersistentStore.USER_ID)] = new JsonArray(rewards);
+        File.WriteAllText(GameSparks.GSServer.StorePath, store.ToJsonString());
+    }
 
     /// <summary>The items the reveal shows, one a tap, until it closes (each shown once its flight has landed).</summary>
     static string[] Reveal(GameRun play)
@@ -276,6 +287,35 @@ public class StoreTests
             Reveal(play);
             Assert.InRange(Game.userInfo.coins - coins, 300, 450);
             Assert.Matches("FreeLocker/TimerText: \"(03:59:5|04:00:00)", play.Show());
+        }
+    }
+
+    [Fact]
+    public void AGiftTheServerHoldsIsClaimedOnceAndAnEmptyAnswerGivesNothing()
+    {
+        using (var play = Home())
+        {
+            Granted(new JsonObject { ["token"] = "gift-1", ["reason"] = "support", ["coins"] = 250, ["gems"] = 5 });
+            play.Restart("Preloader");
+            play.Do("wait 10");
+            Assert.Contains("FreeLocker/TimerText: \"" + LocalizationUtil.GetString("GIFT_REWARD"), play.Show());
+            int coins = Game.userInfo.coins, gems = Game.userInfo.gems;
+            play.Do("tap FreeLocker/Frame", "wait 1");
+            Assert.Equal(new[] { "\"Gold\" \"+250\"", "\"Diamonds\" \"+5\"" }, Reveal(play));
+            Assert.Equal(coins + 250, Game.userInfo.coins);
+            Assert.Equal(gems + 5, Game.userInfo.gems);
+            Assert.Empty(Game.userInfo.rewaredToken);
+
+            // A token announced, then no longer held by the server: its answer is empty.
+            Granted(new JsonObject { ["token"] = "gift-2", ["reason"] = "support", ["gems"] = 3 });
+            play.Restart("Preloader");
+            play.Do("wait 10");
+            Granted();
+            gems = Game.userInfo.gems;
+            play.Do("tap FreeLocker/Frame", "wait 1");
+            Reveal(play);
+            Assert.Equal(gems, Game.userInfo.gems);
+            Assert.Empty(Game.userInfo.rewaredToken);
         }
     }
 }
