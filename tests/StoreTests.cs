@@ -318,4 +318,56 @@ public class StoreTests
             Assert.Empty(Game.userInfo.rewaredToken);
         }
     }
+
+    [Fact]
+    public void ALockersDrawStaysWithinItsTableForEveryLeagueAndLocker()
+    {
+        using (var play = Home())
+        {
+            var table = JsonNode.Parse(File.ReadAllText(Path.Combine(GameRun.Root, "Assets/StreamingAssets/config/10000/RM_LockerBasicConfig.json"))).AsArray();
+            var owned = Game.userInfo.GetPlayersOwned();
+            foreach (var row in table)
+            {
+                int league = (int)row["_kLeagueId"], locker = (int)row["_kLockerId"];
+                for (int i = 0; i < 50; i++)
+                {
+                    var reward = Game.rewardManager.GetRewardOfSpecifiedLockerId(league, locker, owned);
+                    var got = reward.lockerReward;
+                    Assert.InRange(got.coins, (int)row["_vMinCoinQty"], (int)row["_vMaxCoinQty"]);
+                    Assert.InRange(got.gems, (int)row["_vMinGemQty"], (int)row["_vMaxGemQty"]);
+                    Assert.InRange(got.cards.Sum(c => c.quantity), (int)row["_vMinCardQty"], (int)row["_vMaxCardQty"]);
+                    Assert.InRange(got.cards.Count, 1, (int)row["_vMaxCardTyQty"]);
+                    Assert.All(got.cards, c => Assert.Equal(Game.playerDB.GetPlayerByIdx(c.cardId)._cardRarity, c.rarity));
+                    Assert.True(reward.verifyLocker());
+                    Assert.Equal((int)row["_vTi2Unlock"], reward.lockerPromise.time2Unlock);
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void TheDailyDealsStayForTwentyFourHoursAndAreThenRenewed()
+    {
+        using (var play = Home())
+        {
+            var deals = Game.storeInventoryManager.GetDailyDeals();
+            Assert.Equal(3, deals.Length);
+            var bought = new ProductInfo { id = deals[0].cardId.ToString() };
+            Game.storeInventoryManager.UpdateDailyDealsWithPurchasedQtyInfo(bought, 1);
+            long ends = StoreInventoryManager.GetDailyDealsExpireTimeBasedonSysUpTimer();
+            Assert.InRange(ends - TimeManager.GetSysUpTime(), 86390, 86400);
+
+            play.Restart("Preloader");
+            play.Do("wait 10");
+            var kept = Game.storeInventoryManager.GetDailyDeals();
+            Assert.Equal(deals.Select(d => d.cardId), kept.Select(d => d.cardId));
+            Assert.Equal(1, kept[0].purchasedQty);
+
+            Expire(play, "FREE_AGENT");
+            var renewed = Game.storeInventoryManager.GetDailyDeals();
+            Assert.Equal(3, renewed.Length);
+            Assert.All(renewed, d => Assert.Equal(0, d.purchasedQty));
+            Assert.InRange(StoreInventoryManager.GetDailyDealsExpireTimeBasedonSysUpTimer() - TimeManager.GetSysUpTime(), 86390, 86400);
+        }
+    }
 }
