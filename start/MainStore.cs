@@ -98,6 +98,8 @@ public static partial class Scenes
     static void RewardScreens(MainScreen main, Transform canvas, StoreManager store)
     {
         StoreClips();
+        // The store's new-items count sits in its badge on the menu, hidden with it.
+        main._bottomMenu._shopNewItemCount.transform.SetParent(main._bottomMenu._shopNewItemIndicator.transform, false);
         var screen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas, false, "_chestOpenScreenAudioSource");
         Build.Set(screen, "_gacha", Gacha(screen.transform));
         Build.Set(screen, "_rewardCard", RewardCard(screen.transform));

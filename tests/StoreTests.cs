@@ -179,9 +179,10 @@ public class StoreTests
     {
         using (var play = Home())
         {
-            Assert.Contains("BottomMenu/ShopNewItemCount: \"1\"", play.Show());
+            Assert.Contains("BottomMenu/ShopNewItemIndicator/ShopNewItemCount: \"1\"", play.Show());
             AddGems(play);
             play.Do("tap STORE", "wait 6");
+            Assert.DoesNotContain("ShopNewItemCount", play.Show());
             int gems = Game.userInfo.gems, coins = Game.userInfo.coins;
             play.Do("tap GoldLayout/StoreItem(Clone)#1/Buy", "tap PopupWindow(Clone)/Confirm");
             Assert.Equal(gems - 10, Game.userInfo.gems);
