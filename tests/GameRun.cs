@@ -55,6 +55,7 @@ public sealed class GameRun : IDisposable
 
     public void Dispose()
     {
+        Engine.LoadSceneNow("EmptyScene"); // the scene's scripts end as at a scene change (OnDisable), leaving no handler behind
         Engine.Reset();
         try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
