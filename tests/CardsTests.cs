@@ -144,4 +144,109 @@ public class CardsTests
             Assert.Equal(swapIn, suggestion?.swapIn._idx);
         }
     }
+
+    /// <summary>Opens the info popup of the first lineup card, Belanger (common, a starter).</summary>
+    static string OpenInfo(GameRun play)
+    {
+        return play.Do("tap CARDS", "wait 2", "tap FrontLineGrid/PlayerCard(Clone)#1", "tap FrontLineGrid/PlayerCard(Clone)#1/Menu/Info", "show");
+    }
+
+    [Fact]
+    public void InfoShowsFrontAndBackAndUpgradeSpendsWhatTheTableAsksForOneLevelAndXp()
+    {
+        using (var play = Home())
+        {
+            // The upgrade table of common cards, as the database's inspector would hold it: a cost per level.
+            var commons = new UpgradeData();
+            commons._info.Add(new UpgradeInfo { coins = 5, cards = 1, xp = 2 });
+            commons._info.Add(new UpgradeInfo { coins = 20, cards = 2, xp = 4 });
+            Game.playerDB._upgradeInfoByCardType = new List<UpgradeData> { commons };
+            Game.userInfo.coins = 30;
+            var info = OpenInfo(play);
+            Assert.Contains("Main/PlayerInfo/Front/LastName: \"Belanger\"", info);
+            Assert.Contains("Main/PlayerInfo/Back/OffenceValue: \"20\"", info);
+            Assert.Contains("Main/PlayerInfo/Upgrade/Label: \"Upgrade\"", info);
+            Assert.Contains("Main/PlayerInfo/Upgrade/Cost: \"5\"", info);
+            play.Do("tap PlayerInfo/Upgrade", "tap PlayerInfo/Upgrade", "wait 3");
+            Assert.Contains("Main/PlayerInfo/Back/Level: \"2\"", play.Show());
+            Assert.Equal(1, Game.userInfo.GetRosterPlayerByIdx(0)._level);
+            Assert.Equal(0, Game.userInfo.GetRosterCardCount(0));
+            Assert.Equal(25, Game.userInfo.coins);
+            Assert.Equal(2, Game.userInfo.xp);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void InfoOnABenchCardAfterALineupCardOffersUseWhichStartsTheSwap()
+    {
+        using (var play = Home(7))
+        {
+            var lineupInfo = OpenInfo(play);
+            Assert.DoesNotContain("Main/PlayerInfo/Use", lineupInfo);
+            play.Do("tap PlayerInfo/Close", "tap Bench/Player ID 7", "tap Bench/Player ID 7/Menu/Info");
+            Assert.Contains("Main/PlayerInfo/Use/Text: \"Use\"", play.Show());
+            play.Do("tap PlayerInfo/Use");
+            Assert.Contains("Cards/SwapPanel/SwapCard/LastName: \"T. McKenna\"", play.Show());
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Theory]
+    [InlineData(1, 0, 0, 1, "Not enough gold", "Not enough gold", 0)]
+    [InlineData(1, 5, 10, 1, "Max level", "Max level", 5)]
+    [InlineData(2, 5, 10, 1, "Upgrade", null, 6)]
+    [InlineData(1, 0, 10, 0, null, null, 0)]
+    public void UpgradeIsRefusedWithoutGoldOrCardsOrAtTheLeaguesLevelCap(int league, int level, int coins, int cards, string label, string popup, int levelAfter)
+    {
+        using (var play = Home())
+        {
+            Game.userInfo.hiUnlockedMapIdx = league;
+            for (int i = 0; i < level; i++) Game.userInfo.IncrementRosterPlayerLevel(0);
+            Game.userInfo.coins = coins;
+            Game.userInfo.SetRosterCardCount(0, cards);
+            var info = OpenInfo(play);
+            if (label == null) { Assert.DoesNotContain("Main/PlayerInfo/Upgrade", info); return; }
+            Assert.Contains("Main/PlayerInfo/Upgrade/Label: \"" + label + "\"", info);
+            var after = play.Do("tap PlayerInfo/Upgrade", "wait 1", "show");
+            if (popup != null) Assert.Contains("PopupWindow(Clone)/Title: \"" + popup + "\"", after);
+            Assert.Equal(levelAfter, Game.userInfo.GetRosterPlayerByIdx(0)._level);
+        }
+    }
+
+    [Fact]
+    public void TheFirstStoryCreatesTheTeamAndANameWithABadWordIsRefused()
+    {
+        using (var play = new GameRun("Preloader"))
+        {
+            play.Do("wait 10", "tap NextFrameButton", "wait 1");
+            Assert.Contains("TeamEdit(Clone)/Title: \"Create your team\"", play.Show());
+            play.Do("type NameInput Puck Fuckers", "tap TeamEdit(Clone)/Confirm");
+            Assert.Contains("PopupWindow(Clone)/Message: \"Please choose another team name.\"", play.Show());
+            Assert.Equal(0, Game.userInfo.teamNameChangeCount);
+            play.Do("tap PopupWindow(Clone)/Confirm", "type NameInput Ice Kings", "tap Logos/Logo2", "tap Colors/Color1", "tap TeamEdit(Clone)/Confirm", "wait 1");
+            Assert.DoesNotContain("TeamEdit(Clone)/Title", play.Show());
+            Assert.Contains("Home/NextGame/UserName: \"Ice Kings\"", play.Show());
+            Assert.Equal(("Ice Kings", 2, 1, 1), (Game.userInfo.userName, Game.userInfo.userLogoName, Game.userInfo.userColorName, Game.userInfo.teamNameChangeCount));
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void TheSettingsEditTheNameUntilTheChangeLimitThenTheNameIsLocked()
+    {
+        using (var play = new GameRun("Preloader"))
+        {
+            play.Do("wait 10", "tap NextFrameButton", "wait 1", "type NameInput Ice Kings", "tap TeamEdit(Clone)/Confirm", "wait 1", "tap NextFrameButton");
+            play.Do("tap NextGame/Settings", "wait 1", "tap Settings(Clone)/TeamName", "wait 1");
+            var edit = play.Show();
+            Assert.Contains("TeamEdit(Clone)/Title: \"Edit your team\"", edit);
+            Assert.Contains("TeamEdit(Clone)/Warning: \"You can change your team name only once.\"", edit);
+            play.Do("tap TeamEdit(Clone)/Confirm", "tap Settings(Clone)/TeamName", "type NameInput Ice Queens", "tap TeamEdit(Clone)/Confirm");
+            Assert.Equal(("Ice Queens", 2), (Game.userInfo.userName, Game.userInfo.teamNameChangeCount));
+            play.Do("tap Settings(Clone)/TeamName", "wait 1");
+            Assert.Contains("TeamEdit(Clone)/Warning: \"You can no longer change your team name.\"", play.Show());
+            Assert.False(Object.FindObjectOfType<UITeamEdit>()._teamNameInput.interactable);
+        }
+    }
 }
