@@ -110,6 +110,9 @@ public class StoreTests
             Assert.True(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
             Assert.Null(Game.chestManager.pendingChests[0]);
             Reveal(play);
+
+            play.Do("tap Locker#2/Open", "tap PopupWindow(Clone)/Confirm");
+            Assert.True(second.hasStartedUnlocking);
         }
     }
 
