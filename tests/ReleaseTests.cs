@@ -85,11 +85,13 @@ public class ReleaseTests
             Directory.CreateDirectory(bucket);
             GZipStreamUtil.CompressDirectory(Path.Combine(assets, "config", "10001"), Path.Combine(bucket, "10001.cpkg"), null);
             File.Copy(Path.Combine(assets, "config", "10001", "asetup.json"), Path.Combine(bucket, "asetup.json"));
+            PlayerPrefs.SetInt("FTMS_2", 1);
             play.Do("wait 1900");
             Assert.Equal(10000, Game.configController.CurrentVersion);
-            Assert.True(Game.configController.AnyNewAssetsUpdate());
+            Assert.Contains("New content", play.Show());
 
-            play.Restart("Preloader");
+            // The home screen's popup reloads the game, which reads the new config.
+            play.Do("tap PopupWindow(Clone)/Confirm", "wait 15");
             Assert.Equal(10001, Game.configController.CurrentVersion);
             Assert.Equal(NewString, LocalizationUtil.GetString("ABILITY_ATTACK"));
         }
