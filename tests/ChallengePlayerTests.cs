@@ -53,6 +53,9 @@ public class ChallengePlayerTests
     /// <summary>A run of the game on a device (its own persistent folder), at the home screen.</summary>
     static void Device(GameRun play, string device = "persistent")
     {
+        // A new process starts with an empty cache of the stored account ids.
+        foreach (var f in typeof(OnlineSystemPersistentStore).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+            if (f.FieldType == typeof(string) && !f.IsLiteral) f.SetValue(null, null);
         play.Restart("Preloader", device);
         play.Do("wait 10");
     }
@@ -64,6 +67,7 @@ public class ChallengePlayerTests
         {
             Device(play, "opponent" + i);
             Game.userInfo.SubmitStrengthMetricToLeaderboard(true);
+            play.Do("wait 1");
         }
     }
 
@@ -197,6 +201,64 @@ public class ChallengePlayerTests
             Assert.Contains("SelectLineup/Roster/Player ID 0/FirstName: \"Marc\"", screen);
             play.Do("tap SelectLineup/ConfirmPanel/Confirm", "wait 1");
             Assert.Contains("MatchMaking/TitleText: \"Winter Cup\"", play.Show());
+        }
+    }
+
+    [Fact]
+    public void MatchMaking_PicksOpponentsFromTheLeaderboard_TheHubShowsTheGames_AndAnOpponentsLineup()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 2);
+            var screen = Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            Assert.Equal(2, screen.Split('\n').Count(l => l.EndsWith("GamesTrack/GameSlot(Clone)#1: [button]") || l.EndsWith("GamesTrack/GameSlot(Clone)#2: [button]")));
+            Assert.Contains("ClassicGameMode/Wins: \"0\"", screen);
+            Assert.Contains("ClassicGameMode/Button/PlayText: \"PLAY\"", screen);
+            Assert.Contains("AwardAmount: \"100 DIAMONDS\"", screen);
+            Assert.False(string.IsNullOrEmpty(Game.userInfo.MatchUpId));
+            play.Do("tap GameSlot(Clone)#1/Lineup", "wait 1");
+            screen = play.Show();
+            Assert.Contains("EnemyLineup/G/PlayerCard/FirstName: \"Luc\"", screen);
+            Assert.Contains("EnemyLineup/AttackValue: \"", screen);
+            play.Do("tap EnemyLineup/Close", "wait 1");
+            Assert.DoesNotContain("EnemyLineup/", play.Show());
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void MatchMaking_WithTooFewPlayersOnTheLeaderboard_FailsAndClearsTheEntry()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 1);
+            var screen = Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            Assert.Contains("ErrorMessage: \"Not enough participants found\"", screen);
+            Assert.Contains("ChallengeCard(Clone)/PriceGems/PriceGemsValue: \"50\"", screen);
+            Assert.Null(Game.userInfo.CurrentChallengeId);
+            Assert.True(string.IsNullOrEmpty(Game.userInfo.MatchUpId));
+        }
+    }
+
+    [Fact]
+    public void ErrorPanel_ShowsTheServersRefusal_OKHidesIt()
+    {
+        var cup = Cup();
+        using (var play = Server(cup))
+        {
+            Opponents(play, 1);
+            Player(play, Join);
+            // The admin deletes the challenge while the player picks a lineup.
+            play.Restart("ChallengeAdmin");
+            play.Do("tap SignIn");
+            Admin(cup.Id + ".CHALLENGE.IsDeleted", "{\"IsDeleted\":true}");
+            // Back on the tab, the lineup is checked while its cards still move in: that first error is dismissed.
+            var screen = Player(play, "tap ErrorPopup/OK", "wait 1", "tap SelectLineup/ConfirmPanel/Confirm", "wait 4");
+            Assert.Contains("ErrorPanel/ErrorPopup/ErrorMessage: \"the challenge is not live\"", screen);
+            play.Do("tap ErrorPopup/OK", "wait 1");
+            screen = play.Show();
+            Assert.DoesNotContain("ErrorPopup", screen);
+            Assert.DoesNotContain("ChallengeCard(Clone)", screen);
         }
     }
 }
