@@ -98,6 +98,7 @@ public class GameInfo
     [SerializeField]
     private int _matchupGameIndex = 0;
 
+	[SerializeField]
 	protected eResult _result = eResult.PENDING;
 
 	public bool _isTutorialGame = false;

@@ -261,4 +261,41 @@ public class ChallengePlayerTests
             Assert.DoesNotContain("ChallengeCard(Clone)", screen);
         }
     }
+
+    [Fact]
+    public void Play_LoadsTheBoard_AResultKeptOfflineIsSentAtTheNextVisit()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 2);
+            Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            var matchup = Game.userInfo.MatchUpId;
+            play.Do("tap ClassicGameMode/Button", "wait 3");
+            Assert.NotNull(Hockey.game);
+            Assert.Equal(matchup, Game.currentGameInfo.MatchupId);
+            Assert.Equal(MatchupGameResult.MatchupGameResultState.Started, Game.userInfo.GetPersistedMatchupGameResult().State);
+            try
+            {
+                Application.internetReachability = NetworkReachability.NotReachable;
+                Over(play, GameInfo.eResult.WIN);
+                Assert.Equal(MatchupGameResult.MatchupGameResultState.OfflinePersist, Game.userInfo.GetPersistedMatchupGameResult().State);
+                Assert.Contains("Challenges/OfflinePanel/Text", play.Show());
+            }
+            finally { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
+
+            var screen = Player(play, "wait 3");
+            Assert.Equal(MatchupGameResult.MatchupGameResultState.Finished, Game.userInfo.GetPersistedMatchupGameResult().State);
+            Assert.Contains("ClassicGameMode/Wins: \"1\"", screen);
+            Assert.Contains("ClassicGameMode/Button/NextText: \"NEXT\"", screen);
+        }
+    }
+
+    /// <summary>The end of the match on the Board, through the game over screen's challenge path.</summary>
+    static void Over(GameRun play, GameInfo.eResult result)
+    {
+        var over = Hockey.game._gameOverScreen;
+        over.gameObject.SetActive(true);
+        over.SendMessage("StartChallengeMatchupGameOver", result);
+        play.Do("wait 3");
+    }
 }
