@@ -290,6 +290,78 @@ public class ChallengePlayerTests
         }
     }
 
+    [Fact]
+    public void Bonus_IsClaimedOnTheWonGamesSlot_AndThePrizeEndsTheChallenge()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 2);
+            Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            play.Do("tap ClassicGameMode/Button", "wait 3");
+            Over(play, GameInfo.eResult.WIN);
+            play.Do("wait 3", "tap GameSlot(Clone)#1", "wait 1");
+            Assert.Contains("RewardPopup/Amount: \"100\"", play.Show());
+            var gems = Game.userInfo.gems;
+            play.Do("tap RewardPopup/Claim", "wait 1");
+            Assert.Equal(gems + 100, Game.userInfo.gems);
+            Assert.Equal(new[] { "bonus-1" }, Game.userInfo.BonusChallengeRewardIdsClaimed);
+            Assert.Contains("GameSlot(Clone)#1/CollectedReaward/Text", play.Show());
+            Assert.DoesNotContain("RewardPopup/", play.Show());
+
+            // The second game lost: the challenge is over without a sweep, its prize is given and its state cleared.
+            var coins = Game.userInfo.coins;
+            play.Do("tap ClassicGameMode/Button", "wait 3");
+            Over(play, GameInfo.eResult.LOSS);
+            play.Do("wait 3");
+            Assert.True(Game.userInfo.coins > coins);
+            Assert.Null(Game.userInfo.CurrentChallengeId);
+            Assert.True(string.IsNullOrEmpty(Game.userInfo.MatchUpId));
+            Assert.DoesNotContain("Challenges/Award/", play.Show());
+        }
+    }
+
+    [Theory]
+    [InlineData("GOLDEN", GameInfo.eResult.WIN)]
+    [InlineData("SILVER", GameInfo.eResult.LOSS, GameInfo.eResult.WIN)]
+    public void Award_ACupWhenEveryGameToWinIsWon_ByTheGamesLost(string cup, params GameInfo.eResult[] results)
+    {
+        var challenge = Cup();
+        challenge.GameMode.MaxLossesPermitted = results.Length;
+        using (var play = Server(challenge))
+        {
+            Opponents(play, results.Length);
+            Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            foreach (var result in results)
+            {
+                play.Do("tap ClassicGameMode/Button", "wait 3");
+                Over(play, result);
+                play.Do("wait 3");
+            }
+            Assert.Contains("Challenges/Award/" + cup[0] + cup.Substring(1).ToLowerInvariant() + "Word/Text: \"" + cup + "\"", play.Show());
+            Assert.Equal(challenge.Id, Game.userInfo.CurrentChallengeId);
+            play.Do("tap Award/Continue", "wait 1");
+            Assert.DoesNotContain("Challenges/Award/", play.Show());
+            Assert.Null(Game.userInfo.CurrentChallengeId);
+        }
+    }
+
+    [Theory]
+    [InlineData(0.0, 100, 2, 0)]
+    [InlineData(1.0, 500, 6, 10)]
+    [InlineData(3.0, 500, 6, 10)]
+    public void RewardCalculator_KeepsThePrizeBetweenTheChallengesMinimumAndMaximum(double winRatio, int coins, int cards, int gems)
+    {
+        using (var play = new GameRun("Preloader"))
+        {
+            play.Do("wait 10");
+            var reward = new Challenges.Helpers.ChallengeRewardCalculator().GetChallengeReward(winRatio, Cup().GameMode.RewardParameters);
+            Assert.Equal(coins, reward.QtyOfCoinsWon);
+            Assert.Equal(cards, reward.ChallengeRewardCards.AdditionalQtyOfCardsWon);
+            Assert.Equal(gems, reward.QtyOfGemsWon);
+            Assert.InRange(reward.ChallengeRewardCards.AdditionalQtyOfCardTypesWon, 3, 3);
+        }
+    }
+
     /// <summary>The end of the match on the Board, through the game over screen's challenge path.</summary>
     static void Over(GameRun play, GameInfo.eResult result)
     {
