@@ -317,6 +317,12 @@ public class ChallengePlayerTests
             Assert.Null(Game.userInfo.CurrentChallengeId);
             Assert.True(string.IsNullOrEmpty(Game.userInfo.MatchUpId));
             Assert.DoesNotContain("Challenges/Award/", play.Show());
+
+            // A second entry costs 50 gems and plays a new matchup.
+            gems = Game.userInfo.gems;
+            play.Do(Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            Assert.Equal(gems - 50, Game.userInfo.gems);
+            Assert.Contains("ClassicGameMode/Wins: \"0\"", play.Show());
         }
     }
 

@@ -469,8 +469,6 @@ namespace GameSparks
             if (IsTrue(Field(challenge, "IsDeleted")) || !(Num(Field(challenge, "StartDate")) <= now && now < Num(Field(challenge, "EndDate"))))
                 return Error("ERROR", "the challenge is not live");
             var matchups = Obj(s, "matchups");
-            if (matchups.Any(m => Str(m.Value, "ChallengeId") == challengeId && Str(m.Value, "OwnerId") == UserId))
-                return Error("ERROR", "already joined this challenge");
             JsonObject participants;
             try { participants = JsonNode.Parse(Str(r, "PARTICIPANTS") ?? "") as JsonObject; }
             catch (JsonException) { participants = null; }
