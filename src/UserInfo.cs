@@ -2285,7 +2285,7 @@ public class UserInfo : ISyncable
         };
 
         var linupCollectionAsJson = JsonUtility.ToJson(linupCollection);
-        GameService.SubmitStrengthMetricEvent(teamStrength, linupCollectionAsJson, userColorName, userLogoName, null, overrideDebug);
+        GameService.SubmitStrengthMetricEvent(teamStrength, linupCollectionAsJson, userLogoName, userColorName, null, overrideDebug);
     }
 
     

@@ -66,6 +66,8 @@ public class ChallengePlayerTests
         for (int i = 0; i < count; i++)
         {
             Device(play, "opponent" + i);
+            Game.userInfo.userLogoName = 2;
+            Game.userInfo.userColorName = 3;
             Game.userInfo.SubmitStrengthMetricToLeaderboard(true);
             play.Do("wait 1");
         }
@@ -215,7 +217,11 @@ public class ChallengePlayerTests
             Assert.Contains("ClassicGameMode/Wins: \"0\"", screen);
             Assert.Contains("ClassicGameMode/Button/PlayText: \"PLAY\"", screen);
             Assert.Contains("AwardAmount: \"100 DIAMONDS\"", screen);
-            Assert.False(string.IsNullOrEmpty(Game.userInfo.MatchUpId));
+            MatchUp matchup = null;
+            ChallengeNetworkManager.Execute<MatchupDto>("MATCHUP_Query", "VAL", Game.userInfo.MatchUpId, (ok, m, data, e) => matchup = data.Matchup);
+            play.Do("wait 1");
+            var opponent = matchup.Participants.ChallengeParticipants[1];
+            Assert.Equal(new[] { 2, 3 }, new[] { opponent.LogoId, opponent.JerseyId });
             play.Do("tap GameSlot(Clone)#1/Lineup", "wait 1");
             screen = play.Show();
             Assert.Contains("EnemyLineup/G/PlayerCard/FirstName: \"Luc\"", screen);
