@@ -88,7 +88,6 @@ public static partial class Scenes
         AnimationEvents.Register("AwardClose", 0.3f, "Close");
         AnimationEvents.Register("Collect", 0.3f, "Collect");
         AnimationEvents.Register("ErrorPanelPopupDisapear", 0.3f, "HideError");
-        AnimationEvents.Register("LineupSlideOut", 0.3f, "ConfirmLineup");
         AnimationEvents.Register("Win", 0.5f, "StartAnim");
         AnimationEvents.Register("Lose", 0.5f, "StartAnim");
         AnimationEvents.Register("Win", 1f, "AddPoint");
@@ -104,7 +103,8 @@ public static partial class Scenes
         if (colors._jerseyColors.Count == 0) colors._jerseyColors.Add(Color.white);
     }
 
-    /// <summary>Moves each row's value text (the field named row + suffix) under its row object and hides the row, as the prefab holds them.</summary>
+    /// <summary>Moves each row's value text (the field named row + suffix) under its row object and hides the row,
+    /// as the prefab holds them.</summary>
     static void Rows(Component c, string suffix, params string[] rows)
     {
         foreach (var row in rows)
