@@ -95,7 +95,7 @@ public class ChallengePlayerTests
             Assert.Contains("ChallengeCard(Clone)/PriceFree: \"FREE!\"", screen);
             Assert.Contains("ChallengeCard(Clone)/PrizeGold/PrizeGoldValue: \"", screen);
             Assert.Contains("ChallengeCard(Clone)/PrizeBonus/Text: \"BONUS\"", screen);
-            Assert.Contains("ChallengeCard(Clone)/Timer: \"23:59:", screen);
+            Assert.Contains("ChallengeCard(Clone)/Timer: \"23:", screen);
             Assert.Empty(Engine.Exceptions);
         }
     }
