@@ -53,9 +53,6 @@ public class ChallengePlayerTests
     /// <summary>A run of the game on a device (its own persistent folder), at the home screen.</summary>
     static void Device(GameRun play, string device = "persistent")
     {
-        // A new process starts with an empty cache of the stored account ids.
-        foreach (var f in typeof(OnlineSystemPersistentStore).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
-            if (f.FieldType == typeof(string) && !f.IsLiteral) f.SetValue(null, null);
         play.Restart("Preloader", device);
         play.Do("wait 10");
     }
