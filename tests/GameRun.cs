@@ -38,7 +38,6 @@ public sealed class GameRun : IDisposable
         GameSparks.GSServer.ResetState();
         PlayerPrefs.Reload();
         foreach (var f in typeof(OnlineSystemPersistentStore).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)) f.SetValue(null, f.FieldType == typeof(int) ? (object)-1 : null);
-        typeof(UIPlayerInfo).GetField("OnPlayerUpgrade", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         Debug.Output = TextWriter.Null;
         TextScreen.QuitRequested = false;
         Scenes.RegisterAll();
