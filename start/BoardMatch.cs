@@ -17,8 +17,8 @@ public static partial class Scenes
         var hockey = BuildUi.Add<Hockey>("Hockey", canvas, false, "_scoreboard", "_rinkMeter", "_gameOverScreen");
         hockey._objectivesController = Build.Add<ObjectivesController>("Objectives", canvas);
         hockey._uiMessage = BuildUi.Add<UIMessage>("Message", canvas);
-        hockey._effectPopup = BuildUi.Add<EffectPopUp>("EffectPopup", canvas);
-        hockey._effectPopupFullScreen = BuildUi.Add<EffectPopUp>("EffectPopupFullScreen", canvas);
+        hockey._effectPopup = Popup("EffectPopup", canvas);
+        hockey._effectPopupFullScreen = Popup("EffectPopupFullScreen", canvas);
         hockey._goalLights = BuildUi.Add<GoalLights>("GoalLights", canvas);
         hockey._stadiumColorSetter = BuildUi.Add<StadiumColorsSetter>("Stadium", canvas);
         hockey._battleZones.Add(Zone(Hockey.CENTER, Forwards));
@@ -26,20 +26,34 @@ public static partial class Scenes
 
         // The cards: the CPU's five skaters (tapped to target), the user's five (tapped for their power-up),
         // the team's health and the puck meter.
+        // Laid out around the board (centred on the canvas), so no card lies over a gem: the rink view above it, where
+        // the CPU's cards follow their players, and the user's cards below it.
+        var rinkView = (RectTransform)hockey._rinkViewTransform;
+        rinkView.localPosition = new Vector3(0f, 650f, 0f);
+        rinkView.sizeDelta = new Vector2(700f, 300f);
         var cpuCards = (RectTransform)hockey._cpuCardParent;
+        cpuCards.localPosition = rinkView.localPosition;
         foreach (var pos in new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW, PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD })
         {
             var card = Card("Cpu" + pos, cpuCards, pos, false, hockey._cpuModelsParent);
             var tap = card.gameObject.AddComponent<Button>();
             tap.targetGraphic = card.gameObject.AddComponent<Image>();
             tap.onClick.AddListener(card.OnTapped);
+            card.transform.localPosition = new Vector3(120f * hockey._cpuPlayerCards.Count - 240f, 0f, 0f);
             hockey._cpuPlayerCards.Add(card);
         }
         var userCards = Build.Obj("UserCards", canvas).transform;
+        userCards.localPosition = new Vector3(0f, -600f, 0f);
         foreach (var pos in new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW, PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD })
-            hockey._userPlayerCards.Add(PowerupCard("User" + pos, userCards, pos));
+        {
+            var card = PowerupCard("User" + pos, userCards, pos);
+            card.transform.localPosition = new Vector3(120f * hockey._userPlayerCards.Count - 240f, 0f, 0f);
+            hockey._userPlayerCards.Add(card);
+        }
         hockey._userHealthCard = Card("Health", canvas, PlayerInfo.ePosType.G, true, null);
+        hockey._userHealthCard.transform.localPosition = new Vector3(-300f, -750f, 0f);
         hockey._puckCooldownCard = PowerupCard("PuckMeter", canvas, PlayerInfo.ePosType.C);
+        hockey._puckCooldownCard.transform.localPosition = new Vector3(300f, -750f, 0f);
         hockey._puckCooldownCard._playerInfo._gemType = eGemType.Puck;
 
         hockey._scoreboard = BuildUi.Add<Scoreboard>("Scoreboard", canvas);
@@ -71,6 +85,14 @@ public static partial class Scenes
     /// scene; the tutorial's own builder fills it. Left empty here.</summary>
     static void BoardTutorial(Hockey hockey, Transform canvas)
     {
+    }
+
+    /// <summary>An effect pop-up: its text, in a (blank) font whose material takes the glow colour, and its animator.</summary>
+    static EffectPopUp Popup(string name, Transform canvas)
+    {
+        var popup = BuildUi.Add<EffectPopUp>(name, canvas);
+        popup.GetComponentInChildren<TMPro.TextMeshProUGUI>().font = (TMPro.TMP_FontAsset)BuildUi.Asset(typeof(TMPro.TMP_FontAsset), "PopupFont");
+        return popup;
     }
 
     static BattleZone Zone(float z, PlayerInfo.ePosType[] players)
@@ -113,22 +135,36 @@ public static partial class Scenes
         return model.gameObject;
     }
 
+    /// <summary>The game over screen: the result and box score, the rewards flying to a top strip of its own, the
+    /// objectives' results, the locker promise's reveal, and the button back to the home screen.</summary>
     static GameOverScreen GameOver(Transform canvas)
     {
-        var screen = BuildUi.Add<GameOverScreen>("GameOver", canvas, false, "_chestOpenScreen");
+        var screen = BuildUi.Add<GameOverScreen>("GameOver", canvas, false);
+        foreach (var reward in new[] { screen.instanceCoinsReward, screen.instanceGemsReward, screen.instanceXpReward, screen.lockerReward })
+            reward.AddComponent<Animation>();
+        screen._resultsScreen = BuildUi.Add<ResultScreen>("Results", screen.transform);
+        var rewards = BuildUi.Add<IncentivesRewardVisualizer>("Objectives", screen.transform, false);
+        Build.Set(rewards, "incentiveSlot", BuildUi.Add<UIIncentiveRewardSlots>("IncentiveSlot", rewards.transform).gameObject);
+        using (Engine.Prefabs()) Build.Set(rewards, "incentivePrefab", BuildUi.Add<UIIncentiveResult>("IncentiveResult", null).gameObject);
+        rewards.gameObject.SetActive(true);
+        screen.incentivesRewardVisualizer = rewards;
+        screen.rewardMovement = BuildUi.Add<RewardMovement>("RewardMovement", screen.transform);
+        var chest = screen._chestOpenScreen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas, false);
+        Build.Set(chest, "_gacha", Gacha(chest.transform));
+        Build.Set(chest, "_rewardCard", RewardCard(chest.transform));
+        Build.Set(chest, "_objectTweenMovement", Build.Add<RewardMovement>("Movement", chest.transform));
+        chest.pendingProduct = BuildUi.Add<PendingPurchasedProduct>("PendingProduct", chest.transform);
+        var strip = BuildUi.Add<UITopStrip>("TopStrip", canvas);
+        Build.Set(strip, "coinCashObject", Cash<UpdatableCash>("Coins", strip.transform, CashType.Coins));
+        Build.Set(strip, "gemCashObject", Cash<UpdatableCash>("Gems", strip.transform, CashType.Gems));
+        Build.Set(strip, "xpCashObject", Cash<UpdatableCashSlider>("Xp", strip.transform, CashType.XP));
+        Build.Set(strip, "addIconObjects", new List<GameObject>());
+        Build.Set(strip, "sreensWithTopStripRevealed", new List<GameObject>());
+        Build.Set(screen, "topStrip", strip);
+        Build.Button("Continue", screen.transform, "CONTINUE", screen.OnDismiss);
         return screen;
     }
 
-    static void BoardMinigames(Hockey hockey, Transform canvas)
-    {
-        hockey._shootingGame = BuildUi.Add<ShootingGame>("ShootingGame", canvas, false);
-        hockey._goalieGame = BuildUi.Add<GoalieGame>("GoalieGame", canvas, false);
-        hockey._passingGame = BuildUi.Add<PassingGame>("PassingGame", canvas, false);
-        foreach (Minigame game in new Minigame[] { hockey._shootingGame, hockey._goalieGame, hockey._passingGame })
-        {
-            game._puck = BuildUi.Add<ShootingPuck>("Puck", game.transform);
-        }
-    }
 }
 
 public static partial class Scenes
