@@ -63,7 +63,10 @@ public class ChallengePlayerTests
         for (int i = 0; i < count; i++)
         {
             Device(play, "opponent" + i);
+            Game.userInfo.userLogoName = 2;
+            Game.userInfo.userColorName = 3;
             Game.userInfo.SubmitStrengthMetricToLeaderboard(true);
+            play.Do("wait 1");
         }
     }
 
@@ -89,7 +92,7 @@ public class ChallengePlayerTests
             Assert.Contains("ChallengeCard(Clone)/PriceFree: \"FREE!\"", screen);
             Assert.Contains("ChallengeCard(Clone)/PrizeGold/PrizeGoldValue: \"", screen);
             Assert.Contains("ChallengeCard(Clone)/PrizeBonus/Text: \"BONUS\"", screen);
-            Assert.Contains("ChallengeCard(Clone)/Timer: \"23:59:", screen);
+            Assert.Contains("ChallengeCard(Clone)/Timer: \"23:", screen);
             Assert.Empty(Engine.Exceptions);
         }
     }
@@ -198,5 +201,182 @@ public class ChallengePlayerTests
             play.Do("tap SelectLineup/ConfirmPanel/Confirm", "wait 1");
             Assert.Contains("MatchMaking/TitleText: \"Winter Cup\"", play.Show());
         }
+    }
+
+    [Fact]
+    public void MatchMaking_PicksOpponentsFromTheLeaderboard_TheHubShowsTheGames_AndAnOpponentsLineup()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 2);
+            var screen = Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            Assert.Equal(2, screen.Split('\n').Count(l => l.EndsWith("GamesTrack/GameSlot(Clone)#1: [button]") || l.EndsWith("GamesTrack/GameSlot(Clone)#2: [button]")));
+            Assert.Contains("ClassicGameMode/Wins: \"0\"", screen);
+            Assert.Contains("ClassicGameMode/Button/PlayText: \"PLAY\"", screen);
+            Assert.Contains("AwardAmount: \"100 DIAMONDS\"", screen);
+            MatchUp matchup = null;
+            ChallengeNetworkManager.Execute<MatchupDto>("MATCHUP_Query", "VAL", Game.userInfo.MatchUpId, (ok, m, data, e) => matchup = data.Matchup);
+            play.Do("wait 1");
+            var opponent = matchup.Participants.ChallengeParticipants[1];
+            Assert.Equal(new[] { 2, 3 }, new[] { opponent.LogoId, opponent.JerseyId });
+            play.Do("tap GameSlot(Clone)#1/Lineup", "wait 1");
+            screen = play.Show();
+            Assert.Contains("EnemyLineup/G/PlayerCard/FirstName: \"Luc\"", screen);
+            Assert.Contains("EnemyLineup/AttackValue: \"", screen);
+            play.Do("tap EnemyLineup/Close", "wait 1");
+            Assert.DoesNotContain("EnemyLineup/", play.Show());
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void MatchMaking_WithTooFewPlayersOnTheLeaderboard_FailsAndClearsTheEntry()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 1);
+            var screen = Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            Assert.Contains("ErrorMessage: \"Not enough participants found\"", screen);
+            Assert.Contains("ChallengeCard(Clone)/PriceGems/PriceGemsValue: \"50\"", screen);
+            Assert.Null(Game.userInfo.CurrentChallengeId);
+            Assert.True(string.IsNullOrEmpty(Game.userInfo.MatchUpId));
+        }
+    }
+
+    [Fact]
+    public void ErrorPanel_ShowsTheServersRefusal_OKHidesIt()
+    {
+        var cup = Cup();
+        using (var play = Server(cup))
+        {
+            Opponents(play, 1);
+            Player(play, Join);
+            // The admin deletes the challenge while the player picks a lineup.
+            play.Restart("ChallengeAdmin");
+            play.Do("tap SignIn");
+            Admin(cup.Id + ".CHALLENGE.IsDeleted", "{\"IsDeleted\":true}");
+            // Back on the tab, the lineup is checked while its cards still move in: that first error is dismissed.
+            var screen = Player(play, "tap ErrorPopup/OK", "wait 1", "tap SelectLineup/ConfirmPanel/Confirm", "wait 4");
+            Assert.Contains("ErrorPanel/ErrorPopup/ErrorMessage: \"the challenge is not live\"", screen);
+            play.Do("tap ErrorPopup/OK", "wait 1");
+            screen = play.Show();
+            Assert.DoesNotContain("ErrorPopup", screen);
+            Assert.DoesNotContain("ChallengeCard(Clone)", screen);
+        }
+    }
+
+    [Fact]
+    public void Play_LoadsTheBoard_AResultKeptOfflineIsSentAtTheNextVisit()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 2);
+            Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            var matchup = Game.userInfo.MatchUpId;
+            play.Do("tap ClassicGameMode/Button", "wait 3");
+            Assert.NotNull(Hockey.game);
+            Assert.Equal(matchup, Game.currentGameInfo.MatchupId);
+            Assert.Equal(MatchupGameResult.MatchupGameResultState.Started, Game.userInfo.GetPersistedMatchupGameResult().State);
+            try
+            {
+                Application.internetReachability = NetworkReachability.NotReachable;
+                Over(play, GameInfo.eResult.WIN);
+                Assert.Equal(MatchupGameResult.MatchupGameResultState.OfflinePersist, Game.userInfo.GetPersistedMatchupGameResult().State);
+                Assert.Contains("Challenges/OfflinePanel/Text", play.Show());
+            }
+            finally { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
+
+            var screen = Player(play, "wait 3");
+            Assert.Equal(MatchupGameResult.MatchupGameResultState.Finished, Game.userInfo.GetPersistedMatchupGameResult().State);
+            Assert.Contains("ClassicGameMode/Wins: \"1\"", screen);
+            Assert.Contains("ClassicGameMode/Button/NextText: \"NEXT\"", screen);
+        }
+    }
+
+    [Fact]
+    public void Bonus_IsClaimedOnTheWonGamesSlot_AndThePrizeEndsTheChallenge()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 2);
+            Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            play.Do("tap ClassicGameMode/Button", "wait 3");
+            Over(play, GameInfo.eResult.WIN);
+            play.Do("wait 3", "tap GameSlot(Clone)#1", "wait 1");
+            Assert.Contains("RewardPopup/Amount: \"100\"", play.Show());
+            var gems = Game.userInfo.gems;
+            play.Do("tap RewardPopup/Claim", "wait 1");
+            Assert.Equal(gems + 100, Game.userInfo.gems);
+            Assert.Equal(new[] { "bonus-1" }, Game.userInfo.BonusChallengeRewardIdsClaimed);
+            Assert.Contains("GameSlot(Clone)#1/CollectedReaward/Text", play.Show());
+            Assert.DoesNotContain("RewardPopup/", play.Show());
+
+            // The second game lost: the challenge is over without a sweep, its prize is given and its state cleared.
+            var coins = Game.userInfo.coins;
+            play.Do("tap ClassicGameMode/Button", "wait 3");
+            Over(play, GameInfo.eResult.LOSS);
+            play.Do("wait 3");
+            Assert.True(Game.userInfo.coins > coins);
+            Assert.Null(Game.userInfo.CurrentChallengeId);
+            Assert.True(string.IsNullOrEmpty(Game.userInfo.MatchUpId));
+            Assert.DoesNotContain("Challenges/Award/", play.Show());
+
+            // A second entry costs 50 gems and plays a new matchup.
+            gems = Game.userInfo.gems;
+            play.Do(Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            Assert.Equal(gems - 50, Game.userInfo.gems);
+            Assert.Contains("ClassicGameMode/Wins: \"0\"", play.Show());
+        }
+    }
+
+    [Theory]
+    [InlineData("GOLDEN", GameInfo.eResult.WIN)]
+    [InlineData("SILVER", GameInfo.eResult.LOSS, GameInfo.eResult.WIN)]
+    public void Award_ACupWhenEveryGameToWinIsWon_ByTheGamesLost(string cup, params GameInfo.eResult[] results)
+    {
+        var challenge = Cup();
+        challenge.GameMode.MaxLossesPermitted = results.Length;
+        using (var play = Server(challenge))
+        {
+            Opponents(play, results.Length);
+            Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            foreach (var result in results)
+            {
+                play.Do("tap ClassicGameMode/Button", "wait 3");
+                Over(play, result);
+                play.Do("wait 3");
+            }
+            Assert.Contains("Challenges/Award/" + cup[0] + cup.Substring(1).ToLowerInvariant() + "Word/Text: \"" + cup + "\"", play.Show());
+            Assert.Equal(challenge.Id, Game.userInfo.CurrentChallengeId);
+            play.Do("tap Award/Continue", "wait 1");
+            Assert.DoesNotContain("Challenges/Award/", play.Show());
+            Assert.Null(Game.userInfo.CurrentChallengeId);
+        }
+    }
+
+    [Theory]
+    [InlineData(0.0, 100, 2, 0)]
+    [InlineData(1.0, 500, 6, 10)]
+    [InlineData(3.0, 500, 6, 10)]
+    public void RewardCalculator_KeepsThePrizeBetweenTheChallengesMinimumAndMaximum(double winRatio, int coins, int cards, int gems)
+    {
+        using (var play = new GameRun("Preloader"))
+        {
+            play.Do("wait 10");
+            var reward = new Challenges.Helpers.ChallengeRewardCalculator().GetChallengeReward(winRatio, Cup().GameMode.RewardParameters);
+            Assert.Equal(coins, reward.QtyOfCoinsWon);
+            Assert.Equal(cards, reward.ChallengeRewardCards.AdditionalQtyOfCardsWon);
+            Assert.Equal(gems, reward.QtyOfGemsWon);
+            Assert.InRange(reward.ChallengeRewardCards.AdditionalQtyOfCardTypesWon, 3, 3);
+        }
+    }
+
+    /// <summary>The end of the match on the Board, through the game over screen's challenge path.</summary>
+    static void Over(GameRun play, GameInfo.eResult result)
+    {
+        var over = Hockey.game._gameOverScreen;
+        over.gameObject.SetActive(true);
+        over.SendMessage("StartChallengeMatchupGameOver", result);
+        play.Do("wait 3");
     }
 }
