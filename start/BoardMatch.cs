@@ -68,9 +68,10 @@ public static partial class Scenes
     }
 
     /// <summary>Where the tutorial's manager (TutorialManager, with its Tutorial Master data) goes in the Board
-    /// scene; the tutorial's own builder fills it. Left empty here.</summary>
+    /// scene; the tutorial's own builder fills it.</summary>
     static void BoardTutorial(Hockey hockey, Transform canvas)
     {
+        BoardTutorialParts(hockey, canvas);
     }
 
     static BattleZone Zone(float z, PlayerInfo.ePosType[] players)

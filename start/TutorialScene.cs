@@ -12,34 +12,37 @@ public static partial class Scenes
     static void MainTutorial(MainScreen main)
     {
         using (Engine.Prefabs())
-        {
-            var root = Build.Obj("TutController");
-            var tut = root.AddComponent<TutController>();
-            tut._events = root.AddComponent<TutEvents>();
-            tut.background = root.AddComponent<Image>();
-            tut.nextButton = Build.Button("NextButton", root.transform, null, tut.NextPanel);
-            tut.nextButton.enabled = false;
-            tut.focusWrapper = Build.Obj("FocusWrapper", root.transform).transform;
-            tut._events.highlightWrapper = tut.focusWrapper.gameObject;
-            tut.pointer = Build.Add<PointerController>("Pointer", root.transform, false).gameObject;
+            Game.Tutorial.tutControllerPrefab = StoryPanel(null).gameObject;
+    }
 
-            tut.storyPanel = Build.Obj("StoryPanel", root.transform, false);
-            var story = Build.Obj("StoryDialogue", tut.storyPanel.transform, false);
-            tut.storyDialogue = (RectTransform)story.transform;
-            tut.storyText = Build.Label("StoryText", story.transform);
-            tut.nextFrameButton = Build.Button("NextFrameButton", story.transform);
-            tut.buttonLabel = Build.Label("ButtonLabel", tut.nextFrameButton.transform);
+    static TutController StoryPanel(Transform parent)
+    {
+        var root = Build.Obj("TutController", parent);
+        var tut = root.AddComponent<TutController>();
+        tut._events = root.AddComponent<TutEvents>();
+        tut.background = root.AddComponent<Image>();
+        tut.nextButton = Build.Button("NextButton", root.transform, null, tut.NextPanel);
+        tut.nextButton.enabled = false;
+        tut.focusWrapper = Build.Obj("FocusWrapper", root.transform).transform;
+        tut._events.highlightWrapper = tut.focusWrapper.gameObject;
+        tut.pointer = Build.Add<PointerController>("Pointer", root.transform, false).gameObject;
 
-            var image = Build.Obj("ImageDialogue", tut.storyPanel.transform, false);
-            tut.imageDialogue = (RectTransform)image.transform;
-            tut.imageTitle = Build.Label("ImageTitle", image.transform);
-            tut.image = Build.Add<Image>("Image", image.transform);
-            tut.imageCaption = Build.Label("ImageCaption", image.transform);
-            tut.imageBody = Build.Label("ImageBody", image.transform);
-            tut.cancelButton = Build.Button("CancelButton", image.transform, "Cancel", tut.EndStory).gameObject;
-            tut.imageNextLabel = Build.Label("Label", Build.Button("ImageNextButton", image.transform, null, tut.NextPanel).transform);
-            Game.Tutorial.tutControllerPrefab = root;
-        }
+        tut.storyPanel = Build.Obj("StoryPanel", root.transform, false);
+        var story = Build.Obj("StoryDialogue", tut.storyPanel.transform, false);
+        tut.storyDialogue = (RectTransform)story.transform;
+        tut.storyText = Build.Label("StoryText", story.transform);
+        tut.nextFrameButton = Build.Button("NextFrameButton", story.transform);
+        tut.buttonLabel = Build.Label("ButtonLabel", tut.nextFrameButton.transform);
+
+        var image = Build.Obj("ImageDialogue", tut.storyPanel.transform, false);
+        tut.imageDialogue = (RectTransform)image.transform;
+        tut.imageTitle = Build.Label("ImageTitle", image.transform);
+        tut.image = Build.Add<Image>("Image", image.transform);
+        tut.imageCaption = Build.Label("ImageCaption", image.transform);
+        tut.imageBody = Build.Label("ImageBody", image.transform);
+        tut.cancelButton = Build.Button("CancelButton", image.transform, "Cancel", tut.EndStory).gameObject;
+        tut.imageNextLabel = Build.Label("Label", Build.Button("ImageNextButton", image.transform, null, tut.NextPanel).transform);
+        return tut;
     }
 
     // The Tutorial Master frames of the two tutorial matches, as the scene's TutorialMasterScript holds them: name,
@@ -64,9 +67,11 @@ public static partial class Scenes
 
     /// <summary>Board: the tutorial match's manager with the coach's dialogue box, the highlighter and the Tutorial
     /// Master frames; the first-time hints with their panel; the four highlight marks; and a story panel for the
-    /// match's coaching stories, handed to Game.Tutorial as MainScreen does in Main.</summary>
+    /// match's coaching stories, handed to Game.Tutorial as MainScreen does in Main; the font of the match-word pop-ups.</summary>
     public static void BoardTutorialParts(Hockey hockey, Transform canvas)
     {
+        foreach (var popup in new[] { hockey._effectPopup, hockey._effectPopupFullScreen })
+            Font(popup.GetComponentInChildren<TMPro.TextMeshProUGUI>(true));
         foreach (var name in new[] { "Match3BoardHighlight", "HockeyGameHighlight", "YourTeamHighlight", "CPUTeamHighlight" })
             Build.Add<UIHighlight>(name, canvas);
 
@@ -103,8 +108,29 @@ public static partial class Scenes
             if (e != FTUE.FtueEvent.None)
                 ftue.EventPriorities.Add(new FTUE.FtueEventPriority { IsHockeyEvent = true, HockeyEvent = e, MaxNumberOfTimesToShowPerGame = 1, MaxNumberOfTimesToShowLifeTime = 3 });
 
-        var story = Object.Instantiate(Game.Tutorial.tutControllerPrefab, canvas);
-        story.SetActive(false);
-        Game.Tutorial.tutController = story.GetComponent<TutController>();
+        Game.Tutorial.tutController = StoryPanel(canvas);
+        Game.Tutorial.tutController.gameObject.SetActive(false);
+    }
+
+    /// <summary>The CPU attack pop-up's big art and names, in the order of its attack kinds (cherry picker, injury,
+    /// double, ice, then the five bomb colours), and the font its name is drawn in.</summary>
+    public static void BlockerPopUpParts(BlockerPopUp popup)
+    {
+        var keys = new List<string> { "CPU_SNIPER_ATTACK", "CPU_INJURY_ATTACK", "CPU_DOUBLE_ATTACK", "CPU_FREEZE_ATTACK" };
+        var art = new List<Sprite>();
+        for (int i = 0; i < 9; i++)
+        {
+            if (i >= keys.Count) keys.Add("CPU_BOMB_ATTACK");
+            art.Add((Sprite)BuildUi.Asset(typeof(Sprite), "Blocker" + keys[i]));
+        }
+        Build.Set(popup, "localizationKeys", keys);
+        Build.Set(popup, "blockerBigSprites", art);
+        Font(popup.blockerName);
+    }
+
+    /// <summary>A text mesh draws with a font asset, which the scene's text always has (blank here).</summary>
+    static void Font(TMPro.TMP_Text text)
+    {
+        text.font = (TMPro.TMP_FontAsset)BuildUi.Asset(typeof(TMPro.TMP_FontAsset), "Font");
     }
 }
