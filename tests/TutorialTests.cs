@@ -23,6 +23,28 @@ public class TutorialTests
     }
 
     [Fact]
+    public void AFirstRunIsLedToMakeItsTeamAndTheSettingsPlayHelpAndCredits()
+    {
+        using (var play = new GameRun("Preloader"))
+        {
+            play.Do("wait 10");
+            Assert.Contains(Story + ": \"Welcome to your first league! First, create your team.\"", play.Show());
+            play.Do("tap NextFrameButton", "wait 1");
+            Assert.Contains(Story + ": \"Type your team name.\"", play.Show());
+            play.Do("type NameInput Sharks", "tap Logo1", "tap Color2", "tap Confirm", "wait 1");
+            Assert.Contains(Story + ": \"Your team is ready. Win games to reach the playoffs!\"", play.Show());
+            play.Do("tap NextFrameButton", "wait 1");
+            Assert.True(Game.tutManager.isEndOfTutorial());
+
+            play.Do("tap Settings", "wait 1", "tap Help");
+            foreach (var panel in new[] { "Swap gems", "", "" }) { Assert.Contains(Story + ": \"" + panel, play.Show()); play.Do("tap NextFrameButton"); }
+            play.Do("tap Settings", "wait 1", "tap Credits");
+            Assert.Contains(Story + ": \"Thanks for playing!\"", play.Show());
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
     public void AStorySeenIsNotPlayedAgain()
     {
         using (var play = PastTheTutorial())
