@@ -217,12 +217,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The other active object that takes pointer events and whose rectangle holds the point.</summary>
+        /// <summary>The other active object that takes pointer events and whose rectangle holds the point (a graphic that
+        /// is no raycast target lets the pointer through).</summary>
         static GameObject Under(Vector3 point, GameObject dragged)
         {
             foreach (var h in Object.FindObjectsOfType<MonoBehaviour>())
             {
                 if (!(h is IEventSystemHandler) || h.gameObject == dragged || !(h.transform is RectTransform rt)) continue;
+                if (h.GetComponent<UnityEngine.UI.Graphic>() is UnityEngine.UI.Graphic g && !g.raycastTarget) continue;
                 var local = rt.InverseTransformPoint(point);
                 var r = rt.rect;
                 if (local.x >= r.xMin && local.x <= r.xMax && local.y >= r.yMin && local.y <= r.yMax) return h.gameObject;
