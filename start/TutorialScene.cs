@@ -47,12 +47,13 @@ public static partial class Scenes
 
     // The Tutorial Master frames of the two tutorial matches, as the scene's TutorialMasterScript holds them: name,
     // text key, and whether the coach's dialogue box shows it (the others are highlights, forced moves and minigames).
+    // A frame left by its Next goes on to the one after it: the match lessons lead on to the attack lesson and the shot.
     static readonly string[][] OffenceFrames =
     {
         new[] { "Intro 1", "M" }, new[] { "Intro 5", "M" }, new[] { "Intro 6", "M" }, new[] { "Intro 7", "M" }, new[] { "Intro 8", "M" },
         new[] { "Match3Intro", "M" }, new[] { "Match3_Sniper", "" }, new[] { "CardsChargedUp", "M" }, new[] { "PlayersAttacked", "M" },
-        new[] { "DestroyedEnemy", "M" }, new[] { "DestroyedEnemy2", "M" }, new[] { "ShootingGame", "" }, new[] { "TryShotAgain", "M" },
-        new[] { "NiceGoal", "M" }, new[] { "PuckMeter1", "M" }, new[] { "EnergyIntro", "M" }, new[] { "AlreadyMatched", "M" },
+        new[] { "PuckMeter1", "M" }, new[] { "EnergyIntro", "M" }, new[] { "AlreadyMatched", "M" }, new[] { "DestroyedEnemy", "M" },
+        new[] { "DestroyedEnemy2", "M" }, new[] { "ShootingGame", "" }, new[] { "TryShotAgain", "M" }, new[] { "NiceGoal", "M" },
         new[] { "TutorialCompleted", "M" },
     };
     static readonly string[][] DefenceFrames =
