@@ -34,9 +34,8 @@ public static partial class Scenes
         flyaways._flyToPosPrefab = flyPrefab;
         board._flyaways = flyaways;
 
-        // The pop-up's parts are children named after its fields; its art and names come from its own builder.
+        // The pop-up's parts are children named after its fields; its lists of art and keys stay empty.
         board._blockerPopUp = BuildUi.Add<BlockerPopUp>("BlockerPopUp", canvas);
-        BlockerPopUpParts(board._blockerPopUp);
         board._boardDimmer = Build.Obj("BoardDimmer", canvas, false);
         board._gemSprites = new Sprite[System.Enum.GetValues(typeof(eGemType)).Length];
 

@@ -68,11 +68,9 @@ public static partial class Scenes
 
     /// <summary>Board: the tutorial match's manager with the coach's dialogue box, the highlighter and the Tutorial
     /// Master frames; the first-time hints with their panel; the four highlight marks; and a story panel for the
-    /// match's coaching stories, handed to Game.Tutorial as MainScreen does in Main; the font of the match-word pop-ups.</summary>
+    /// match's coaching stories, handed to Game.Tutorial as MainScreen does in Main.</summary>
     public static void BoardTutorialParts(Hockey hockey, Transform canvas)
     {
-        foreach (var popup in new[] { hockey._effectPopup, hockey._effectPopupFullScreen })
-            Font(popup.GetComponentInChildren<TMPro.TextMeshProUGUI>(true));
         foreach (var name in new[] { "Match3BoardHighlight", "HockeyGameHighlight", "YourTeamHighlight", "CPUTeamHighlight" })
             Build.Add<UIHighlight>(name, canvas);
 
@@ -111,27 +109,5 @@ public static partial class Scenes
 
         Game.Tutorial.tutController = StoryPanel(canvas);
         Game.Tutorial.tutController.gameObject.SetActive(false);
-    }
-
-    /// <summary>The CPU attack pop-up's big art and names, in the order of its attack kinds (cherry picker, injury,
-    /// double, ice, then the five bomb colours), and the font its name is drawn in.</summary>
-    public static void BlockerPopUpParts(BlockerPopUp popup)
-    {
-        var keys = new List<string> { "CPU_SNIPER_ATTACK", "CPU_INJURY_ATTACK", "CPU_DOUBLE_ATTACK", "CPU_FREEZE_ATTACK" };
-        var art = new List<Sprite>();
-        for (int i = 0; i < 9; i++)
-        {
-            if (i >= keys.Count) keys.Add("CPU_BOMB_ATTACK");
-            art.Add((Sprite)BuildUi.Asset(typeof(Sprite), "Blocker" + keys[i]));
-        }
-        Build.Set(popup, "localizationKeys", keys);
-        Build.Set(popup, "blockerBigSprites", art);
-        Font(popup.blockerName);
-    }
-
-    /// <summary>A text mesh draws with a font asset, which the scene's text always has (blank here).</summary>
-    static void Font(TMPro.TMP_Text text)
-    {
-        text.font = (TMPro.TMP_FontAsset)BuildUi.Asset(typeof(TMPro.TMP_FontAsset), "Font");
     }
 }
