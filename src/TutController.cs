@@ -75,6 +75,7 @@ public class TutController : MonoBehaviour
 
         _storyHasStarted = true;
         _storyLabel = label;
+        _currentPanelIndex = 0;
         if (Game.mainScreen != null)
         {
             Game.mainScreen.SwipeEnabled = false;
