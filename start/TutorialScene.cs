@@ -12,44 +12,55 @@ public static partial class Scenes
     static void MainTutorial(MainScreen main)
     {
         using (Engine.Prefabs())
-        {
-            var root = Build.Obj("TutController");
-            var tut = root.AddComponent<TutController>();
-            tut._events = root.AddComponent<TutEvents>();
-            tut.background = root.AddComponent<Image>();
-            tut.nextButton = Build.Button("NextButton", root.transform, null, tut.NextPanel);
-            tut.nextButton.enabled = false;
-            tut.focusWrapper = Build.Obj("FocusWrapper", root.transform).transform;
-            tut._events.highlightWrapper = tut.focusWrapper.gameObject;
-            tut.pointer = Build.Add<PointerController>("Pointer", root.transform, false).gameObject;
+            Game.Tutorial.tutControllerPrefab = StoryPanel(null).gameObject;
 
-            tut.storyPanel = Build.Obj("StoryPanel", root.transform, false);
-            var story = Build.Obj("StoryDialogue", tut.storyPanel.transform, false);
-            tut.storyDialogue = (RectTransform)story.transform;
-            tut.storyText = Build.Label("StoryText", story.transform);
-            tut.nextFrameButton = Build.Button("NextFrameButton", story.transform);
-            tut.buttonLabel = Build.Label("ButtonLabel", tut.nextFrameButton.transform);
+        // What the first card story finds: the bench and the swap card by their tags, the player info popup by its
+        // name in the container.
+        main._cardsScreen.transform.Find("Bench").tag = "FIRST_TIME_CARD_SWAP_COLLECTION";
+        main._cardsScreen.transform.Find("SwapPanel/SwapCard").tag = "FIRST_TIME_CARD_SWAP_CONTAINER";
+        main._playerInfoPopup.transform.SetParent(main.Container, false);
+        main._playerInfoPopup.name = "PlayerInfoPopup";
+    }
 
-            var image = Build.Obj("ImageDialogue", tut.storyPanel.transform, false);
-            tut.imageDialogue = (RectTransform)image.transform;
-            tut.imageTitle = Build.Label("ImageTitle", image.transform);
-            tut.image = Build.Add<Image>("Image", image.transform);
-            tut.imageCaption = Build.Label("ImageCaption", image.transform);
-            tut.imageBody = Build.Label("ImageBody", image.transform);
-            tut.cancelButton = Build.Button("CancelButton", image.transform, "Cancel", tut.EndStory).gameObject;
-            tut.imageNextLabel = Build.Label("Label", Build.Button("ImageNextButton", image.transform, null, tut.NextPanel).transform);
-            Game.Tutorial.tutControllerPrefab = root;
-        }
+    static TutController StoryPanel(Transform parent)
+    {
+        var root = Build.Obj("TutController", parent);
+        var tut = root.AddComponent<TutController>();
+        tut._events = root.AddComponent<TutEvents>();
+        tut.background = root.AddComponent<Image>();
+        tut.nextButton = Build.Button("NextButton", root.transform, null, tut.NextPanel);
+        tut.nextButton.enabled = false;
+        tut.focusWrapper = Build.Obj("FocusWrapper", root.transform).transform;
+        tut._events.highlightWrapper = tut.focusWrapper.gameObject;
+        tut.pointer = Build.Add<PointerController>("Pointer", root.transform, false).gameObject;
+
+        tut.storyPanel = Build.Obj("StoryPanel", root.transform, false);
+        var story = Build.Obj("StoryDialogue", tut.storyPanel.transform, false);
+        tut.storyDialogue = (RectTransform)story.transform;
+        tut.storyText = Build.Label("StoryText", story.transform);
+        tut.nextFrameButton = Build.Button("NextFrameButton", story.transform);
+        tut.buttonLabel = Build.Label("ButtonLabel", tut.nextFrameButton.transform);
+
+        var image = Build.Obj("ImageDialogue", tut.storyPanel.transform, false);
+        tut.imageDialogue = (RectTransform)image.transform;
+        tut.imageTitle = Build.Label("ImageTitle", image.transform);
+        tut.image = Build.Add<Image>("Image", image.transform);
+        tut.imageCaption = Build.Label("ImageCaption", image.transform);
+        tut.imageBody = Build.Label("ImageBody", image.transform);
+        tut.cancelButton = Build.Button("CancelButton", image.transform, "Cancel", tut.EndStory).gameObject;
+        tut.imageNextLabel = Build.Label("Label", Build.Button("ImageNextButton", image.transform, null, tut.NextPanel).transform);
+        return tut;
     }
 
     // The Tutorial Master frames of the two tutorial matches, as the scene's TutorialMasterScript holds them: name,
     // text key, and whether the coach's dialogue box shows it (the others are highlights, forced moves and minigames).
+    // A frame left by its Next goes on to the one after it: the match lessons lead on to the attack lesson and the shot.
     static readonly string[][] OffenceFrames =
     {
         new[] { "Intro 1", "M" }, new[] { "Intro 5", "M" }, new[] { "Intro 6", "M" }, new[] { "Intro 7", "M" }, new[] { "Intro 8", "M" },
         new[] { "Match3Intro", "M" }, new[] { "Match3_Sniper", "" }, new[] { "CardsChargedUp", "M" }, new[] { "PlayersAttacked", "M" },
-        new[] { "DestroyedEnemy", "M" }, new[] { "DestroyedEnemy2", "M" }, new[] { "ShootingGame", "" }, new[] { "TryShotAgain", "M" },
-        new[] { "NiceGoal", "M" }, new[] { "PuckMeter1", "M" }, new[] { "EnergyIntro", "M" }, new[] { "AlreadyMatched", "M" },
+        new[] { "PuckMeter1", "M" }, new[] { "EnergyIntro", "M" }, new[] { "AlreadyMatched", "M" }, new[] { "DestroyedEnemy", "M" },
+        new[] { "DestroyedEnemy2", "M" }, new[] { "ShootingGame", "" }, new[] { "TryShotAgain", "M" }, new[] { "NiceGoal", "M" },
         new[] { "TutorialCompleted", "M" },
     };
     static readonly string[][] DefenceFrames =
@@ -103,8 +114,7 @@ public static partial class Scenes
             if (e != FTUE.FtueEvent.None)
                 ftue.EventPriorities.Add(new FTUE.FtueEventPriority { IsHockeyEvent = true, HockeyEvent = e, MaxNumberOfTimesToShowPerGame = 1, MaxNumberOfTimesToShowLifeTime = 3 });
 
-        var story = Object.Instantiate(Game.Tutorial.tutControllerPrefab, canvas);
-        story.SetActive(false);
-        Game.Tutorial.tutController = story.GetComponent<TutController>();
+        Game.Tutorial.tutController = StoryPanel(canvas);
+        Game.Tutorial.tutController.gameObject.SetActive(false);
     }
 }
