@@ -66,7 +66,7 @@ public static partial class Scenes
     /// the league caps. Its animator's "appear" plays the level-up on the card back.</summary>
     static UIPlayerInfo BuildPlayerInfo(Transform parent)
     {
-        var info = Build.Add<UIPlayerInfo>("PlayerInfo", parent, false);
+        var info = Build.Add<UIPlayerInfo>("PlayerInfoPopup", parent, false);
         info._fePlayerCard = PlayerCard("Card", info.transform);
         info._cardFront = CardFront(info.transform);
         info._cardBack = BuildUi.Add<CardBackController>("Back", info.transform);

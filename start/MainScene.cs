@@ -74,7 +74,7 @@ public static partial class Scenes
         Build.Set(main._feLineup, "_eventsController", BuildUi.Add<EventInfoController>("EventInfo", main._feLineup.transform));
         MatchParts(main, canvas.transform);
         RewardScreens(main, canvas.transform, store);
-        main._playerInfoPopup = BuildPlayerInfo(canvas.transform);
+        main._playerInfoPopup = BuildPlayerInfo(container);
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;

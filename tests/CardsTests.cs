@@ -163,12 +163,12 @@ public class CardsTests
             Game.playerDB._upgradeInfoByCardType = new List<UpgradeData> { commons };
             Game.userInfo.coins = 30;
             var info = OpenInfo(play);
-            Assert.Contains("Main/PlayerInfo/Front/LastName: \"Belanger\"", info);
-            Assert.Contains("Main/PlayerInfo/Back/OffenceValue: \"20\"", info);
-            Assert.Contains("Main/PlayerInfo/Upgrade/Label: \"Upgrade\"", info);
-            Assert.Contains("Main/PlayerInfo/Upgrade/Cost: \"5\"", info);
-            play.Do("tap PlayerInfo/Upgrade", "tap PlayerInfo/Upgrade", "wait 3");
-            Assert.Contains("Main/PlayerInfo/Back/Level: \"2\"", play.Show());
+            Assert.Contains("Main/Container/PlayerInfoPopup/Front/LastName: \"Belanger\"", info);
+            Assert.Contains("Main/Container/PlayerInfoPopup/Back/OffenceValue: \"20\"", info);
+            Assert.Contains("Main/Container/PlayerInfoPopup/Upgrade/Label: \"Upgrade\"", info);
+            Assert.Contains("Main/Container/PlayerInfoPopup/Upgrade/Cost: \"5\"", info);
+            play.Do("tap PlayerInfoPopup/Upgrade", "tap PlayerInfoPopup/Upgrade", "wait 3");
+            Assert.Contains("Main/Container/PlayerInfoPopup/Back/Level: \"2\"", play.Show());
             Assert.Equal(1, Game.userInfo.GetRosterPlayerByIdx(0)._level);
             Assert.Equal(0, Game.userInfo.GetRosterCardCount(0));
             Assert.Equal(25, Game.userInfo.coins);
@@ -183,10 +183,10 @@ public class CardsTests
         using (var play = Home(7))
         {
             var lineupInfo = OpenInfo(play);
-            Assert.DoesNotContain("Main/PlayerInfo/Use", lineupInfo);
-            play.Do("tap PlayerInfo/Close", "tap Bench/Player ID 7", "tap Bench/Player ID 7/Menu/Info");
-            Assert.Contains("Main/PlayerInfo/Use/Text: \"Use\"", play.Show());
-            play.Do("tap PlayerInfo/Use");
+            Assert.DoesNotContain("Main/Container/PlayerInfoPopup/Use", lineupInfo);
+            play.Do("tap PlayerInfoPopup/Close", "tap Bench/Player ID 7", "tap Bench/Player ID 7/Menu/Info");
+            Assert.Contains("Main/Container/PlayerInfoPopup/Use/Text: \"Use\"", play.Show());
+            play.Do("tap PlayerInfoPopup/Use");
             Assert.Contains("Cards/SwapPanel/SwapCard/LastName: \"T. McKenna\"", play.Show());
             Assert.Empty(Engine.Exceptions);
         }
@@ -206,9 +206,9 @@ public class CardsTests
             Game.userInfo.coins = coins;
             Game.userInfo.SetRosterCardCount(0, cards);
             var info = OpenInfo(play);
-            if (label == null) { Assert.DoesNotContain("Main/PlayerInfo/Upgrade", info); return; }
-            Assert.Contains("Main/PlayerInfo/Upgrade/Label: \"" + label + "\"", info);
-            var after = play.Do("tap PlayerInfo/Upgrade", "wait 1", "show");
+            if (label == null) { Assert.DoesNotContain("Main/Container/PlayerInfoPopup/Upgrade", info); return; }
+            Assert.Contains("Main/Container/PlayerInfoPopup/Upgrade/Label: \"" + label + "\"", info);
+            var after = play.Do("tap PlayerInfoPopup/Upgrade", "wait 1", "show");
             if (popup != null) Assert.Contains("PopupWindow(Clone)/Title: \"" + popup + "\"", after);
             Assert.Equal(levelAfter, Game.userInfo.GetRosterPlayerByIdx(0)._level);
         }

@@ -207,7 +207,7 @@ public class StoreTests
             // Gold short of the price is topped up with gems, 15 gold a gem, and all the gold is spent.
             coins = Game.userInfo.coins;
             gems = Game.userInfo.gems - (coins >= deal.price ? 0 : (deal.price - coins + 14) / 15);
-            play.Do("tap FreeAgentsLayout/StoreItem(Clone)#1/Buy", "tap PlayerInfo/Upgrade", "tap PopupWindow(Clone)/Confirm");
+            play.Do("tap FreeAgentsLayout/StoreItem(Clone)#1/Buy", "tap PlayerInfoPopup/Upgrade", "tap PopupWindow(Clone)/Confirm");
             Assert.Equal(System.Math.Max(0, coins - deal.price), Game.userInfo.coins);
             Assert.Equal(gems, Game.userInfo.gems);
             Assert.False(Game.mainScreen._bottomMenu._storeManager._freeAgentProductInfos[0].IsAvailableToPurchase);
