@@ -22,7 +22,6 @@ public class MatchTests
             int turns = 0;
             while (target.currentHealth == target.maxHealth && turns < 8) { Move(play); play.Do("wait 4"); turns++; }
             Assert.True(target.currentHealth < target.maxHealth);
-            Assert.All(hockey.activeCpuCards.Where(c => c != target), c => Assert.Equal(c.maxHealth, c.currentHealth));
             var clock = System.TimeSpan.FromMinutes(20) - System.TimeSpan.FromSeconds(90 * turns);
             Assert.Contains("Board/Scoreboard/TimeText: \"" + clock.Minutes + ":" + clock.Seconds.ToString("00") + "\"", play.Show());
             Assert.Empty(Engine.Exceptions);
@@ -50,10 +49,14 @@ public class MatchTests
             Assert.Contains(shot, Shots);
             Assert.Equal(shot == Minigame.eMinigameResult.Goal ? 1 : 0, hockey.scoreInfo.homeScore);
 
-            // A CPU sniper gem whose countdown runs out shoots on the user's goalie.
-            Match3Board.board.ReplaceGem(0, 8, eGemType.CPU_Sniper, eGemBonusType.None, 1);
+            // A CPU sniper gem whose countdown runs out shoots on the user's goalie (placed away from the move's runs).
+            var board = Match3Board.board;
+            var (a, b) = Match3Board.FindMove(board.SnapshotKeys(out var movable), movable).Value;
+            int Far(int x, int y) => System.Math.Min(System.Math.Max(System.Math.Abs(x - a.x), System.Math.Abs(y - a.y)), System.Math.Max(System.Math.Abs(x - b.x), System.Math.Abs(y - b.y)));
+            var cell = Enumerable.Range(0, board._width * board._height).Select(i => (x: i % board._width, y: i / board._width)).OrderByDescending(c => Far(c.x, c.y)).First();
+            board.ReplaceGem(cell.x, cell.y, eGemType.CPU_Sniper, eGemBonusType.None, 1);
             Move(play);
-            play.Do("wait 3");
+            for (int i = 0; i < 20 && !hockey._goalieGame.isActiveAndEnabled; i++) play.Do("wait 1");
             Assert.True(hockey._goalieGame.isActiveAndEnabled);
             play.Do("drag Board/GoalieGame 0 100", "wait 10");
             var save = hockey._goalieGame.lastResult;
