@@ -74,7 +74,7 @@ public static partial class Scenes
     };
 
     /// <summary>Board: the tutorial match's manager with the coach's dialogue box, the highlighter and the Tutorial
-    /// Master frames; the first-time hints with their panel; the four highlight marks; and a story panel for the
+    /// Master frames; the first-time hints with their panel; the four highlight marks; the puck meter's glow, which a hint switches off; and a story panel for the
     /// match's coaching stories, handed to Game.Tutorial as MainScreen does in Main.</summary>
     public static void BoardTutorialParts(Hockey hockey, Transform canvas)
     {
@@ -105,6 +105,7 @@ public static partial class Scenes
         manager.DialogueBox.ButtonLabel = Build.Label("Label", Build.Button("Next", manager.DialogueBox.Dialogue.transform, null, manager.OnDialogueClick).transform, "Next");
 
         var ftue = Build.Add<FTUE>("FTUE", canvas);
+        hockey._puckCooldownCard.gameObject.AddComponent<PuckMeterVFX>();
         ftue.UiHighlighter = highlighter;
         ftue.FtuePanel = BuildUi.Add<FTUEPanel>("FtuePanel", canvas, false);
         ftue.FtuePanel.ButtonText = Build.Label("Text", Build.Button("Ok", ftue.FtuePanel.transform, null, ftue.DidTapOnOkftuePanel).transform, "OK");
