@@ -17,8 +17,8 @@ public static partial class Scenes
         var hockey = BuildUi.Add<Hockey>("Hockey", canvas, false, "_scoreboard", "_rinkMeter", "_gameOverScreen");
         hockey._objectivesController = Build.Add<ObjectivesController>("Objectives", canvas);
         hockey._uiMessage = BuildUi.Add<UIMessage>("Message", canvas);
-        hockey._effectPopup = BuildUi.Add<EffectPopUp>("EffectPopup", canvas);
-        hockey._effectPopupFullScreen = BuildUi.Add<EffectPopUp>("EffectPopupFullScreen", canvas);
+        hockey._effectPopup = Popup("EffectPopup", canvas);
+        hockey._effectPopupFullScreen = Popup("EffectPopupFullScreen", canvas);
         hockey._goalLights = BuildUi.Add<GoalLights>("GoalLights", canvas);
         hockey._stadiumColorSetter = BuildUi.Add<StadiumColorsSetter>("Stadium", canvas);
         hockey._battleZones.Add(Zone(Hockey.CENTER, Forwards));
@@ -26,20 +26,34 @@ public static partial class Scenes
 
         // The cards: the CPU's five skaters (tapped to target), the user's five (tapped for their power-up),
         // the team's health and the puck meter.
+        // Laid out around the board (centred on the canvas), so no card lies over a gem: the rink view above it, where
+        // the CPU's cards follow their players, and the user's cards below it.
+        var rinkView = (RectTransform)hockey._rinkViewTransform;
+        rinkView.localPosition = new Vector3(0f, 650f, 0f);
+        rinkView.sizeDelta = new Vector2(700f, 300f);
         var cpuCards = (RectTransform)hockey._cpuCardParent;
+        cpuCards.localPosition = rinkView.localPosition;
         foreach (var pos in new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW, PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD })
         {
             var card = Card("Cpu" + pos, cpuCards, pos, false, hockey._cpuModelsParent);
             var tap = card.gameObject.AddComponent<Button>();
             tap.targetGraphic = card.gameObject.AddComponent<Image>();
             tap.onClick.AddListener(card.OnTapped);
+            card.transform.localPosition = new Vector3(120f * hockey._cpuPlayerCards.Count - 240f, 0f, 0f);
             hockey._cpuPlayerCards.Add(card);
         }
         var userCards = Build.Obj("UserCards", canvas).transform;
+        userCards.localPosition = new Vector3(0f, -600f, 0f);
         foreach (var pos in new[] { PlayerInfo.ePosType.C, PlayerInfo.ePosType.LW, PlayerInfo.ePosType.RW, PlayerInfo.ePosType.LD, PlayerInfo.ePosType.RD })
-            hockey._userPlayerCards.Add(PowerupCard("User" + pos, userCards, pos));
+        {
+            var card = PowerupCard("User" + pos, userCards, pos);
+            card.transform.localPosition = new Vector3(120f * hockey._userPlayerCards.Count - 240f, 0f, 0f);
+            hockey._userPlayerCards.Add(card);
+        }
         hockey._userHealthCard = Card("Health", canvas, PlayerInfo.ePosType.G, true, null);
+        hockey._userHealthCard.transform.localPosition = new Vector3(-300f, -750f, 0f);
         hockey._puckCooldownCard = PowerupCard("PuckMeter", canvas, PlayerInfo.ePosType.C);
+        hockey._puckCooldownCard.transform.localPosition = new Vector3(300f, -750f, 0f);
         hockey._puckCooldownCard._playerInfo._gemType = eGemType.Puck;
 
         hockey._scoreboard = BuildUi.Add<Scoreboard>("Scoreboard", canvas);
@@ -50,7 +64,14 @@ public static partial class Scenes
             hockey._scoreboard.opponentScorestext[i] = Build.Label("Away" + i, hockey._scoreboard.transform);
         }
         var objectives = new List<ObjectiveFeedback>();
-        for (int i = 0; i < 3; i++) objectives.Add(BuildUi.Add<ObjectiveFeedback>("Objective", hockey._objectivesController.transform));
+        for (int i = 0; i < 3; i++)
+        {
+            // A slot's count shows when its ObjectiveAdd clip ends (BoardMinigames registers the clip's event).
+            var slot = BuildUi.Add<ObjectiveFeedback>("Objective", hockey._objectivesController.transform);
+            slot.gameObject.AddComponent<Animation>();
+            Build.Set(slot, "_objectivesController", hockey._objectivesController);
+            objectives.Add(slot);
+        }
         Build.Set(hockey._objectivesController, "Objectives", objectives);
         hockey._rinkMeter = BuildUi.Add<RinkMeter>("RinkMeter", canvas);
         hockey._gameOverScreen = GameOver(canvas);
@@ -72,6 +93,14 @@ public static partial class Scenes
     static void BoardTutorial(Hockey hockey, Transform canvas)
     {
         BoardTutorialParts(hockey, canvas);
+    }
+
+    /// <summary>An effect pop-up: its text, in a (blank) font whose material takes the glow colour, and its animator.</summary>
+    static EffectPopUp Popup(string name, Transform canvas)
+    {
+        var popup = BuildUi.Add<EffectPopUp>(name, canvas);
+        popup.GetComponentInChildren<TMPro.TextMeshProUGUI>().font = (TMPro.TMP_FontAsset)BuildUi.Asset(typeof(TMPro.TMP_FontAsset), "PopupFont");
+        return popup;
     }
 
     static BattleZone Zone(float z, PlayerInfo.ePosType[] players)
@@ -114,29 +143,62 @@ public static partial class Scenes
         return model.gameObject;
     }
 
+    /// <summary>The game over screen: the result and box score, the rewards flying to a top strip of its own, the
+    /// objectives' results, the locker promise's reveal, and the button back to the home screen.</summary>
     static GameOverScreen GameOver(Transform canvas)
     {
-        var screen = BuildUi.Add<GameOverScreen>("GameOver", canvas, false, "_chestOpenScreen");
+        var screen = BuildUi.Add<GameOverScreen>("GameOver", canvas, false);
+        foreach (var reward in new[] { screen.instanceCoinsReward, screen.instanceGemsReward, screen.instanceXpReward, screen.lockerReward })
+            reward.AddComponent<Animation>();
+        screen._resultsScreen = BuildUi.Add<ResultScreen>("Results", screen.transform);
+        var rewards = BuildUi.Add<IncentivesRewardVisualizer>("Objectives", screen.transform, false);
+        Build.Set(rewards, "incentiveSlot", BuildUi.Add<UIIncentiveRewardSlots>("IncentiveSlot", rewards.transform).gameObject);
+        using (Engine.Prefabs())
+        {
+            var result = BuildUi.Add<UIIncentiveResult>("IncentiveResult", null);
+            result.gameObject.AddComponent<Animator>();
+            Build.Set(rewards, "incentivePrefab", result.gameObject);
+        }
+        rewards.gameObject.SetActive(true);
+        screen.incentivesRewardVisualizer = rewards;
+        screen.rewardMovement = BuildUi.Add<RewardMovement>("RewardMovement", screen.transform);
+        var chest = screen._chestOpenScreen = BuildUi.Add<UIChestOpenScreen>("ChestOpen", canvas, false);
+        Build.Set(chest, "_gacha", Gacha(chest.transform));
+        Build.Set(chest, "_rewardCard", RewardCard(chest.transform));
+        Build.Set(chest, "_objectTweenMovement", Build.Add<RewardMovement>("Movement", chest.transform));
+        chest.pendingProduct = BuildUi.Add<PendingPurchasedProduct>("PendingProduct", chest.transform);
+        var strip = BuildUi.Add<UITopStrip>("TopStrip", canvas);
+        Build.Set(strip, "coinCashObject", Cash<UpdatableCash>("Coins", strip.transform, CashType.Coins));
+        Build.Set(strip, "gemCashObject", Cash<UpdatableCash>("Gems", strip.transform, CashType.Gems));
+        Build.Set(strip, "xpCashObject", Cash<UpdatableCashSlider>("Xp", strip.transform, CashType.XP));
+        Build.Set(strip, "addIconObjects", new List<GameObject>());
+        Build.Set(strip, "sreensWithTopStripRevealed", new List<GameObject>());
+        Build.Set(screen, "topStrip", strip);
+        Build.Button("Continue", screen.transform, "CONTINUE", screen.OnDismiss);
         return screen;
     }
 
-    static void BoardMinigames(Hockey hockey, Transform canvas)
-    {
-        hockey._shootingGame = BuildUi.Add<ShootingGame>("ShootingGame", canvas, false);
-        hockey._goalieGame = BuildUi.Add<GoalieGame>("GoalieGame", canvas, false);
-        hockey._passingGame = BuildUi.Add<PassingGame>("PassingGame", canvas, false);
-        foreach (Minigame game in new Minigame[] { hockey._shootingGame, hockey._goalieGame, hockey._passingGame })
-        {
-            game._puck = BuildUi.Add<ShootingPuck>("Puck", game.transform);
-        }
-    }
 }
 
 public static partial class Scenes
 {
-    /// <summary>The pre-game lineup's parts in the Main scene: the two lineups with their card prefab, the next
-    /// game's info, and the Play button that starts the match.</summary>
-    public static void LineupParts(FeLineup lineup)
+    /// <summary>The Main scene's parts of playing a league game: the pre-game lineup, the league map's playoff parts
+    /// and the story dialogue the playoffs speak through.</summary>
+    public static void MatchParts(MainScreen main, Transform canvas)
+    {
+        LineupParts(main._feLineup);
+        using (Engine.Prefabs()) MapPlayoffParts(Game.mapScheduleManager._mapPrefab.GetComponent<MapSchedule>());
+        var story = Build.Add<DialogueController>("StoryDialogue", canvas);
+        story.SearchForStoryManager = true;
+        story.Dialogue = Build.Obj("Dialogue", story.transform, false);
+        story.TitleText = Build.Label("Title", story.Dialogue.transform);
+        story.BodyText = Build.Label("Body", story.Dialogue.transform);
+        story.ButtonLabel = Build.Label("Label", Build.Button("Next", story.Dialogue.transform, null, story.DidClickButtonAction).transform);
+    }
+
+    /// <summary>The pre-game lineup's parts: the two lineups with their card prefab, the next game's info, and the
+    /// Play button that starts the match.</summary>
+    static void LineupParts(FeLineup lineup)
     {
         using (Engine.Prefabs())
         {
@@ -152,6 +214,16 @@ public static partial class Scenes
 
 public static partial class Scenes
 {
+    /// <summary>The league map's playoff parts (inside the Map prefab): a playoff game marker like a season game's, a
+    /// loss mark and a slot on the playoff track.</summary>
+    public static void MapPlayoffParts(MapSchedule map)
+    {
+        map._playoffPrefab = BuildUi.Add<MapGame>("PlayoffGame", null, true, "_teamLogo").gameObject;
+        map._playoffLossPrefab = Build.Add<Image>("PlayoffLoss").gameObject;
+        Build.Add<Image>("LoseIcon", map._playoffLossPrefab.transform);
+        map._playoffGameSlotPrefab = Build.Add<Image>("PlayoffGameSlot").gameObject;
+    }
+
     /// <summary>The colour settings' palette, set in the Game hub's inspector and not shipped: a few skin, hair, eye
     /// and jersey colours and the user's team colours (indices into the jersey colours), the plainest that works.</summary>
     public static void Palette(PlayerModelColorSettings colors)

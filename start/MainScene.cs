@@ -72,9 +72,9 @@ public static partial class Scenes
         // The popups, hidden until called.
         main._feLineup = BuildUi.Add<FeLineup>("Lineup", canvas.transform, false);
         Build.Set(main._feLineup, "_eventsController", BuildUi.Add<EventInfoController>("EventInfo", main._feLineup.transform));
-        LineupParts(main._feLineup);
+        MatchParts(main, canvas.transform);
         RewardScreens(main, canvas.transform, store);
-        main._playerInfoPopup = BuildPlayerInfo(canvas.transform);
+        main._playerInfoPopup = BuildPlayerInfo(container);
         var playoffWin = BuildUi.Add<UIPlayoffWin>("PlayoffWin", canvas.transform, false);
         playoffWin.gameObject.AddComponent<Button>();
         main._playoffWinScreen = playoffWin.gameObject;

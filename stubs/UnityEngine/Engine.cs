@@ -55,6 +55,8 @@ namespace UnityEngine
                 try { build(); } catch (Exception e) { Report(e); }
             }
             SceneManagement.SceneManager.RaiseLoaded(name);
+            foreach (var go in LiveObjects().Where(g => g.activeInHierarchy && !g._isPrefab).ToList())
+                go.SendMessage("OnLevelWasLoaded", _scenes.Keys.ToList().IndexOf(name), SendMessageOptions.DontRequireReceiver);
         }
 
         // ---- life cycle -----------------------------------------------------------------------------
@@ -139,7 +141,12 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 var all = GameObject.Descendants(go, true).ToList();
-                foreach (var g in all) foreach (var c in g._components.ToArray()) DestroyComponent(c, g.activeInHierarchy);
+                // As the engine does: the whole hierarchy is disabled first, then destroyed, so each OnDisable still
+                // finds the objects and parts around it.
+                foreach (var g in all.Where(g => g.activeInHierarchy).ToList())
+                    foreach (var mb in g._components.OfType<MonoBehaviour>().ToArray())
+                        if (mb._awoken && !mb._destroyed && mb.enabled) { mb._disabledForDestroy = true; Call(mb, "OnDisable"); }
+                foreach (var g in all) foreach (var c in g._components.OrderBy(c => c is MonoBehaviour ? 0 : 1).ToArray()) DestroyComponent(c, g.activeInHierarchy);
                 foreach (var g in all) { g._destroyed = true; _objects.Remove(g); _pendingActivation.Remove(g); }
                 go.transform._parent?._children.Remove(go.transform);
                 go.transform._parent = null;
@@ -157,7 +164,7 @@ namespace UnityEngine
         {
             if (c is MonoBehaviour mb && mb._awoken && !mb._destroyed)
             {
-                if (active && mb.enabled) Call(mb, "OnDisable");
+                if (active && mb.enabled && !mb._disabledForDestroy) Call(mb, "OnDisable");
                 mb.StopAllCoroutines();
                 Call(mb, "OnDestroy");
                 CancelInvoke(mb, null);
@@ -283,6 +290,8 @@ namespace UnityEngine
                 try { m.Invoke(inv.target, null); } catch (TargetInvocationException e) { Report(e.InnerException); }
             }
             var behaviours = Behaviours();
+            foreach (var mb in behaviours) if (mb._started && mb.isActiveAndEnabled && !mb._destroyed) Call(mb, "FixedUpdate");
+            Physics.Simulate(dt);
             foreach (var mb in behaviours) if (mb._started && mb.isActiveAndEnabled && !mb._destroyed) Call(mb, "Update");
             foreach (var mb in behaviours)
                 foreach (var co in mb._coroutines.ToList())
