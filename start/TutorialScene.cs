@@ -14,12 +14,9 @@ public static partial class Scenes
         using (Engine.Prefabs())
             Game.Tutorial.tutControllerPrefab = StoryPanel(null).gameObject;
 
-        // What the first card story finds: the bench and the swap card by their tags, the player info popup by its
-        // name in the container.
+        // What the first card story finds by tag: the bench and the swap card.
         main._cardsScreen.transform.Find("Bench").tag = "FIRST_TIME_CARD_SWAP_COLLECTION";
         main._cardsScreen.transform.Find("SwapPanel/SwapCard").tag = "FIRST_TIME_CARD_SWAP_CONTAINER";
-        main._playerInfoPopup.transform.SetParent(main.Container, false);
-        main._playerInfoPopup.name = "PlayerInfoPopup";
     }
 
     static TutController StoryPanel(Transform parent)

@@ -197,10 +197,13 @@ public class TutorialTests
     {
         using (var play = FirstRun())
         {
+            // A league game whose CPU attacks the board at its first landed attack.
+            var game = Game.mainScreen.currentMap.nextGame._gameInfo;
+            game._cpuBoardAttackCooldownMin = game._cpuBoardAttackCooldownMax = 1;
             play.Do("tap Main/Screens/Home/Play", "wait 1", "tap Main/Lineup/Play", "wait 3");
             var word = Hockey.game._effectPopup.GetComponentInChildren<TMPro.TextMeshProUGUI>(true);
             var attack = Match3Board.board._blockerPopUp;
-            for (int step = 0; step < 150 && Match3Board.board != null && (word.text == "" || attack.blockerName.text == ""); step++)
+            for (int step = 0; step < 60 && (word.text == "" || attack.blockerName.text == ""); step++)
             {
                 Step(play, play.Show(), "wait 1");
                 if (attack.isAnimating) Assert.False(Match3Board.board.allowInput);
