@@ -1,6 +1,7 @@
 // The player's side of challenges run through the Main scene's Challenges screen by typed commands: browsing the live
 // challenges, the detail and its join rules, the lineup and its level cap, matchmaking from the strength leaderboard,
-// the matchup hub, the bonus and the prize, and the error panel. Challenges are saved as the admin tool saves them.
+// the matchup hub, a game played on the Board to its game over and its result sent (or kept offline), the bonus and
+// the prize, and the error panel. Challenges are saved as the admin tool saves them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -266,7 +267,7 @@ public class ChallengePlayerTests
     }
 
     [Fact]
-    public void Play_LoadsTheBoard_AResultKeptOfflineIsSentAtTheNextVisit()
+    public void Play_LoadsTheBoard_ItsGameOverSendsTheWinner_TheHubShowsTheResult()
     {
         using (var play = Server(Cup(games: 2)))
         {
@@ -274,13 +275,35 @@ public class ChallengePlayerTests
             Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
             var matchup = Game.userInfo.MatchUpId;
             play.Do("tap ClassicGameMode/Button", "wait 3");
-            Assert.NotNull(Hockey.game);
             Assert.Equal(matchup, Game.currentGameInfo.MatchupId);
             Assert.Equal(MatchupGameResult.MatchupGameResultState.Started, Game.userInfo.GetPersistedMatchupGameResult().State);
+            var opponent = Game.currentGameInfo.OpponentId;
+            PlayOut(play);
+            // The match is played out as it comes: the result is the Board's.
+            var won = Game.currentGameInfo.result == GameInfo.eResult.WIN;
+            play.Do("wait 3");
+            Assert.Equal(MatchupGameResult.MatchupGameResultState.Finished, Game.userInfo.GetPersistedMatchupGameResult().State);
+            MatchUp sent = null;
+            ChallengeNetworkManager.Execute<MatchupDto>("MATCHUP_Query", "VAL", matchup, (ok, m, data, e) => sent = data.Matchup);
+            play.Do("wait 1");
+            Assert.Equal(won ? AuthService.UserId : opponent, sent.Games[0].WinnerParticipantId);
+            Assert.Contains("ClassicGameMode/Wins: \"" + (won ? 1 : 0) + "\"", play.Show());
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void Play_AResultKeptOfflineIsSentAtTheNextVisit()
+    {
+        using (var play = Server(Cup(games: 2)))
+        {
+            Opponents(play, 2);
+            Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            play.Do("tap ClassicGameMode/Button", "wait 3");
             try
             {
                 Application.internetReachability = NetworkReachability.NotReachable;
-                Over(play, GameInfo.eResult.WIN);
+                End(play, GameInfo.eResult.WIN);
                 Assert.Equal(MatchupGameResult.MatchupGameResultState.OfflinePersist, Game.userInfo.GetPersistedMatchupGameResult().State);
                 Assert.Contains("Challenges/OfflinePanel/Text", play.Show());
             }
@@ -301,7 +324,7 @@ public class ChallengePlayerTests
             Opponents(play, 2);
             Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
             play.Do("tap ClassicGameMode/Button", "wait 3");
-            Over(play, GameInfo.eResult.WIN);
+            End(play, GameInfo.eResult.WIN);
             play.Do("wait 3", "tap GameSlot(Clone)#1", "wait 1");
             Assert.Contains("RewardPopup/Amount: \"100\"", play.Show());
             var gems = Game.userInfo.gems;
@@ -314,7 +337,7 @@ public class ChallengePlayerTests
             // The second game lost: the challenge is over without a sweep, its prize is given and its state cleared.
             var coins = Game.userInfo.coins;
             play.Do("tap ClassicGameMode/Button", "wait 3");
-            Over(play, GameInfo.eResult.LOSS);
+            End(play, GameInfo.eResult.LOSS);
             play.Do("wait 3");
             Assert.True(Game.userInfo.coins > coins);
             Assert.Null(Game.userInfo.CurrentChallengeId);
@@ -343,7 +366,7 @@ public class ChallengePlayerTests
             foreach (var result in results)
             {
                 play.Do("tap ClassicGameMode/Button", "wait 3");
-                Over(play, result);
+                End(play, result);
                 play.Do("wait 3");
             }
             Assert.Contains("Challenges/Award/" + cup[0] + cup.Substring(1).ToLowerInvariant() + "Word/Text: \"" + cup + "\"", play.Show());
@@ -371,12 +394,39 @@ public class ChallengePlayerTests
         }
     }
 
-    /// <summary>The end of the match on the Board, through the game over screen's challenge path.</summary>
-    static void Over(GameRun play, GameInfo.eResult result)
+    /// <summary>The match on the Board played out by typed commands, until its game over: a swipe in the minigame
+    /// that is on, else a drag of the first gem that makes a run.</summary>
+    static void PlayOut(GameRun play)
     {
-        var over = Hockey.game._gameOverScreen;
-        over.gameObject.SetActive(true);
-        over.SendMessage("StartChallengeMatchupGameOver", result);
+        var hockey = Hockey.game;
+        for (int i = 0; i < 400 && !hockey._gameOverScreen.gameObject.activeSelf; i++)
+        {
+            var board = Match3Board.board;
+            if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
+            else if (hockey._goalieGame.isActiveAndEnabled) play.Do("drag Board/GoalieGame 0 100");
+            else if (hockey._passingGame.isActiveAndEnabled) play.Do("wait 2", "drag Board/PassingGame 0 400");
+            else if (!board.isBusy)
+            {
+                var (a, b) = Match3Board.FindMove(board.SnapshotKeys(out var movable), movable).Value;
+                var gem = board.boardData[a.x][a.y];
+                var step = board.GetPositionFromBoardPos(new Vector2(b.x, b.y)) - board.GetPositionFromBoardPos(new Vector2(a.x, a.y));
+                var scale = gem.transform.lossyScale;
+                play.Do("drag " + TextScreen.PathOf(gem.gameObject) + " " + step.x * scale.x + " " + step.y * scale.y);
+            }
+            play.Do("wait 2");
+        }
+        Assert.True(hockey._gameOverScreen.gameObject.activeSelf);
+    }
+
+    /// <summary>The match on the Board at the last seconds of the third period with a three-goal lead for the given
+    /// result, played out by typed moves to the Board's game over, then back to the hub.</summary>
+    static void End(GameRun play, GameInfo.eResult result)
+    {
+        var score = Hockey.game.scoreInfo;
+        score.period = 3;
+        score.remainingTime = TimeSpan.FromSeconds(10);
+        (score.homeScore, score.awayScore) = result == GameInfo.eResult.WIN ? (3, 0) : (0, 3);
+        PlayOut(play);
         play.Do("wait 3");
     }
 }
