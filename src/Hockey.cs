@@ -1334,7 +1334,6 @@ public class Hockey : Metagame
 					{
 						yield return null;
 					}
-					_isBusy = false;
 				}
 				else
 				{
@@ -1475,7 +1474,6 @@ public class Hockey : Metagame
                         doFullHealthRecharge = true;
                     }
                     _userHealthCard.Revive();
-                    _isBusy = false;
                 }
                 else if (currentBattleZoneIdx == -1 && prevBattleZoneIdx == 0)
                 {

@@ -88,8 +88,9 @@ public static partial class Scenes
         hockey.gameObject.SetActive(true);
     }
 
-    /// <summary>Where the tutorial's manager (TutorialManager, with its Tutorial Master data) goes in the Board
-    /// scene; the tutorial's own builder fills it. Left empty here.</summary>
+    /// <summary>Where the tutorial's parts of the Board scene go (TutorialManager with its Tutorial Master data, the
+    /// first-time hints): the tutorial's builder, BoardTutorialParts(hockey, canvas), is to be called here. Left empty
+    /// in the league game's scene for now.</summary>
     static void BoardTutorial(Hockey hockey, Transform canvas)
     {
     }
@@ -118,6 +119,8 @@ public static partial class Scenes
         card._playerInfo = new PlayerInfo { _posType = pos, currentPosType = pos };
         card._damageSfx = new List<AudioClip>();
         if (models != null) card._modelObj = Model(name + "Model", models);
+        // A CPU card's animator is its model's; the damage effect (art) is left out: the turn waits while it shows,
+        // and nothing here would end it.
         BuildUi.Fill(card, "_animator", "_damageFx");
         foreach (var slider in new[] { card._healthSlider, card._healthAnimatedSlider, card._powerupCoolDownSlider })
             slider.fillRect = Build.Add<Image>("Fill", slider.transform).rectTransform;
