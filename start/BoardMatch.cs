@@ -119,6 +119,8 @@ public static partial class Scenes
         card._playerInfo = new PlayerInfo { _posType = pos, currentPosType = pos };
         card._damageSfx = new List<AudioClip>();
         if (models != null) card._modelObj = Model(name + "Model", models);
+        // A CPU card's animator is its model's; the damage effect (art) is left out: the turn waits while it shows,
+        // and nothing here would end it.
         BuildUi.Fill(card, "_animator", "_damageFx");
         foreach (var slider in new[] { card._healthSlider, card._healthAnimatedSlider, card._powerupCoolDownSlider })
             slider.fillRect = Build.Add<Image>("Fill", slider.transform).rectTransform;
