@@ -139,7 +139,7 @@ namespace UnityEngine
                     case Button b when b.enabled: parts.Add(b.interactable ? "[button]" : "[button off]"); break;
                     case Toggle t: parts.Add("[toggle " + (t.isOn ? "on" : "off") + "]"); break;
                     case Slider s: parts.Add("[slider " + s.value.ToString(CultureInfo.InvariantCulture) + "]"); break;
-                    case IDragHandler _: parts.Add("[drag]"); break;
+                    case IDragHandler _: parts.Add(string.Format(CultureInfo.InvariantCulture, "[drag at {0:0},{1:0}]", go.transform.position.x, go.transform.position.y)); break;
                     case IPointerClickHandler _ when !(c is Selectable): parts.Add("[tap]"); break;
                     case IPointerDownHandler _: parts.Add("[tap]"); break;
                 }
