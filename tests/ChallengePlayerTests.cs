@@ -285,7 +285,7 @@ public class ChallengePlayerTests
             Assert.Equal(matchup, Game.currentGameInfo.MatchupId);
             Assert.Equal(MatchupGameResult.MatchupGameResultState.Started, Game.userInfo.GetPersistedMatchupGameResult().State);
             var opponent = Game.currentGameInfo.OpponentId;
-            PlayOut(play);
+            MatchTests.PlayToGameOver(play);
             // The match is played out as it comes: the result is the Board's.
             var won = Game.currentGameInfo.result == GameInfo.eResult.WIN;
             play.Do("wait 3");
@@ -401,31 +401,6 @@ public class ChallengePlayerTests
         }
     }
 
-    /// <summary>The match on the Board played out by typed commands, until its game over: a swipe in the minigame
-    /// that is on, else a drag of the first gem that makes a run; a new gem's tip is closed.</summary>
-    static void PlayOut(GameRun play)
-    {
-        var hockey = Hockey.game;
-        for (int i = 0; i < 400 && !hockey._gameOverScreen.gameObject.activeSelf; i++)
-        {
-            var board = Match3Board.board;
-            if (UnityEngine.Object.FindObjectOfType<FTUEPanel>() is FTUEPanel tip && tip.isActiveAndEnabled) play.Do("tap Board/FtuePanel/Ok");
-            else if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
-            else if (hockey._goalieGame.isActiveAndEnabled) play.Do("drag Board/GoalieGame 0 100");
-            else if (hockey._passingGame.isActiveAndEnabled) play.Do("wait 2", "drag Board/PassingGame 0 400");
-            else if (!board.isBusy)
-            {
-                var (a, b) = Match3Board.FindMove(board.SnapshotKeys(out var movable), movable).Value;
-                var gem = board.boardData[a.x][a.y];
-                var step = board.GetPositionFromBoardPos(new Vector2(b.x, b.y)) - board.GetPositionFromBoardPos(new Vector2(a.x, a.y));
-                var scale = gem.transform.lossyScale;
-                play.Do("drag " + TextScreen.PathOf(gem.gameObject) + " " + step.x * scale.x + " " + step.y * scale.y);
-            }
-            play.Do("wait 2");
-        }
-        Assert.True(hockey._gameOverScreen.gameObject.activeSelf);
-    }
-
     /// <summary>The match on the Board at the last seconds of the third period with a three-goal lead for the given
     /// result, played out by typed moves to the Board's game over, then back to the hub.</summary>
     static void End(GameRun play, GameInfo.eResult result)
@@ -434,7 +409,7 @@ public class ChallengePlayerTests
         score.period = 3;
         score.remainingTime = TimeSpan.FromSeconds(10);
         (score.homeScore, score.awayScore) = result == GameInfo.eResult.WIN ? (3, 0) : (0, 3);
-        PlayOut(play);
+        MatchTests.PlayToGameOver(play);
         play.Do("wait 3");
     }
 }

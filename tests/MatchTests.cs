@@ -144,7 +144,7 @@ public class MatchTests
             target.SetHealthAmt(1f);
             hockey.SetTargetCardForUser(target);
             int turns = 0;
-            while (target.isAlive && turns++ < 8) { Move(play); play.Do("wait 4"); }
+            while (target.isAlive && turns++ < 12) { Step(play); play.Do("wait 2"); }
             Assert.False(target.isAlive);
             Assert.DoesNotContain(target, hockey.activeCpuCards);
             Assert.NotSame(target, hockey.userTargetCard);
@@ -236,7 +236,7 @@ public class MatchTests
     }
 
     /// <summary>Plays on with typed commands until the game over screen shows.</summary>
-    static void PlayToGameOver(GameRun play)
+    internal static void PlayToGameOver(GameRun play)
     {
         var screen = Hockey.game._gameOverScreen;
         for (int i = 0; i < 400 && !screen.gameObject.activeSelf; i++) Step(play);
@@ -244,11 +244,12 @@ public class MatchTests
         play.Do("wait 3");
     }
 
-    /// <summary>One typed step of play: a swipe in the minigame that is on, else a move on the board.</summary>
+    /// <summary>One typed step of play: the OK of a first-time tip, a swipe in the minigame that is on, else a move on the board.</summary>
     static void Step(GameRun play)
     {
         var hockey = Hockey.game;
-        if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
+        if (Object.FindObjectOfType<FTUEPanel>() is FTUEPanel tip && tip.isActiveAndEnabled) play.Do("tap Board/FtuePanel/Ok");
+        else if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
         else if (hockey._goalieGame.isActiveAndEnabled) play.Do("drag Board/GoalieGame 0 100");
         else if (hockey._passingGame.isActiveAndEnabled) play.Do("wait 2", "drag Board/PassingGame 0 400");
         else if (!Match3Board.board.isBusy) Move(play);

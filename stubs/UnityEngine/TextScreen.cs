@@ -272,6 +272,8 @@ namespace UnityEngine
                 output.WriteLine("error: " + e.Message);
                 return true;
             }
+            // A script's exception in an event handler is logged and play goes on, as the event system does.
+            catch (Exception e) { Engine.Report(e); }
             Engine.Run(0.2f);
             return !QuitRequested;
         }
