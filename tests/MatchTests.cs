@@ -244,11 +244,13 @@ public class MatchTests
         play.Do("wait 3");
     }
 
-    /// <summary>One typed step of play: a swipe in the minigame that is on, else a move on the board.</summary>
+    /// <summary>One typed step of play: OK on a first-time hint that holds the game, a swipe in the minigame that is
+    /// on, else a move on the board.</summary>
     static void Step(GameRun play)
     {
         var hockey = Hockey.game;
-        if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
+        if (Time.timeScale == 0f) play.Do("tap FtuePanel/Ok");
+        else if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
         else if (hockey._goalieGame.isActiveAndEnabled) play.Do("drag Board/GoalieGame 0 100");
         else if (hockey._passingGame.isActiveAndEnabled) play.Do("wait 2", "drag Board/PassingGame 0 400");
         else if (!Match3Board.board.isBusy) Move(play);
