@@ -272,6 +272,13 @@ public class ChallengePlayerTests
         using (var play = Server(Cup(games: 2)))
         {
             Opponents(play, 2);
+            // A player past the tutorial league (its two games won, its stories seen): the match gives no tips.
+            Device(play);
+            Game.userInfo.SetGameResult(0, 0, GameInfo.eResult.WIN);
+            Game.userInfo.SetGameResult(0, 1, GameInfo.eResult.WIN);
+            Game.userInfo.hiUnlockedMapIdx = 1;
+            Game.userInfo.SaveUserInfo();
+            foreach (var story in new[] { "FTMS", "FTMS_2", "FTCS" }) PlayerPrefs.SetInt(story, 1);
             Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
             var matchup = Game.userInfo.MatchUpId;
             play.Do("tap ClassicGameMode/Button", "wait 3");
@@ -395,14 +402,15 @@ public class ChallengePlayerTests
     }
 
     /// <summary>The match on the Board played out by typed commands, until its game over: a swipe in the minigame
-    /// that is on, else a drag of the first gem that makes a run.</summary>
+    /// that is on, else a drag of the first gem that makes a run; a new gem's tip is closed.</summary>
     static void PlayOut(GameRun play)
     {
         var hockey = Hockey.game;
         for (int i = 0; i < 400 && !hockey._gameOverScreen.gameObject.activeSelf; i++)
         {
             var board = Match3Board.board;
-            if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
+            if (UnityEngine.Object.FindObjectOfType<FTUEPanel>() is FTUEPanel tip && tip.isActiveAndEnabled) play.Do("tap Board/FtuePanel/Ok");
+            else if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
             else if (hockey._goalieGame.isActiveAndEnabled) play.Do("drag Board/GoalieGame 0 100");
             else if (hockey._passingGame.isActiveAndEnabled) play.Do("wait 2", "drag Board/PassingGame 0 400");
             else if (!board.isBusy)

@@ -244,12 +244,15 @@ public class MatchTests
         play.Do("wait 3");
     }
 
-    /// <summary>One typed step of play: OK on a first-time hint that holds the game, a swipe in the minigame that is
-    /// on, else a move on the board.</summary>
+    /// <summary>One typed step of play: Next or OK on a story or hint that holds the game, a swipe in the minigame
+    /// that is on, else a move on the board.</summary>
     static void Step(GameRun play)
     {
         var hockey = Hockey.game;
-        if (Time.timeScale == 0f) play.Do("tap FtuePanel/Ok");
+        var shown = play.Show();
+        if (shown.Contains("FtuePanel/Ok:")) play.Do("tap FtuePanel/Ok");
+        else if (shown.Contains("NextFrameButton:")) play.Do("tap NextFrameButton");
+        else if (shown.Contains("Highlighter/NextButton:")) play.Do("tap Highlighter/NextButton");
         else if (hockey._shootingGame.isActiveAndEnabled) play.Do("drag Board/ShootingGame 60 400");
         else if (hockey._goalieGame.isActiveAndEnabled) play.Do("drag Board/GoalieGame 0 100");
         else if (hockey._passingGame.isActiveAndEnabled) play.Do("wait 2", "drag Board/PassingGame 0 400");
