@@ -25,6 +25,8 @@ public sealed class GameRun : IDisposable
         Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", Path.Combine(Root, "Assets", "StreamingAssets"));
         Environment.SetEnvironmentVariable("GAMESPARKS_SERVER_PATH", Path.Combine(Dir, "server"));
         Environment.SetEnvironmentVariable("S3_BUCKET_ROOT", Path.Combine(Dir, "bucket"));
+        // The same draws on every run of a test, so a played match goes the same way each time.
+        UnityEngine.Random.InitState(1);
         Restart(scene, persistent);
     }
 

@@ -6,7 +6,12 @@ namespace UnityEngine
     public static class Random
     {
         static readonly object s_Lock = new object();
-        static readonly System.Random s_Rng = new System.Random();
+        static System.Random s_Rng = new System.Random();
+
+        public static void InitState(int seed)
+        {
+            lock (s_Lock) s_Rng = new System.Random(seed);
+        }
 
         // A float in [0, 1], both ends included.
         public static float value
