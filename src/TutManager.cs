@@ -22,7 +22,7 @@ public class TutManager : MonoBehaviour {
   /// These names are PlayerPrefs keys, and ConstructAlertStory switches on them by exact text, so
   /// the two lists must change together.
   /// </summary>
-  private readonly string[]    _alertKeys = {"ALERT_REWARD", "ALERT_MESSAGE", "ALERTS_ACTION", "ALERT_TIME"};
+  private readonly string[]    _alertKeys = {"ALERT_REWARD", "ALERT_MESSAGE", "ALERT_ACTION", "ALERT_TIME"};
 
 
   /// <summary>
@@ -240,9 +240,7 @@ public class TutManager : MonoBehaviour {
         case "ALERT_MESSAGE":
           story.AddRange(GetAlertFrames(alerts.ALERT_MESSAGE, "ALERT_MESSAGE", serverDateTime));
           break;
-        case "ALERTS_ACTION":
-          // The switch case matches the key "ALERTS_ACTION", but the pref saved is "ALERT_ACTION",
-          // so the backed-up and seeded key differs from the one written here.
+        case "ALERT_ACTION":
           story.AddRange(GetAlertFrames(alerts.ALERT_ACTION, "ALERT_ACTION", serverDateTime));
           break;
         case "ALERT_TIME":
