@@ -142,7 +142,7 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3((p.x - Screen.width / 2f) / 100f, (p.y - Screen.height / 2f) / 100f, p.z); }
         public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
         public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(p), Vector3.forward); }
-        public float fieldOfView { get; set; } = 60f;
+        float fieldOfView = 60f;
         /// <summary>A perspective ray from the camera through the viewport point, as the camera's transform faces.</summary>
         public Ray ViewportPointToRay(Vector3 p)
         {
@@ -221,7 +221,7 @@ namespace UnityEngine
             return near <= far;
         }
         public static bool Raycast(Ray ray, float maxDistance, int layerMask) { return Raycast(ray, out RaycastHit hit, maxDistance, layerMask); }
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+        static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         /// <summary>One physics step: each moving body falls and travels by its velocity; the colliders its path
         /// enters tell it by OnTriggerEnter (a trigger) or OnCollisionEnter (a solid one, which stops it).</summary>
