@@ -11,20 +11,15 @@ public static partial class Scenes
 {
     const int GoalLayer = 9, GoalieLayer = 10, EndShotLayer = 11, ShotStartLayer = 12, ShotTriggerLayer = 13,
         ShotTargetLayer = 14, PassPlayerLayer = 15;
-    static bool minigameEventsRegistered;
 
     static LayerMask Mask(int layer) { return new LayerMask { value = 1 << layer }; }
 
     static void BoardMinigames(Hockey hockey, Transform canvas)
     {
-        if (!minigameEventsRegistered)
-        {
-            // The animation events of the match: the shooter's shot clip lets go of the puck part way through.
-            AnimationEvents.Register(GoalieGamePlayer.SHOOT_TRIGGER, 0.3f, "LaunchPuck");
-            // An objective's count is written when its ObjectiveAdd clip has played.
-            AnimationEvents.Register("ObjectiveAdd", 0.3f, "SetValue");
-            minigameEventsRegistered = true;
-        }
+        // The animation events of the match: the shooter's shot clip lets go of the puck part way through.
+        AnimationEvents.Register(GoalieGamePlayer.SHOOT_TRIGGER, 0.3f, "LaunchPuck");
+        // An objective's count is written when its ObjectiveAdd clip has played.
+        AnimationEvents.Register("ObjectiveAdd", 0.3f, "SetValue");
         hockey._shootingGame = ShootingGameParts(canvas);
         hockey._goalieGame = GoalieGameParts(canvas);
         hockey._passingGame = PassingGameParts(canvas);

@@ -88,14 +88,9 @@ public static partial class Scenes
         var levelUp = info.gameObject.AddComponent<LevelUpAnimator>();
         levelUp.Card = info._cardBack;
         levelUp.CardPopUp = info.gameObject;
-        if (!_levelUpEventsRegistered)
-            foreach (var step in new[] { "LevelUp", "StatsUp", "BoostUp" }) AnimationEvents.Register("appear", 0.5f, step);
-        _levelUpEventsRegistered = true;
+        foreach (var step in new[] { "LevelUp", "StatsUp", "BoostUp" }) AnimationEvents.Register("appear", 0.5f, step);
         return BuildUi.Fill(info);
     }
-
-    /// <summary>The clip's events are kept by the engine for the whole run, so they are registered once.</summary>
-    static bool _levelUpEventsRegistered;
 
     /// <summary>The card's front face: border, highlights, arena, rarity frame and gem as images, the names and the
     /// level as texts, and a blank frame and arena per rarity.</summary>

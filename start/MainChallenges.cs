@@ -7,8 +7,6 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    static bool _challengeEventsRegistered;
-
     static GameObject BuildChallenges(Transform parent)
     {
         ChallengeEvents();
@@ -77,11 +75,9 @@ public static partial class Scenes
         return screen.gameObject;
     }
 
-    /// <summary>The clip events the screens wait for; clip names are shared, so they are registered once.</summary>
+    /// <summary>The clip events the screens wait for.</summary>
     static void ChallengeEvents()
     {
-        if (_challengeEventsRegistered) return;
-        _challengeEventsRegistered = true;
         AnimationEvents.Register("Join", 0.3f, "JoinChallenge");
         AnimationEvents.Register("Close", 0.3f, "Close");
         AnimationEvents.Register("Claim", 0.5f, "Close");

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
     static readonly string[] LockerArt = { "bronze", "silver", "gold", "platinum" };
-    static bool _storeClipsRegistered;
 
     /// <summary>The chest manager's inspector lists: one chest and one icon per locker kind (blank art).</summary>
     static void LockerKinds(ChestManager chests)
@@ -23,8 +22,6 @@ public static partial class Scenes
     /// <summary>The events of the clips the reward screens play: the locker opens, a rare card's foil pack bursts.</summary>
     static void StoreClips()
     {
-        if (_storeClipsRegistered) return;
-        _storeClipsRegistered = true;
         AnimationEvents.Register("openGacha", 0.5f, "OnLockerOpenedEvent");
         AnimationEvents.Register("FoilPackTrigger", 0.5f, "FoilRevealEvent");
         AnimationEvents.Register("FoilPackTrigger", 0.6f, "TurnOnLabels");

@@ -305,12 +305,12 @@ namespace UnityEngine
     public static class AnimationEvents
     {
         static readonly Dictionary<string, List<(float time, string method, object arg)>> _events = new Dictionary<string, List<(float, string, object)>>();
+        /// <summary>Adds the event to the clip; clips are shared by the whole run, so an event already there is kept once.</summary>
         public static void Register(string clip, float time, string method, object arg = null)
         {
             if (!_events.TryGetValue(clip, out var list)) _events[clip] = list = new List<(float, string, object)>();
-            list.Add((time, method, arg));
+            if (!list.Contains((time, method, arg))) list.Add((time, method, arg));
         }
-        public static void Clear() { _events.Clear(); }
         internal static void Fire(Component owner, string clip)
         {
             if (clip == null || !_events.TryGetValue(clip, out var list)) return;
