@@ -169,13 +169,7 @@ public static partial class Scenes
         Build.Set(chest, "_rewardCard", RewardCard(chest.transform));
         Build.Set(chest, "_objectTweenMovement", Build.Add<RewardMovement>("Movement", chest.transform));
         chest.pendingProduct = BuildUi.Add<PendingPurchasedProduct>("PendingProduct", chest.transform);
-        var strip = BuildUi.Add<UITopStrip>("TopStrip", canvas);
-        Build.Set(strip, "coinCashObject", Cash<UpdatableCash>("Coins", strip.transform, CashType.Coins));
-        Build.Set(strip, "gemCashObject", Cash<UpdatableCash>("Gems", strip.transform, CashType.Gems));
-        Build.Set(strip, "xpCashObject", Cash<UpdatableCashSlider>("Xp", strip.transform, CashType.XP));
-        Build.Set(strip, "addIconObjects", new List<GameObject>());
-        Build.Set(strip, "sreensWithTopStripRevealed", new List<GameObject>());
-        Build.Set(screen, "topStrip", strip);
+        Build.Set(screen, "topStrip", TopStrip(canvas));
         Build.Button("Continue", screen.transform, "CONTINUE", screen.OnDismiss);
         return screen;
     }

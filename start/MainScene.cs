@@ -35,13 +35,7 @@ public static partial class Scenes
         Build.Button("Play", home.transform, "PLAY", main.OnPlayPressed);
         BuildUi.Add<UINewsViewer>("News", home.transform);
 
-        // The top strip: coins, gems and the xp bar of the league.
-        var strip = BuildUi.Add<UITopStrip>("TopStrip", canvas.transform);
-        Build.Set(strip, "coinCashObject", Cash<UpdatableCash>("Coins", strip.transform, CashType.Coins));
-        Build.Set(strip, "gemCashObject", Cash<UpdatableCash>("Gems", strip.transform, CashType.Gems));
-        Build.Set(strip, "xpCashObject", Cash<UpdatableCashSlider>("Xp", strip.transform, CashType.XP));
-        Build.Set(strip, "addIconObjects", new List<GameObject>());
-        Build.Set(strip, "sreensWithTopStripRevealed", new List<GameObject>());
+        var strip = TopStrip(canvas.transform);
         Build.Set(main, "_topStrip", strip);
 
         // The bottom menu: a button per screen, each with its icon, name and selected marker.
@@ -98,6 +92,18 @@ public static partial class Scenes
             foreach (var (name, i) in new[] { ("Cancel", 0), ("Confirm", 1), ("Close", 2) }) popup._buttons.Add(Build.Button(name, popup.transform, name, presses[i]).gameObject);
             main.popupWindowPrefab = popup.gameObject;
         }
+    }
+
+    /// <summary>The top strip: coins, gems and the xp bar of the league.</summary>
+    static UITopStrip TopStrip(Transform parent)
+    {
+        var strip = BuildUi.Add<UITopStrip>("TopStrip", parent);
+        Build.Set(strip, "coinCashObject", Cash<UpdatableCash>("Coins", strip.transform, CashType.Coins));
+        Build.Set(strip, "gemCashObject", Cash<UpdatableCash>("Gems", strip.transform, CashType.Gems));
+        Build.Set(strip, "xpCashObject", Cash<UpdatableCashSlider>("Xp", strip.transform, CashType.XP));
+        Build.Set(strip, "addIconObjects", new List<GameObject>());
+        Build.Set(strip, "sreensWithTopStripRevealed", new List<GameObject>());
+        return strip;
     }
 
     /// <summary>One amount of the top strip: its label and icon, of the given currency.</summary>
