@@ -19,6 +19,18 @@ public class SocialTests
         return run;
     }
 
+    /// <summary>A run on a second device of the same user: a persistent folder holding only the device and user
+    /// identity (as a keychain restore leaves it), started to the home screen.</summary>
+    static void SecondDevice(GameRun run, out StringWriter log)
+    {
+        var identity = new[] { OnlineSystemPersistentStore.DEVICE_ID, OnlineSystemPersistentStore.DEVICE_OS, OnlineSystemPersistentStore.USER_ID }
+            .ToDictionary(k => k, PlayerPrefs.GetString);
+        run.Restart(null, "second");
+        foreach (var pair in identity) PlayerPrefs.SetString(pair.Key, pair.Value);
+        PlayerPrefs.Save();
+        Play(out log, run, "second");
+    }
+
     static string[] Rows(string screen, string panel, string part)
     {
         return Regex.Matches(screen, "Social/" + panel + "Panel/LeaderboardGrid/LeaderboardRow\\(Clone\\)[^/]*/" + part + ": \"([^\"]*)\"")
@@ -197,13 +209,7 @@ public class SocialTests
         {
             run.Do("tap HOME", "tap NextGame/Settings", "wait 1", "tap Settings(Clone)/Debug", "tap gui#10", "wait 130");
             Assert.Contains("SyncManager - Backup: OK", log.ToString());
-            var identity = new[] { OnlineSystemPersistentStore.DEVICE_ID, OnlineSystemPersistentStore.DEVICE_OS, OnlineSystemPersistentStore.USER_ID }
-                .ToDictionary(k => k, PlayerPrefs.GetString);
-
-            run.Restart(null, "second");
-            foreach (var pair in identity) PlayerPrefs.SetString(pair.Key, pair.Value);
-            PlayerPrefs.Save();
-            Play(out log, run, "second");
+            SecondDevice(run, out log);
             Assert.Equal(50, Game.userInfo.coins);
             Assert.Equal(50, PlayerPrefs.GetInt("COINS"));
         }
@@ -214,12 +220,7 @@ public class SocialTests
     {
         using (var run = Play(out var log))
         {
-            var identity = new[] { OnlineSystemPersistentStore.DEVICE_ID, OnlineSystemPersistentStore.DEVICE_OS, OnlineSystemPersistentStore.USER_ID }
-                .ToDictionary(k => k, PlayerPrefs.GetString);
-            run.Restart(null, "second");
-            foreach (var pair in identity) PlayerPrefs.SetString(pair.Key, pair.Value);
-            PlayerPrefs.Save();
-            Play(out _, run, "second");
+            SecondDevice(run, out _);
             Game.userInfo.coins = 70;
             Game.userInfo.SaveUserInfo();
             Game.syncManager.SaveDataImmediately();
