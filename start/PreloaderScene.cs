@@ -1,4 +1,4 @@
-// The Preloader scene: the Game hub with every manager it holds, the splash screen and the load bar.
+// The Preloader scene: the Game hub with every manager it holds and the delayed-action host, the splash screen and the load bar.
 using GameSparks.Core;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,6 +16,7 @@ public static partial class Scenes
         var game = Build.Add<Game>("Game");
         Build.Set(game, "_gameCenterManager", Build.Obj("GameCenterManager", game.transform));
         Build.Obj("LocalizationUtil", game.transform).AddComponent<LocalizationUtil>();
+        Build.Obj("DelayActionUtil", game.transform).AddComponent<DelayActionUtil>();
         Build.Managers(game);
         LockerKinds(game._chestManager);
         SocialServices(game);

@@ -68,6 +68,30 @@ public class MatchTests
     }
 
     [Fact]
+    public void ADelayedPowerupDoesItsWorkAndTheBoardTakesTheNextMove()
+    {
+        using (var play = StartMatch())
+        {
+            var hockey = Hockey.game;
+            var delayed = new[] { PlayerInfo.ePowerupType.AddColor, PlayerInfo.ePowerupType.AddPucks };
+            var cards = hockey._userPlayerCards.Where(c => delayed.Contains(c._playerInfo._powerupType)).ToList();
+            Assert.NotEmpty(cards);
+            foreach (var card in cards)
+            {
+                card.powerupCoolDown = 0;
+                play.Do("tap Board/UserCards/User" + card._playerInfo.currentPosType + "/Powerup");
+                for (int i = 0; i < 10 && Match3Board.board.isBusy; i++) play.Do("wait 1");
+                Assert.False(Match3Board.board.isBusy);
+                var clock = hockey.scoreInfo.remainingTime;
+                Move(play);
+                play.Do("wait 4");
+                Assert.True(hockey.scoreInfo.remainingTime < clock);
+            }
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
     public void ALeagueGameIsPlayedToItsGameOverAndTheMapMovesOn()
     {
         using (var play = StartMatch())
