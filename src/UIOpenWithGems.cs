@@ -181,6 +181,7 @@ public class UIOpenWithGems : MonoBehaviour {
                 {
                     if (rarities[i].minCardQty>0)
                     {
+                        mins[i].SetActive(true);
                         mins[i].GetComponentInChildren<Text>().text = rarities[i].minCardQty.ToString();
                     }
                     else

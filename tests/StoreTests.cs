@@ -216,6 +216,29 @@ public class StoreTests
         }
     }
 
+    [Fact]
+    public void TwoStoreLockersOfDifferentRarityMixesAreBoughtOneAfterTheOther()
+    {
+        using (var play = Home())
+        {
+            AddGems(play);
+            play.Do("tap STORE", "wait 6");
+            // The silver locker promises a rare card and no epic; the platinum one an epic and no rare.
+            foreach (var (item, shown, hidden) in new[] { (1, "Rare", "Epic"), (3, "Epic", "Rare") })
+            {
+                int gems = Game.userInfo.gems, cards = Cards();
+                var offer = play.Do("tap BagsLayout/StoreItem(Clone)#" + item + "/Buy", "show");
+                Assert.Contains("Mins/" + shown + "/Count: \"1\"", offer);
+                Assert.DoesNotContain("Mins/" + hidden, offer);
+                play.Do("tap OpenWithGems/Accept");
+                Assert.NotEmpty(Reveal(play));
+                Assert.True(Game.userInfo.gems < gems);
+                Assert.True(Cards() > cards);
+            }
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
