@@ -428,6 +428,21 @@ public class Game : MonoBehaviour, ISyncable
         userInfo.ResetData(publicData, privateData);
     }
     
+    bool _isSavedDataLoaded;
+    /// <summary>
+    /// Reads the player's saved data into UserInfo and the chest manager, once a run.
+    /// </summary>
+    public void LoadSavedData()
+    {
+        if (_isSavedDataLoaded)
+            return;
+        _isSavedDataLoaded = true;
+        userInfo.LoadUserInfo();
+        userInfo.LoadRoster();
+        userInfo.LoadLineup();
+        chestManager.Load();
+    }
+
     Dictionary<string, object> _publicData = null;
     /// <summary>
     /// Rebuilt on every read so the entry under the user's data path always reflects the user's

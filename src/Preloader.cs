@@ -37,13 +37,11 @@ public class Preloader : MonoBehaviour
         {
             yield return null;
         }
-        // Player data is read only after the initial sync, so loads below see synced values.
+        // Player data is read only after the initial sync has restored any server copy, so loads below see
+        // synced values (a backup made during the sync has read it already, and it is read once).
         yield return new WaitUntil(() => Game.syncManager.isInitialSyncFinished);
 
-        Game.userInfo.LoadUserInfo();
-        Game.userInfo.LoadRoster();
-        Game.userInfo.LoadLineup();    
-        Game.chestManager.Load();
+        Game.instance.LoadSavedData();
 
         _isInitialLoadDone = true;
     }

@@ -216,7 +216,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void TheServerCopyWinsWhenItIsNewerAndALocalChangeOnTheSameVersionIsBackedUp()
+    public void TheServerCopyWinsWhenItIsNewer()
     {
         using (var run = Play(out var log))
         {
@@ -229,11 +229,24 @@ public class SocialTests
             Play(out log, run);
             Assert.Contains("does not match, restore from server", log.ToString());
             Assert.Equal(70, Game.userInfo.coins);
-            Game.userInfo.coins = 90;
-            Game.userInfo.SaveUserInfo();
+        }
+    }
+
+    [Fact]
+    public void AChangeLeftAtQuitIsBackedUpByTheNextStartAndAnotherDeviceRestoresIt()
+    {
+        using (var run = Play(out var log))
+        {
+            run.Do("tap NextFrameButton", "wait 1", "type NameInput Ice Kings", "tap TeamEdit(Clone)/Confirm", "wait 1", "tap NextFrameButton",
+                "tap HOME", "tap NextGame/Settings", "wait 1", "tap Settings(Clone)/Debug", "tap gui#10", "wait 130");
+            Assert.Contains("SyncManager - Backup: OK", log.ToString());
+            run.Do("tap gui#10", "quit");
+
             Play(out log, run);
             Assert.Contains("match, but local data has been update, dobackup now", log.ToString());
-            Assert.Equal(90, Game.userInfo.coins);
+            SecondDevice(run, out _);
+            Assert.Equal("Ice Kings", Game.userInfo.userName);
+            Assert.Equal(100, Game.userInfo.coins);
         }
     }
 
