@@ -246,7 +246,8 @@ public class CardsTests
             Assert.Equal(("Ice Queens", 2), (Game.userInfo.userName, Game.userInfo.teamNameChangeCount));
             play.Do("tap Settings(Clone)/TeamName", "wait 1");
             Assert.Contains("TeamEdit(Clone)/Warning: \"You can no longer change your team name.\"", play.Show());
-            Assert.False(Object.FindObjectOfType<UITeamEdit>()._teamNameInput.interactable);
+            play.Do("type NameInput Green Geese", "tap TeamEdit(Clone)/Confirm");
+            Assert.Equal(("Ice Queens", 2), (Game.userInfo.userName, Game.userInfo.teamNameChangeCount));
         }
     }
 }

@@ -97,6 +97,8 @@ namespace UnityEngine
     public static class TextScreen
     {
         public static bool QuitRequested;
+        /// <summary>A typed line that can't be carried out as it is typed: nothing at its path, a bad number or key.</summary>
+        class TypingError : Exception { public TypingError(string message) : base(message) { } }
         /// <summary>Extra commands the host adds (a deep link, a push message...): name, then the rest of the line.</summary>
         public static readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>();
 
@@ -160,12 +162,19 @@ namespace UnityEngine
             return lines;
         }
 
+        static GameObject Target(string path) { return Find(path) ?? throw new TypingError("nothing active at " + path); }
+
+        static float Number(string text)
+        {
+            return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : throw new TypingError("not a number: " + text);
+        }
+
         static PointerEventData Pointer(GameObject go) { return new PointerEventData(EventSystem.current) { position = go.transform.position, pointerPress = go }; }
 
         public static void Tap(string path)
         {
-            if (path.StartsWith("gui#")) { GUI.Press(int.Parse(path.Substring(4))); GUI.RunPass(null); return; }
-            var go = Find(path) ?? throw new ArgumentException("nothing active at " + path);
+            if (path.StartsWith("gui#")) { GUI.Press((int)Number(path.Substring(4))); GUI.RunPass(null); return; }
+            var go = Target(path);
             var data = Pointer(go);
             foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
             foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
@@ -174,11 +183,11 @@ namespace UnityEngine
 
         public static void Type(string path, string text)
         {
-            if (path.StartsWith("gui#")) { GUI.Type(int.Parse(path.Substring(4)), text); GUI.RunPass(null); return; }
-            var go = Find(path) ?? throw new ArgumentException("nothing active at " + path);
+            if (path.StartsWith("gui#")) { GUI.Type((int)Number(path.Substring(4)), text); GUI.RunPass(null); return; }
+            var go = Target(path);
             var field = go.GetComponent<InputField>();
             if (field != null) { field.Type(text); return; }
-            var tmp = go.GetComponent<TMP_InputField>() ?? throw new ArgumentException("no field at " + path);
+            var tmp = go.GetComponent<TMP_InputField>() ?? throw new TypingError("no field at " + path);
             tmp.text = text;
             tmp.onEndEdit.Invoke(text);
         }
@@ -186,7 +195,7 @@ namespace UnityEngine
         /// <summary>A drag by (dx, dy) screen pixels over a few frames, through the drag handlers and the mouse.</summary>
         public static void Drag(string path, float dx, float dy)
         {
-            var go = path == "screen" ? null : Find(path) ?? throw new ArgumentException("nothing active at " + path);
+            var go = path == "screen" ? null : Target(path);
             var start = go != null ? go.transform.position : new Vector3(Screen.width / 2f, Screen.height / 2f);
             var data = go != null ? Pointer(go) : null;
             Input.QueueMouse(0, true, start);
@@ -246,7 +255,7 @@ namespace UnityEngine
                 {
                     case "quit": return false;
                     case "show": foreach (var l in Show()) output.WriteLine(l); output.WriteLine("--"); return true;
-                    case "wait": Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return !QuitRequested;
+                    case "wait": Engine.Run(Number(rest)); return !QuitRequested;
                     case "tap": Tap(rest); break;
                     case "type":
                         {
@@ -257,17 +266,18 @@ namespace UnityEngine
                     case "drag":
                         {
                             var p = rest.Split(' ');
-                            Drag(p[0], float.Parse(p[1], CultureInfo.InvariantCulture), float.Parse(p[2], CultureInfo.InvariantCulture));
+                            if (p.Length != 3) throw new TypingError("drag PATH DX DY");
+                            Drag(p[0], Number(p[1]), Number(p[2]));
                             break;
                         }
-                    case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
+                    case "key": Input.PressKey(Enum.TryParse(rest, true, out KeyCode key) ? key : throw new TypingError("no key " + rest)); break;
                     default:
                         if (Commands.TryGetValue(words[0], out var command)) { command(rest); break; }
                         output.WriteLine("unknown command: " + words[0] + " (show, tap PATH, type PATH TEXT, drag PATH DX DY, key NAME, wait SECONDS, quit)");
                         return true;
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            catch (TypingError e)
             {
                 output.WriteLine("error: " + e.Message);
                 return true;

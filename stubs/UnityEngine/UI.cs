@@ -230,8 +230,8 @@ namespace UnityEngine.UI
         public void ActivateInputField() { isFocused = true; }
         public void DeactivateInputField() { isFocused = false; }
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
-        /// <summary>What typing into the field does: the text is set, then editing ends.</summary>
-        internal void Type(string value) { ActivateInputField(); text = value; DeactivateInputField(); onEndEdit.Invoke(text); }
+        /// <summary>What typing into the field does: the text is set, then editing ends. A field that is off takes none.</summary>
+        internal void Type(string value) { if (!isActiveAndEnabled || !interactable) return; ActivateInputField(); text = value; DeactivateInputField(); onEndEdit.Invoke(text); }
     }
 
     public class ScrollRect : UIBehaviour
