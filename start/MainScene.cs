@@ -88,6 +88,8 @@ public static partial class Scenes
 
             var popup = BuildUi.Add<Modal>("PopupWindow", null);
             popup.gameObject.AddComponent<Animation>();
+            // The window's "Close" clip ends with its Close event, which hides the window.
+            popup.gameObject.AddComponent<SelfHide>();
             UnityEngine.Events.UnityAction[] presses = { popup.Cancel, popup.Confirm, popup.Hide };
             foreach (var (name, i) in new[] { ("Cancel", 0), ("Confirm", 1), ("Close", 2) }) popup._buttons.Add(Build.Button(name, popup.transform, name, presses[i]).gameObject);
             main.popupWindowPrefab = popup.gameObject;

@@ -1,6 +1,6 @@
 // Stand-in for Unity IAP: a billing that answers unpaid. Initialize hands the listener the products
-// it was given; a purchase ends in OnPurchaseFailed unless a test marked it paid through
-// StandInBilling.
+// it was given; a purchase ends, on a later frame, in OnPurchaseFailed unless a test marked it paid
+// through StandInBilling.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -196,7 +196,10 @@ namespace UnityEngine.Purchasing
                 this.products = new ProductCollection(products);
             }
 
-            public void InitiatePurchase(Product product)
+            // The store answers on a later frame, as a store's own purchase dialog does.
+            public void InitiatePurchase(Product product) { Engine.Delay(0f, () => Answer(product)); }
+
+            void Answer(Product product)
             {
                 if (!StandInBilling.TakePaidMark(product.definition.id))
                 {

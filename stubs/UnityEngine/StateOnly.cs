@@ -317,7 +317,8 @@ namespace UnityEngine
             foreach (var e in list)
             {
                 var target = owner.gameObject;
-                Engine.Delay(e.time, () => { if (target) target.SendMessage(e.method, e.arg, SendMessageOptions.DontRequireReceiver); });
+                // A clip that another clip has stopped on the same Animation fires no more events.
+                Engine.Delay(e.time, () => { if (target && !(owner is Animation a && a._playing != clip)) target.SendMessage(e.method, e.arg, SendMessageOptions.DontRequireReceiver); });
             }
         }
     }
@@ -328,7 +329,7 @@ namespace UnityEngine
         public AnimationClip clip { get; set; }
         public WrapMode wrapMode { get; set; }
         public bool isPlaying { get { return _playing != null && Time.time < _until; } }
-        string _playing; float _until;
+        internal string _playing; float _until;
 
         public AnimationState this[string name]
         {
