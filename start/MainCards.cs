@@ -70,6 +70,9 @@ public static partial class Scenes
         info._fePlayerCard = PlayerCard("Card", info.transform);
         info._cardFront = CardFront(info.transform);
         info._cardBack = BuildUi.Add<CardBackController>("Back", info.transform);
+        // The "+N" previews sit under the upgrade wrapper, which the card back hides when no upgrade is possible.
+        foreach (var preview in new[] { info._cardBack._attackUpgradeValue, info._cardBack._defenceUpgradeValue, info._cardBack._healthUpgradeValue, info._cardBack._levelUpgrade })
+            preview.transform.SetParent(info._cardBack._upgradeWrapper.transform, false);
         info._cardBack.gameObject.AddComponent<Button>();
         foreach (var boost in new[] { info._cardBack._healthBoostIndicator, info._cardBack._attackBoostIndicator, info._cardBack._defenseBoostIndicator })
             Build.Label("Text", boost.transform);

@@ -79,6 +79,9 @@ public static partial class Scenes
         {
             var slot = BuildUi.Add<UILockerSlot>("Locker", home);
             slot._slotId = i;
+            // The status and cost belong to the pending locker, which the slot hides when it is empty.
+            slot._statusText.transform.SetParent(slot._pendingObj.transform, false);
+            slot._costText.transform.SetParent(slot._pendingObj.transform, false);
             Build.Button("Open", slot.transform, null, slot.OnPressed);
             main._lockers.Add(slot);
         }

@@ -91,11 +91,11 @@ public class StoreTests
             Locker(play, 0);
             Locker(play, 1);
             PendingChest first = Game.chestManager.pendingChests[0], second = Game.chestManager.pendingChests[1];
-            Assert.Contains("Locker#1/StatusText: \"Locked\"", play.Show());
+            Assert.Contains("Locker#1/PendingObj/StatusText: \"Locked\"", play.Show());
 
             play.Do("tap Locker#1/Open", "tap PopupWindow(Clone)/Confirm", "wait 2");
             Assert.True(first.hasStartedUnlocking);
-            Assert.Matches("Locker#1/StatusText: \"00:1[45]:", play.Show());
+            Assert.Matches("Locker#1/PendingObj/StatusText: \"00:1[45]:", play.Show());
 
             // Another locker cannot start while one unlocks: the open-now dialog says so instead.
             play.Do("tap Locker#2/Open");
@@ -105,7 +105,7 @@ public class StoreTests
 
             TimeLeft(first, 0);
             play.Do("wait 2");
-            Assert.Contains("Locker#1/StatusText: \"" + LocalizationUtil.GetString("COLLECT"), play.Show());
+            Assert.Contains("Locker#1/PendingObj/StatusText: \"" + LocalizationUtil.GetString("COLLECT"), play.Show());
             play.Do("tap Locker#1/Open", "wait 1");
             Assert.True(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
             Assert.Null(Game.chestManager.pendingChests[0]);
