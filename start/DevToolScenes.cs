@@ -56,9 +56,8 @@ public static partial class Scenes
         Build.Button("ImportTables", canvas.transform, "Import Tables", tool.ImportJsonConfTables);
         using (Engine.Prefabs())
         {
-            var map = Build.Add<MapSchedule>("SeasonMap");
+            var map = BuildUi.Add<MapSchedule>("SeasonMap", null);
             map.gameObject.AddComponent<Image>();
-            Build.Add<RawImage>("Map", map.transform);
             tool._mapPrefab = map.gameObject;
             tool._mapGamePrefab = Build.Add<MapGame>("MapGame").gameObject;
         }

@@ -164,6 +164,7 @@ public static partial class Scenes
         TextScreen.Commands["push"] = body => FirebaseMessaging.Receive("server", "typed", body);
         TextScreen.Commands["pause"] = rest => Pause(true);
         TextScreen.Commands["resume"] = rest => Pause(false);
+        TextScreen.Commands["alert"] = rest => NativeShare.PressAlertButton();
     }
 
     static void Pause(bool paused)

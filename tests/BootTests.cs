@@ -38,6 +38,25 @@ public class BootTests
     }
 
     [Fact]
+    public void ASignInElsewhereEndsTheSessionAndTheAlertsTypedAnswerReloadsTheGame()
+    {
+        using (var play = new GameRun("Preloader"))
+        {
+            play.Do("wait 10");
+            // Another device of the same player signs in: the server's session for the player is now its own.
+            var store = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(GameSparks.GSServer.StorePath));
+            store["sessions"][PlayerPrefs.GetString(UserKey)] = "elsewhere";
+            System.IO.File.WriteAllText(GameSparks.GSServer.StorePath, store.ToJsonString());
+            var game = Game.instance;
+            play.Do("tap SOCIAL", "wait 3");
+            Assert.Same(game, Game.instance);
+            play.Do("alert", "wait 10");
+            Assert.NotSame(game, Game.instance);
+            Assert.Contains("Main/Screens/Home/LeagueName", play.Show());
+        }
+    }
+
+    [Fact]
     public void ARefusedSignInLeavesTheGameOfflineWithNoAccount()
     {
         using (var play = new GameRun())

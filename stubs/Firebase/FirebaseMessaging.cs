@@ -1,5 +1,6 @@
-// Stand-in for Firebase Messaging: topics are recorded as log lines; a registration token or a
-// message arrives only when a test or a typed command hands one to ReceiveToken or Receive.
+// Stand-in for Firebase Messaging: topics are recorded as log lines; a registration token is handed to the
+// listeners once token registration is enabled; a message arrives only when a test or a typed command hands
+// one to Receive.
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -42,8 +43,15 @@ namespace Firebase.Messaging
             get { return _tokenRegistrationOnInitEnabled; }
             set
             {
+                bool enabling = value && !_tokenRegistrationOnInitEnabled;
                 _tokenRegistrationOnInitEnabled = value;
                 Debug.Log("[Firebase Messaging] token registration on init " + (value ? "enabled" : "disabled"));
+                var handler = TokenReceived;
+                if (enabling && handler != null)
+                {
+                    Debug.Log("[Firebase Messaging] token received");
+                    handler(null, new TokenReceivedEventArgs(Guid.NewGuid().ToString("N")));
+                }
             }
         }
 
@@ -51,14 +59,6 @@ namespace Firebase.Messaging
         {
             Debug.Log("[Firebase Messaging] subscribe " + topic);
             return Task.CompletedTask;
-        }
-
-        // For tests and typed commands: a registration token arrives.
-        public static void ReceiveToken(string token)
-        {
-            Debug.Log("[Firebase Messaging] token received");
-            var handler = TokenReceived;
-            if (handler != null) handler(null, new TokenReceivedEventArgs(token));
         }
 
         // For tests and typed commands: a message arrives. A body, when given, comes as its
