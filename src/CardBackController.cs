@@ -191,8 +191,8 @@ public class CardBackController : MonoBehaviour
             if (playerInfo._powerupType == PlayerInfo.ePowerupType.AddColor)
             {
                 _boostValue.gameObject.SetActive(false);
-                // With no powerup, _minPowerupValue is read as a gem type and combined into a
-                // localization key of the form "NONE_" plus the gem name.
+                // _minPowerupValue is read as a gem type and combined into a localization key of
+                // the form "ADDCOLOR_" plus the gem name.
                 eGemType gem = (eGemType)playerInfo._minPowerupValue;
                 string glocID = playerInfo._powerupType.ToString().ToUpper() + "_" + gem.ToString().ToUpper();
                 _specialAbiltiy.text = LocalizationUtil.GetString(glocID);

@@ -492,7 +492,7 @@ public class ChallengesScreen : MonoBehaviour, ChallengesTable.IChallengesTable,
   }
 
   /// <summary>
-  /// Only the Special game mode is handled; other types log an error and grant nothing.
+  /// Only the Classic game mode is handled; other types log an error and grant nothing.
   /// </summary>
   public void ChallengeOver(Challenge challenge, MatchUp matchUp)
   {

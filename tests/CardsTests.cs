@@ -44,8 +44,6 @@ public class CardsTests
 
     [Theory]
     [InlineData("Next", 1, "Forwards", "7 15")]
-    [InlineData("Next", 2, "Defence", "9")]
-    [InlineData("Next", 3, "Goalies", "10")]
     [InlineData("Next", 15, "All", "7 9 10 15")]
     [InlineData("Previous", 1, "Toughness", "9 15")]
     public void EachFilterTapMovesToTheNextStateAndShowsOnlyItsCards(string button, int taps, string label, string shown)

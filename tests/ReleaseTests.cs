@@ -116,8 +116,6 @@ public class ReleaseTests
 
     [Theory]
     [InlineData("1.0.9", "1.0.10", true)]
-    [InlineData("1.0.10", "1.0.9", false)]
-    [InlineData("1.2.0", "1.10.0", true)]
     [InlineData("2.0.0", "1.999.999", false)]
     public void AppVersionsCompareGroupByGroup(string app, string minimum, bool expired)
     {

@@ -138,7 +138,9 @@ public class SocialTests
             Assert.False(Game.FeAudioManager.AudioSource.isPlaying);
             Assert.Equal(1, Game.userInfo.soundsOff);
             Assert.Contains(Settings + "Language: [button off]", screen);
-            run.Do("tap Settings(Clone)/GooglePlay", "tap PopupWindow(Clone)/Confirm", "tap Settings(Clone)/Terms", "tap Settings(Clone)/Facebook");
+            run.Do("tap Settings(Clone)/GooglePlay");
+            Assert.Contains("PopupWindow(Clone)/Message: \"Could not connect to Google Play Games.\"", run.Show());
+            run.Do("tap PopupWindow(Clone)/Cancel", "tap Settings(Clone)/Terms", "tap Settings(Clone)/Facebook");
             Assert.Contains("Facebook sign-in was cancelled.", run.Show());
             Assert.Contains("OpenURL https://link.game.example/tos/", log.ToString());
         }

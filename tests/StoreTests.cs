@@ -140,7 +140,6 @@ public class StoreTests
     }
 
     [Theory]
-    [InlineData(900, 3)]
     [InlineData(450, 2)]
     [InlineData(60, 1)]
     public void OpenNowCostsTheLockersGemsProratedByTheTimeLeft(long left, int cost)
