@@ -209,7 +209,6 @@ namespace UnityEngine
             _invokes.Add(new InvokeEntry { target = mb, method = method, at = Time.time + delay, repeat = repeat });
         }
         internal static void CancelInvoke(MonoBehaviour mb, string method) { _invokes.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour mb, string method) { return _invokes.Any(i => i.target == (object)mb && (method == null || i.method == method)); }
 
         // ---- coroutines -------------------------------------------------------------------------------
 

@@ -11,7 +11,6 @@ namespace UnityEngine
     public static class Time
     {
         static float _time, _unscaled;
-        static readonly DateTime _start = DateTime.UtcNow;
         public static float timeScale = 1f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
@@ -55,7 +54,6 @@ namespace UnityEngine
         public static string version = "1.0.0";
         public static string identifier = "com.game.hockey";
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate = -1;
@@ -63,8 +61,6 @@ namespace UnityEngine
         public static void Quit() { Debug.Log("Application.Quit"); TextScreen.QuitRequested = true; }
         public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
     }
-
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -74,17 +70,12 @@ namespace UnityEngine
         public static bool isDebugBuild { get { return true; } }
         static void Write(string kind, object message) { if (!Quiet) Output.WriteLine(kind + message); }
         public static void Log(object message) { Write("", message); }
-        public static void Log(object message, Object context) { Write("", message); }
         public static void LogWarning(object message) { Write("warning: ", message); }
-        public static void LogWarning(object message, Object context) { Write("warning: ", message); }
         public static void LogError(object message) { Write("error: ", message); }
-        public static void LogError(object message, Object context) { Write("error: ", message); }
         public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogWarningFormat(string format, params object[] args) { Write("warning: ", string.Format(format, args)); }
         public static void LogException(Exception e) { Write("exception: ", e); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void Assert(bool condition) { if (!condition) Write("assert: ", "Assertion failed"); }
     }
 
     public static class Screen
@@ -150,7 +141,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { _seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -170,18 +160,11 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
         public override bool keepWaiting { get { return !_predicate(); } }
     }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return _predicate(); } }
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Finish() { isDone = true; completed?.Invoke(this); }
     }
@@ -215,7 +198,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; set; } = "";
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
     }
 
     public static class Resources
@@ -251,7 +233,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded { get { return true; } }
     }
 
     public static class SceneManager
@@ -261,8 +242,6 @@ namespace UnityEngine.SceneManagement
         internal static void SetActive(string name) { _active = new Scene { name = name }; }
         internal static void RaiseLoaded(string name) { sceneLoaded?.Invoke(new Scene { name = name }, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName) { Engine.RequestScene(sceneName); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.RequestScene(sceneName); }
-        public static void LoadScene(int index) { }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {

@@ -13,10 +13,7 @@ namespace UnityEngine
     {
         public virtual int width { get; set; } = 1;
         public virtual int height { get; set; } = 1;
-        public TextureWrapMode wrapMode { get; set; }
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
     public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RGB24 = 3, DXT1 = 10 }
 
     public class Texture2D : Texture
@@ -63,14 +60,10 @@ namespace UnityEngine
     {
         public Texture2D texture { get; internal set; } = new Texture2D(1, 1);
         public Rect rect { get { return new Rect(0, 0, texture.width, texture.height); } }
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(texture.width, texture.height, 0)); } }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture }; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return new Sprite { texture = texture }; }
     }
 
     public class Shader : Object
     {
-        public static Shader Find(string name) { return new Shader { name = name }; }
         public static void SetGlobalFloat(string name, float value) { }
         public static void SetGlobalVector(string name, Vector4 value) { }
     }
@@ -89,20 +82,13 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) { _values[name] = value; }
         public void SetVector(string name, Vector4 value) { _values[name] = value; }
         public Color GetColor(string name) { return _values.TryGetValue(name, out var v) && v is Color c ? c : Color.white; }
-        public float GetFloat(string name) { return _values.TryGetValue(name, out var v) && v is float f ? f : 0f; }
-        public Texture GetTexture(string name) { return _values.TryGetValue(name, out var v) ? v as Texture : null; }
         public bool HasProperty(string name) { return true; }
         public int renderQueue { get; set; } = 2000;
         public void SetTextureScale(string name, Vector2 value) { _values[name + "_ST_scale"] = value; }
         public void SetTextureOffset(string name, Vector2 value) { _values[name + "_ST_offset"] = value; }
     }
 
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
-    }
+    public class Mesh : Object { }
 
     public class AudioClip : Object
     {
@@ -112,36 +98,24 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material _material;
-        public bool enabled { get; set; } = true;
         public Material material { get { return _material ?? (_material = new Material((Shader)null)); } set { _material = value; } }
         public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get { return new[] { material }; } set { if (value != null && value.Length > 0) material = value[0]; } }
-        public int sortingOrder { get; set; }
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
-    public class LineRenderer : Renderer
-    {
-    }
-    public class MeshFilter : Component { public Mesh mesh { get; set; } = new Mesh(); public Mesh sharedMesh { get { return mesh; } set { mesh = value; } } }
-
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
         public static Camera main { get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>(); } }
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         public RenderTexture targetTexture { get; set; }
-        public float depth { get; set; }
         public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x * 100f + Screen.width / 2f, p.y * 100f + Screen.height / 2f, p.z); }
-        public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3((p.x - Screen.width / 2f) / 100f, (p.y - Screen.height / 2f) / 100f, p.z); }
         public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
-        public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(p), Vector3.forward); }
         float fieldOfView = 60f;
         /// <summary>A perspective ray from the camera through the viewport point, as the camera's transform faces.</summary>
         public Ray ViewportPointToRay(Vector3 p)
@@ -153,8 +127,6 @@ namespace UnityEngine
         public void Render() { }
     }
 
-    public class Light : Behaviour { public float intensity { get; set; } = 1f; public Color color { get; set; } = Color.white; }
-
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
     public class Rigidbody : Component
     {
@@ -163,7 +135,6 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1f;
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(Vector3 force, ForceMode mode) { velocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? force / mass : force * Time.fixedDeltaTime / mass; }
         public void MovePosition(Vector3 position) { transform.position = position; }
         internal readonly HashSet<Collider> _touching = new HashSet<Collider>();
@@ -174,26 +145,21 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
-    public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; }
-    public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; }
+    public class BoxCollider : Collider { }
     public class Collision
     {
         public GameObject gameObject { get; set; }
         public Collider collider { get; set; }
-        public Transform transform { get { return gameObject?.transform; } }
     }
     public struct RaycastHit
     {
         public Collider collider { get; set; }
         public Vector3 point { get; set; }
         public float distance { get; set; }
-        public Transform transform { get { return collider?.transform; } }
     }
     public static class Physics
     {
         /// <summary>Hits the nearest enabled collider whose bounds the ray passes through.</summary>
-        public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, float.PositiveInfinity, -1); }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { return Raycast(ray, out hit, maxDistance, -1); }
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
         {
             hit = default(RaycastHit);
@@ -255,7 +221,6 @@ namespace UnityEngine
                 }
             }
         }
-        public static void IgnoreCollision(Collider a, Collider b) { }
         public static void IgnoreCollision(Collider a, Collider b, bool ignore) { }
     }
 
@@ -267,26 +232,19 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool isPlaying { get; private set; }
-        public float time { get; set; }
         public void Play() { isPlaying = clip != null; }
-        public void Play(ulong delay) { Play(); }
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
     }
-    public class AudioListener : Behaviour { public static float volume = 1f; public static bool pause; }
 
     // ---- animation ----
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
 
     public class AnimationClip : Object
     {
         public float length { get; set; } = 0.5f;
         public void SampleAnimation(GameObject go, float time) { }
-        public WrapMode wrapMode { get; set; }
     }
 
     public class AnimationState
@@ -295,9 +253,7 @@ namespace UnityEngine
         public float time { get; set; }
         public float speed { get; set; } = 1f;
         public float length { get; set; } = 0.5f;
-        public float normalizedTime { get { return length > 0 ? time / length : 1f; } set { time = value * length; } }
         public bool enabled { get; set; }
-        public WrapMode wrapMode { get; set; }
         public AnimationClip clip { get; internal set; }
     }
 
@@ -326,7 +282,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
         public AnimationClip clip { get; set; }
-        public WrapMode wrapMode { get; set; }
         public bool isPlaying { get { return _playing != null && Time.time < _until; } }
         string _playing; float _until;
 
@@ -340,7 +295,6 @@ namespace UnityEngine
         }
         public IEnumerator GetEnumerator() { return _states.Values.ToList().GetEnumerator(); }
         public bool Play() { return Play(clip != null ? clip.name : null); }
-        public bool Play(PlayMode mode) { return Play(); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
         public bool Play(string animation, PlayMode mode)
         {
@@ -353,14 +307,8 @@ namespace UnityEngine
             return true;
         }
         public AnimationState PlayQueued(string animation) { Play(animation); return this[animation]; }
-        public AnimationState PlayQueued(string animation, QueueMode queue) { Play(animation); return this[animation]; }
-        public void CrossFade(string animation) { Play(animation); }
-        public void CrossFade(string animation, float fadeLength) { Play(animation); }
         public bool IsPlaying(string name) { return _playing == name && isPlaying; }
         public void Stop() { _playing = null; }
-        public void Stop(string name) { if (_playing == name) _playing = null; }
-        public void Rewind() { foreach (var s in _states.Values) s.time = 0; }
-        public void Rewind(string name) { this[name].time = 0; }
     }
 
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
@@ -369,7 +317,6 @@ namespace UnityEngine
         public string name { get; set; }
         public AnimatorControllerParameterType type { get; set; }
     }
-    public class RuntimeAnimatorController : Object { }
 
     public struct AnimatorStateInfo
     {
@@ -404,7 +351,6 @@ namespace UnityEngine
         public int GetInteger(string name) { return _params.TryGetValue(name, out var v) && v is int i ? i : 0; }
         public float GetFloat(string name) { return _params.TryGetValue(name, out var v) && v is float f ? f : 0f; }
         public void Play(string stateName) { _state = stateName; AnimationEvents.Fire(this, stateName); }
-        public void Play(string stateName, int layer) { Play(stateName); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
         public void SetLookAtWeight(float weight) { }
         public void SetLookAtPosition(Vector3 lookAtPosition) { }
@@ -423,22 +369,16 @@ namespace UnityEngine
         {
             internal ParticleSystem _ps;
             public MinMaxGradient startColor { get { return _ps._startColor; } set { _ps._startColor = value; } }
-            public float duration { get { return _ps._duration; } set { _ps._duration = value; } }
-            public bool loop { get { return _ps._loop; } set { _ps._loop = value; } }
-            public MinMaxCurve startSize { get; set; }
-            public MinMaxCurve startLifetime { get; set; }
         }
         public struct EmissionModule
         {
             internal ParticleSystem _ps;
-            public bool enabled { get { return _ps._emission; } set { _ps._emission = value; } }
             public MinMaxCurve rateOverTime { get; set; }
             public Burst GetBurst(int index) { return _ps._bursts.Count > index ? _ps._bursts[index] : new Burst(); }
             public void SetBurst(int index, Burst burst) { while (_ps._bursts.Count <= index) _ps._bursts.Add(new Burst()); _ps._bursts[index] = burst; }
         }
         public struct Burst
         {
-            public float time { get; set; }
             public short minCount { get; set; }
             public short maxCount { get; set; }
         }
@@ -455,39 +395,14 @@ namespace UnityEngine
             public MinMaxCurve(float c) { constant = c; }
             public static implicit operator MinMaxCurve(float c) { return new MinMaxCurve(c); }
         }
-        public struct Particle { public Vector3 position { get; set; } public Color32 startColor { get; set; } }
 
         internal MinMaxGradient _startColor = new MinMaxGradient(Color.white);
-        internal float _duration = 1f;
-        internal bool _loop, _emission = true;
-        float _playedAt = -1f;
         public MainModule main { get { return new MainModule { _ps = this }; } }
         public EmissionModule emission { get { return new EmissionModule { _ps = this }; } }
-        public Color startColor { get { return _startColor.color; } set { _startColor = value; } }
-        public float startSize { get; set; } = 1f;
-        public float startLifetime { get; set; } = 1f;
-        public bool isPlaying { get { return _playedAt >= 0f && (_loop || Time.time < _playedAt + _duration); } }
-        public float time { get { return _playedAt < 0 ? 0 : Time.time - _playedAt; } }
-        public Texture particleTexture { get; set; }
-        public void Play() { Play(true); }
-        public void Play(bool withChildren)
-        {
-            _playedAt = Time.time;
-            if (withChildren) foreach (var child in GetComponentsInChildren<ParticleSystem>()) if (child != this) child._playedAt = Time.time;
-        }
-        public void Stop() { Stop(true); }
-        public void Stop(bool withChildren)
-        {
-            _playedAt = -1f;
-            if (withChildren) foreach (var child in GetComponentsInChildren<ParticleSystem>()) child._playedAt = -1f;
-        }
-        public void Pause() { }
+        public void Play() { }
+        public void Stop() { }
         public void Clear() { }
-        public void Clear(bool withChildren) { }
-        public bool IsAlive() { return isPlaying; }
-        public bool IsAlive(bool withChildren) { return isPlaying; }
     }
-    public class ParticleSystemRenderer : Renderer { }
 
     public class GUISkin : Object
     {
@@ -499,6 +414,4 @@ namespace UnityEngine
     }
 
     public static class QualitySettings { public static int vSyncCount { get; set; } }
-
-    public class Gizmos { public static Color color { get; set; } public static void DrawLine(Vector3 a, Vector3 b) { } public static void DrawSphere(Vector3 c, float r) { } }
 }

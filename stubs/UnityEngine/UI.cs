@@ -25,8 +25,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
-        public void RemoveAllListeners() { _listeners.Clear(); }
         public void Invoke(T0 arg) { foreach (var l in _listeners.ToArray()) l(arg); }
     }
 }
@@ -46,10 +44,8 @@ namespace UnityEngine.EventSystems
         public GameObject pointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
         public GameObject pointerEnter { get; set; }
-        public InputButton button { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public Camera pressEventCamera { get; set; }
-        public enum InputButton { Left, Right, Middle }
     }
 
     /// <summary>What the pointer is over: the host's drag sets it to the object under the pointer's end.</summary>
@@ -63,8 +59,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
@@ -83,7 +77,6 @@ namespace UnityEngine.UI
     using UnityEngine.Events;
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     public class Font : Object { }
 
@@ -96,33 +89,23 @@ namespace UnityEngine.UI
         public virtual Material materialForRendering { get { return material; } }
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
         public virtual void SetVerticesDirty() { }
     }
 
-    public abstract class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Text : MaskableGraphic
     {
         [SerializeField] string m_Text = "";
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
-        public int fontSize { get; set; } = 14;
-        public Font font { get; set; }
         public FontStyle fontStyle { get; set; }
-        public TextAnchor alignment { get; set; }
-        public float preferredWidth { get { return text.Length * fontSize * 0.5f; } }
-        public float preferredHeight { get { return fontSize * 1.2f; } }
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         [SerializeField] Sprite m_Sprite;
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public Sprite overrideSprite { get { return m_Sprite; } set { m_Sprite = value; } }
-        public Type type { get; set; }
-        float _fill = 1f;
     }
 
     public class RawImage : MaskableGraphic
@@ -149,7 +132,6 @@ namespace UnityEngine.UI
         public ColorBlock colors { get; set; }
         public SpriteState spriteState { get; set; }
         public Image image { get { return targetGraphic as Image ?? GetComponent<Image>(); } set { targetGraphic = value; } }
-        public virtual void Select() { EventSystem.current?.SetSelectedGameObject(gameObject); }
         public virtual Selectable FindSelectableOnUp() { return Neighbour(1); }
         public virtual Selectable FindSelectableOnDown() { return Neighbour(-1); }
         Selectable Neighbour(int dir)
@@ -172,11 +154,9 @@ namespace UnityEngine.UI
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         bool _isOn;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public ToggleGroup group { get; set; }
         public bool isOn { get { return _isOn; } set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
         public void OnPointerClick(PointerEventData eventData) { if (isActiveAndEnabled && interactable) isOn = !isOn; }
     }
-    public class ToggleGroup : UIBehaviour { }
 
     public class Slider : Selectable
     {
@@ -237,60 +217,25 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content { get; set; }
-        public RectTransform viewport { get; set; }
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
-        public Vector2 velocity { get; set; }
-        public float verticalNormalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get; set; }
     }
-
-    public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
-    public class RectMask2D : UIBehaviour { }
 
     public abstract class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
     }
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing { get; set; } }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup
-    {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-        public Vector2 spacing { get; set; }
-    }
-    public class LayoutElement : UIBehaviour
-    {
-        public float preferredHeight { get; set; }
-        public float preferredWidth { get; set; }
-    }
-    public class ContentSizeFitter : UIBehaviour { }
-    public static class LayoutRebuilder
-    {
-    }
-
-    public class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-    }
-    public class GraphicRaycaster : UIBehaviour { }
+    public class GridLayoutGroup : LayoutGroup { }
 
     public struct UIVertex
     {
         public Vector3 position;
-        public Color32 color;
-        public Vector2 uv0;
     }
 
     public class VertexHelper : IDisposable
     {
         readonly List<UIVertex> _verts = new List<UIVertex>();
         readonly List<int> _indices = new List<int>();
-        public void Clear() { _verts.Clear(); _indices.Clear(); }
-        public void AddVert(UIVertex v) { _verts.Add(v); }
-        public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { _verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 }); }
-        public void AddTriangle(int a, int b, int c) { _indices.Add(a); _indices.Add(b); _indices.Add(c); }
         public void AddUIVertexTriangleStream(List<UIVertex> verts) { foreach (var v in verts) { _indices.Add(_verts.Count); _verts.Add(v); } }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(_indices.Select(i => _verts[i])); }
         public void Dispose() { }
@@ -301,28 +246,14 @@ namespace UnityEngine.UI
         void ModifyMesh(Mesh mesh);
         void ModifyMesh(VertexHelper verts);
     }
-    public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
-    {
-        public virtual void ModifyMesh(Mesh mesh) { }
-        public abstract void ModifyMesh(VertexHelper vh);
-    }
-    public class Shadow : BaseMeshEffect { public Color effectColor { get; set; } public override void ModifyMesh(VertexHelper vh) { } }
-    public class Outline : Shadow { }
 }
 
 namespace UnityEngine
 {
     public class RectOffset
     {
-        public int left { get; set; }
-        public int right { get; set; }
         public int top { get; set; }
-        public int bottom { get; set; }
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
     }
-
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public sealed class Canvas : Behaviour
     {
@@ -342,22 +273,16 @@ namespace TMPro
     using UnityEngine;
     using UnityEngine.UI;
 
-    public enum TextAlignmentOptions { Center = 514, Left = 513, Right = 516 }
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2 }
     public class TMP_FontAsset : Object { public Material material { get; set; } = new Material((Shader)null); }
 
     public abstract class TMP_Text : MaskableGraphic
     {
         [SerializeField] string m_text = "";
         public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
-        public float fontSize { get; set; } = 36f;
         public TMP_FontAsset font { get; set; }
-        public FontStyles fontStyle { get; set; }
-        public TextAlignmentOptions alignment { get; set; }
         public Color32 outlineColor { get; set; }
     }
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
 
     public class TMP_InputField : Selectable
     {
