@@ -169,11 +169,16 @@ namespace UnityEngine
             return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : throw new TypingError("not a number: " + text);
         }
 
+        static int GuiIndex(string path)
+        {
+            return int.TryParse(path.Substring(4), NumberStyles.None, CultureInfo.InvariantCulture, out var i) ? i : throw new TypingError("no IMGUI control " + path);
+        }
+
         static PointerEventData Pointer(GameObject go) { return new PointerEventData(EventSystem.current) { position = go.transform.position, pointerPress = go }; }
 
         public static void Tap(string path)
         {
-            if (path.StartsWith("gui#")) { GUI.Press((int)Number(path.Substring(4))); GUI.RunPass(null); return; }
+            if (path.StartsWith("gui#")) { GUI.Press(GuiIndex(path)); GUI.RunPass(null); return; }
             var go = Target(path);
             var data = Pointer(go);
             foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
@@ -183,7 +188,7 @@ namespace UnityEngine
 
         public static void Type(string path, string text)
         {
-            if (path.StartsWith("gui#")) { GUI.Type((int)Number(path.Substring(4)), text); GUI.RunPass(null); return; }
+            if (path.StartsWith("gui#")) { GUI.Type(GuiIndex(path), text); GUI.RunPass(null); return; }
             var go = Target(path);
             var field = go.GetComponent<InputField>();
             if (field != null) { field.Type(text); return; }
