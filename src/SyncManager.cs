@@ -294,9 +294,9 @@ public class SyncManager : MonoBehaviour
     /// </summary>
     private static bool PrepareDataForBackup(out IDictionary<string, object> publicDataBlock, out IDictionary<string, object> privateDataBlock)
     {
-        // A backup made during the initial sync comes before the Preloader reads the saved data, so it reads it first.
-        if (!Game.syncManager.isInitialSyncFinished)
-            Game.instance.LoadSavedData();
+        // A backup made before the Preloader has read the saved data (during the initial sync) reads it first;
+        // it is read once a run.
+        Game.instance.LoadSavedData();
         publicDataBlock = Game.instance.PublicData;
         privateDataBlock = Game.instance.PrivateData;
         return true;
