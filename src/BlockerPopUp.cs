@@ -183,6 +183,7 @@ public class BlockerPopUp : MonoBehaviour
                 {
                     Match3Board.flyaways.ReturnFlyToPos(item);
                 }
+                usedFlyaways.Clear();
             }
         }
     }
@@ -216,16 +217,16 @@ public class BlockerPopUp : MonoBehaviour
             animationParent.localScale = Vector2.one;
             blockerName.rectTransform.position = nameTextPos;
 
-            // These drops get no onDrop callback, so FinishAnimation never runs and isAnimating
-            // stays true after a resumed animation.
+            // These drops end through their onDrop callback, so FinishAnimation runs and
+            // isAnimating clears after a resumed animation.
             animationStart = () =>
             {
                 StartCoroutine( AnimateSheen(() =>
                 {
                     StartCoroutine(
                         currentBlockerType.Item2 == eGemBonusType.CPU_Ice ? 
-                        DropIceOnBoard() :
-                        DropRegularOnBoard()
+                        DropIceOnBoard(FinishAnimation) :
+                        DropRegularOnBoard(FinishAnimation)
                     );
                 }));
             };
@@ -255,7 +256,7 @@ public class BlockerPopUp : MonoBehaviour
         }
         else if (usedFlyaways.Count > 0)
         {
-            foreach (FlyToPos item in usedFlyaways)
+            foreach (FlyToPos item in new List<FlyToPos>(usedFlyaways))
             {
                 item.OnArrive();
             }
@@ -553,12 +554,12 @@ public class BlockerPopUp : MonoBehaviour
                 onDrop();
             }
             
-            // Keeps a reference to the board's live active list, not a copy, so clearing it here
-            // also clears the board's list.
-            usedFlyaways = Match3Board.board._flyaways.activeFlyaways;
+            // Keeps a copy of the board's active list, so clearing it here leaves the board's
+            // list intact.
+            usedFlyaways = new List<FlyToPos>(Match3Board.board._flyaways.activeFlyaways);
             if (usedFlyaways.Count > 0)
             {
-                // Clears the shared list once the first flyaway arrives.
+                // Clears the held list once the first flyaway arrives.
                 usedFlyaways[0].onArrive += () =>
                 {
                     usedFlyaways.Clear();

@@ -213,6 +213,15 @@ public class TutorialTests
             play.Do("wait 5");
             Assert.False(attack.isAnimating);
             Assert.True(Match3Board.board.allowInput);
+
+            // A pass that opens during the next attack pauses it; the attack plays on once the pass ends.
+            for (int step = 0; step < 60 && !attack.isAnimating; step++) Step(play, play.Show(), "wait 1");
+            Assert.True(attack.isAnimating);
+            Hockey.game.PlayPassingGame(Hockey.game._puckCooldownCard);
+            for (int step = 0; step < 10 && Hockey.game._passingGame.isActiveAndEnabled; step++) Step(play, play.Show(), "wait 2");
+            play.Do("wait 5");
+            Assert.False(attack.isAnimating);
+            Assert.True(Match3Board.board.allowInput);
         }
     }
 
