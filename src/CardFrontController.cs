@@ -48,7 +48,7 @@ public class CardFrontController : MonoBehaviour
         _lastName.GetComponent<Text>().text = playerInfo._lastName;
         _lastName.GetComponent<Text>().color = Game.GetColorForGem(playerInfo._gemType);
 
-        // Unlike the back face, this shows the raw zero-based _level.
-        _levelNumber.GetComponent<Text>().text = playerInfo._level.ToString();
+        // Like the back face, this shows the one-based level (_level + 1).
+        _levelNumber.GetComponent<Text>().text = (playerInfo._level + 1).ToString();
     }
 }

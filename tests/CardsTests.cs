@@ -162,6 +162,7 @@ public class CardsTests
             Game.userInfo.coins = 30;
             var info = OpenInfo(play);
             Assert.Contains("Main/Container/PlayerInfoPopup/Front/LastName: \"Belanger\"", info);
+            Assert.Contains("Main/Container/PlayerInfoPopup/Front/Level: \"1\"", info);
             Assert.Contains("Main/Container/PlayerInfoPopup/Back/OffenceValue: \"20\"", info);
             Assert.Contains("Main/Container/PlayerInfoPopup/Upgrade/Label: \"Upgrade\"", info);
             Assert.Contains("Main/Container/PlayerInfoPopup/Upgrade/Cost: \"5\"", info);
