@@ -102,13 +102,14 @@ public class ChallengeGameSlot : MonoBehaviour
         MatchUpGame currentGame;
         
         // When this index has a game the user lost, a game the user won at the same index is
-        // preferred, then an unplayed one. If neither exists First throws.
+        // preferred, then an unplayed one. If neither exists the lost game is used.
         if (games.Any(x => x.Index == _gameIndex && !string.IsNullOrEmpty(x.WinnerParticipantId) && !string.Equals(x.WinnerParticipantId, userId)))
         {
             var winGame = games.FirstOrDefault(x => x.Index == _gameIndex && string.Equals(x.WinnerParticipantId, userId));
             
             currentGame = winGame ??
-                games.First(x => x.Index == _gameIndex && string.IsNullOrEmpty(x.WinnerParticipantId));
+                games.FirstOrDefault(x => x.Index == _gameIndex && string.IsNullOrEmpty(x.WinnerParticipantId)) ??
+                games.First(x => x.Index == _gameIndex);
         }
         else
         {
