@@ -125,8 +125,11 @@ public class ChallengeJoinDetail : MonoBehaviour {
         if (isJoined) {
             JoinButton.SetActive(false);
             DismissButton.SetActive(false);
+            BlockedButton.SetActive(false);
             OKButton.SetActive(true);
         } else {
+            OKButton.SetActive(false);
+            DismissButton.SetActive(true);
             // The fee is indexed by how many times this challenge id already appears in the
             // participation history. With costs [0, 50], the first entry is free, the second costs
             // 50 and any later attempt is blocked.
@@ -162,8 +165,14 @@ public class ChallengeJoinDetail : MonoBehaviour {
         TypeDescriptionImage.sprite = typeDescriptionSprite;
         TypeDescription.text = typeDescriptionText;
 
-        // Prize rows are only ever switched on here. A zero quantity leaves the row in whatever
-        // state the prefab or an earlier Init left it.
+        // Prize rows are switched on or off here to match their quantities; a zero quantity hides
+        // the row.
+        MinPrizeGold.SetActive(hasMinCoins);
+        MinPrizeGems.SetActive(hasMinGems);
+        MinPrizeCards.SetActive(hasMinCards);
+        MaxPrizeGold.SetActive(hasMaxCoins);
+        MaxPrizeGems.SetActive(hasMaxGems);
+        MaxPrizeCards.SetActive(hasMaxCards);
         if (hasMinCoins) {
             MinPrizeGold.SetActive(true);
             MinPrizeGoldValue.text = minCoins.ToString();
@@ -194,6 +203,7 @@ public class ChallengeJoinDetail : MonoBehaviour {
             MaxPrizeCardsValue.text = maxCards.ToString();
         }
 
+        PrizeBonus.SetActive(hasBonus);
         if (hasBonus) {
             PrizeBonus.SetActive(true);
         }
