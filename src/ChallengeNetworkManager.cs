@@ -230,7 +230,8 @@ public class ChallengeNetworkManager : MonoBehaviour
                 //Fill with Non-Nearby Gamers
                 if (filteredParticipants.Count < minParticipants)
                 {
-                    var belowThresholdList = response.Last.ToArray();
+                    var belowThresholdList = response.Last
+                        .Where(x => !filteredParticipants.Any(p => p.UserId == x.UserId)).ToArray();
                     var participantsBelowThreshold = FindEligibleParticipants(belowThresholdList, challenge,
                         minParticipants - filteredParticipants.Count, participant);
 
