@@ -559,7 +559,7 @@ public class ChallengeSelectLineup : MonoBehaviour, FePlayerCard.IFePlayerCard {
                 return;
             }
             fePlayerCard.ShowContextualMenu(true, _lineupCards.Select(card => card._playerInfo));
-        } else {
+        } else if (_lineupCards.Contains(fePlayerCard)) {
             SwapCardToLineup(fePlayerCard);
         }
     }

@@ -195,6 +195,10 @@ public class ChallengePlayerTests
             Game.userInfo.AddPlayerToRoster(Game.playerDB.GetPlayerByIdx(6).Clone());
             play.Do("tap CHALLENGES", "wait 2");
             play.Do(Join);
+            // A tap on a roster card while the swap is open leaves the lineup as it is.
+            play.Do("tap Roster/Player ID 6", "tap Roster/Player ID 6/Menu/Use", "tap Roster/Player ID 6", "wait 1");
+            Assert.Empty(Engine.Exceptions);
+            Assert.Contains("SelectLineup/C/Player ID 0/FirstName: \"Marc\"", play.Show());
             play.Do("tap Roster/Player ID 6", "tap Roster/Player ID 6/Menu/Use", "tap SelectLineup/C/Player ID 0");
             var screen = play.Show();
             Assert.Contains("SelectLineup/C/Player ID 6/FirstName: \"Nils\"", screen);
