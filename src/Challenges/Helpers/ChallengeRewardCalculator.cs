@@ -284,6 +284,10 @@ namespace Challenges.Helpers
                 }
                 if (above > allocationCheck)
                 {
+                    qty++;
+                }
+                else
+                {
                     Debug.Log($"Player is NOT receiving a legendary card - even though they have a high challenge win ratio!!");
                 }
                 rarityAllocations[Game.rewardManager.MaxNumOfRarityTypes - 1] = qty;
@@ -369,6 +373,7 @@ namespace Challenges.Helpers
                 var percentile = Math.Abs(_rnd.NextDouble() * (winRatio - min) + min);
 
                 var lockerIdCutOffs = GetProbabilityLowerLimits(_lockerIdProbabilities);
+                res = lockerIdCutOffs.Length - 1;
 
                 for (var i = 0; i < lockerIdCutOffs.Length; i++)
                 {
@@ -378,7 +383,7 @@ namespace Challenges.Helpers
                     }
 
                     // The id is one below the first cutoff at or above the draw. If no cutoff
-                    // qualifies the result stays 0, and a draw of exactly 0 gives −1.
+                    // qualifies the result is the top id, and a draw of exactly 0 gives −1.
                     res = i - 1;
                     break;
                 }
@@ -399,9 +404,8 @@ namespace Challenges.Helpers
                 // The extra 1 keeps the base above 1, so raising it to a power still grows the
                 // result.
                 var numOfGamesWon = numberOfWins + 1; //adding 1 so that we don't end up with a 0 if they lose all  and a power of 0
-                // Above a ratio of 0.5 the factor is 1 / (5r); at 0.5 or below it is 5 / r,
-                // because of how the operators bind.
-                var divisionByZero = winRatio > 0.5 ? 1 / (winRatio * MaxPower) : 1 / winRatio * MaxPower;
+                // The factor is 1 / (5r) at any ratio.
+                var divisionByZero = 1 / (winRatio * MaxPower);
                 // Example: 4 wins at r = 0.8 gives 5^4 × 0.25 + bonus = 156.25 + bonus.
                 var result = Math.Pow(numOfGamesWon, powerMod) * divisionByZero + goldBonus;
 
