@@ -460,11 +460,11 @@ public class ChestManager : MonoBehaviour
                     }
                     else
                     {
-                        // The deadline is reset to time2Unlock as an uptime moment. Remaining time
+                        // The deadline is reset to time2Unlock from now on the uptime clock. Remaining time
                         // is computed from that, and the server reply can replace both.
-                        remainingTime = time2Unlock - sysUpTimeNow;
+                        remainingTime = time2Unlock;
                         //reset and fix to correct scheduel
-                        pendingChest.unlockSysUpTime = time2Unlock;
+                        pendingChest.unlockSysUpTime = sysUpTimeNow + time2Unlock;
 
                         Debug.LogWarning("ChestManager - The device has reboot and need to recalibrate - Reseting unlockSysUpTime to " + time2Unlock +" and remaining time is "+ remainingTime);
                         Save();
