@@ -384,9 +384,8 @@ public class RM_Reward {
             }
         }
         if(lockerReward != null) {
-            // A locker reward with a null card list throws here, since only the outer object is
-            // null-checked.
-            if(lockerReward.cards.Count > 0 || lockerReward.coins > 0 || lockerReward.gems > 0) {
+            // A locker reward with a null card list counts as having no cards.
+            if((lockerReward.cards != null && lockerReward.cards.Count > 0) || lockerReward.coins > 0 || lockerReward.gems > 0) {
                 return false;
             }
         }
