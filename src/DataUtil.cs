@@ -392,7 +392,7 @@ public static class DataUtil
             }
             else
             {
-                result += PrintObjectToString(obj) + ", ";
+                result += (obj == null ? "null" : PrintObjectToString(obj)) + ", ";
             }
         }
 
@@ -437,7 +437,7 @@ public static class DataUtil
             }
             else
             {
-                result += " " + pair.Key + ":" + PrintObjectToString(pair.Value) + ", ";
+                result += " " + pair.Key + ":" + (pair.Value == null ? "null" : PrintObjectToString(pair.Value)) + ", ";
 
                 if (pair.Value == null)
                 {
