@@ -40,6 +40,7 @@ public class DialogueController : MonoBehaviour
         GameIndex = gameIndex;
         gameObject.SetActive(true);
         _content = content;
+        _currentDialogueIndex = 0;
 
         if (_content.Count > 0)
         {
