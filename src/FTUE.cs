@@ -225,24 +225,28 @@ public class FTUE : MonoBehaviour
     {
         if (ftueEvent.GameObjectToHightlight == null)
         {
+            _isShowingFtueEvent = false;
             ftueEvent.IsFinished = true;
             return;
         }
 
         if (Hockey.game._shootingGame.isActiveAndEnabled)
         {
+            _isShowingFtueEvent = false;
             ftueEvent.IsFinished = true;
             return;
         }
 
         if (Hockey.game._goalieGame.isActiveAndEnabled)
         {
+            _isShowingFtueEvent = false;
             ftueEvent.IsFinished = true;
             return;
         }
 
         if (Hockey.game._passingGame.isActiveAndEnabled)
         {
+            _isShowingFtueEvent = false;
             ftueEvent.IsFinished = true;
             return;
         }
@@ -289,6 +293,7 @@ public class FTUE : MonoBehaviour
             StartPassingGameHandler = () =>
             {
                 UiHighlighter.OnViewPortTappedListeners -= StartPassingGameHandler;
+                UiHighlighter.OnNextButtonTappedListeners -= GenericNextButtonHandler;
                 UiHighlighter.gameObject.SetActive(false);
                 _isShowingFtueEvent = false;
                 ftueEvent.IsFinished = true;
@@ -334,12 +339,14 @@ public class FTUE : MonoBehaviour
                         break;
                 default:
                     Debug.LogError("Unknown FTUE event being processed");
+                    _isShowingFtueEvent = false;
                     ftueEvent.IsFinished = true;
                     break;
             }
         }
         else
         {
+            _isShowingFtueEvent = false;
             ftueEvent.IsFinished = true;
         }
 

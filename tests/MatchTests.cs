@@ -80,11 +80,13 @@ public class MatchTests
             {
                 card.powerupCoolDown = 0;
                 play.Do("tap Board/UserCards/User" + card._playerInfo.currentPosType + "/Powerup");
-                for (int i = 0; i < 10 && Match3Board.board.isBusy; i++) play.Do("wait 1");
+                // A gem hint that shows meanwhile holds the board until its OK.
+                for (int i = 0; i < 10 && Match3Board.board.isBusy; i++) play.Do(play.Show().Contains("FtuePanel/Ok:") ? "tap FtuePanel/Ok" : "wait 1");
                 Assert.False(Match3Board.board.isBusy);
                 var clock = hockey.scoreInfo.remainingTime;
                 Move(play);
                 play.Do("wait 4");
+                if (play.Show().Contains("FtuePanel/Ok:")) play.Do("tap FtuePanel/Ok", "wait 4");
                 Assert.True(hockey.scoreInfo.remainingTime < clock);
             }
             Assert.Empty(Engine.Exceptions);
