@@ -429,6 +429,7 @@ public class FePlayerCard : MonoBehaviour {
 					if (lineup.Any(x => x._idx == _playerInfo._idx)) {
 						_useBtnObj.SetActive(false);	// hide Use button if currently on the line up
 					} else {
+						_useBtnObj.SetActive(true);
 
 						if (_useBtnText != null) {
 								_useBtnText.text = LocalizationUtil.GetString("USE");
