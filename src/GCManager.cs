@@ -104,17 +104,19 @@ public class GCManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Callback runs only when there is at least one friend and the server reports success;
-    /// otherwise the caller is never notified.
+    /// Callback runs once friends are loaded, whether or not there are friends or the server
+    /// reports success.
     /// </summary>
     public void UpdateFriendListFromGC(Action callback) {
         GetFriends((gcIds) => {
             if (gcIds != null && gcIds.Count > 0) {
                 Game.networkManager.SOCIAL_UpdateMyFriendsList("ADD", "GC", gcIds, (bool success) => {
-                    if (success && callback != null) {
+                    if (callback != null) {
                         callback();
                     }
                 });
+            } else if (callback != null) {
+                callback();
             }
         });
     }
