@@ -183,12 +183,11 @@ public class GachaLocker : MonoBehaviour
             case UIChestOpenScreen.GachaVisualMode.BagMode:
                 gachaMaterial = new Material(Game.chestManager._bagMaterial);
                 bagImage.material = gachaMaterial;
-                // Unlike the FishEyeIntensity setter, these are pixel values with no division by
-                // texture size.
-                reconstructUVSize = (bagImage.sprite.rect.xMax - bagImage.sprite.rect.xMin);
+                // As in the FishEyeIntensity setter, these are 0..1 UVs divided by texture size.
+                reconstructUVSize = (bagImage.sprite.rect.xMax - bagImage.sprite.rect.xMin) / bagImage.sprite.texture.width;
                 gachaMaterial.SetFloat("spriteSize", reconstructUVSize);
-                gachaMaterial.SetFloat("spriteMinX", bagImage.sprite.rect.xMin);
-                gachaMaterial.SetFloat("spriteMinY", bagImage.sprite.rect.yMin);
+                gachaMaterial.SetFloat("spriteMinX", bagImage.sprite.rect.xMin / bagImage.sprite.texture.width);
+                gachaMaterial.SetFloat("spriteMinY", bagImage.sprite.rect.yMin / bagImage.sprite.texture.height);
                 break;
             default:
                 break;
