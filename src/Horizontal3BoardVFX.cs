@@ -21,7 +21,7 @@ public class Horizontal3BoardVFX : BaseBoardVFX
     }
 
     /// <summary>
-    /// One pooled object is taken, and each match set moves it again, so only the last set's
+    /// One pooled object is taken, and each 3-gem match set moves it again, so only the last such set's
     /// position and colour remain.
     /// </summary>
     public override void OnApply(Match3Results results, Transform parent)
@@ -30,7 +30,7 @@ public class Horizontal3BoardVFX : BaseBoardVFX
 
         foreach (var matchSet in results._horizontals)
         {
-            SetUpVFX(vfx, parent, matchSet.center, matchSet._gems[0].GemColor);
+            if (matchSet._gems.Count == 3) SetUpVFX(vfx, parent, matchSet.center, matchSet._gems[0].GemColor);
         }
     }
 }
