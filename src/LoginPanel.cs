@@ -33,8 +33,8 @@ public class LoginPanel : MonoBehaviour
     public void DidClickRegisterButton()
     {
         new RegistrationRequest()
-            .SetUserName("operator_one")
-            .SetPassword("<PASSWORD>")
+            .SetUserName(UsernameInput.text)
+            .SetPassword(PasswordInput.text)
             .SetDisplayName("Operator One")
             .Send((response) => {
                 if (response.HasErrors)

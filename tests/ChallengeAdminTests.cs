@@ -87,6 +87,11 @@ public class ChallengeAdminTests
             Assert.Contains("Login/Error: \"UNRECOGNISED\"", play.Show());
             play.Do("type Password <PASSWORD>", "tap SignIn");
             Assert.Contains("List/Create: [button]", play.Show());
+
+            // A typed name and password register a new account.
+            Rerun(play);
+            play.Do("type User alice", "type Password secret", "tap Register");
+            Assert.Contains("List/Create: [button]", play.Show());
         }
     }
 
