@@ -23,10 +23,14 @@ public class Main : MonoBehaviour, ChallengesList.IChallengesListDelegate, Chall
     private void Start()
     {
         // The login panel is shown only when no session exists yet; the main list is entered from
-        // its success callback.
+        // its success callback, or directly when a session already exists.
         if (!GameSparks.Core.GS.Authenticated)
         {
             LoginPanel.Init(delegate(string userId) { EnterMainUi(); });
+        }
+        else
+        {
+            EnterMainUi();
         }
     }
 
