@@ -57,14 +57,16 @@ public class MapGame : MonoBehaviour {
     public void UpdateIcon(bool isPlayoffGame = false, int mapId = -1) {
         if(this._championshipIcon != null) this._championshipIcon.SetActive(this._isChampionshipGame);
         
-        // For playoff games, a won game shows the win icon and any other game shows pending. Icons
-        // are only switched on here, never off.
+        // For playoff games, a won game shows the win icon and any other game shows pending. The
+        // other of these two icons is switched off.
         if (isPlayoffGame) {
             bool isGameWon = Game.userInfo.IsPlayoffGameWon(mapId, this._gameInfo._id);
             if (isGameWon) {
                 this._winIcon.SetActive (true);
+                this._pendingIcon.SetActive (false);
             } else {
                 this._pendingIcon.SetActive (true);
+                this._winIcon.SetActive (false);
             }
         } else {
             this._pendingIcon.SetActive (this._gameInfo.result == GameInfo.eResult.PENDING);
