@@ -37,6 +37,8 @@ public class MapSchedule : MonoBehaviour
 
         protected MapGame _nextGame = null;
         protected bool _isComplete=false;
+        private List<GameObject> _pendingLines = new List<GameObject>();
+        private List<GameObject> _playoffSlots = new List<GameObject>();
         
         public GameObject _playoffPrefab = null;
         public PlayoffConfig _playoffConfig = null;
@@ -152,6 +154,9 @@ public class MapSchedule : MonoBehaviour
     {
         Debug.Log("SETTING UP PLAYOFFS");
 
+        foreach (GameObject slot in _playoffSlots)
+            Destroy(slot);
+        _playoffSlots.Clear();
         GeneratePlayoffGames();
 
         foreach (MapGame game in _games)
@@ -179,10 +184,11 @@ public class MapSchedule : MonoBehaviour
 
 
         // One slot per allowed loss; the first 'losses' slots show the lose icon and a red tint.
-        // Slots are added on each call and never removed here.
+        // The slots of an earlier call are removed first.
         for (int i = 0; i < _playoffConfig._maxLostAllowed; i++)
         {
             GameObject o = Instantiate(_playoffLossPrefab, _playoffLossContainer);
+            _playoffSlots.Add(o);
 
 
             Transform iconTransform = o.transform.Find("LoseIcon");
@@ -216,6 +222,7 @@ public class MapSchedule : MonoBehaviour
         for (int i = 0; i < gameCount; i++)
         {
             GameObject o = Instantiate(_playoffGameSlotPrefab, _playoffGamesTrack);
+            _playoffSlots.Add(o);
 
 
             Image img = o.GetComponent<Image>();
@@ -296,6 +303,7 @@ public class MapSchedule : MonoBehaviour
             GameInfo info = _playoffGameInfos[i];
 
             GameObject o = Instantiate(_playoffPrefab, _playoffGamesContainer);
+            _playoffSlots.Add(o);
 
             MapGame mg = o.GetComponent<MapGame>();
 
@@ -318,6 +326,9 @@ public class MapSchedule : MonoBehaviour
 
     private void DrawPendingLines()
     {
+        foreach (GameObject line in _pendingLines)
+            Destroy(line);
+        _pendingLines.Clear();
         for (int index = 0; index < _games.Count; index++)
         {
             MapGame game = _games[index];
@@ -333,6 +344,7 @@ public class MapSchedule : MonoBehaviour
                 MapGame pMapGame = _games[index - 1];
 
                 GameObject o = Instantiate(Game.mapScheduleManager._pendingLinePrefab, Game.mapScheduleManager._mapContainer);
+                _pendingLines.Add(o);
                 UIMeshLine meshLine = o.GetComponent<UIMeshLine>();
                 LinePoint p1, p2;
                 const float size = 35;
