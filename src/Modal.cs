@@ -52,9 +52,9 @@ public class Modal : MonoBehaviour
                     string leftImageFile = null
                     )
     {
-        // Only the confirm callback is cleared here. A cancel callback from an earlier Show that
-        // had no cleanup stays in place when this call passes none.
+        // Both callbacks are cleared here, so a callback from an earlier Show never carries over.
         _confirmCallback = null;
+        _cancelCallback = null;
 
         gameObject.SetActive(true);
 
