@@ -156,7 +156,7 @@ public class PassingGamePlayer : MonoBehaviour
         float lookAheadPct = 0.05f;
         while (enabled)
         {
-            pct = t / time;
+            pct = Mathf.Clamp01(t / time);
             transform.position = iTween.PointOnPath(path.GetWorldNodes(), pct);
 
             lookAheadPct = pct + 0.05f;
