@@ -786,14 +786,14 @@ public class PlayerCard : MonoBehaviour
                     }
                 case PlayerInfo.ePowerupType.Debuff:
                     {
-                        foreach (PlayerCard pc in Hockey.game.activeUserCards)
+                        foreach (PlayerCard pc in Hockey.game.activeCpuCards)
                         {
                             if (pc != this)
                             {
                                 Vector3 endPos = MathUtil.SwitchToRectTransform(pc.rectTransform, Match3Board.flyaways.rectTransform);
                                 Match3Board.flyaways.ShowFlyToPosForBuff(_playerInfo.powerupValue, _playerInfo.powerupAmt, rectTransform.position, endPos, pc);
                                 // Debuff sends the same buff flyaway but then applies a negated
-                                // attribute buff to each other user card.
+                                // attribute buff to each CPU card.
                                 pc.SetAttribBuff(-_playerInfo.powerupValue, _playerInfo.powerupAmt);
                             }
                         }
@@ -1041,11 +1041,14 @@ public class PlayerCard : MonoBehaviour
     {
         SoundManager.PlayRandomAudioClip(_damageSfx);
         // If pendingHealth was changed since the attack was launched (for example by AttackCard
-        // subtracting the full strength), snap to it. Only when the two already agree is the
+        // subtracting the full strength), move toward it by this hit only, never past it, and keep
+        // the damage of hits still in flight pending. Only when the two already agree is the
         // incoming strength applied again with the colour multiplier.
-        if (currentHealth > pendingHealth || currentHealth < pendingHealth)
+        float pending = pendingHealth;
+        if (currentHealth > pending || currentHealth < pending)
         {
-            currentHealth = pendingHealth;
+            currentHealth = Mathf.Max(currentHealth - strength, pending);
+            pendingHealth = pending;
         }
         else
         {

@@ -24,6 +24,16 @@ public class MatchTests
             Assert.True(target.currentHealth < target.maxHealth);
             var clock = System.TimeSpan.FromMinutes(20) - System.TimeSpan.FromSeconds(90 * turns);
             Assert.Contains("Board/Scoreboard/TimeText: \"" + clock.Minutes + ":" + clock.Seconds.ToString("00") + "\"", play.Show());
+
+            // Two cards' hits in flight to one card at once: each lands once, to the health booked when they set off.
+            if (play.Show().Contains("FtuePanel/Ok:")) play.Do("tap FtuePanel/Ok");
+            var other = hockey.activeCpuCards.First(c => c != target);
+            hockey._userPlayerCards[0].AttackCard(other, 5);
+            hockey._userPlayerCards[1].AttackCard(other, 7);
+            var booked = other.pendingHealth;
+            Assert.True(booked < other.currentHealth);
+            play.Do("wait 3");
+            Assert.Equal(booked, other.currentHealth);
             Assert.Empty(Engine.Exceptions);
         }
     }
