@@ -166,7 +166,10 @@ public class PlayerModelCustomizer : MonoBehaviour
 			else 
 			{
 				//CUSTOM TEAM - ONBOARDING
-				colorInfo = colorSettings.GetColorsForUserTeam (Game.userInfo.userColorName);
+				if (Game.userInfo.userColorName >= 0) 
+				{
+					colorInfo = colorSettings.GetColorsForUserTeam (Game.userInfo.userColorName);
+				}
 				
 				if (Game.userInfo.userLogoName >= 0) 
 				{
