@@ -31,9 +31,8 @@ public class Preloader : MonoBehaviour
     {
         Debug.Log("Loading Cfg Version: " + Game.configController.CurrentVersion + " from " + Game.configController.GetConfigFolderPath());
 
-        // This loop exits as soon as either the player database or localization is ready, not only
-        // when both are.
-        while (!Game.playerDB.isLoaded && !LocalizationUtil.isReady)
+        // This loop exits only when both the player database and localization are ready.
+        while (!Game.playerDB.isLoaded || !LocalizationUtil.isReady)
         {
             yield return null;
         }
