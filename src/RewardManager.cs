@@ -1323,13 +1323,11 @@ public class RewardManager : MonoBehaviour
             lockerBasicCfg._vMaxCoinQty += qtyOfCoinsWon;
             lockerBasicCfg._vMinGemQty += qtyOfGemsWon;
             lockerBasicCfg._vMaxGemQty += qtyOfGemsWon;
-            // Cards and currency are added on top of the base locker, but distinct players are
-            // replaced by the challenge value. The rolled card-type count is then exactly that
-            // value.
+            // Cards, currency and distinct players are all added on top of the base locker.
             lockerBasicCfg._vMinCardQty += additionalQtyOfCardsWon;
             lockerBasicCfg._vMaxCardQty += additionalQtyOfCardsWon;
-            lockerBasicCfg._vMinCardTyQty = additionalQtyOfCardTypesWon;
-            lockerBasicCfg._vMaxCardTyQty = additionalQtyOfCardTypesWon;
+            lockerBasicCfg._vMinCardTyQty += additionalQtyOfCardTypesWon;
+            lockerBasicCfg._vMaxCardTyQty += additionalQtyOfCardTypesWon;
         }
         if (null != lockerRarityCfgList && null != additionalQtyOfCardAllocatedPerRarity)
         {
