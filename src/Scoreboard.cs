@@ -188,11 +188,11 @@ public class Scoreboard : MonoBehaviour
     {
         // The clock moves 60 game seconds per real second using unscaled time, so a paused or
         // slowed timescale still animates it.
-        while (_desiredTime.TotalSeconds != _currentTime.TotalSeconds)
+        while ((float)_desiredTime.TotalSeconds != (float)_currentTime.TotalSeconds)
         {
-            // Rounding to whole seconds keeps the display in step; a tiny frame step can round
-            // back to the same second and the loop waits another frame.
-            int newTime = Mathf.RoundToInt(Mathf.MoveTowards((float)_currentTime.TotalSeconds, (float)_desiredTime.TotalSeconds, 60f * Time.unscaledDeltaTime));
+            // The clock keeps fractional seconds so every frame step advances it; the display
+            // shows whole seconds only.
+            float newTime = Mathf.MoveTowards((float)_currentTime.TotalSeconds, (float)_desiredTime.TotalSeconds, 60f * Time.unscaledDeltaTime);
             _currentTime = TimeSpan.FromSeconds(newTime);
             UpdateClock();
 
