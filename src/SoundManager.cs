@@ -264,6 +264,8 @@ public class SoundManager : MonoBehaviour
         if (GetSoundPool(sfxID) != null)
         {
             AudioClip armedClip = GetSoundPool(sfxID).GetRandomClip();
+            if (armedClip == null)
+                return 0;
             
             _sfxSource.PlayOneShot(armedClip, volumeScale);       
             
