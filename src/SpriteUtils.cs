@@ -91,8 +91,7 @@ public class SpriteUtils
 	}
 
 	/// <summary>
-	/// A failed load caches null under the key; the next call sees null, loads again and Add throws
-	/// on the existing key.
+	/// A failed load caches null under the key; the next call sees null and loads again.
 	/// </summary>
 	public static Sprite GetGem(string key)
 	{
@@ -103,7 +102,7 @@ public class SpriteUtils
 			string fullPath = GetFullPath(GEMS, key);
 
 			returnData = Resources.Load<Sprite>(fullPath);
-			cacheData.Add(key, returnData);
+			cacheData[key] = returnData;
 		}
 
 		return returnData;
@@ -121,7 +120,7 @@ public class SpriteUtils
 			string fullPath = GetFullPath(GEMS, key);
 
 			returnData = Resources.Load<Sprite>(fullPath);
-			cacheData.Add(key, returnData);
+			cacheData[key] = returnData;
 		}
 
 		return returnData;
@@ -285,7 +284,7 @@ public class SpriteUtils
 			string fullPath = GetFullPath(BOOST_ICON, key);
 
 			returnData = Resources.Load<Sprite>(fullPath);
-			cacheData.Add(key, returnData);
+			cacheData[key] = returnData;
 		}
 
 		return returnData;
@@ -509,7 +508,7 @@ public class SpriteUtils
 			string fullPath = GetFullPath(EVENT_ICON, intType.ToString());
 
 			returnData = Resources.Load<Sprite>(fullPath);
-			cacheData.Add("incentive_" + intType, returnData);
+			cacheData["incentive_" + intType] = returnData;
 		}
 
 		return returnData;
