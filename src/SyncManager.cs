@@ -194,6 +194,7 @@ public class SyncManager : MonoBehaviour
                             if (backupTimer < 0) //Ignore 0 because it triggers too early
                             {
                                 Debug.Log("SyncManager - DataSyncMonitor detects local changes and " + "perform backup now !!");
+                                backupTimer = 300; //Hold off further backups until this one reports back
                                 try
                                 {
                                     DataSyncService.DoBackup(PrepareDataForBackup, (bool success) =>
