@@ -68,9 +68,8 @@ public class TabController : MonoBehaviour {
                 // interval, a click at exactly 5.0 seconds is still refused.
                 if (_globalLeaderboard == null || ((System.DateTime.Now - _lastUpdateGLb).TotalSeconds > GLB_REFRESH_INTERVAL))
                 {
-                    // The data comes back asynchronously. GenerateLeaderboard fills whichever
-                    // panel is selected when the reply arrives, so switching tabs quickly can put
-                    // these rows into a different tab's grid.
+                    // The data comes back asynchronously and is drawn into this tab's own panel,
+                    // even if another tab is selected when the reply arrives.
                     loadGlobalLeaderboard((System.Collections.Generic.List<LeaderboardEntry> lb) =>
                     {
                         if (lb != null)
@@ -78,7 +77,7 @@ public class TabController : MonoBehaviour {
                             _globalLeaderboard = lb;
                             _lastUpdateGLb = System.DateTime.Now;
                             logLeaderboardInfo("GLB (" + _lastUpdateGLb.ToString() + ")", lb);
-                            GenerateLeaderboard(lb);
+                            GenerateLeaderboard(lb, 0);
                         }
                     });
                 }
@@ -109,7 +108,7 @@ public class TabController : MonoBehaviour {
                                             _localLeaderboard = lb2;
                                             _lastUpdateLLb = System.DateTime.Now;
                                             logLeaderboardInfo("LLB (" + _lastUpdateLLb.ToString() + ")", lb2);
-                                            GenerateLeaderboard(lb2);
+                                            GenerateLeaderboard(lb2, 1);
                                         }
                                     });
                                 });
@@ -119,7 +118,7 @@ public class TabController : MonoBehaviour {
                                 _localLeaderboard = lb;
                                 _lastUpdateLLb = System.DateTime.Now;
                                 logLeaderboardInfo("LLB (" + _lastUpdateLLb.ToString() + ")", lb);
-                                GenerateLeaderboard(lb);
+                                GenerateLeaderboard(lb, 1);
                             }
                         }
                     });
@@ -149,7 +148,7 @@ public class TabController : MonoBehaviour {
                                             _socialLeaderboard = lb2;
                                             _lastUpdateSLb = System.DateTime.Now;
                                             logLeaderboardInfo("SLB (" + _lastUpdateSLb.ToString() + ")", lb2);
-                                            GenerateLeaderboard(lb2);
+                                            GenerateLeaderboard(lb2, 2);
                                         }
                                     });
                                 });
@@ -159,7 +158,7 @@ public class TabController : MonoBehaviour {
                                 _socialLeaderboard = lb;
                                 _lastUpdateSLb = System.DateTime.Now;
                                 logLeaderboardInfo("SLB (" + _lastUpdateSLb.ToString() + ")", lb);
-                                GenerateLeaderboard(lb);
+                                GenerateLeaderboard(lb, 2);
                             }
                         }
                     });
@@ -208,14 +207,14 @@ public class TabController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Rebuilds the rows inside the "LeaderboardGrid" child of the selected panel. That child must
+    /// Rebuilds the rows inside the "LeaderboardGrid" child of the given panel. That child must
     /// exist or Find returns null and this throws. Destroy is deferred to the end of the frame,
     /// which keeps it safe to call while iterating over the children. An empty list just leaves the
     /// grid cleared.
     /// </summary>
-    void GenerateLeaderboard(List<LeaderboardEntry> lb)
+    void GenerateLeaderboard(List<LeaderboardEntry> lb, int panelIndex)
     {
-        Transform leaderboardGrid = PanelItems[SelectedIndex].transform.Find("LeaderboardGrid").transform;
+        Transform leaderboardGrid = PanelItems[panelIndex].transform.Find("LeaderboardGrid").transform;
         foreach (Transform child in leaderboardGrid)
         {
             Destroy(child.gameObject);
@@ -273,7 +272,7 @@ public class TabController : MonoBehaviour {
                         {
                             // This reload skips the _socialLeaderboard cache and its timestamp, so
                             // the next friends-tab click can fetch again.
-                            GenerateLeaderboard(lb);
+                            GenerateLeaderboard(lb, 2);
                         }
                     });
                 });
@@ -289,7 +288,7 @@ public class TabController : MonoBehaviour {
                     {
                         if (lb != null)
                         {
-                            GenerateLeaderboard(lb);
+                            GenerateLeaderboard(lb, 2);
                         }
                     });
                 });
