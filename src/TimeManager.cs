@@ -197,7 +197,7 @@ public class TimeManager : MonoBehaviour
                 return remainingTime;
             }
 
-            remainingTime = waitingPeriodInSec - currentSysUpTimer;
+            remainingTime = waitingPeriodInSec;
             return remainingTime;
         }
 
