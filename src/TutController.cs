@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -37,6 +38,7 @@ public class TutController : MonoBehaviour
     private bool _isCloneParent;
     private GameObject originalTarget;
     private GameObject clonedTarget;
+    private readonly List<Action> _clickCleanup = new List<Action>();
     public TutEvents _events;
 
     // Story entrypoint
@@ -270,9 +272,10 @@ public class TutController : MonoBehaviour
             // call returns.
             bool manualCompletion = _events.Handle(s.eventName);
 
-            if (manualCompletion)
+            if (manualCompletion && !_isPaused)
             {
                 NextPanel();
+                return;
             }
         }
 
@@ -300,6 +303,12 @@ public class TutController : MonoBehaviour
 
     private void UnloadPanel()
     {
+        foreach (var cleanup in _clickCleanup)
+        {
+            cleanup();
+        }
+        _clickCleanup.Clear();
+
         foreach (Transform child in focusWrapper)
         {
             if(child.name == "Pointer(Clone)")
@@ -395,29 +404,35 @@ public class TutController : MonoBehaviour
         if (button != null)
         {
             button.onClick.AddListener(NextPanel);
+            _clickCleanup.Add(() => button.onClick.RemoveListener(NextPanel));
         }
         else if (inputField != null)
         {
-            inputField.onEndEdit.AddListener((string s) =>
+            UnityAction<string> onEdit = (string s) =>
             {
                 NextPanel();
-            });
+            };
+            inputField.onEndEdit.AddListener(onEdit);
+            _clickCleanup.Add(() => inputField.onEndEdit.RemoveListener(onEdit));
         }
         else if (buttons.Length > 0)
         {
             foreach (var b in buttons)
             {
                 b.onClick.AddListener(NextPanel);
+                _clickCleanup.Add(() => b.onClick.RemoveListener(NextPanel));
             }
         }
         else if (inputFields.Length > 0)
         {
             foreach (var i in inputFields)
             {
-                i.onEndEdit.AddListener((string s) =>
+                UnityAction<string> onEdit = (string s) =>
                 {
                     NextPanel();
-                });
+                };
+                i.onEndEdit.AddListener(onEdit);
+                _clickCleanup.Add(() => i.onEndEdit.RemoveListener(onEdit));
             }
         }
         else

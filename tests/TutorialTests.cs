@@ -225,6 +225,24 @@ public class TutorialTests
         }
     }
 
+    [Fact]
+    public void TheFirstLockerStoryGivesGemsOpensTheLockerAndEnds()
+    {
+        using (var play = FirstRun())
+        {
+            // The first league game won, with its locker in the first slot.
+            Game.userInfo.SetGameResult(1, 0, GameInfo.eResult.WIN);
+            Game.chestManager.AddPromiseChest(Game.rewardManager.GetRewardOfSpecifiedLockerId(1, 0, Game.userInfo.GetPlayersOwned()));
+            play.Restart("Preloader");
+            play.Do("wait 10");
+            Assert.Contains(Story + ": \"You won a locker! Lockers take time to unlock.\"", play.Show());
+            play.Do("tap NextFrameButton", "wait 1", "tap NextFrameButton", "wait 1");
+            Assert.Contains("PopupWindow(Clone)/Title: \"Start Unlocking\"", play.Show());
+            Assert.Equal(18, Game.userInfo.gems);
+            Assert.False(Game.Tutorial.tutController.gameObject.activeSelf);
+        }
+    }
+
     /// <summary>A first run led through its team story: the home screen of the first league.</summary>
     static GameRun FirstRun()
     {

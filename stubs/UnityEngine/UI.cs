@@ -25,6 +25,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
         public void Invoke(T0 arg) { foreach (var l in _listeners.ToArray()) l(arg); }
     }
 }
