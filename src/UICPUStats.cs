@@ -15,6 +15,11 @@ public class UICPUStats : MonoBehaviour {
         FeLineup.OnCPUUpdate += UpdateValues;
     }
 
+    private void OnDestroy()
+    {
+        FeLineup.OnCPUUpdate -= UpdateValues;
+    }
+
     /// <summary>
     /// Stats are truncated to int per player before summing: 10.7 and 5.9 give 15. Labels that are
     /// not assigned are skipped.
