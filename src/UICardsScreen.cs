@@ -99,6 +99,11 @@ public class UICardsScreen: MonoBehaviour
         // the cards.
         if (!IsFirstEnable)
         {
+            // A load stopped when the screen was hidden left IsGridLoading set; the grid is rebuilt.
+            if (IsGridLoading)
+            {
+                Game.instance.UICardScreenGridNeedsRelayout = true;
+            }
             UpdateCards(false);
 
             if (Game.userInfo.hiUnlockedMapIdx == 1 && !Game.userInfo.DidCompleteTutorialLeague())
