@@ -79,6 +79,7 @@ public class UIChestOpenScreen : MonoBehaviour
             return;
         }
 
+        this.gachaVisualsID = GachaVisualMode.LockerMode;
         gameObject.SetActive(true);
         // Distributes the reward and saves before the chest is removed below, so the reward is
         // granted even if the slot clear fails to match.
