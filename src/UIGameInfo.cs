@@ -31,6 +31,15 @@ public class UIGameInfo : MonoBehaviour
 
     public List<GameObject> _logoPrefabs;
 
+    private Material _logoMaterial;
+    private Material _oppLogoMaterial;
+
+    private void OnDestroy()
+    {
+        if (_logoMaterial != null) Destroy(_logoMaterial);
+        if (_oppLogoMaterial != null) Destroy(_oppLogoMaterial);
+    }
+
     public void HideUI()
     {
         if (_userInfo == null)
@@ -122,8 +131,13 @@ public class UIGameInfo : MonoBehaviour
         if (_logo != null)
         {
             TeamColorInfo colorInfo = Game.colorSettings.GetColorsForUserTeam(Game.userInfo.userColorName);
-            // Accessing .material creates a per-instance copy, so the tint does not leak to other
+            // The logo gets its own copy of the material, so the tint does not leak to other
             // images that share the material.
+            if (_logoMaterial == null)
+            {
+                _logoMaterial = new Material(_logo.material);
+                _logo.material = _logoMaterial;
+            }
             _logo.material.SetTexture("_MaskTex", Game.colorSettings.GetLogoForUserTeam(Game.userInfo.userLogoName));
             _logo.material.SetColor("_MainColor", Game.colorSettings.GetJerseyColor(colorInfo._logoPrimary));
             _logo.material.SetColor("_ColorR", Game.colorSettings.GetJerseyColor(colorInfo._logoSecondary));
@@ -143,6 +157,11 @@ public class UIGameInfo : MonoBehaviour
         if (_oppLogo != null)
         {
             TeamColorInfo colorInfo = Game.colorSettings.GetColorsFromTeamIdx(colorIndex);
+            if (_oppLogoMaterial == null)
+            {
+                _oppLogoMaterial = new Material(_oppLogo.material);
+                _oppLogo.material = _oppLogoMaterial;
+            }
             _oppLogo.material.SetTexture("_MaskTex", Game.colorSettings.GetLogoTexture(logoIndex));
             _oppLogo.material.SetColor("_MainColor", Game.colorSettings.GetJerseyColor(colorInfo._logoPrimary));
             _oppLogo.material.SetColor("_ColorR", Game.colorSettings.GetJerseyColor(colorInfo._logoSecondary));
