@@ -283,7 +283,7 @@ public class UIHighlighter : MonoBehaviour {
 		// viewport.
 		if (newPosition.x > TutorialCanvas.rect.width - ArrowImage.rect.width || newPosition.x < TutorialCanvas.rect.xMin + ArrowImage.rect.width)
 		{
-			newPosition.x = ViewPort.rect.center.x;
+			newPosition.x = ViewPort.localPosition.x + ViewPort.rect.center.x;
 			if ((newPosition.y - ViewPort.rect.height) < (((TutorialCanvas.rect.height / 2) - 100) * -1))
 			{
 				arrowDirection = ArrowDirection.UP;
