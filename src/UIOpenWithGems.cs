@@ -72,6 +72,8 @@ public class UIOpenWithGems : MonoBehaviour {
         
         gameObject.SetActive(true);
         _rarityWrapper.SetActive(false);
+        _acceptButton.SetActive(true);
+        _okButton.SetActive(false);
 
         if (countdown)
         {
