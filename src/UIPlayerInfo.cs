@@ -93,8 +93,8 @@ public class UIPlayerInfo : MonoBehaviour
         // The upgrade button is reused between shows, so old handlers are cleared before one is
         // added.
         buttonUpgrade.onClick.RemoveAllListeners();
-        // Use listeners are not cleared in this branch, so each non-store Show adds another
-        // OnUsePressed.
+        // Use listeners are cleared too, so each Show leaves a single OnUsePressed.
+        buttonUse.onClick.RemoveAllListeners();
         buttonUse.onClick.AddListener(OnUsePressed);
         _useButtonObj.GetComponentInChildren<Text>(true).text = LocalizationUtil.GetString("USE");
         _useButtonObj.GetComponent<Image>().color = new Color32(146, 229, 35, 255);
