@@ -33,7 +33,7 @@ public class UIPlayoffWin : MonoBehaviour
         }
         else
         {
-            _trophy.gameObject.SetActive( false );
+            if ( _trophy != null ) _trophy.gameObject.SetActive( false );
             _winText.gameObject.SetActive( false );
             _mapName.gameObject.SetActive( false );
         }
