@@ -387,12 +387,10 @@ public class UIRewardCard : MonoBehaviour {
 				} else if ( reward.instanceReward.xps > 0 ) {
 					ShowRewardXP( reward.instanceReward.xps );
 					reward.instanceReward.xps = 0;
-				} else {
+				} else if ( reward.lockerReward == null ) {
 					SetCurrentRewardType( RewardType.Null );
 					reward.instanceReward = null;
-				}
-
-				if ( reward.lockerReward != null ) {
+				} else {
 					if ( reward.lockerReward.cards.Count > 0 ) {
 						RM_Card card = reward.lockerReward.cards[0];
 						ShowPlayerRewardCard( card );
