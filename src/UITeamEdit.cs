@@ -85,6 +85,7 @@ public class UITeamEdit : MonoBehaviour {
 
 	public void Show(){
 		gameObject.SetActive (true);
+		_cancel.gameObject.SetActive(Game.userInfo.teamNameChangeCount != 0);
 		
 		// Set the input textbix with the team name on the forom
 		_teamName.transform.parent.GetComponentInChildren<InputField>().text = Game.userInfo.userName;
