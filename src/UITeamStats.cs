@@ -30,6 +30,12 @@ public class UITeamStats : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		UICardsScreen.OnTeamUpdate -= UpdateValues;
+		UICardsScreen.OnTeamUpdate -= UpdateValuesAlt;
+	}
+
 	//cache former values in case of leadership
 	void UpdateValues(List<PlayerInfo> lineup)
 	{
