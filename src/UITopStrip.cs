@@ -192,9 +192,18 @@ public void ChangeCash(CashType cashType, int amount, float hideDelay = 2)
     }
 }
 
+private Dictionary<RectTransform, Coroutine> cashPopRoutines = new Dictionary<RectTransform, Coroutine>();
+private Dictionary<RectTransform, Vector3> cashPopOriginalScales = new Dictionary<RectTransform, Vector3>();
+
 public void AnimateCashPop(CashType cashType)
 {
-    StartCoroutine(CashPopAnimation(cashObjects[cashType].rectTransform));
+    RectTransform popTransform = cashObjects[cashType].rectTransform;
+    Coroutine runningPop;
+    if (cashPopRoutines.TryGetValue(popTransform, out runningPop) && runningPop != null)
+    {
+        StopCoroutine(runningPop);
+    }
+    cashPopRoutines[popTransform] = StartCoroutine(CashPopAnimation(popTransform));
 }
 
 public bool ShouldBeHidden()
@@ -227,7 +236,12 @@ IEnumerator SlideDelayed(float delay, bool show)
 
 IEnumerator CashPopAnimation(RectTransform rectTransform)
 {
-    Vector3 originalScale = rectTransform.localScale;
+    Vector3 originalScale;
+    if (!cashPopOriginalScales.TryGetValue(rectTransform, out originalScale))
+    {
+        originalScale = rectTransform.localScale;
+        cashPopOriginalScales[rectTransform] = originalScale;
+    }
     float scale = 1.5f;
     // Starts at 1.5x and shrinks by 2.5 per second, about 0.2s, then restores the exact original
     // scale.
@@ -241,6 +255,8 @@ IEnumerator CashPopAnimation(RectTransform rectTransform)
     }
 
     rectTransform.localScale = originalScale;
+    cashPopOriginalScales.Remove(rectTransform);
+    cashPopRoutines.Remove(rectTransform);
 }
 
 public void UpdateDisplay()
