@@ -27,6 +27,7 @@ public class UIUpcomingChest : MonoBehaviour
     /// starts a fresh loop.
     /// </summary>
     private bool _monitoring = true;
+    private bool _invitePopupShown;
     private long _sysTimer;
     private long _serverTimer;
 
@@ -187,12 +188,11 @@ public class UIUpcomingChest : MonoBehaviour
             animation.Play("UpcommingChest");
 
             int numOfInvitationRewardGranted = Game.userInfo.friendInvitationRewardGrantedCount - Game.userInfo.friendInvitationRewardCollectedCount;
-            // Marking them collected here stops the branch on the next tick; the captured count
-            // still goes to the Collect button.
-            Game.userInfo.friendInvitationRewardCollectedCount = Game.userInfo.friendInvitationRewardGrantedCount;  //clears the icon
-
-            if (Game.mainScreen._tutManager.isEndOfTutorial() && Game.userInfo.hiUnlockedMapIdx != 0)
+            // Rewards stay pending until collected, either from the popup or by tapping the frame;
+            // the popup opens once so later ticks do not show it again.
+            if (!_invitePopupShown && Game.mainScreen._tutManager.isEndOfTutorial() && Game.userInfo.hiUnlockedMapIdx != 0)
             {
+                _invitePopupShown = true;
                 String title = LocalizationUtil.GetString("INVITE_REWARD_TITLE", null);
                 title = "Reward";
                 String message = LocalizationUtil.GetString("INVITE_REWARD_MSG", null);
@@ -201,7 +201,16 @@ public class UIUpcomingChest : MonoBehaviour
                 buttonText = "Collect!";
 
                 Game.mainScreen.PopupWindow.Show(title, message, true, false, false,
-                                            () => { this.collectInvitationReward(numOfInvitationRewardGranted); },
+                                            () =>
+                                            {
+                                                _invitePopupShown = false;
+                                                numOfInvitationRewardGranted = Game.userInfo.friendInvitationRewardGrantedCount - Game.userInfo.friendInvitationRewardCollectedCount;
+                                                Game.userInfo.friendInvitationRewardCollectedCount = Game.userInfo.friendInvitationRewardGrantedCount;  //clears the icon
+                                                if (numOfInvitationRewardGranted > 0)
+                                                {
+                                                    this.collectInvitationReward(numOfInvitationRewardGranted);
+                                                }
+                                            },
                                             null,
                                             null,
                                             buttonText, "Cancel",

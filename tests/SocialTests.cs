@@ -90,6 +90,12 @@ public class SocialTests
             run.Do("tap SOCIAL", "wait 1");
             Assert.Single(Rows(run.Show(), "Friends", "Rank"));
             Assert.Contains("TAG: " + inviter, log.ToString());
+
+            // Back on the inviter's device, still in the tutorial: the reward waits until the free locker's frame is tapped.
+            Play(out log, run);
+            run.Do("wait 2", "tap FreeLocker/Frame", "wait 2");
+            Assert.Contains("ChestOpen/RewardCard/AmountText: \"+100\"", run.Show());
+            Assert.Equal(5, Game.userInfo.gems);
         }
     }
 
