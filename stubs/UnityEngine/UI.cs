@@ -239,6 +239,7 @@ namespace UnityEngine.UI
         readonly List<int> _indices = new List<int>();
         public void AddUIVertexTriangleStream(List<UIVertex> verts) { foreach (var v in verts) { _indices.Add(_verts.Count); _verts.Add(v); } }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(_indices.Select(i => _verts[i])); }
+        public void Clear() { _verts.Clear(); _indices.Clear(); }
         public void Dispose() { }
     }
 

@@ -69,6 +69,7 @@ namespace UnityEngine.UI
 
             ModifyVertices(vertexList);
 
+            verts.Clear();
             verts.AddUIVertexTriangleStream(vertexList);
         }
     }
