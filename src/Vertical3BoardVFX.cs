@@ -21,7 +21,7 @@ public class Vertical3BoardVFX : BaseBoardVFX
     }
 
     /// <summary>
-    /// One pooled object is repositioned per vertical set, so the last set wins.
+    /// One pooled object is repositioned per 3-gem vertical set, so the last such set wins.
     /// </summary>
     public override void OnApply(Match3Results results, Transform parent)
     {
@@ -29,7 +29,7 @@ public class Vertical3BoardVFX : BaseBoardVFX
 
         foreach (var matchSet in results._verticals)
         {
-            SetUpVFX(vfx, parent, matchSet.center, matchSet._gems[0].GemColor);
+            if (matchSet._gems.Count == 3) SetUpVFX(vfx, parent, matchSet.center, matchSet._gems[0].GemColor);
         }
     }
 }

@@ -21,7 +21,7 @@ public class Vertical5BoardVFX : BaseBoardVFX
     }
 
     /// <summary>
-    /// One pooled object is moved for every vertical set, whatever its length.
+    /// One pooled object is moved for every vertical set of exactly 5.
     /// </summary>
     public override void OnApply(Match3Results results, Transform parent)
     {
@@ -29,6 +29,7 @@ public class Vertical5BoardVFX : BaseBoardVFX
 
         foreach (var matchSet in results._verticals)
         {
+            if (matchSet._gems.Count != 5) continue;
             SetUpVFX(vfx, parent, matchSet.center, matchSet._gems[0].GemColor);
         }
     }
