@@ -245,8 +245,8 @@ public class AdViewer : MonoBehaviour {
             Debug.LogWarning("GetRemainingTimeToNextVideoAd - The device may be rebooted and need to recalibrate remaining time");
 
             //however there is time drift due to reboot of the device, perform rough calibration
-            remainingTime = waitingPeriodInSec - nowSysUpTime;
-            _nextVideoAdSysTimer = waitingPeriodInSec; //adjust unlockTime based on new time counter;
+            remainingTime = waitingPeriodInSec;
+            _nextVideoAdSysTimer = nowSysUpTime + waitingPeriodInSec; //adjust unlockTime based on new time counter;
             Debug.LogWarning("GetRemainingTimeToNextVideoAd- Reseting unlockSysUpTime to " + waitingPeriodInSec + " and remaining time is " + remainingTime);
             SaveNextAdVideoTimers(false);
 

@@ -583,12 +583,10 @@ public class StoreInventoryManager : MonoBehaviour
                     // Reboot
                     Debug.LogWarning("StoreInventoryManager - The device has reboot and need to recalibrate remaining time");
                     // Reboot branch: the stored deadline is more than a full period away, so the
-                    // uptime counter must have restarted. It treats the uptime as time already
-                    // elapsed in a new period, so with waitingPeriodInSec 86400 and uptime 1000
-                    // the remaining time becomes 85400, and the stored deadline becomes 86400
-                    // measured from boot.
-                    remainingTimer = waitingPeriodInSec - sysUpTimeNow;
-                    _sysTimer = waitingPeriodInSec;
+                    // clock must have gone back. A full period is left, and the stored deadline
+                    // becomes a full period from now.
+                    remainingTimer = waitingPeriodInSec;
+                    _sysTimer = sysUpTimeNow + waitingPeriodInSec;
                     Debug.LogWarning("StoreInventoryManager- Reseting unlockSysUpTime to " + waitingPeriodInSec + " and remaining time is " + remainingTimer);
 
                     SaveTimers();

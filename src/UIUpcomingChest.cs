@@ -382,10 +382,9 @@ public class UIUpcomingChest : MonoBehaviour
             }
 
             Debug.LogWarning("UIUpcomingChest - The device has reboot and need to recalibrate remaining time");
-            // Treats the new uptime as counting from zero: with a 14400 period and uptime 1000,
-            // 13400 seconds are left.
-            remaingTimeInSec = waitingPeriodInSec - sysUpTimeNow;
-            _sysTimer = waitingPeriodInSec;
+            // A full period is left from now: with a 14400 period, 14400 seconds are left.
+            remaingTimeInSec = waitingPeriodInSec;
+            _sysTimer = sysUpTimeNow + waitingPeriodInSec;
             Debug.LogWarning("UIUpcomingChest- Reseting unlockSysUpTime to " + waitingPeriodInSec + " and remaining time is " + remaingTimeInSec);
             this.saveTimers();
 
