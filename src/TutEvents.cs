@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -279,13 +280,15 @@ public class TutEvents : MonoBehaviour
         InputField inputField = FindObjectOfType<InputField>();
         inputField.ActivateInputField();
 
-        // The listener is never removed, so each later end edit on this field also calls
-        // NextPanel.
-        inputField.onEndEdit.AddListener(delegate 
+        // The listener removes itself, so a later end edit on this field does not call NextPanel.
+        UnityAction<string> onEndEdit = null;
+        onEndEdit = delegate 
         {  
+            inputField.onEndEdit.RemoveListener(onEndEdit);
             _tutController.PauseOnFrame = false;
             _tutController.NextPanel();
-        });
+        };
+        inputField.onEndEdit.AddListener(onEndEdit);
     }
 
     void HandleConfirmClick()
