@@ -182,10 +182,10 @@ public class BottomMenu : MonoBehaviour
 
 
         CheckFirstTimeOnScreen(newPosition);
-        int __ScreenWidth = newPosition - _defaultScreenIdx;
+        int __ScreenOffset = newPosition - _defaultScreenIdx;
         // Example with width 1600 and default 2: screen 0 gives x = 3200, screen 4 gives x =
         // -3200.
-        float __X = __ScreenWidth * (-_screenWidth);
+        float __X = __ScreenOffset * (-_screenWidth);
         Vector3 __Position = _screensParent.transform.localPosition;
         __Position.x = __X;
         Hashtable __TweenArgs = new Hashtable();
@@ -210,8 +210,8 @@ public class BottomMenu : MonoBehaviour
 
     public void MoveToScreen(int screenIdx)
     {
-        int __ScreenWidth = screenIdx - _defaultScreenIdx;
-        float __X = __ScreenWidth * (-_screenWidth);
+        int __ScreenOffset = screenIdx - _defaultScreenIdx;
+        float __X = __ScreenOffset * (-_screenWidth);
         CheckFirstTimeOnScreen(screenIdx);
         Vector3 __Position = _screensParent.transform.localPosition;
         __Position.x = __X;

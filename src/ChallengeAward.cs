@@ -50,14 +50,14 @@ public class ChallengeAward : MonoBehaviour
 
         // Counts games the home participant did not win, so an unset winner id also counts as a
         // loss. Zero losses gives gold, one gives silver, two or more give bronze.
-        var winCount = _matchUp.Games.Count(x => !string.Equals(x.WinnerParticipantId, x.HomeParticipantId));
+        var lossCount = _matchUp.Games.Count(x => !string.Equals(x.WinnerParticipantId, x.HomeParticipantId));
 
-        if (winCount == 0)
+        if (lossCount == 0)
         {
             // Gold keeps the Cup's assigned sprite; only silver and bronze swap it.
             GoldenWord.SetActive(true);
         }
-        else if (winCount == 1)
+        else if (lossCount == 1)
         {
             SilverWord.SetActive(true);
 			Cup.sprite = SilverSprite;

@@ -167,10 +167,10 @@ public class ChallengeCard : MonoBehaviour
 
         var endTime = MathUtil.UnixTimestampToDateTime(_challenge.EndDate);
         // Time remaining until the end. Once the end date has passed, the parts go negative.
-        var elapsed = endTime.Subtract(new DateTimeOffset(DateTime.UtcNow));
+        var remaining = endTime.Subtract(new DateTimeOffset(DateTime.UtcNow));
 
         // More than a day left shows days and hours, such as "2D 5H"; less shows "05:07:09".
-        string countdownString = elapsed.Days > 0 ? string.Format("{0}D {1}H", elapsed.Days, elapsed.Hours) : string.Format("{0:d2}:{1:d2}:{2:d2}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
+        string countdownString = remaining.Days > 0 ? string.Format("{0}D {1}H", remaining.Days, remaining.Hours) : string.Format("{0:d2}:{1:d2}:{2:d2}", remaining.Hours, remaining.Minutes, remaining.Seconds);
         Timer.text = countdownString; 
     }
 

@@ -224,10 +224,10 @@ public class ChallengeEnemyLineup : MonoBehaviour
             PlayerInfo playerInfo = Game.playerDB.GetPlayerByIdx(posPlayer.PlayerId).Clone(); 
             int maxLevel = levelLookUp.GetLevelForRarity(playerInfo._cardRarity, true);
 
-            var bestLevel = posPlayer.Level <= maxLevel;
+            var withinCap = posPlayer.Level <= maxLevel;
             // Clamps to the full rarity limit, e.g. limit 10 turns level 12 into 10; a negative
             // limit gives 0.
-            playerInfo._level = bestLevel ? posPlayer.Level : (maxLevel > 0 ? maxLevel : 0);
+            playerInfo._level = withinCap ? posPlayer.Level : (maxLevel > 0 ? maxLevel : 0);
             
             playerInfo.currentPosType = posPlayer.Position;
             playerInfo.InitValues(1f, 1f, 1f);

@@ -80,12 +80,12 @@ public class DeepLinkManager : MonoBehaviour
             int invitationAccepted = Game.userInfo.acceptedFriendInvitationCount;
             // The request carries the number this acceptance would become. With 2 accepted
             // already, it sends 3.
-            int i = invitationAccepted + 1;
+            int newAcceptedCount = invitationAccepted + 1;
             GetTagAndTokenFromAndroidUrl(_deeplink, out tag, out token);
 
             if (tag != null && token != null)
             {
-                Game.networkManager.SOCIAL_AcceptInvitation(tag, token, i,delegate (bool success, string invitorId, string invitorName, string inviteeId, string inviteeName)
+                Game.networkManager.SOCIAL_AcceptInvitation(tag, token, newAcceptedCount,delegate (bool success, string invitorId, string invitorName, string inviteeId, string inviteeName)
                 {
                     if (success)
                     {
@@ -93,7 +93,7 @@ public class DeepLinkManager : MonoBehaviour
                         Debug.Log("## DeepLinkManager - SOCIAL_AcceptInvitation - Accepted Invitation - from" + invitorName + " with id " + invitorId);
                         Game.analyticsManager.AM_FriendInviteAccepted(invitorId, inviteeId, _deeplink, string.Empty, string.Empty);
                         Game.userInfo.acceptedFriendInvitationCount = invitationAccepted + 1;
-                        Debug.Log("## DeepLinkManager - SOCIAL_AcceptInvitation - Accepted Invitation - count" + i);
+                        Debug.Log("## DeepLinkManager - SOCIAL_AcceptInvitation - Accepted Invitation - count" + newAcceptedCount);
                     }
 
                 });
@@ -122,13 +122,13 @@ public class DeepLinkManager : MonoBehaviour
             return;
         }
 
-        String[] parts5 = url.Split('=');
-        if (parts5.Length <= 1)
+        String[] urlParts = url.Split('=');
+        if (urlParts.Length <= 1)
         {
             return;
         }
 
-        string invitationToken = parts5[1];
+        string invitationToken = urlParts[1];
 
         try
         {

@@ -54,9 +54,9 @@ public class GoalieGamePlayer : MonoBehaviour {
 				if (puck.transform.localPosition.y != 0) {
 					Vector3 zeroPos = Vector3.zero;
     			puck.transform.localPosition = Vector3.MoveTowards(puck.transform.localPosition, zeroPos, 2.0f * Time.deltaTime);
-					Vector3 localPos = puck.transform.position;
-					localPos.y = 0;
-					puck.transform.position = localPos;
+					Vector3 worldPos = puck.transform.position;
+					worldPos.y = 0;
+					puck.transform.position = worldPos;
 				}
 			}
 			yield return null;

@@ -253,14 +253,14 @@ public class Hockey : Metagame
         }
         if (Game.currentGameInfo != null)
         {
-            foreach (RosterInfo currentGameInfo in Game.currentGameInfo._cpuRoster)
+            foreach (RosterInfo rosterPlayer in Game.currentGameInfo._cpuRoster)
             {
-                PlayerInfo info = Game.playerDB.GetPlayerByIdx(currentGameInfo.idx).Clone();
-                info.currentPosType = currentGameInfo.pos;
+                PlayerInfo info = Game.playerDB.GetPlayerByIdx(rosterPlayer.idx).Clone();
+                info.currentPosType = rosterPlayer.pos;
                 if (_cpuPlayersCardsByPos.ContainsKey(info.currentPosType))
                 {
                     _cpuPlayersCardsByPos[info.currentPosType]._playerInfo = info;
-                    _cpuPlayersCardsByPos[info.currentPosType].Init(currentGameInfo.attackCooldown, currentGameInfo.attackScale, currentGameInfo.healthScale, currentGameInfo.defenseScale);
+                    _cpuPlayersCardsByPos[info.currentPosType].Init(rosterPlayer.attackCooldown, rosterPlayer.attackScale, rosterPlayer.healthScale, rosterPlayer.defenseScale);
                 }
             }
         }

@@ -659,19 +659,19 @@ public class LineupManager : MonoBehaviour
         }
 
         double tooManyColorGiverImpact = 0;
-        var tempC = 0;
+        var colorGiverCount = 0;
         foreach (var player in lineup)
         {
             if (player._powerupType == PlayerInfo.ePowerupType.AddColor)
             {
-                tempC++;
+                colorGiverCount++;
             }
         }
 
         // For example, threshold 1, three AddColor givers and factor -2 give (3-1)*-2 = -4.
-        if (tempC > _synergyBasicConfig.tooManyColorGiverThreshold)
+        if (colorGiverCount > _synergyBasicConfig.tooManyColorGiverThreshold)
         {
-            tooManyColorGiverImpact = (tempC - _synergyBasicConfig.tooManyColorGiverThreshold) * _synergyBasicConfig.tooManyColorGiverPenaltyFactor;
+            tooManyColorGiverImpact = (colorGiverCount - _synergyBasicConfig.tooManyColorGiverThreshold) * _synergyBasicConfig.tooManyColorGiverPenaltyFactor;
         }
          
         double concentrateGivingImpact = 0;

@@ -120,24 +120,24 @@ public class Modal : MonoBehaviour
 
         // These starting values are on a 0–255 scale, while Color expects 0–1. TryParseHtmlString
         // overwrites them whether it succeeds or fails.
-        Color color0 = new Color(146f,255f,51f,255f);
-        Color color1 = new Color(255f, 0f, 0f, 255f);
-        Color color2 = new Color(255f, 255f, 255f, 255f);
-        Color color3 = new Color(255f, 255f, 255f, 255f);
+        Color confirmButtonColor = new Color(146f,255f,51f,255f);
+        Color cancelButtonColor = new Color(255f, 0f, 0f, 255f);
+        Color confirmTextColor = new Color(255f, 255f, 255f, 255f);
+        Color cancelTextColor = new Color(255f, 255f, 255f, 255f);
 
-        ColorUtility.TryParseHtmlString(confirmLabelColorString, out color0);
-        ColorUtility.TryParseHtmlString(cancelLabelColorString, out color1);
-        ColorUtility.TryParseHtmlString(confirmLabelTextString, out color2);
-        ColorUtility.TryParseHtmlString(cancelLabelTextString, out color3);
+        ColorUtility.TryParseHtmlString(confirmLabelColorString, out confirmButtonColor);
+        ColorUtility.TryParseHtmlString(cancelLabelColorString, out cancelButtonColor);
+        ColorUtility.TryParseHtmlString(confirmLabelTextString, out confirmTextColor);
+        ColorUtility.TryParseHtmlString(cancelLabelTextString, out cancelTextColor);
 
         _buttons[0].GetComponentInChildren<Text>(true).text = cancelLabel;
-        _buttons[0].GetComponentInChildren<Text>(true).color = color3;
-        _buttons[0].GetComponent<Image>().color = color1;
+        _buttons[0].GetComponentInChildren<Text>(true).color = cancelTextColor;
+        _buttons[0].GetComponent<Image>().color = cancelButtonColor;
         _buttons[0].SetActive(cancel);
 
         _buttons[1].GetComponentInChildren<Text>(true).text = confirmLabel;
-        _buttons[1].GetComponentInChildren<Text>(true).color = color2;
-        _buttons[1].GetComponent<Image>().color = color0;
+        _buttons[1].GetComponentInChildren<Text>(true).color = confirmTextColor;
+        _buttons[1].GetComponent<Image>().color = confirmButtonColor;
         _buttons[1].SetActive(confirm);
 
         _buttons[2].SetActive(hide);

@@ -235,7 +235,7 @@ public class PlayerDatabase : MonoBehaviour
 		return null;
 	}
 
-	public UpgradeInfo GetUpgradeCardInfo(int cardType, int cardRarity)
+	public UpgradeInfo GetUpgradeCardInfo(int cardType, int level)
 	{
 		// Unknown card types fall back to default costs rather than throwing.
 		if (cardType < 0 || cardType >= _upgradeInfoByCardType.Count)
@@ -243,8 +243,8 @@ public class PlayerDatabase : MonoBehaviour
 			return new UpgradeInfo();
 		}
 
-		// Rarity is used as the level index, so rarities past the list end reuse the last entry.
-		return _upgradeInfoByCardType[cardType].GetInfoForLevel(cardRarity);
+		// Levels past the list end reuse the last entry.
+		return _upgradeInfoByCardType[cardType].GetInfoForLevel(level);
 	}
 
 	public bool isLoaded
@@ -514,8 +514,8 @@ public class PlayerInfo
 	{
         // The level range is 0 to levelMax-1. With min 35, max 500 and levelMax 100, level 99
         // gives 500 and level 0 gives 35.
-        float we = (float)(levelMax - 1);
-        float newTarget =  MathUtil.LerpBetween(min, max, 0.0f, we, (float)level);
+        float maxLevelIndex = (float)(levelMax - 1);
+        float newTarget =  MathUtil.LerpBetween(min, max, 0.0f, maxLevelIndex, (float)level);
         return newTarget;
     }
 

@@ -93,7 +93,7 @@ public class PointerController : MonoBehaviour
     {
         var offset = 30;
         var speed = 3f;
-        var shiftLeft = true;
+        var towardMax = true;
 
         Vector2 minShift;
         Vector2 maxShift;
@@ -114,18 +114,18 @@ public class PointerController : MonoBehaviour
         while (true)
         {
             // Exact zero comparison works because MoveTowards lands exactly on its goal once
-            // within one step. Despite its name, shiftLeft true means moving toward maxShift.
-            if (shiftLeft && (pointerRect.anchoredPosition - maxShift).magnitude == 0.0f)
+            // within one step.
+            if (towardMax && (pointerRect.anchoredPosition - maxShift).magnitude == 0.0f)
             {
-                shiftLeft = false;
+                towardMax = false;
             }
 
-            if (!shiftLeft && (pointerRect.anchoredPosition - minShift).magnitude == 0.0f)
+            if (!towardMax && (pointerRect.anchoredPosition - minShift).magnitude == 0.0f)
             {
-                shiftLeft = true;
+                towardMax = true;
             }
 
-            if (shiftLeft)
+            if (towardMax)
             {
                 pointerRect.anchoredPosition = Vector2.MoveTowards(pointerRect.anchoredPosition, maxShift, speed);
             }

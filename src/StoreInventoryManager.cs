@@ -217,15 +217,13 @@ public class StoreInventoryManager : MonoBehaviour
         System.DateTime epochTimeTicksNow_asDateTime = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
         epochTimeTicksNow_asDateTime = epochTimeTicksNow_asDateTime.AddSeconds(epochTimeNow);
 
-        // Despite the name, rsGamePlayed holds regular-season wins, and poGamePlayed holds playoff
-        // wins.
-        int rsGamePlayed = Game.userInfo.GetTotalRegularSeasonWinsForMap(currentLeagueId);
+        int rsGameWon = Game.userInfo.GetTotalRegularSeasonWinsForMap(currentLeagueId);
         int rsGameLost = Game.userInfo.GetTotalRegularSeasonLossesForMap(currentLeagueId);
-        int rsGamesPlayed = rsGamePlayed + rsGameLost;
+        int rsGamesPlayed = rsGameWon + rsGameLost;
 
-        int poGamePlayed = Game.userInfo.GetTotalPlayoffWinsForMap(currentLeagueId);
+        int poGameWon = Game.userInfo.GetTotalPlayoffWinsForMap(currentLeagueId);
         int poGameLost = Game.userInfo.GetTotalPlayoffLossesForMap(currentLeagueId);
-        int poGamesPlayed = poGamePlayed + poGameLost;
+        int poGamesPlayed = poGameWon + poGameLost;
 
         List<ProductInfo> specialOffers = new List<ProductInfo>();
         ProductInfo product;
@@ -265,7 +263,7 @@ public class StoreInventoryManager : MonoBehaviour
                                 // save number of milsec after epochEndTime as the expire time for event driven offer
                                 bool available = true;
 
-                                if (rsGamePlayed < product.minRsGameWon)
+                                if (rsGameWon < product.minRsGameWon)
                                 {
                                     available = false;
                                 }
@@ -277,7 +275,7 @@ public class StoreInventoryManager : MonoBehaviour
                                 {
                                     available = false;
                                 }
-                                if (poGamePlayed < product.minPoGameWon)
+                                if (poGameWon < product.minPoGameWon)
                                 {
                                     available = false;
                                 }
@@ -414,16 +412,16 @@ public class StoreInventoryManager : MonoBehaviour
     RM_DailyDeals[] CreateFreeAgentDeals()
     {
         bool[] currentPlayersOwned = Game.userInfo.GetPlayersOwned();
-        RM_DailyDeals[] newClassicAlgorithm1 = Game.rewardManager.GetDailyDeals(Game.userInfo.hiUnlockedMapIdx, NumOfFreeAgentWithClassicAlgorithm, currentPlayersOwned).ToArray();
+        RM_DailyDeals[] classicDeals = Game.rewardManager.GetDailyDeals(Game.userInfo.hiUnlockedMapIdx, NumOfFreeAgentWithClassicAlgorithm, currentPlayersOwned).ToArray();
         // The custom pick receives the classic picks, so it can be made against what the classic
         // pick already chose.
-        RM_DailyDeals[] newClassicAlgorithm2 = Game.rewardManager.GetCustomFreeAgentDeals(Game.userInfo.hiUnlockedMapIdx, NumOfFreeAgentWithCustomAlgorithm, newClassicAlgorithm1);
+        RM_DailyDeals[] customDeals = Game.rewardManager.GetCustomFreeAgentDeals(Game.userInfo.hiUnlockedMapIdx, NumOfFreeAgentWithCustomAlgorithm, classicDeals);
 
         // The deals are concatenated: the classic results come first, then the custom ones.
-        RM_DailyDeals[] difinitionDailyDeals = new RM_DailyDeals[newClassicAlgorithm1.Length + newClassicAlgorithm2.Length];
+        RM_DailyDeals[] difinitionDailyDeals = new RM_DailyDeals[classicDeals.Length + customDeals.Length];
 
-        Array.Copy(newClassicAlgorithm1, difinitionDailyDeals, newClassicAlgorithm1.Length);
-        Array.Copy(newClassicAlgorithm2, 0, difinitionDailyDeals, newClassicAlgorithm1.Length, newClassicAlgorithm2.Length);
+        Array.Copy(classicDeals, difinitionDailyDeals, classicDeals.Length);
+        Array.Copy(customDeals, 0, difinitionDailyDeals, classicDeals.Length, customDeals.Length);
 
         return difinitionDailyDeals;
     }

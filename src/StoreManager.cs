@@ -704,7 +704,7 @@ public class StoreManager : MonoBehaviour
 
   private int CalcGemsNeededToPurchase(ProductInfo.CurrencyRequired type, int currencyRequired)
   {
-    int GemsCostForOneGold = 15;
+    int GoldPerGem = 15;
     // For gem-priced products, the "gems needed" is simply the full price, whatever the current
     // gem balance.
     if(type == ProductInfo.CurrencyRequired.GEM)
@@ -716,7 +716,7 @@ public class StoreManager : MonoBehaviour
     // Gold that is missing is topped up at 15 gold per gem, rounded up. For example, a price of
     // 100 with 30 coins leaves 70 missing, and 70/15 = 4.67 becomes 5 gems. If coins already cover
     // the price, no gems are needed.
-    gemsNeeded = Game.userInfo.coins >= currencyRequired ? 0 : (int)(System.Math.Ceiling((decimal)(currencyRequired - Game.userInfo.coins) / GemsCostForOneGold));
+    gemsNeeded = Game.userInfo.coins >= currencyRequired ? 0 : (int)(System.Math.Ceiling((decimal)(currencyRequired - Game.userInfo.coins) / GoldPerGem));
 
     return gemsNeeded;
   }

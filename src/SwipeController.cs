@@ -15,7 +15,7 @@ public class SwipeController : MonoBehaviour {
     public delegate void SwipeEvent();
     public SwipeEvent _swipeEvent;
 
-    public delegate void SwipeLeftEvent(bool swipeRight);
+    public delegate void SwipeLeftEvent(bool swipeLeft);
     public SwipeLeftEvent _swipeLeftEvent;
 
     public delegate void SwipeRightEvent(bool swipeRight);

@@ -271,9 +271,9 @@ public class SyncManager : MonoBehaviour
             // profile.
             if(Game.userInfo.userName != null && Game.userInfo.userName != string.Empty)
             {
-                AuthService.SetUserProfile(Game.userInfo.userName, Game.userInfo.userLogoName.ToString(), msg =>
+                AuthService.SetUserProfile(Game.userInfo.userName, Game.userInfo.userLogoName.ToString(), success =>
                 {
-                    if(msg)
+                    if(success)
                     {
                         Debug.LogWarning("SyncManger -- Save team name and logo index to server");
                     }

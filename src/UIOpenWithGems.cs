@@ -225,10 +225,10 @@ public class UIOpenWithGems : MonoBehaviour {
 
     public void OnPressed() {
         if (_lockerLocation == LockerAtLockerSlot) {
-            long __;
-            int cost = GetCostToUnlock(out __);
+            long timeLeft;
+            int cost = GetCostToUnlock(out timeLeft);
             // Analytics is logged before the gem check, so taps that lack gems are logged too.
-            Game.analyticsManager.AM_LockerCollected(Game.userInfo.hiUnlockedMapIdx, _lockerSlot.pendingChest.RmReward.lockerPromise.lockerId, (int)__, cost);
+            Game.analyticsManager.AM_LockerCollected(Game.userInfo.hiUnlockedMapIdx, _lockerSlot.pendingChest.RmReward.lockerPromise.lockerId, (int)timeLeft, cost);
             if (cost > Game.userInfo.gems) {
                 Game.mainScreen.PopupWindow.Show(
                 LocalizationUtil.GetString("NOT_ENOUGH_GEM_TITLE"),

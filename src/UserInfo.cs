@@ -2101,12 +2101,12 @@ public class UserInfo : ISyncable
             {
                 // Numeric values arrive as double and are stored as int through DataUtil. Strings
                 // are stored as is. Values of other types and null values are skipped.
-                var doubleOut = 0;
+                var intValue = 0;
                 var strOut = "";
-                if (value is double && DataUtil.TryGetInt(data, key, out doubleOut))
+                if (value is double && DataUtil.TryGetInt(data, key, out intValue))
                 {
                     // The backup key becomes the PlayerPrefs key unchanged.
-                    PlayerPrefs.SetInt(key, doubleOut);
+                    PlayerPrefs.SetInt(key, intValue);
                     Debug.Log("UserInfo - SetInt - key:" + key + ", value: " + data[key] + " of type: " + data[key].GetType());
                 }
                 else if (value is string && DataUtil.TryGetString(data, key, out strOut))

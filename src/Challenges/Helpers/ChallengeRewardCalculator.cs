@@ -405,9 +405,9 @@ namespace Challenges.Helpers
                 // result.
                 var numOfGamesWon = numberOfWins + 1; //adding 1 so that we don't end up with a 0 if they lose all  and a power of 0
                 // The factor is 1 / (5r) at any ratio.
-                var divisionByZero = 1 / (winRatio * MaxPower);
+                var inverseWinPower = 1 / (winRatio * MaxPower);
                 // Example: 4 wins at r = 0.8 gives 5^4 × 0.25 + bonus = 156.25 + bonus.
-                var result = Math.Pow(numOfGamesWon, powerMod) * divisionByZero + goldBonus;
+                var result = Math.Pow(numOfGamesWon, powerMod) * inverseWinPower + goldBonus;
 
                 // Results at or above the mode's gold cap return the cap unrounded; below the cap
                 // the value is rounded half away from zero.
