@@ -59,70 +59,70 @@ public class EventInfoController : MonoBehaviour
         }
         if (Game.currentGameInfo._puckMeterStartValue > 0)
         {
-            ChangesList[counter].InitChange(1, (float)Game.currentGameInfo._puckMeterStartValue);
+            ChangesList[counter].InitChange(1, Game.currentGameInfo._puckMeterStartValue);
             counter++;
         }
         // The gem chance fields are multipliers where 1 means no change. Passing and puck are
         // listed only when below 1. The other colours are listed for any value other than 1.
         if (Game.currentGameInfo._gemChancePassing < 1)
         {
-            ChangesList[counter].InitChange(2, (float)Game.currentGameInfo._gemChancePassing);
+            ChangesList[counter].InitChange(2, Game.currentGameInfo._gemChancePassing);
             counter++;
         }
         if (Game.currentGameInfo._gemChancePuck < 1)
         {
-            ChangesList[counter].InitChange(3, (float)Game.currentGameInfo._gemChancePuck);
+            ChangesList[counter].InitChange(3, Game.currentGameInfo._gemChancePuck);
             counter++;
         }
         if (Game.currentGameInfo._gemChancePuckHandling != 1)
         {
-            ChangesList[counter].InitChange(4, (float)Game.currentGameInfo._gemChancePuckHandling);
+            ChangesList[counter].InitChange(4, Game.currentGameInfo._gemChancePuckHandling);
             counter++;
         }
         if (Game.currentGameInfo._gemChanceSniper != 1)
         {
-            ChangesList[counter].InitChange(5, (float)Game.currentGameInfo._gemChanceSniper);
+            ChangesList[counter].InitChange(5, Game.currentGameInfo._gemChanceSniper);
             counter++;
         }
         if (Game.currentGameInfo._gemChanceToughness != 1)
         {
-            ChangesList[counter].InitChange(6, (float)Game.currentGameInfo._gemChanceToughness);
+            ChangesList[counter].InitChange(6, Game.currentGameInfo._gemChanceToughness);
             counter++;
         }
         if (Game.currentGameInfo._gemChanceDefense != 1)
         {
-            ChangesList[counter].InitChange(7, (float)Game.currentGameInfo._gemChanceDefense);
+            ChangesList[counter].InitChange(7, Game.currentGameInfo._gemChanceDefense);
             counter++;
         }
         if (Game.currentGameInfo._gemChanceHeart != 1)
         {
-            ChangesList[counter].InitChange(8, (float)Game.currentGameInfo._gemChanceHeart);
+            ChangesList[counter].InitChange(8, Game.currentGameInfo._gemChanceHeart);
             counter++;
         }
         if (Game.currentGameInfo._breakawayBoostChance > 0)
         {
-            ChangesList[counter].InitChange(9, (float)Game.currentGameInfo._breakawayBoostChance);
+            ChangesList[counter].InitChange(9, Game.currentGameInfo._breakawayBoostChance);
             counter++;
         }
         if (Game.currentGameInfo._userPowerupStartValue > 0)
         {
-            ChangesList[counter].InitChange(10, (float)Game.currentGameInfo._userPowerupStartValue);
+            ChangesList[counter].InitChange(10, Game.currentGameInfo._userPowerupStartValue);
             counter++;
         }
         if (Game.currentGameInfo._userAttackScale != 1)
         {
-            ChangesList[counter].InitChange(11, (float)Game.currentGameInfo._userAttackScale);
+            ChangesList[counter].InitChange(11, Game.currentGameInfo._userAttackScale);
             counter++;
         }
         // Starting health is listed only when it is below 1, for example 0.6 gives "60%".
         if (Game.currentGameInfo._userHealthStartValue < 1)
         {
-            ChangesList[counter].InitChange(12, (float)Game.currentGameInfo._userHealthStartValue);
+            ChangesList[counter].InitChange(12, Game.currentGameInfo._userHealthStartValue);
             counter++;
         }
         if (Game.currentGameInfo._chameleonGemChance > 0)
         {
-            ChangesList[counter].InitChange(13, (float)Game.currentGameInfo._chameleonGemChance);
+            ChangesList[counter].InitChange(13, Game.currentGameInfo._chameleonGemChance);
             counter++;
         }
         // A negative formation index means there is no permanent ice blocker. The index itself is

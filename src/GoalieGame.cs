@@ -65,7 +65,7 @@ public class GoalieGame : Minigame, IBeginDragHandler, IDragHandler, IEndDragHan
 
 		// The teammate only appears on a roll under _cpuTeammateChance, past the first map, and in
 		// period 3 or earlier; otherwise it is hidden so it can't linger from the last game.
-		if (Random.value < _cpuTeammateChance && (int)Game.userInfo.mapOfStartedGame > 1 && Hockey.game.scoreInfo.period <= 3) {
+		if (Random.value < _cpuTeammateChance && Game.userInfo.mapOfStartedGame > 1 && Hockey.game.scoreInfo.period <= 3) {
 			_cpuTeammate.gameObject.SetActive(true);
 			// Puts the teammate on the side opposite the shooter's x, e.g. shooter at x=+2 gives
 			// offset x=-2.0.

@@ -706,8 +706,8 @@ public class NetworkManager : MonoBehaviour
     {
         new LogEventRequest()
             .SetEventKey(DATA_LoadDataRequestKey)
-            .SetEventAttribute("loadPublicData", includePublicData ? (int)1 : (int)0)
-            .SetEventAttribute("loadPrivateData", includePrivateData ? (int)1 : (int)0)
+            .SetEventAttribute("loadPublicData", includePublicData ? 1 : 0)
+            .SetEventAttribute("loadPrivateData", includePrivateData ? 1 : 0)
             .Send((response) =>
             {
                 if (cb != null)

@@ -325,10 +325,10 @@ public class PlayerInfo
 	public int _idx = 0;
 
 	public float attack {
-		get { return (float)_attack + _attackBoost; }
+		get { return _attack + _attackBoost; }
 	}
 	public float health {
-		get { return (float)_health + _healthBoost; }
+		get { return _health + _healthBoost; }
 	}
 	public float defense {
 		// Unlike attack and health, defense has a setter that writes the base value and leaves the
@@ -591,10 +591,10 @@ public class PlayerInfo
 	{
 		// powerupValue holds a gem type index here; the boost applies only to teammates of that
 		// gem.
-		if (IsGoalie() && powerupValue >= 0 && (int)gemType == (int)powerupValue)
+		if (IsGoalie() && powerupValue >= 0 && (int)gemType == powerupValue)
 		{
 			// The configured values are percentages: 120 gives a multiplier of 1.2.
-			return (float)(CalcStatValue(_minPowerupAmt, _maxPowerupAmt, _level, _maxPowerupAmtLevel)/100f);
+			return CalcStatValue(_minPowerupAmt, _maxPowerupAmt, _level, _maxPowerupAmtLevel)/100f;
 		}
 		
 		return 1.0f;
@@ -602,10 +602,10 @@ public class PlayerInfo
 	
 	public float GetGoalieDefenseMultForTeammate(eGemType gemType)
 	{
-		if (IsGoalie() && powerupValue >= 0 && (int)gemType == (int)powerupValue)
+		if (IsGoalie() && powerupValue >= 0 && (int)gemType == powerupValue)
 		{
 			// The cooldown range holds the goalie's defense percentage.
-			return (float)(CalcStatValue(_minCoolDown, _maxCoolDown, _level, _maxCoolDownLevel)/100f);
+			return CalcStatValue(_minCoolDown, _maxCoolDown, _level, _maxCoolDownLevel)/100f;
 		}
 		
 		return 1.0f;
@@ -613,10 +613,10 @@ public class PlayerInfo
 	
 	public float GetGoalieHealthMultForTeammate(eGemType gemType)
 	{
-		if (IsGoalie() && powerupValue >= 0 && (int)gemType == (int)powerupValue)
+		if (IsGoalie() && powerupValue >= 0 && (int)gemType == powerupValue)
 		{
 			// The powerup cooldown range holds the goalie's health percentage.
-			return (float)(CalcStatValue(_minPowerupCoolDown, _maxPowerupCoolDown, _level, _maxPowerupCoolDownLevel)/100f);
+			return CalcStatValue(_minPowerupCoolDown, _maxPowerupCoolDown, _level, _maxPowerupCoolDownLevel)/100f;
 		}
 		
 		return 1.0f;

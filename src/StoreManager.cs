@@ -314,7 +314,7 @@ public class StoreManager : MonoBehaviour
       if (parsed)
       {
         Sprite lockerSprite = Game.chestManager.GetIconForType(lockerType);
-        float hue = (float)Game.chestManager.GetHueForLockerType(lockerType);
+        float hue = Game.chestManager.GetHueForLockerType(lockerType);
 
         storeItemJS.SetBagImage(lockerSprite, hue);
       }
