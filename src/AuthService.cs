@@ -118,10 +118,9 @@ public static class AuthService
         if (string.IsNullOrEmpty(storedDeviceId))
         {
             // Do DeviceRegistraiton
-            string deviceId = System.Guid.NewGuid().ToString();
             // The same id is sent to the server, saved to the keychain and written to the store,
             // so all three stay in step.
-            string newDeviceId = deviceId;
+            string newDeviceId = System.Guid.NewGuid().ToString();
 
             Game.networkManager.DeviceRegistration(
                 newDeviceId,

@@ -96,8 +96,7 @@ public class ChallengeEnemyLineup : MonoBehaviour
 
        // TeamLogo is given the same material instance as EnemyTeamLogo, so both logos show the
        // tint set above.
-       var clone = EnemyTeamLogo.material;
-       TeamLogo.material = clone;
+       TeamLogo.material = EnemyTeamLogo.material;
        
        var teamName = _opponent.DisplayName;
 

@@ -52,8 +52,7 @@ public class GoalieGamePlayer : MonoBehaviour {
 		while (_puck != null) {
 			if (puck.transform.localPosition.x != 0) {
 				if (puck.transform.localPosition.y != 0) {
-					Vector3 zeroPos = Vector3.zero;
-    			puck.transform.localPosition = Vector3.MoveTowards(puck.transform.localPosition, zeroPos, 2.0f * Time.deltaTime);
+    			puck.transform.localPosition = Vector3.MoveTowards(puck.transform.localPosition, Vector3.zero, 2.0f * Time.deltaTime);
 					Vector3 worldPos = puck.transform.position;
 					worldPos.y = 0;
 					puck.transform.position = worldPos;

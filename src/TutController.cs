@@ -445,8 +445,7 @@ public class TutController : MonoBehaviour
     /// </summary>
     public void ClonePointer(RectTransform target, Direction dir, Direction pos, string targetTag)
     {
-        var p = Instantiate(pointer, focusWrapper);
-        _newPointer = p;
+        _newPointer = Instantiate(pointer, focusWrapper);
         _newPointer.SetActive(true);
         _newPointer.GetComponent<PointerController>().Init(target, dir, pos, targetTag);
     }

@@ -350,10 +350,7 @@ namespace Challenges.Helpers
                         continue;
                     }
 
-                    var a = sums[i - 1];
-                    var b = probabilities[i - 1];
-                    var sum = a + b;
-                    sums[i] = sum;
+                    sums[i] = sums[i - 1] + probabilities[i - 1];
                 }
 
                 return sums;
