@@ -95,7 +95,7 @@ public class ChallengesMatchMaking : MonoBehaviour
     _progressSlider.value   = _matchMakingProgress.Progress;
     // Progress grows by 1/3 per second, so the slider reaches 1.0 after 3 seconds, matching
     // MaxTime.
-    _matchMakingProgress.Progress += Time.deltaTime / 3.0f;
+    _matchMakingProgress.Progress += Time.deltaTime / MaxTime;
   }
 
   private IEnumerator StartLoading()

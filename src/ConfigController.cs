@@ -551,7 +551,7 @@ public class ConfigController : MonoBehaviour
     
     private string GetDownloadedConfigPkgFilePath(int version)
     {
-        string fileName = version.ToString() + ".cpkg";        
+        string fileName = version.ToString() + PkgFileExtension;        
         return Path.Combine(CPDConfigFolderPath, fileName);
     }
 

@@ -27,7 +27,7 @@ public class Football : Metagame
 	public Playbook _playbook;
 
 	protected int _quarter = 1;
-	protected TimeSpan _remainingTime = new TimeSpan(0, 15, 0);
+	protected TimeSpan _remainingTime = new TimeSpan(0, NUM_MINS_PER_QUARTER, 0);
 	/// <summary>
 	/// Negative positions are on the user's half; the ball starts 30 yards from midfield, shown as
 	/// 20 to the endzone.
@@ -218,7 +218,7 @@ public class Football : Metagame
 		{
 			// About one play in twenty gets a 105 cap; otherwise the cap is a random int from 15
 			// to 34, because the int Range excludes the upper bound.
-			int max = (UnityEngine.Random.Range(0f, 1f)<0.05f)?105:UnityEngine.Random.Range(NUM_MINS_PER_QUARTER, 35);
+			int max = (UnityEngine.Random.Range(0f, 1f)<0.05f)?105:UnityEngine.Random.Range(15, 35);
 
 			yardage = Mathf.Clamp(yardage, -5, max);
 			// Adds a random int from -5 to 4, since the upper bound is exclusive.

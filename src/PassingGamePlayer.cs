@@ -112,7 +112,7 @@ public class PassingGamePlayer : MonoBehaviour
     {
         // Random.Range with ints excludes the max, so the start is 2 or 3 (PASSBLOCK_RIGHT or
         // PASSBLOCK_LEFT); the loop then alternates between those two only.
-        int stateIdx = UnityEngine.Random.Range(2, 4);
+        int stateIdx = UnityEngine.Random.Range(PASSBLOCK_RIGHT, PASSBLOCK_LEFT + 1);
         while(enabled)
         {
             _animator.SetInteger(PassingGamePlayer.STATE, stateIdx);
@@ -121,9 +121,9 @@ public class PassingGamePlayer : MonoBehaviour
             yield return new WaitForSeconds(UnityEngine.Random.Range(_blockAnimSwitchDelayRange.x, _blockAnimSwitchDelayRange.y));
 
             stateIdx++;
-            if(stateIdx > 3)
+            if(stateIdx > PASSBLOCK_LEFT)
             {
-                stateIdx = 2;
+                stateIdx = PASSBLOCK_RIGHT;
             }
         }
     }

@@ -303,12 +303,12 @@ public partial class ReleaseManager
     GUILayout.BeginArea(new Rect(0, 0, Screen.width, Screen.height));
     GUILayout.BeginVertical();
 
-    GUILayout.Label("Release Mgmt Tool ...", GUILayout.Width(200), GUILayout.Height(20));
+    GUILayout.Label("Release Mgmt Tool ...", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
     GUILayout.Space(8);
 
     GUILayout.BeginHorizontal();
     // Each button sets exactly one view flag, so only one panel is drawn at a time.
-    if (GUILayout.Button("Overview", GUILayout.Width(200), GUILayout.Height(20)))
+    if (GUILayout.Button("Overview", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight)))
     {
       _viewOverview = true;
       _mgmtLocalSetup = false;
@@ -316,21 +316,21 @@ public partial class ReleaseManager
       _updateServerSetup = false;
     }
 
-    if (GUILayout.Button("Setup for Next Version", GUILayout.Width(200), GUILayout.Height(20)))
+    if (GUILayout.Button("Setup for Next Version", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight)))
     {
       _viewOverview = false;
       _mgmtLocalSetup = true;
       _mgmtServerSetup = false;
       _updateServerSetup = false;
     }
-    if (GUILayout.Button("Setup for App/Cfg Upgrade", GUILayout.Width(200), GUILayout.Height(20)))
+    if (GUILayout.Button("Setup for App/Cfg Upgrade", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight)))
     {
       _viewOverview = false;
       _mgmtLocalSetup = false;
       _mgmtServerSetup = true;
       _updateServerSetup = false;
     }
-    if (GUILayout.Button("Make Configure Changes", GUILayout.Width(200), GUILayout.Height(20)))
+    if (GUILayout.Button("Make Configure Changes", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight)))
     {
       _viewOverview = false;
       _mgmtLocalSetup = false;
@@ -343,46 +343,46 @@ public partial class ReleaseManager
 
     if (_viewOverview == true) // overview panel
     {
-      GUILayout.Label("Overview", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("Overview", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
-      GUILayout.Label("# For iOS, there are two setup files: setup.json and dsetup.json and used for production and debug build respecitvely.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  the setup files consists of the following parameters: ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  cfg - for version of configuration files ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  csw - for current available app version", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  msw - for minmium app version", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Space(8);
-
-      GUILayout.Label("# For android, we have separate setups files: asetup.json and dasetup.json and used for production and debug build respecitvely.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  They are different from ios because our release cycle for android and ios can be different and we should seprate them.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  Note that, major version for ios will always be ODD number (e.g. 1.4.0) and EVEN number (e.g. 2.3.0) for Android", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# For iOS, there are two setup files: setup.json and dsetup.json and used for production and debug build respecitvely.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  the setup files consists of the following parameters: ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  cfg - for version of configuration files ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  csw - for current available app version", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  msw - for minmium app version", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
 
-      GUILayout.Label("# These setup files can be found at packaged product at local config folder and at remote AWS bucket's config folder - co-allevan-icebash-cdn", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  During boot up, the config controller compares the cfg version at local setup file with any previous downloaded setup file", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("    packaged setup file is located at Assets/StreamingAssets/config folder", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("    downloaded setup file is located at <Download folder>/config folder", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("      <Download folder> for unity editor is at ~/Library/Application Support/AlreVan Studios/Puzzle Hoickey/config", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# For android, we have separate setups files: asetup.json and dasetup.json and used for production and debug build respecitvely.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  They are different from ios because our release cycle for android and ios can be different and we should seprate them.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  Note that, major version for ios will always be ODD number (e.g. 1.4.0) and EVEN number (e.g. 2.3.0) for Android", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
 
-      GUILayout.Label("# At boot time, config controller compare the cfg versions at both setup file (packaged vs downloaded), ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  it will only selected the download configuration file if it has greater number.", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# These setup files can be found at packaged product at local config folder and at remote AWS bucket's config folder - co-allevan-icebash-cdn", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  During boot up, the config controller compares the cfg version at local setup file with any previous downloaded setup file", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("    packaged setup file is located at Assets/StreamingAssets/config folder", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("    downloaded setup file is located at <Download folder>/config folder", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("      <Download folder> for unity editor is at ~/Library/Application Support/AlreVan Studios/Puzzle Hoickey/config", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
 
-      GUILayout.Label("# At runtime, the app checks any newer version of setup file at the server periodically (at boot and every 30 min interval).", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  If the server has a setup file with same or newer cfg version, it will download it locally", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  The UINewsViewer monitors any changes:.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("    if min sw version is greater than current app ver, then it will prompt user to go to app store.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("    if latest sw version is greater than current app ver, then it will repurpose comming soon button to launch app store", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("    if cfg version is greater than current cfg, then it will prompt user to reload app", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# At boot time, config controller compare the cfg versions at both setup file (packaged vs downloaded), ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  it will only selected the download configuration file if it has greater number.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
 
-      GUILayout.Label("# Notes:", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  1) As mentioned, the parameter \"cfg\" at the packaged setup file (e.g. config/setup.json) is very important", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  and must be pointing to shipped configuration folder (config/14000). Howeever the rest of the parameters ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  \"csw\", \"msw\" are not used.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  2) The setup file at the server, all these three paraemters \"cfg\", \"csw\", \"msw\" are very important", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  they drive the client to determine availability if new configuration, available of new app at app store and ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  minimum sw version supported.", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# At runtime, the app checks any newer version of setup file at the server periodically (at boot and every 30 min interval).", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  If the server has a setup file with same or newer cfg version, it will download it locally", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  The UINewsViewer monitors any changes:.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("    if min sw version is greater than current app ver, then it will prompt user to go to app store.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("    if latest sw version is greater than current app ver, then it will repurpose comming soon button to launch app store", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("    if cfg version is greater than current cfg, then it will prompt user to reload app", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Space(8);
+
+      GUILayout.Label("# Notes:", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  1) As mentioned, the parameter \"cfg\" at the packaged setup file (e.g. config/setup.json) is very important", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  and must be pointing to shipped configuration folder (config/14000). Howeever the rest of the parameters ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  \"csw\", \"msw\" are not used.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  2) The setup file at the server, all these three paraemters \"cfg\", \"csw\", \"msw\" are very important", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  they drive the client to determine availability if new configuration, available of new app at app store and ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  minimum sw version supported.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
     } // panel overview
 
@@ -390,69 +390,69 @@ public partial class ReleaseManager
     if (_mgmtLocalSetup == true)
     {
 
-      GUILayout.Label("Prepare development env of next release of app or configuration", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("Prepare development env of next release of app or configuration", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
 
-      GUILayout.Label("# After a release, typically, we will work on a new version of app and/or configuration", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  Here are the manual steps:", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("    1) Backup configuration files to Assets/Archive Config", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("    2) Optionally, backup a conf pkg at Assets/Archive Config/Release/xxxx.cpkg", GUILayout.Width(200), GUILayout.Height(20));
-      GUILayout.Label("       The Pack tool (at Unity Editor Top Menu Bar (LD Tools -> Config) can create config package file", GUILayout.Width(200), GUILayout.Height(20));
-      GUILayout.Label("    3) Rename Assets/StreamingAssets/config/<current version> to Assets/StreamingAssets/config/<new version> ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("       The name of the config version must be larger than previous one ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("       a)If plan for config version update, increment the cfg version by 1 (e.g. fropm 14000 to 14001.) ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("       b)If plan for new app update, choose a cfg version which reflect the app ver (e.g 15000 for app ver 1.5.0", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("    4) Update setup files (setup.json and dsetup.json) accordingly", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("       a) change the \"cfg\" field to match with the new cfg version. (e.g. \"cfg\": 14001)", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("       b) note that the csw and msw fields are not used", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# After a release, typically, we will work on a new version of app and/or configuration", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  Here are the manual steps:", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("    1) Backup configuration files to Assets/Archive Config", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("    2) Optionally, backup a conf pkg at Assets/Archive Config/Release/xxxx.cpkg", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
+      GUILayout.Label("       The Pack tool (at Unity Editor Top Menu Bar (LD Tools -> Config) can create config package file", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
+      GUILayout.Label("    3) Rename Assets/StreamingAssets/config/<current version> to Assets/StreamingAssets/config/<new version> ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("       The name of the config version must be larger than previous one ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("       a)If plan for config version update, increment the cfg version by 1 (e.g. fropm 14000 to 14001.) ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("       b)If plan for new app update, choose a cfg version which reflect the app ver (e.g 15000 for app ver 1.5.0", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("    4) Update setup files (setup.json and dsetup.json) accordingly", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("       a) change the \"cfg\" field to match with the new cfg version. (e.g. \"cfg\": 14001)", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("       b) note that the csw and msw fields are not used", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
 
-      GUILayout.Label("# The tool Archive Configuration (at Unity Editor Top Menu Bar LD Tools -> Config) can be used to perform 1,2,3a", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  The tool only increments the configuration version (e.g. 14000 to 14001). If change to 15000, it need to be changed manually", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# The tool Archive Configuration (at Unity Editor Top Menu Bar LD Tools -> Config) can be used to perform 1,2,3a", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  The tool only increments the configuration version (e.g. 14000 to 14001). If change to 15000, it need to be changed manually", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
 
-      GUILayout.Label("# Note that, all the changes are made locally at our project, they need to be submitted to GIT as usual!!!", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# Note that, all the changes are made locally at our project, they need to be submitted to GIT as usual!!!", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
     }
 
     // panel setup the config upgrade
     if (_mgmtServerSetup == true)
     {
-      GUILayout.Label("Setup for notification of new App and/or configuration release", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("Setup for notification of new App and/or configuration release", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
-      GUILayout.Label("# When releasing a new apps: ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  1) Make sure the app version is properly configured (e.g. 1.4.0, 1.4.1, 2.3.0)", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# When releasing a new apps: ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  1) Make sure the app version is properly configured (e.g. 1.4.0, 1.4.1, 2.3.0)", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
-      GUILayout.Label("  2) As usual, standard procedure to release via app store.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  Note that, anyone downloads the app from app store can use packaged configuration without any change of configuration at server,", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  because the version of packaged software is greater than what is configured at the server.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  For example, when release 1.4.0, the packaged configuration is 14000. At the server, the setup,json is still configured ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  with \"13101\". Since 14000 > 13101, the config controller will not use 13100 configuration. ", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("  2) As usual, standard procedure to release via app store.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  Note that, anyone downloads the app from app store can use packaged configuration without any change of configuration at server,", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  because the version of packaged software is greater than what is configured at the server.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  For example, when release 1.4.0, the packaged configuration is 14000. At the server, the setup,json is still configured ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  with \"13101\". Since 14000 > 13101, the config controller will not use 13100 configuration. ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
-      GUILayout.Label("  3) So far, we have a common practice to want to drive existing user to download the latest software.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  Note that, we should wait until the new app version is generally available WORLD WIDE !!!!", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  We achieve this by uploading the configuration pkg and the setup file at the server to notify user that new app is available.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  For example, when releasing 1.4.0 for iOS, upload 14000.cpkg and update both dsetup.json and setup.json at the server", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  Use the tool below to select the configuration file folder at config/ (e.g. 14000), it will create the cpkg file and upload", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  The setup file should be modified to { \"cfg\":14000, \"csw\":\"1.4.0\", \"msw\":\"1.4.0\" } and use the tool below make changes", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  Make sure both setup.json and dsetup.json are update for iOS and dasetup.json and dsetup.son for android", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("  3) So far, we have a common practice to want to drive existing user to download the latest software.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  Note that, we should wait until the new app version is generally available WORLD WIDE !!!!", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  We achieve this by uploading the configuration pkg and the setup file at the server to notify user that new app is available.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  For example, when releasing 1.4.0 for iOS, upload 14000.cpkg and update both dsetup.json and setup.json at the server", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  Use the tool below to select the configuration file folder at config/ (e.g. 14000), it will create the cpkg file and upload", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  The setup file should be modified to { \"cfg\":14000, \"csw\":\"1.4.0\", \"msw\":\"1.4.0\" } and use the tool below make changes", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  Make sure both setup.json and dsetup.json are update for iOS and dasetup.json and dsetup.son for android", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
 
-      GUILayout.Label("# When releasing configuration only: ", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  1) Locally, this new configuration must be well tested. During development, the local setup file", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  at config/(d)setup.json must point to the new version. It is okay to build this and run this on", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  unity editor or device as usual. However, these devices will not respond to new config update later", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# When releasing configuration only: ", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  1) Locally, this new configuration must be well tested. During development, the local setup file", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  at config/(d)setup.json must point to the new version. It is okay to build this and run this on", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  unity editor or device as usual. However, these devices will not respond to new config update later", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
-      GUILayout.Label("  2) For example, when updating configuration file from 14000 to 14001", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  a) Upload configuration package by specify the version (e.g. 14001) at the tool below.", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("  b) Update \"cfg\" to 14001 for both setup and dsetup file for iOS release", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("  2) For example, when updating configuration file from 14000 to 14001", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  a) Upload configuration package by specify the version (e.g. 14001) at the tool below.", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("  b) Update \"cfg\" to 14001 for both setup and dsetup file for iOS release", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
 
       GUILayout.Space(8);
-      GUILayout.Label("# SUMMARY", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("   e.g. new 1.4.0 app release, specify cfg: 14000, csw: 1.4.0, msw: 1.4.0", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("   e.g. 14001 config  release, specify cfg: 14001, csw: 1.4.0, msw: 1.4.0", GUILayout.Width(Screen.width), GUILayout.Height(20));
-      GUILayout.Label("   e.g. new 1.4.1 app release, specify cfg: 14100, csw: 1.4.1, msw: 1.4.1", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("# SUMMARY", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("   e.g. new 1.4.0 app release, specify cfg: 14000, csw: 1.4.0, msw: 1.4.0", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("   e.g. 14001 config  release, specify cfg: 14001, csw: 1.4.0, msw: 1.4.0", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
+      GUILayout.Label("   e.g. new 1.4.1 app release, specify cfg: 14100, csw: 1.4.1, msw: 1.4.1", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
 
-      GUILayout.Label("=================================================================================", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("=================================================================================", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
     }
 
     // panel setup the config upgrade
@@ -460,8 +460,8 @@ public partial class ReleaseManager
     {
       #region cpkg upload
       GUILayout.BeginHorizontal();
-      GUILayout.Label("Uploading Configuration Packages at Server:", GUILayout.Width(200), GUILayout.Height(20));
-      if (GUILayout.Button("Reload", GUILayout.Width(100), GUILayout.Height(20)))
+      GUILayout.Label("Uploading Configuration Packages at Server:", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
+      if (GUILayout.Button("Reload", GUILayout.Width(100), GUILayout.Height(itemHeight)))
       {
         downloadCpkgFiles();
       }
@@ -475,23 +475,23 @@ public partial class ReleaseManager
       }
       GUILayout.EndScrollView();
       GUILayout.BeginHorizontal();
-      GUILayout.Label("Add New Config: ", GUILayout.Width(66), GUILayout.Height(20));
-      _cfgVersionStringToUpload = GUILayout.TextField(_cfgVersionStringToUpload, GUILayout.Width(66), GUILayout.Height(20));
+      GUILayout.Label("Add New Config: ", GUILayout.Width(66), GUILayout.Height(itemHeight));
+      _cfgVersionStringToUpload = GUILayout.TextField(_cfgVersionStringToUpload, GUILayout.Width(66), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
       // The parse only decides whether the Upload button appears. The typed string itself is used
       // for the folder and key, so "014001" is uploaded under that exact name.
       int version = 0;
       if (string.IsNullOrEmpty(_cfgVersionStringToUpload))
       {
-        GUILayout.Label("<- Enter version number of cfg package to upload at StreamingAssets/config/ folder", GUILayout.Width(Screen.width), GUILayout.Height(20));
+        GUILayout.Label("<- Enter version number of cfg package to upload at StreamingAssets/config/ folder", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       }
       else if (!int.TryParse(_cfgVersionStringToUpload, out version))
       {
-        GUILayout.Label("<- Invalid version number", GUILayout.Width(Screen.width), GUILayout.Height(20));
+        GUILayout.Label("<- Invalid version number", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       }
       else
       {
-        if (GUILayout.Button("Upload", GUILayout.Width(66), GUILayout.Height(20)))
+        if (GUILayout.Button("Upload", GUILayout.Width(66), GUILayout.Height(itemHeight)))
         {
           uploadCfgPkg(_cfgVersionStringToUpload, (status) => 
             { 
@@ -505,31 +505,31 @@ public partial class ReleaseManager
         }
         // The status line is only drawn while the entry parses as a number. With an empty or
         // invalid entry the previous status is hidden but kept.
-        GUILayout.Label(_cpkgUploadStatus, GUILayout.Width(Screen.width), GUILayout.Height(20));
+        GUILayout.Label(_cpkgUploadStatus, GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       }
       GUILayout.EndHorizontal();
-      GUILayout.Label("=================================================================================", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("=================================================================================", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       #endregion
 
       #region setup upload
       GUILayout.BeginHorizontal();
-      GUILayout.Label("Updating Setup Files at Server:", GUILayout.Width(200), GUILayout.Height(20));
+      GUILayout.Label("Updating Setup Files at Server:", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
       GUILayout.Space(8);
-      if (GUILayout.Button("Reload", GUILayout.Width(100), GUILayout.Height(20)))
+      if (GUILayout.Button("Reload", GUILayout.Width(100), GUILayout.Height(itemHeight)))
       {
         downloadSetupFiles();
       }
-      GUILayout.Label("          ----> Enter code to enable fire button -->", GUILayout.Width(300), GUILayout.Height(20));
+      GUILayout.Label("          ----> Enter code to enable fire button -->", GUILayout.Width(300), GUILayout.Height(itemHeight));
       // The entry is capped at 12 characters, so the code check can only compare against text of
       // that length or less.
-      _code = GUILayout.PasswordField(_code, '*', 12, GUILayout.Width(50), GUILayout.Height(20));
+      _code = GUILayout.PasswordField(_code, '*', 12, GUILayout.Width(50), GUILayout.Height(itemHeight));
       GUILayout.EndHorizontal();
 
       GUILayout.BeginHorizontal();
-      GUILayout.Label("Build", GUILayout.Width(200), GUILayout.Height(20));
-      GUILayout.Label("Config      (cfg)", GUILayout.Width(133), GUILayout.Height(20));
-      GUILayout.Label("Latest App  (csw)", GUILayout.Width(133), GUILayout.Height(20));
-      GUILayout.Label("Minimum App (msw)", GUILayout.Width(133), GUILayout.Height(20));
+      GUILayout.Label("Build", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
+      GUILayout.Label("Config      (cfg)", GUILayout.Width(133), GUILayout.Height(itemHeight));
+      GUILayout.Label("Latest App  (csw)", GUILayout.Width(133), GUILayout.Height(itemHeight));
+      GUILayout.Label("Minimum App (msw)", GUILayout.Width(133), GUILayout.Height(itemHeight));
       GUILayout.EndHorizontal();
 
       // The file names carry the env prefix, and uploadSetupFiles adds the config folder. With
@@ -539,15 +539,15 @@ public partial class ReleaseManager
       _selectedAndroidProdSetup = editSetup("Android Prod  (asetup.json)", _envPrefix + "asetup.json", ref androidProdSetup, _selectedAndroidProdSetup);
       _selectedAndroidDebugSetup = editSetup("Android Debug (dasetup.json)", _envPrefix + "dasetup.json", ref androidDebugSetup, _selectedAndroidDebugSetup);
 
-      GUILayout.Label("=================================================================================", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("=================================================================================", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.BeginHorizontal();
-      GUILayout.Label("Env Prefix", GUILayout.Width(100), GUILayout.Height(20));
+      GUILayout.Label("Env Prefix", GUILayout.Width(100), GUILayout.Height(itemHeight));
       // Changing the prefix renames the upload targets at once, but the values shown stay those of
       // the old prefix until Reload is pressed.
-      _envPrefix = GUILayout.TextField(_envPrefix, GUILayout.Width(100), GUILayout.Height(20));
-      GUILayout.Label("For custom env only, not used for production nor Debug build", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      _envPrefix = GUILayout.TextField(_envPrefix, GUILayout.Width(100), GUILayout.Height(itemHeight));
+      GUILayout.Label("For custom env only, not used for production nor Debug build", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       GUILayout.EndHorizontal();
-      GUILayout.Label("=================================================================================", GUILayout.Width(Screen.width), GUILayout.Height(20));
+      GUILayout.Label("=================================================================================", GUILayout.Width(Screen.width), GUILayout.Height(itemHeight));
       #endregion
     }
 
@@ -628,15 +628,15 @@ public partial class ReleaseManager
   {
 
     GUILayout.BeginHorizontal();
-    GUILayout.Label(title, GUILayout.Width(200), GUILayout.Height(20));
+    GUILayout.Label(title, GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
     // The field is re-parsed on every OnGUI call. Empty or non-numeric text becomes 0, so the box
     // shows "0" on the next pass.
-    if (!int.TryParse(GUILayout.TextField(setup.cfg.ToString(), GUILayout.Width(133), GUILayout.Height(20)), out setup.cfg))
+    if (!int.TryParse(GUILayout.TextField(setup.cfg.ToString(), GUILayout.Width(133), GUILayout.Height(itemHeight)), out setup.cfg))
     {
       setup.cfg = 0;
     }
-    setup.csw = GUILayout.TextField(setup.csw, GUILayout.Width(133), GUILayout.Height(20));
-    setup.msw = GUILayout.TextField(setup.msw, GUILayout.Width(133), GUILayout.Height(20));
+    setup.csw = GUILayout.TextField(setup.csw, GUILayout.Width(133), GUILayout.Height(itemHeight));
+    setup.msw = GUILayout.TextField(setup.msw, GUILayout.Width(133), GUILayout.Height(itemHeight));
     GUILayout.Space(10);
 
     // A row can only be published when cfg is non-zero and a matching package appears in the
@@ -644,20 +644,20 @@ public partial class ReleaseManager
     // shows.
     if (setup.cfg == 0)
     {
-      GUILayout.Label("!!! Invalid Cfg Version - Try Refresh!!", GUILayout.Width(200), GUILayout.Height(20));
+      GUILayout.Label("!!! Invalid Cfg Version - Try Refresh!!", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
     }
     else if (!cPkgExist(setup.cfg))
     {
-      GUILayout.Label("!!! Missing Cfg Package - Fix this!!", GUILayout.Width(200), GUILayout.Height(20));
+      GUILayout.Label("!!! Missing Cfg Package - Fix this!!", GUILayout.Width(itemWidth), GUILayout.Height(itemHeight));
     }
     else
     {
-      readyToUpUpdate = GUILayout.Toggle(readyToUpUpdate, "Update", GUILayout.Width(66), GUILayout.Height(20));
+      readyToUpUpdate = GUILayout.Toggle(readyToUpUpdate, "Update", GUILayout.Width(66), GUILayout.Height(itemHeight));
       // The toggle state is returned and stored by the caller. IMGUI keeps no state between calls,
       // so without that the toggle would reset every frame.
       if (readyToUpUpdate && VerifyCode())
       {
-        if (GUILayout.Button("Fire", GUILayout.Width(50), GUILayout.Height(20)))
+        if (GUILayout.Button("Fire", GUILayout.Width(50), GUILayout.Height(itemHeight)))
         {
           // Publishing uploads the current in-memory values of this row only. The other three
           // setup files are untouched.

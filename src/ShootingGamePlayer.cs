@@ -23,7 +23,7 @@ public class ShootingGamePlayer : PassingGamePlayer
     {
         // Animator state 5 is the ready pose used before a deflection; the other states are chosen
         // in TryDeflection.
-        _animator.SetInteger(STATE, 5);
+        _animator.SetInteger(STATE, DEFLECTION_IDLE);
 
         transform.LookAt(lookAtPos);
         _hasTriedDefelction = false;
@@ -41,11 +41,11 @@ public class ShootingGamePlayer : PassingGamePlayer
         float xDiff = vectorToPuck.x;
         if (xDiff > 0f)
         {
-            _animator.SetInteger(STATE, 7);
+            _animator.SetInteger(STATE, DEFLECTION_B);
         }
         else
         {
-            _animator.SetInteger(STATE, 6);
+            _animator.SetInteger(STATE, DEFLECTION_F);
         }
     }
 

@@ -49,7 +49,7 @@ public class RecoloringTextureData
             {
                 // Alpha from 127 to 255 brightens, scaling the colour by 1 up to _highlightPct. At
                 // alpha 255 with 1.75, a channel of 100 becomes 175, clamped to 255.
-                float pct = MathUtil.LerpBetween(1f, tr._highlightPct, 127f, 255f, alpha);
+                float pct = MathUtil.LerpBetween(1f, tr._highlightPct, HALF_ALPHA, 255f, alpha);
                 sourcePixels[i].r = (byte)Mathf.Clamp(sourcePixels[i].r * pct, 0, 255);
                 sourcePixels[i].g = (byte)Mathf.Clamp(sourcePixels[i].g * pct, 0, 255);
                 sourcePixels[i].b = (byte)Mathf.Clamp(sourcePixels[i].b * pct, 0, 255);
@@ -57,7 +57,7 @@ public class RecoloringTextureData
             else
             {
                 // Alpha below 127 darkens, from _shadowPct at alpha 0 up to 1 at 127.
-                float pct = MathUtil.LerpBetween(tr._shadowPct, 1f, 0f, 127f, alpha);
+                float pct = MathUtil.LerpBetween(tr._shadowPct, 1f, 0f, HALF_ALPHA, alpha);
                 sourcePixels[i].r = (byte)Mathf.Clamp(sourcePixels[i].r * pct, 0, 255);
                 sourcePixels[i].g = (byte)Mathf.Clamp(sourcePixels[i].g * pct, 0, 255);
                 sourcePixels[i].b = (byte)Mathf.Clamp(sourcePixels[i].b * pct, 0, 255);
