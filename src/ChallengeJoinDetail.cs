@@ -174,39 +174,30 @@ public class ChallengeJoinDetail : MonoBehaviour {
         MaxPrizeGems.SetActive(hasMaxGems);
         MaxPrizeCards.SetActive(hasMaxCards);
         if (hasMinCoins) {
-            MinPrizeGold.SetActive(true);
             MinPrizeGoldValue.text = minCoins.ToString();
         }
 
         if (hasMinGems) {
-            MinPrizeGems.SetActive(true);
             MinPrizeGemsValue.text = minGems.ToString();
         }
 
         if (hasMinCards) {
-            MinPrizeCards.SetActive(true);
             MinPrizeCardsValue.text = minCards.ToString();
         }
 
         if (hasMaxCoins) {
-            MaxPrizeGold.SetActive(true);
             MaxPrizeGoldValue.text = maxCoins.ToString();
         }
 
         if (hasMaxGems) {
-            MaxPrizeGems.SetActive(true);
             MaxPrizeGemsValue.text = maxGems.ToString();
         }
 
         if (hasMaxCards) {
-            MaxPrizeCards.SetActive(true);
             MaxPrizeCardsValue.text = maxCards.ToString();
         }
 
         PrizeBonus.SetActive(hasBonus);
-        if (hasBonus) {
-            PrizeBonus.SetActive(true);
-        }
 
         // The object is activated before the "Open" clip plays, since the clip needs an active
         // object to run.
