@@ -392,7 +392,7 @@ public static class DataUtil
             }
             else
             {
-                result += (obj == null ? "null" : PrintObjectToString(obj)) + ", ";
+                result += PrintObjectToString(obj) + ", ";
             }
         }
 
@@ -437,7 +437,7 @@ public static class DataUtil
             }
             else
             {
-                result += " " + pair.Key + ":" + (pair.Value == null ? "null" : PrintObjectToString(pair.Value)) + ", ";
+                result += " " + pair.Key + ":" + PrintObjectToString(pair.Value) + ", ";
 
                 if (pair.Value == null)
                 {
@@ -518,8 +518,12 @@ public static class DataUtil
 
     public static string PrintObjectToString(object value)
     {
-        // value must not be null, because GetType is called on it. The output is the type name in
-        // angle brackets followed by ToString: 5 gives "<System.Int32>5".
+        // A null value prints as "null". Otherwise the output is the type name in angle brackets
+        // followed by ToString: 5 gives "<System.Int32>5".
+        if (value == null)
+        {
+            return "null";
+        }
         Type type = value.GetType();
         string output =  "<" + type + ">" + value;
         return output;
