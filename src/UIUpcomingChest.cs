@@ -187,7 +187,6 @@ public class UIUpcomingChest : MonoBehaviour
             var animation = GetComponent<Animation>();
             animation.Play("UpcommingChest");
 
-            int numOfInvitationRewardGranted = Game.userInfo.friendInvitationRewardGrantedCount - Game.userInfo.friendInvitationRewardCollectedCount;
             // Rewards stay pending until collected, either from the popup or by tapping the frame;
             // the popup opens once so later ticks do not show it again.
             if (!_invitePopupShown && Game.mainScreen._tutManager.isEndOfTutorial() && Game.userInfo.hiUnlockedMapIdx != 0)
@@ -204,12 +203,7 @@ public class UIUpcomingChest : MonoBehaviour
                                             () =>
                                             {
                                                 _invitePopupShown = false;
-                                                numOfInvitationRewardGranted = Game.userInfo.friendInvitationRewardGrantedCount - Game.userInfo.friendInvitationRewardCollectedCount;
-                                                Game.userInfo.friendInvitationRewardCollectedCount = Game.userInfo.friendInvitationRewardGrantedCount;  //clears the icon
-                                                if (numOfInvitationRewardGranted > 0)
-                                                {
-                                                    this.collectInvitationReward(numOfInvitationRewardGranted);
-                                                }
+                                                collectPendingInvitationRewards();
                                             },
                                             null,
                                             null,
@@ -262,10 +256,7 @@ public class UIUpcomingChest : MonoBehaviour
         }
         else if (Game.userInfo.friendInvitationRewardGrantedCount > Game.userInfo.friendInvitationRewardCollectedCount)
         {
-            int numOfInvitationRewardGranted = Game.userInfo.friendInvitationRewardGrantedCount - Game.userInfo.friendInvitationRewardCollectedCount;
-            // Mark collected before granting so a second tap cannot count the same rewards twice.
-            Game.userInfo.friendInvitationRewardCollectedCount = Game.userInfo.friendInvitationRewardGrantedCount;  //clears the icon
-            this.collectInvitationReward(numOfInvitationRewardGranted);
+            collectPendingInvitationRewards();
         }
         else
         {
@@ -288,6 +279,20 @@ public class UIUpcomingChest : MonoBehaviour
     /// Rewards are only granted when the invite config exists; the 2 and 20 defaults are never used
     /// because the grant sits inside the null check.
     /// </summary>
+    /// <summary>
+    /// Grants the invitation rewards not collected yet, if there are any.
+    /// </summary>
+    private void collectPendingInvitationRewards()
+    {
+        int numOfInvitationRewardGranted = Game.userInfo.friendInvitationRewardGrantedCount - Game.userInfo.friendInvitationRewardCollectedCount;
+        // Mark collected before granting so a second tap cannot count the same rewards twice.
+        Game.userInfo.friendInvitationRewardCollectedCount = Game.userInfo.friendInvitationRewardGrantedCount;  //clears the icon
+        if (numOfInvitationRewardGranted > 0)
+        {
+            this.collectInvitationReward(numOfInvitationRewardGranted);
+        }
+    }
+
     private void collectInvitationReward(int numOfInvitationRewardGranted)
     {
         RM_InviteBasicConfig invitationConfig = Game.rewardManager.GetInviteBasicConfig();
