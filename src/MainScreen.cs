@@ -476,6 +476,7 @@ public class MainScreen : MonoBehaviour
 
 			if (this._willRepeat)
 			{
+				this._willRepeat = false;
 				Game.Tutorial.tutController.StartStory(
 					Game.mainScreen._tutManager.stories.PO_MISS_REPEAT,
 					"PO_MISS_REPEAT"
@@ -491,7 +492,7 @@ public class MainScreen : MonoBehaviour
 		bool didQualify = false;
 
 		//Finish the playoffs if the player completed the the required playoff games OR (has the minimum requirement AND ran out of lobes)
-		if (Game.instance._isPlayoffsFinishing)
+		if (Game.instance._isPlayoffsFinishing && Game.userInfo.playoffRewardHasDistributed == 1)
 		{
 			// The map is only advanced with enough XP. Without it, the season is reset and the
 			// player stays on the same map.
@@ -721,8 +722,8 @@ public class MainScreen : MonoBehaviour
 
 		Game.currentGameInfo = null;
 
-		// This flag makes the next UpdateCurrentMap call go into UpdatePlayoffs' finishing branch,
-		// where the league advances or the season repeats.
+		// Once the reward is given, this flag makes the next UpdateCurrentMap call go into
+		// UpdatePlayoffs' finishing branch, where the league advances or the season repeats.
 		Game.instance._isPlayoffsFinishing = true;
 
 
@@ -739,8 +740,8 @@ public class MainScreen : MonoBehaviour
 					"PO_REWARD_WIN"
 				);
 				playoffFinishPopup.Show(true);
-				// A new listener is added on each call and never removed, so repeated calls stack
-				// up handlers on the same button.
+				// An earlier call's listener is removed first, so a tap hands out only this reward.
+				this._playoffWinScreen.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
 				this._playoffWinScreen.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
 				{
 					this._playoffWinScreen.SetActive(false);

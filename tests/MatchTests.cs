@@ -168,6 +168,48 @@ public class MatchTests
         }
     }
 
+    [Fact]
+    public void APlayoffRewardLeftOnItsPopupWaitsThroughALockerOpenedMeanwhileAndIsGivenOnce()
+    {
+        using (var play = PastTutorial(4))
+        {
+            foreach (var game in Game.mainScreen.currentMap._playoffGameInfos) Game.userInfo.AddPlayoffGameResult(1, game._id, GameInfo.eResult.WIN);
+            Game.userInfo.levelXp = 40;
+            Game.userInfo.gems = 100;
+            Game.userInfo.SaveUserInfo();
+            play.Restart("Preloader");
+            // Gold bought in the store while the trophy waits: its locker's end leaves the league as it is.
+            play.Do("wait 10", "tap NextFrameButton", "tap STORE", "wait 6", "tap GoldLayout/StoreItem(Clone)#1/Buy", "tap PopupWindow(Clone)/Confirm");
+            for (int i = 0; i < 30 && Game.mainScreen._chestOpenScreen.gameObject.activeSelf; i++) play.Do("tap Main/ChestOpen/Tap", "wait 2");
+            Assert.Equal(1, Game.userInfo.hiUnlockedMapIdx);
+            Assert.Contains("Main/PlayoffWin", play.Show());
+
+            // The trophy's tap gives the gold it reveals, once, and then the next league starts.
+            int coins = Game.userInfo.coins;
+            var shown = "";
+            play.Do("tap NextFrameButton", "tap Main/PlayoffWin", "wait 2");
+            for (int i = 0; i < 30 && Game.mainScreen._chestOpenScreen.gameObject.activeSelf; i++) shown += play.Do("show", "tap Main/ChestOpen/Tap", "wait 2");
+            Assert.Contains("RewardCard/AmountText: \"+" + (Game.userInfo.coins - coins) + "\"", shown);
+            Assert.Equal(2, Game.userInfo.hiUnlockedMapIdx);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+
+    [Fact]
+    public void ASeasonThatMissesThePlayoffsIsPlayedAgainAndSaysSoOnce()
+    {
+        using (var play = PastTutorial(0))
+        {
+            // The debug menu's "Loose next game" four times ends the season without the playoffs.
+            play.Do("tap NextGame/Settings", "wait 1", "tap Settings(Clone)/Debug", "tap gui#5", "tap gui#5", "tap gui#5", "tap gui#5");
+            Assert.Contains("StoryText: \"You missed the playoffs.", play.Show());
+            Assert.Equal(GameInfo.eResult.PENDING, Game.userInfo.GetGameResult(1, 3));
+            play.Do("tap NextFrameButton", "tap gui#6");
+            Assert.Equal(GameInfo.eResult.WIN, Game.userInfo.GetGameResult(1, 0));
+            Assert.DoesNotContain("You missed the playoffs.", play.Show());
+        }
+    }
+
     // ---- rules -----------------------------------------------------------------------------------------------
 
     [Fact]
