@@ -100,7 +100,8 @@ public class ChallengeClassicGameMode : MonoBehaviour, ChallengeGameSlot.IChalle
         var firstGameNotPlayedLossByMe = games
             .FirstOrDefault(x =>
                 !string.IsNullOrEmpty(x.WinnerParticipantId) &&
-                !x.WinnerParticipantId.Equals(homePlayerId));
+                !x.WinnerParticipantId.Equals(homePlayerId) &&
+                !games.Any(won => string.Equals(won.WinnerParticipantId, homePlayerId) && won.Index == x.Index));
         // A loss is cleared only once a game won by this user shares its index. Until then the
         // next game is moved into the lost index, e.g. a loss at index 2 means the first open game
         // is replayed as index 2.

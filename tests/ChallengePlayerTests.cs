@@ -328,6 +328,28 @@ public class ChallengePlayerTests
     }
 
     [Fact]
+    public void Play_ALossWhoseIndexIsWonAgainIsCleared_ALaterLossIsReplayedAtItsOwnIndex()
+    {
+        var cup = Cup(games: 2);
+        cup.GameMode.MaxLossesPermitted = 3;
+        using (var play = Server(cup))
+        {
+            Opponents(play, 4);
+            Player(play, Join.Append("tap SelectLineup/ConfirmPanel/Confirm").Append("wait 5").ToArray());
+            foreach (var result in new[] { GameInfo.eResult.LOSS, GameInfo.eResult.WIN, GameInfo.eResult.LOSS })
+            {
+                play.Do("tap ClassicGameMode/Button", "wait 3");
+                End(play, result);
+            }
+            play.Do("tap ClassicGameMode/Button", "wait 3");
+            MatchUp sent = null;
+            ChallengeNetworkManager.Execute<MatchupDto>("MATCHUP_Query", "VAL", Game.userInfo.MatchUpId, (ok, m, data, e) => sent = data.Matchup);
+            play.Do("wait 1");
+            Assert.Equal(2, sent.Games.Single(g => g.Id == Game.currentGameInfo.MatchupGameId).Index);
+        }
+    }
+
+    [Fact]
     public void Bonus_IsClaimedOnTheWonGamesSlot_AndThePrizeEndsTheChallenge()
     {
         using (var play = Server(Cup(games: 2)))
