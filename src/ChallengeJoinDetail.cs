@@ -141,6 +141,9 @@ public class ChallengeJoinDetail : MonoBehaviour {
             // A negative fee only marks the list as exhausted and is never shown as a price.
             if (entranceFee < 0) { // Blocks
                 JoinButton.SetActive(false);
+                PriceFree.SetActive(false);
+                PriceGold.SetActive(false);
+                PriceGems.SetActive(false);
                 BlockedButton.SetActive(true);
             } else if (entranceFee > 0) { // Cash price option
                 JoinButton.SetActive(true);

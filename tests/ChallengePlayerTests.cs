@@ -120,6 +120,13 @@ public class ChallengePlayerTests
             Game.userInfo.ClearChallengeParticipating();
             screen = Player(play);
             Assert.Contains("ChallengeCard(Clone)/PriceGems/PriceGemsValue: \"50\"", screen);
+
+            // After both entries it is blocked, with no price beside it.
+            Game.userInfo.AddChallengeParticipating(cup);
+            Game.userInfo.ClearChallengeParticipating();
+            screen = Player(play, "tap ChallengeCard(Clone)", "wait 1");
+            Assert.Contains("JoinDetail/Blocked", screen);
+            Assert.DoesNotContain("JoinDetail/Price", screen);
         }
     }
 
