@@ -83,6 +83,9 @@ public class UpdatableCash : MonoBehaviour
         {
             Debug.LogError("AddValue method recieved a negative value! Probably something went wrong!");
         }
+        // Must run before the target is counted and OnInterrupt is replaced, so the earlier
+        // animation finishes at its own target.
+        InterruptionCheck();
         // Target counts from the shown amount, which an interrupted animation has already snapped
         // to its target inside InterruptionCheck.
         expectedAmount = amount + value;
@@ -93,9 +96,6 @@ public class UpdatableCash : MonoBehaviour
             expectedAmount = maxAmount;
         }
 
-        // Must run before OnInterrupt is replaced, so the earlier animation finishes at its own
-        // target.
-        InterruptionCheck();
         OnInterrupt = () =>
         {
             SetAmount(expectedAmount);
@@ -113,6 +113,7 @@ public class UpdatableCash : MonoBehaviour
 
     public void DecreaseValue(int value, Action OnDecreased = null, int minAmount = 0, float delay = 0f, float animationDuration = -1)
     {
+        InterruptionCheck();
         // Either sign of value lowers the amount: -5 and 5 both subtract 5. OnDecreased is never
         // called.
         if (value < 0)
@@ -128,7 +129,6 @@ public class UpdatableCash : MonoBehaviour
             expectedAmount = minAmount;
         }
 
-        InterruptionCheck();
         OnInterrupt = () =>
         {
             SetAmount(expectedAmount);

@@ -194,6 +194,10 @@ public class StoreTests
             play.Do("wait 2");
             Assert.False(Game.mainScreen._chestOpenScreen.gameObject.activeSelf);
 
+            // A second buy while the first one's count still runs: the top strip ends on the gems held.
+            play.Do("tap GoldLayout/StoreItem(Clone)#1/Buy", "tap PopupWindow(Clone)/Confirm", "tap GoldLayout/StoreItem(Clone)#1/Buy", "tap PopupWindow(Clone)/Confirm", "wait 3");
+            Assert.Contains("Main/TopStrip/Gems/AmountLabel: \"" + Game.userInfo.gems + "\"", play.Show());
+            Reveal(play);
             gems = Game.userInfo.gems;
             play.Do("tap BagsLayout/StoreItem(Clone)#1/Buy", "tap OpenWithGems/Accept");
             var won = Game.mainScreen._chestOpenScreen;
