@@ -311,7 +311,9 @@ public class PortraitCustomizer : MonoBehaviour {
             modifiedDatabase = Instantiate<PlayerDatabase>(portraitBuilder.playerDb);
         }
 
-        // These writes go to currentPlayer as loaded when the player was selected.
+        // These writes go to the shown player in the copy that browsing reads. A copy made by this
+        // call loads its players a frame later, so they then go to the player as selected.
+        currentPlayer = modifiedDatabase.GetPlayerByIdx(currentPlayer._idx) ?? currentPlayer;
         currentPlayer._skinTone                   = currentSkinToneIdx;
         currentPlayer._eyeColor                   = currentEyeColorIdx;
         currentPlayer._eyebrowColor               = currentEyebrowColorIdx;

@@ -173,7 +173,10 @@ public class ReleaseTests
     {
         using (var play = Start("PortraitBuilder"))
         {
-            play.Do("tap Customize", "tap Canvas/Next", "tap CustomizePanel/Skin/Next", "tap Save", "tap BuildCurrent", "key X", "key Z");
+            // The first player's edit, made after the panel opened, is still there when it is shown again.
+            play.Do("tap Customize", "tap CustomizePanel/Skin/Next", "tap Save", "tap Canvas/Next", "tap Canvas/Prev");
+            Assert.Contains("Canvas/CustomizePanel/Skin/Value: \"2\"", play.Show());
+            play.Do("tap Canvas/Next", "tap CustomizePanel/Skin/Next", "tap Save", "tap BuildCurrent", "key X", "key Z");
             var shown = play.Show();
             Assert.Contains("Canvas/PlayerName: \"1. ", shown);
             Assert.Contains("Canvas/CustomizePanel/Skin/Value: \"3\"", shown);
