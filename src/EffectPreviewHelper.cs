@@ -190,9 +190,8 @@ public class EffectPreviewHelper : MonoBehaviour
             float xPoint = Random.Range(bounds.xMin, bounds.xMax);
             float yPoint = Random.Range(bounds.yMin, bounds.yMax);
             
-            randomBounds.localPosition = new Vector2(xPoint,yPoint);
-            
             var spawnedObject = Instantiate(objectToSpawn, randomBounds);
+            spawnedObject.transform.localPosition = new Vector2(xPoint,yPoint);
             
             TintParticlesForCase(spawnedObject.GetComponent<ParticleColorChanger>().particlesToTint,tintColor);
             

@@ -196,6 +196,12 @@ public class ReleaseTests
             Assert.False(GameObject.Find("Case0/Gem0").GetComponent<Image>().enabled);
             play.Do("wait 2");
             Assert.True(GameObject.Find("Case0/Gem0").GetComponent<Image>().enabled);
+
+            // The random case's bursts each keep their own point.
+            play.Do("key Alpha2", "wait 0.25");
+            var bursts = GameObject.Find("TransformParent").transform.Cast<Transform>().Select(t => t.position).ToList();
+            Assert.True(bursts.Count >= 2);
+            Assert.Equal(bursts.Count, bursts.Distinct().Count());
         }
     }
 }
