@@ -209,10 +209,10 @@ public class CardFilter : MonoBehaviour
                 return powType == PlayerInfo.ePowerupType.ExplodeColumn || powType == PlayerInfo.ePowerupType.ExplodeGems || powType == PlayerInfo.ePowerupType.ExplodeRow;
 
             case (int)FilterStates.PU_DEFENSE:
-                return powType == PlayerInfo.ePowerupType.AddAttackCounter || powType == PlayerInfo.ePowerupType.AttackNow || powType == PlayerInfo.ePowerupType.KillOpponent;
+                return powType == PlayerInfo.ePowerupType.BoardDefense || powType == PlayerInfo.ePowerupType.BoardShuffle;
 
             case (int)FilterStates.PU_ATTACK:
-                return powType == PlayerInfo.ePowerupType.BoardDefense || powType == PlayerInfo.ePowerupType.BoardShuffle;
+                return powType == PlayerInfo.ePowerupType.AddAttackCounter || powType == PlayerInfo.ePowerupType.AttackNow || powType == PlayerInfo.ePowerupType.KillOpponent;
 
             case (int)FilterStates.GT_DEFENSE:
                 return gemType == eGemType.Defense;

@@ -45,6 +45,7 @@ public class CardsTests
     [Theory]
     [InlineData("Next", 1, "Forwards", "7 15")]
     [InlineData("Next", 15, "All", "7 9 10 15")]
+    [InlineData("Next", 8, "Defensive", "9")]
     [InlineData("Previous", 1, "Toughness", "9 15")]
     public void EachFilterTapMovesToTheNextStateAndShowsOnlyItsCards(string button, int taps, string label, string shown)
     {
