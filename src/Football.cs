@@ -192,6 +192,10 @@ public class Football : Metagame
 	{
 		int yardage = 0;
 		List<GemOption> options = new List<GemOption>();
+		foreach (KeyValuePair<eGemType,int> gem in gems)
+		{
+			options.Add(new GemOption(gem.Key, gem.Value));
+		}
 
 		// Sorted with the best score first, so the first three entries are the top candidates.
 		options.Sort(GemOption.SortByScore_Descending);
