@@ -277,6 +277,8 @@ public class ObjectBezierMovement : MonoBehaviour
             OnObjectEndMovementEvent();
         }
         
+        busy = false;
+
         // Looping rebuilds the path with new randomness and starts a new coroutine before this one
         // finishes.
         if (loop)
@@ -285,8 +287,6 @@ public class ObjectBezierMovement : MonoBehaviour
             CalculatePath();
             MoveObjectAlongPath();
         }
-
-        busy = false;
     }
     
     IEnumerator StartAfterDelay(float delay)
