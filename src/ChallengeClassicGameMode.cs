@@ -107,21 +107,18 @@ public class ChallengeClassicGameMode : MonoBehaviour, ChallengeGameSlot.IChalle
         // is replayed as index 2.
         if (firstGameNotPlayedLossByMe != null) {
             var lossIndex = firstGameNotPlayedLossByMe.Index;
-            var gameAlreadyWon = games.FirstOrDefault(x => string.Equals(x.WinnerParticipantId, homePlayerId) && x.Index == lossIndex);
-            if (gameAlreadyWon == null) {
-                foreach (var game in games) {
-                    if (!string.IsNullOrEmpty(game.WinnerParticipantId)) {
-                        continue;
-                    }
-                    if (!string.IsNullOrEmpty(game.WinnerParticipantId) && !string.Equals(game.WinnerParticipantId, AuthService.UserId)) {
-                        continue;
-                    }
-                    firstGameNotPlayed = game;
-                    break;
+            foreach (var game in games) {
+                if (!string.IsNullOrEmpty(game.WinnerParticipantId)) {
+                    continue;
                 }
-                _delegate.ChangeGameIndex(_challenge, _matchUp, firstGameNotPlayed, lossIndex);
-                return;
+                if (!string.IsNullOrEmpty(game.WinnerParticipantId) && !string.Equals(game.WinnerParticipantId, AuthService.UserId)) {
+                    continue;
+                }
+                firstGameNotPlayed = game;
+                break;
             }
+            _delegate.ChangeGameIndex(_challenge, _matchUp, firstGameNotPlayed, lossIndex);
+            return;
         }
         _delegate.DidClickPlay(_challenge, _matchUp, firstGameNotPlayed);
     }
