@@ -741,8 +741,9 @@ public class MainScreen : MonoBehaviour
 				);
 				playoffFinishPopup.Show(true);
 				// An earlier call's listener is removed first, so a tap hands out only this reward.
-				this._playoffWinScreen.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
-				this._playoffWinScreen.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
+				UnityEngine.UI.Button playoffWinButton = this._playoffWinScreen.GetComponent<UnityEngine.UI.Button>();
+				playoffWinButton.onClick.RemoveAllListeners();
+				playoffWinButton.onClick.AddListener(() =>
 				{
 					this._playoffWinScreen.SetActive(false);
 					Game.mainScreen._chestOpenScreen.Show(finalPlayoffReward, false, true, () => {
