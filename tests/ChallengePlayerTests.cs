@@ -71,6 +71,15 @@ public class ChallengePlayerTests
         }
     }
 
+    /// <summary>The matchup as the server holds it (MATCHUP_Query).</summary>
+    static MatchUp Sent(GameRun play, string matchupId)
+    {
+        MatchUp matchup = null;
+        ChallengeNetworkManager.Execute<MatchupDto>("MATCHUP_Query", "VAL", matchupId, (ok, m, data, e) => matchup = data.Matchup);
+        play.Do("wait 1");
+        return matchup;
+    }
+
     /// <summary>The player's device on the Challenges tab, after the opponents.</summary>
     static string Player(GameRun play, params string[] commands)
     {
@@ -226,9 +235,7 @@ public class ChallengePlayerTests
             Assert.Contains("ClassicGameMode/Wins: \"0\"", screen);
             Assert.Contains("ClassicGameMode/Button/PlayText: \"PLAY\"", screen);
             Assert.Contains("AwardAmount: \"100 DIAMONDS\"", screen);
-            MatchUp matchup = null;
-            ChallengeNetworkManager.Execute<MatchupDto>("MATCHUP_Query", "VAL", Game.userInfo.MatchUpId, (ok, m, data, e) => matchup = data.Matchup);
-            play.Do("wait 1");
+            var matchup = Sent(play, Game.userInfo.MatchUpId);
             var opponent = matchup.Participants.ChallengeParticipants[1];
             Assert.Equal(new[] { 2, 3 }, new[] { opponent.LogoId, opponent.JerseyId });
             play.Do("tap GameSlot(Clone)#1/Lineup", "wait 1");
@@ -301,9 +308,7 @@ public class ChallengePlayerTests
             var won = Game.currentGameInfo.result == GameInfo.eResult.WIN;
             play.Do("wait 3");
             Assert.Equal(MatchupGameResult.MatchupGameResultState.Finished, Game.userInfo.GetPersistedMatchupGameResult().State);
-            MatchUp sent = null;
-            ChallengeNetworkManager.Execute<MatchupDto>("MATCHUP_Query", "VAL", matchup, (ok, m, data, e) => sent = data.Matchup);
-            play.Do("wait 1");
+            var sent = Sent(play, matchup);
             Assert.Equal(won ? AuthService.UserId : opponent, sent.Games[0].WinnerParticipantId);
             Assert.Contains("ClassicGameMode/Wins: \"" + (won ? 1 : 0) + "\"", play.Show());
             Assert.Empty(Engine.Exceptions);
@@ -349,10 +354,7 @@ public class ChallengePlayerTests
                 End(play, result);
             }
             play.Do("tap ClassicGameMode/Button", "wait 3");
-            MatchUp sent = null;
-            ChallengeNetworkManager.Execute<MatchupDto>("MATCHUP_Query", "VAL", Game.userInfo.MatchUpId, (ok, m, data, e) => sent = data.Matchup);
-            play.Do("wait 1");
-            Assert.Equal(2, sent.Games.Single(g => g.Id == Game.currentGameInfo.MatchupGameId).Index);
+            Assert.Equal(2, Sent(play, Game.userInfo.MatchUpId).Games.Single(g => g.Id == Game.currentGameInfo.MatchupGameId).Index);
         }
     }
 

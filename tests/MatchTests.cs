@@ -180,16 +180,15 @@ public class MatchTests
             play.Restart("Preloader");
             // Gold bought in the store while the trophy waits: its locker's end leaves the league as it is.
             play.Do("wait 10", "tap NextFrameButton", "tap STORE", "wait 6", "tap GoldLayout/StoreItem(Clone)#1/Buy", "tap PopupWindow(Clone)/Confirm");
-            for (int i = 0; i < 30 && Game.mainScreen._chestOpenScreen.gameObject.activeSelf; i++) play.Do("tap Main/ChestOpen/Tap", "wait 2");
+            StoreTests.Reveal(play);
             Assert.Equal(1, Game.userInfo.hiUnlockedMapIdx);
             Assert.Contains("Main/PlayoffWin", play.Show());
 
             // The trophy's tap gives the gold it reveals, once, and then the next league starts.
             int coins = Game.userInfo.coins;
-            var shown = "";
-            play.Do("tap NextFrameButton", "tap Main/PlayoffWin", "wait 2");
-            for (int i = 0; i < 30 && Game.mainScreen._chestOpenScreen.gameObject.activeSelf; i++) shown += play.Do("show", "tap Main/ChestOpen/Tap", "wait 2");
-            Assert.Contains("RewardCard/AmountText: \"+" + (Game.userInfo.coins - coins) + "\"", shown);
+            play.Do("tap NextFrameButton", "tap Main/PlayoffWin");
+            var shown = StoreTests.Reveal(play);
+            Assert.Contains("\"Gold\" \"+" + (Game.userInfo.coins - coins) + "\"", shown);
             Assert.Equal(2, Game.userInfo.hiUnlockedMapIdx);
             Assert.Empty(Engine.Exceptions);
         }

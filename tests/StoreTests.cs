@@ -69,7 +69,7 @@ public class StoreTests
     }
 
     /// <summary>The items the reveal shows, one a tap, until it closes (each shown once its flight has landed).</summary>
-    static string[] Reveal(GameRun play)
+    internal static string[] Reveal(GameRun play)
     {
         var shown = new System.Collections.Generic.List<string>();
         play.Do("wait 2");
